@@ -1,0 +1,9 @@
+namespace eDoctor.Common.ApiManagers
+{
+    public enum KeyEvaluation
+    {
+        Active,
+        Faulty,
+        UnableToEvaluate
+    }
+}

@@ -1,0 +1,8 @@
+namespace eDoctor.Common.Controls
+{
+    public enum BANNER_TYPE
+    {
+        BIG,
+        SMALL
+    }
+}

@@ -1,0 +1,9 @@
+using Postman.JsonGeneratedClasses.Visits;
+
+namespace eDoctor.Common
+{
+    public interface IDeleteTreatmentProtocolStep
+    {
+        void ProtocolStepDeleted();
+    }
+}

@@ -1,0 +1,9 @@
+using Model.DoctorApi.GeneratedClassFromXSD.GetPatientAllergies;
+
+namespace eDoctor.Common
+{
+    public interface IGetPatientAllergies
+    {
+        void PatientAllergiesRetrieved(GetPatientAllergies getPatientAllergies);
+    }
+}

@@ -1,0 +1,7 @@
+namespace eDoctor.Common
+{
+    public interface IHarwareIDGenerator
+    {
+        string Generate();
+    }
+}

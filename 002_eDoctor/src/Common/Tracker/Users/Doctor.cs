@@ -1,0 +1,9 @@
+namespace eDoctor.Common.Tracker.Users
+{
+    /// <summary>
+    /// Tracker user who assigns questionnaires; it adds no members.
+    /// </summary>
+    public class Doctor : IPerson
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace eDoctor.Synt
+{
+    public enum TreatmentMethod
+    {
+        NONE,
+        PILL,
+        DIET,
+        INSULIN,
+        OTHER_INJECTION
+    }
+}

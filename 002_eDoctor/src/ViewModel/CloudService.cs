@@ -1,0 +1,9 @@
+namespace eDoctor.ViewModel
+{
+    public enum CloudService
+    {
+        Dropbox,
+        GoogleDrive,
+        OneDrive
+    }
+}

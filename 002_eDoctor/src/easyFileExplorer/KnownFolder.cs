@@ -1,0 +1,12 @@
+namespace eDoctor.easyFileExplorer
+{
+    public enum KnownFolder
+    {
+        Contacts,
+        Downloads,
+        Favorites,
+        Links,
+        SavedGames,
+        SavedSearches
+    }
+}

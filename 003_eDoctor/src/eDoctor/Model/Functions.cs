@@ -1,0 +1,9 @@
+namespace eDoctor.Model
+{
+    /// <summary>
+    /// Has no members, so an instance carries no state or behaviour.
+    /// </summary>
+    public class Functions
+    {
+    }
+}

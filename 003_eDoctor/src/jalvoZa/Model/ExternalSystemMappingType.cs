@@ -1,0 +1,12 @@
+using System.Linq;
+
+namespace jalvoZa.Model
+{
+    /// <summary>
+    /// Values are explicit numbers; keep Lookup at 1.
+    /// </summary>
+    public enum ExternalSystemMappingType
+    {
+        Lookup = 1
+    }
+}
