@@ -63,6 +63,20 @@ namespace eDoctor.Repositories
 
         }
 
+        /// <summary>
+        /// Patients whose AMKA begins with the prefix; an empty prefix lists every patient.
+        /// </summary>
+        public IList<Patient> SearchPatientsByAmkaStartingWith(string amkaPrefix)
+        {
+            return
+                 (from p in _context.Patients
+                  join cd in _context.PersonalDetails on p.PersonalDetailsId equals cd.ID
+                  where cd.AMKA.StartsWith(amkaPrefix)
+                  select p).Include("PersonalDetail").
+                 Include("PersonalDetail.ContactDetails").Include("HelathFund")
+                 .ToList();
+        }
+
         public IList<Patient> SearchPatientsByDateOfBirth(string searchText)
         {
 

@@ -88,6 +88,25 @@ namespace eDoctor.Repositories
         }
 
         /// <summary>
+        /// The stored parts of a 3-month prescription: the patient's prescriptions published on
+        /// the same day, with the same number of medicines, whose numbers share the yyMMdd date
+        /// prefix of the given number.
+        /// </summary>
+        public IList<Prescription> FetchAllPartsOfa3Month(DateTime publicationDate, string number, int medsNum, string amka)
+        {
+            DateTime dayStart = publicationDate.Date;
+            DateTime dayEnd = dayStart.AddDays(1);
+            string datePrefix = number.Length > 6 ? number.Substring(0, 6) : number;
+            return _context.Prescriptions
+                .Where(p => p.PublicationDate >= dayStart && p.PublicationDate < dayEnd
+                    && p.PrescriptionNumber.StartsWith(datePrefix)
+                    && p.Visit.Patient.PersonalDetail.AMKA == amka
+                    && p.PrescriptionMedicines.Count() == medsNum)
+                .Include("PrescriptionMedicines")
+                .ToList();
+        }
+
+        /// <summary>
         /// Returns prescriptions in the inclusive publication-date range whose status title
         /// contains the given text. Prescriptions without medicines never appear.
         /// </summary>

@@ -48,6 +48,34 @@ namespace eDoctor.Repositories
         }
 
         /// <summary>
+        /// The patient's latest referred examinations, one row per examination (the one of the
+        /// latest visit), newest first, at most count of them.
+        /// </summary>
+        public IList<ReferralExamination> FetchLatestByAMKA(string amka, int count)
+        {
+            return _context.ReferralExaminations
+                .Where(re => re.Referral.Visit.Patient.PersonalDetail.AMKA == amka)
+                .Select(re => new ExtReferralExamination { ReferralExamination = re, VisitDate = re.Referral.Visit.VisitDate })
+                .ToList()
+                .OrderByDescending(ext => ext.VisitDate)
+                .Distinct(new RFEEqualityComparer())
+                .Take(count)
+                .Select(ext => ext.ReferralExamination)
+                .ToList();
+        }
+
+        /// <summary>
+        /// Referred examinations whose examination title contains the text.
+        /// </summary>
+        public IList<ReferralExamination> SearchExaminations(string text)
+        {
+            return _context.ReferralExaminations
+                .Where(re => re.Examination.Title.Contains(text))
+                .Include("Examination")
+                .ToList();
+        }
+
+        /// <summary>
         /// Returns one sample row per examination for the topCount most-referenced examinations,
         /// most-used first; ties come in undefined order.
         /// </summary>

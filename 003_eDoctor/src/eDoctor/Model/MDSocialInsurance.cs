@@ -59,6 +59,19 @@ namespace eDoctor.Model
 
         public virtual bool TwoMonthEnabled { get; set; }
 
+        /// <summary>
+        /// Key of the parent fund as the service sends it; "" when the fund has no parent.
+        /// </summary>
+        public virtual String ParentSocialInsuranceID { get; set; }
+
+        public virtual bool CanPrescribeConsumables { get; set; }
+
+        public virtual bool TreatmentProtocolCompliance { get; set; }
+
+        public virtual bool retiredEnabled { get; set; }
+
+        public virtual bool IsMilitary { get; set; }
+
         public virtual ICollection<MDExamSocialInsurance> MDExamSocialInsurances
         {
             get

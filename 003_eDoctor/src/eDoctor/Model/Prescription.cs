@@ -266,6 +266,14 @@ namespace eDoctor.Model {
 			}
 		}
 
+		/// <summary>
+		/// A consumable line carries no protocol of its own: a prescription issued for consumables
+		/// (IsForConsumables) with consumable lines is one prescribed under a treatment protocol.
+		/// </summary>
+		public bool HasConsumableTreatmentProtocol() {
+			return IsForConsumables == true && PrescriptionConsumables.Count > 0;
+		}
+
 		public virtual Visit Visit {
 			get { return _visit; }
 			set {

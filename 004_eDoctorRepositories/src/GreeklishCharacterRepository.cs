@@ -1,7 +1,7 @@
 using System;
-using jalvoZa.Model;
+using eDoctor.Model;
 
-namespace jalvoZa.Repositories
+namespace eDoctor.Repositories
 {
     /// <summary>
     /// Repository over the GreeklishCharacters set. It adds no queries of its own beyond

@@ -9,7 +9,7 @@ using System.Data.Objects;
 using System.Data.Objects.DataClasses;
 using System.Xml.Serialization;
 
-namespace jalvoZa.Model
+namespace eDoctor.Model
 {
     /// <summary>
     /// A referral made during a visit, together with its examinations. Each navigation property and

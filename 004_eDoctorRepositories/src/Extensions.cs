@@ -1,10 +1,10 @@
 using System.Linq;
 using System.Data.Objects;
 
-namespace jalvoZa.Repositories
+namespace eDoctor.Repositories
 {
     /// <summary>
-    /// Extensions for the JalvoZaContext only (not base on ObjectContext)
+    /// Extensions for the EDoctorContext only (not base on ObjectContext)
     /// </summary>
     public static class Extensions
     {

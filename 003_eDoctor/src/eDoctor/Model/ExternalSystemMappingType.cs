@@ -1,6 +1,6 @@
 using System.Linq;
 
-namespace jalvoZa.Model
+namespace eDoctor.Model
 {
     /// <summary>
     /// Values are explicit numbers; keep Lookup at 1.

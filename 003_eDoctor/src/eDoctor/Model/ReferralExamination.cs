@@ -9,7 +9,7 @@ using System.Data.Objects;
 using System.Data.Objects.DataClasses;
 using System.Xml.Serialization;
 
-namespace jalvoZa.Model
+namespace eDoctor.Model
 {
     /// <summary>
     /// One examination on a referral. The Referral link is mirrored in

@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
-using jalvoZa.Model;
+using eDoctor.Model;
 
-namespace jalvoZa.Repositories
+namespace eDoctor.Repositories
 {
     /// <summary>
     /// Reads mappings between local object ids and the codes used by outside systems.

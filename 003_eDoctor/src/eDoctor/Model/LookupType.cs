@@ -1,6 +1,6 @@
 using System;
 
-namespace jalvoZa.Model
+namespace eDoctor.Model
 {
     /// <summary>
     /// Each number identifies a category and does not follow declaration order; for example 19 and
@@ -73,5 +73,22 @@ namespace jalvoZa.Model
 
         CheckDBForDoubleFakeVisits = 38,
         PrescriptionConsumableDoseUnit=39,
+
+        // The names that the program's callers use, each with the code of the member above that it means.
+        PatientSex = Sex,
+        PatientCommunicationType = CommunicationType,
+        Health_Fund = PatientHealthFundSyntagographisi,
+        Specialization = DoctorSpeciality,
+        Repetition = PrescriptionRepetition,
+        MedicineForm = PrescriptionMedicineQuantity,
+        PatientMedicinePricing = PrescriptionMedicineParticipation,
+        MedicineDefaultMeasurementUnit = PrescriptionMedicineDose,
+        MedicineFrequency = PrescriptionMedicineFrequency,
+        MedicineDays = PrescriptionMedicineDays,
+        ParticipationTime = ReferralParticipation,
+        ReferralExamination = Examination,
+        MedicineDose = DoseQuantity,
+        StatusField = VisitStatus,
+        ConsumableMeasurementUnit = PrescriptionConsumableDoseUnit,
     }
 }

@@ -5,16 +5,16 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Data.SQLite;
 using System.Data.EntityClient;
-using jalvoZa.Model;
+using eDoctor.Model;
 
-namespace jalvoZa.Repositories
+namespace eDoctor.Repositories
 {
     /// <summary>
     /// Entity Framework ObjectContext over the encrypted SQLite database. It also serves as the
     /// IDataContext the repositories receive. It holds the process-wide key and folder settings as
     /// static state, so every context in the process shares them.
     /// </summary>
-    public class JalvoZaContext : ObjectContext, IDataContext
+    public class EDoctorContext : ObjectContext, IDataContext
     {
         /// <summary>
         /// Folder prefix for the database and key files. It is joined to file names by plain string
@@ -103,7 +103,7 @@ namespace jalvoZa.Repositories
                 // placeholders. The first is replaced with the database folder. The second becomes
                 // ";Password=<key>;", which supplies the key to SQLite. If a placeholder is
                 // missing, that value is simply not inserted.
-                return ConfigurationManager.ConnectionStrings[ContainerName].ConnectionString.Replace("|%AppData%|", DBFOLDER_PATH).Replace("|%DbPassword%|", ";Password=" + JalvoZaContext.GetDBEncryptionPassword() + ";");
+                return ConfigurationManager.ConnectionStrings[ContainerName].ConnectionString.Replace("|%AppData%|", DBFOLDER_PATH).Replace("|%DbPassword%|", ";Password=" + EDoctorContext.GetDBEncryptionPassword() + ";");
             }
         }
 
@@ -111,7 +111,7 @@ namespace jalvoZa.Repositories
         /// Default constructor. It builds the connection from configuration, so DBFOLDER_PATH must
         /// already be set.
         /// </summary>
-        public JalvoZaContext()
+        public EDoctorContext()
             : base(ConnectionString, ContainerName)
         {
             // Navigation properties load on first access. Each such access runs a query and needs
@@ -131,7 +131,7 @@ namespace jalvoZa.Repositories
         /// Uses a connection supplied by the caller, for example one already opened with a specific
         /// key. The connection string and key file are not consulted here.
         /// </summary>
-        public JalvoZaContext(EntityConnection conn)
+        public EDoctorContext(EntityConnection conn)
             : base(conn, ContainerName)
         {
             ContextOptions.LazyLoadingEnabled = true;

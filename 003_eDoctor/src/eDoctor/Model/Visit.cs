@@ -9,7 +9,7 @@ using System.Data.Objects;
 using System.Data.Objects.DataClasses;
 using System.Xml.Serialization;
 
-namespace jalvoZa.Model
+namespace eDoctor.Model
 {
     /// <summary>
     /// A patient visit with its diagnoses, prescriptions and referrals. The Doctor and Patient
