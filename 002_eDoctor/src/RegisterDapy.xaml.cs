@@ -5,7 +5,7 @@ using eDoctor.Common.Controls;
 using eDoctor.Model;
 using eDoctor.Repositories;
 using eDoctor.ViewModel;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 using eDoctor.Model;
 using Telerik.Windows.Controls;
 using eDoctor.Repositories;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using eDoctor.ViewModel;
 using System.Windows.Controls.Primitives;
 using Telerik.Windows.Controls.GridView;

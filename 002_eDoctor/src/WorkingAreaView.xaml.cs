@@ -6,7 +6,7 @@ using Telerik.Windows.Controls;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using eDoctor.ViewModel;
 using eDoctor.Repositories;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using eDoctor.Model;
 using eDoctor.Common;
 

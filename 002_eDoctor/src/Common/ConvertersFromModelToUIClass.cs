@@ -4,7 +4,7 @@ using eDoctor.Repositories;
 using eDoctor.Repositories.MasterData;
 using eDoctor.ViewModel;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Model;
 using Model.Helpers;
 using Model.MyDataApi.GeneratedClassFromXSD;

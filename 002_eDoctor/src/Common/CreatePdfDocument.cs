@@ -1,6 +1,6 @@
 using eDoctor.Repositories;
 using eDoctor.ViewModel;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Postman.Services;

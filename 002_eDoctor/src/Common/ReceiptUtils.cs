@@ -6,7 +6,7 @@ namespace eDoctor.Common
     using System.Linq;
     using System.Collections.Generic;
     using System.Data;
-    using Microsoft.Practices.ServiceLocation;
+    using CommonServiceLocator;
     using System.Globalization;
     using Telerik.Windows.Controls;
     using System.IO;

@@ -5,7 +5,7 @@ using PdfSharp.Pdf.Advanced;
 using PdfSharp.Drawing;
 using PdfSharp.Drawing.Layout;
 using eDoctor.Model;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using eDoctor.Repositories;
 using System.IO;
 using System.Globalization;

@@ -10,7 +10,7 @@ using System.Windows;
 using System.ComponentModel;
 using eDoctor.Model;
 using System.Collections.ObjectModel;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Data.Entity;
 using System;
 using System.Data.Entity.Core.Objects;

@@ -1,6 +1,6 @@
 using eDoctor.Repositories;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.IO;
 using System.Windows;

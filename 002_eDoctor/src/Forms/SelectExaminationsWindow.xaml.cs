@@ -181,7 +181,7 @@ namespace eDoctor.Forms
         {
             try
             {
-                _context = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IDataContext>();
+                _context = CommonServiceLocator.ServiceLocator.Current.GetInstance<IDataContext>();
                 ((EDoctorContext)_context).Connection.Open();
                 var repository = new DoctorsExaminationRepository(_context);
                 IList<DoctorsExamination> populars = repository.getPopulars();

@@ -6,7 +6,7 @@ using eDoctor.Model;
 using eDoctor.Repositories;
 using eDoctor.Repositories.MasterData;
 using eDoctor.Repositories.Master;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Telerik.Windows.Data;
 using Telerik.Windows.Controls.GridView;
 using System.Text.RegularExpressions;

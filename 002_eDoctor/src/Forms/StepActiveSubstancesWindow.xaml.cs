@@ -1,7 +1,7 @@
 using eDoctor.Common.Controls.UCGroupOfActiveSubstancesInTPStep;
 using GalaSoft.MvvmLight.Command;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -15,7 +15,7 @@ using System.Reflection;
 using System.Xml;
 using System.Windows;
 using Telerik.Windows.Controls.Navigation;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Data.SQLite;
 using System.Timers;
 using System.Text;

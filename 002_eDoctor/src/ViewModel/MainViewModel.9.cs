@@ -14,7 +14,7 @@ using eDoctor.Common;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using System.Management;
 using System.Globalization;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using eDoctor.Repositories;
 using eDoctor.Model;
 using Utilities;

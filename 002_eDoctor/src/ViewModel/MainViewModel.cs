@@ -11,7 +11,7 @@ using System.Windows.Media.Animation;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Model.DoctorApi.WSEntities;
 using Ionic.Zip;
 using System.Linq;

@@ -25,7 +25,7 @@ using System.Windows.Controls;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using Utilities;
 using System.Globalization;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using eDoctor.Common;
 using eDoctor.Model.MasterData;
 using Postman;

@@ -19,7 +19,7 @@ using eDoctor.Repositories;
 using Utilities;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using System.Reflection;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Net.Http;
 using System.Net.Http.Headers;
 

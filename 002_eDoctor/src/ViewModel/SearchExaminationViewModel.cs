@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 using System.Windows;
 using eDoctor.Model;
 using eDoctor.Repositories;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 using Utilities;
 

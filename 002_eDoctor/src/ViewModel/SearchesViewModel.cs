@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Telerik.Windows.Controls.GridView;
 using Microsoft.Practices.Unity;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using eDoctor.Repositories;
 using Telerik.Windows.Controls;
 using eDoctor.Entities;

@@ -2,7 +2,7 @@ using System.Windows;
 
 using Microsoft.Practices.Unity;
 using Microsoft.Practices.Unity.Configuration;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 
 namespace eDoctor.ViewModel

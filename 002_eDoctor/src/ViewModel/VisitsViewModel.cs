@@ -13,7 +13,7 @@ using Telerik.Windows.Controls.GridView;
 using eDoctor.Common;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using Utilities;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using eDoctor.Synt;
 using System.Windows.Input;
 

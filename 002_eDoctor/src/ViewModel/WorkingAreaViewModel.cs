@@ -17,7 +17,7 @@ using PreMVVM;
 using Postman.JsonModels;
 using System.Windows.Media.Animation;
 using Telerik.Windows.Controls.MenuControl;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Windows.Threading;
 using eDoctor.Repositories.MasterData;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;

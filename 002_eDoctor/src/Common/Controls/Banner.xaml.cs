@@ -9,7 +9,7 @@ using eDoctor.Entities;
 using System.Net;
 using System.IO;
 using System.Xml.Serialization;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using eDoctor.Repositories;
 using System.Windows;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;

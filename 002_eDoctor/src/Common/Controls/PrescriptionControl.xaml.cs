@@ -9,7 +9,7 @@ namespace eDoctor.Common.Controls
 	using System.Windows.Controls;
 	using System.Windows.Documents;
 	using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
-	using Microsoft.Practices.ServiceLocation;
+	using CommonServiceLocator;
 	using Microsoft.Web.WebView2.Core;
 	using eDoctor.Entities;
 	using eDoctor.Model;

@@ -5,7 +5,7 @@ using eDoctor.Forms.MobileManualSyncWindow;
 using eDoctor.Model;
 using eDoctor.Repositories;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

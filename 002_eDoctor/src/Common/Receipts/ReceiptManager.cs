@@ -4,7 +4,7 @@ using eDoctor.Forms;
 using eDoctor.Model;
 using eDoctor.Repositories;
 using eDoctor.ViewModel;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System;
 using System.Collections.Generic;
 using System.Data.Objects;
