@@ -28,10 +28,10 @@ namespace eDoctor.Common
 		{
 			// Unicode encoding is needed so the Greek text renders in the embedded font.
 			options = new XPdfFontOptions(PdfFontEncoding.Unicode, PdfFontEmbedding.Default);
-			font = new XFont("Times New Roman", 12, XFontStyle.Regular, options);
-			boldFont = new XFont("Times New Roman", 12, XFontStyle.Bold, options);
-			underlinedFont = new XFont("Times New Roman", 12, XFontStyle.Bold | XFontStyle.Underline, options);
-			largeFont = new XFont("Times New Roman", 20, XFontStyle.Bold, options);
+			font = new XFont("Times New Roman", 12, XFontStyleEx.Regular, options);
+			boldFont = new XFont("Times New Roman", 12, XFontStyleEx.Bold, options);
+			underlinedFont = new XFont("Times New Roman", 12, XFontStyleEx.Bold | XFontStyleEx.Underline, options);
+			largeFont = new XFont("Times New Roman", 20, XFontStyleEx.Bold, options);
 
 			SettingRepository settingRepository = new SettingRepository(ServiceLocator.Current.GetInstance<IDataContext>());
 			Setting setting = settingRepository.All().Where(s => s.Code == (long)8).FirstOrDefault();

@@ -98,16 +98,16 @@ namespace eDoctor.Common
         /// </summary>
         public void CreateSheet(HSSFWorkbook wb)
         {
-            Sheet sheet1 = wb.CreateSheet("Sheet1");
+            ISheet sheet1 = wb.CreateSheet("Sheet1");
 
             int rowIndex = 0;
             int colindex = 0;
 
-            Row row = null;
-            Cell cell;
+            IRow row = null;
+            ICell cell;
 
             row = sheet1.CreateRow(rowIndex);
-            Cell titleCell = row.CreateCell(0);
+            ICell titleCell = row.CreateCell(0);
             titleCell.CellStyle = getStyle(TypeOfElement.ReportTitle);
 
             //goto column headers
@@ -247,16 +247,16 @@ namespace eDoctor.Common
                     string sheetName = group.Name.ToString().Replace('/', '-');
                     // Two groups with the same name give duplicate sheet names, which the workbook
                     // rejects.
-                    Sheet sheet1 = wb.CreateSheet(sheetName);
+                    ISheet sheet1 = wb.CreateSheet(sheetName);
 
                     int rowIndex = 0;
                     int colindex = 0;
 
-                    Row row = null;
-                    Cell cell;
+                    IRow row = null;
+                    ICell cell;
 
                     row = sheet1.CreateRow(rowIndex);
-                    Cell titleCell = row.CreateCell(0);
+                    ICell titleCell = row.CreateCell(0);
                     titleCell.CellStyle = getStyle(TypeOfElement.ReportTitle);
 
                     //goto column headers
@@ -393,14 +393,14 @@ namespace eDoctor.Common
         /// </summary>
         /// <param name="typeOfElement"></param>
         /// <returns></returns>
-        private CellStyle getStyle
+        private ICellStyle getStyle
             (
             TypeOfElement typeOfElement
             )
         {
-            CellStyle style = wb.CreateCellStyle();
+            ICellStyle style = wb.CreateCellStyle();
 
-            NPOI.SS.UserModel.Font font = wb.CreateFont();
+            NPOI.SS.UserModel.IFont font = wb.CreateFont();
 
             switch (typeOfElement)
             {

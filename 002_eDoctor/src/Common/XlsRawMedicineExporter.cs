@@ -60,16 +60,16 @@ namespace eDoctor.Common
         /// </summary>
         public void CreateSheet(HSSFWorkbook wb)
         {
-            Sheet sheet1 = wb.CreateSheet("Sheet1");
+            ISheet sheet1 = wb.CreateSheet("Sheet1");
 
             int rowIndex = 0;
             int colindex = 0;
 
-            Row row = null;
-            Cell cell;
+            IRow row = null;
+            ICell cell;
 
             row = sheet1.CreateRow(rowIndex);
-            Cell titleCell = row.CreateCell(0);
+            ICell titleCell = row.CreateCell(0);
             titleCell.CellStyle = getStyle(TypeOfElement.ReportTitle);
 
             //goto column headers
@@ -246,14 +246,14 @@ namespace eDoctor.Common
         /// </summary>
         /// <param name="typeOfElement"></param>
         /// <returns></returns>
-        private CellStyle getStyle
+        private ICellStyle getStyle
             (
             TypeOfElement typeOfElement
             )
         {
-            CellStyle style = wb.CreateCellStyle();
+            ICellStyle style = wb.CreateCellStyle();
 
-            NPOI.SS.UserModel.Font font = wb.CreateFont();
+            NPOI.SS.UserModel.IFont font = wb.CreateFont();
 
             switch (typeOfElement)
             {

@@ -83,18 +83,18 @@ namespace eDoctor.Common.XlsExporters
 
 
                
-                Sheet sheet = wb.CreateSheet(receipts.GetSheetName());
+                ISheet sheet = wb.CreateSheet(receipts.GetSheetName());
 
                 int HeaderRowPosition = 0;      //where the header will be drawn;
                 int FirstColumnPosition = 0;    //Point X common 
 
-                Row row = null;
-                Cell cell = null;
+                IRow row = null;
+                ICell cell = null;
                  
 
                 // 1. Draw Title
                 row = sheet.CreateRow(HeaderRowPosition);
-                Cell titleCell = row.CreateCell(FirstColumnPosition);
+                ICell titleCell = row.CreateCell(FirstColumnPosition);
                 titleCell.CellStyle = getStyle(TypeOfElement.ReportTitle);
                 HeaderRowPosition = HeaderRowPosition + 2;
 
@@ -219,10 +219,10 @@ namespace eDoctor.Common.XlsExporters
         /// <summary>
         /// Each call creates a new style and font, so no style is shared between cells.
         /// </summary>
-        private CellStyle getStyle(TypeOfElement typeOfElement)
+        private ICellStyle getStyle(TypeOfElement typeOfElement)
         {
-            CellStyle cellStyle = wb.CreateCellStyle();
-            NPOI.SS.UserModel.Font font = wb.CreateFont();
+            ICellStyle cellStyle = wb.CreateCellStyle();
+            NPOI.SS.UserModel.IFont font = wb.CreateFont();
             
             switch (typeOfElement)
             {

@@ -151,15 +151,15 @@ namespace eDoctor.Common.XlsExporters.MyHealthExporters
             {
                 SetInfoList(patient);
 
-                Sheet sheet = wb.CreateSheet("Ερωτηματολόγιο Διαβήτη");
+                ISheet sheet = wb.CreateSheet("Ερωτηματολόγιο Διαβήτη");
 
                 int rowNum = 0;
                 int columnNum = 0;
-                Row row = null;
-                Cell cell = null;
+                IRow row = null;
+                ICell cell = null;
 
                 row = sheet.CreateRow(rowNum);
-                Cell cell0 = row.CreateCell(0);
+                ICell cell0 = row.CreateCell(0);
                 cell0.CellStyle = getStyle(TypeOfElement.ReportTitle);
                 rowNum += 2;
 
@@ -307,15 +307,15 @@ namespace eDoctor.Common.XlsExporters.MyHealthExporters
             {
                 SetInfoList(patient);
 
-                Sheet sheet = wb.CreateSheet("Ερωτηματολόγιο Πίεσης");
+                ISheet sheet = wb.CreateSheet("Ερωτηματολόγιο Πίεσης");
 
                 int rowNum = 0;
                 int columnNum = 0;
-                Row row = null;
-                Cell cell = null;
+                IRow row = null;
+                ICell cell = null;
 
                 row = sheet.CreateRow(rowNum);
-                Cell cell0 = row.CreateCell(0);
+                ICell cell0 = row.CreateCell(0);
                 cell0.CellStyle = getStyle(TypeOfElement.ReportTitle);
                 rowNum += 2;
 
@@ -426,15 +426,15 @@ namespace eDoctor.Common.XlsExporters.MyHealthExporters
             {
                 SetInfoList(patient);
 
-                Sheet sheet = wb.CreateSheet("Ερωτηματολόγιο Πόνου Σώματος");
+                ISheet sheet = wb.CreateSheet("Ερωτηματολόγιο Πόνου Σώματος");
 
                 int rowNum = 0;
                 int columnNum = 0;
-                Row row = null;
-                Cell cell = null;
+                IRow row = null;
+                ICell cell = null;
 
                 row = sheet.CreateRow(rowNum);
-                Cell cell0 = row.CreateCell(0);
+                ICell cell0 = row.CreateCell(0);
                 cell0.CellStyle = getStyle(TypeOfElement.ReportTitle);
                 rowNum += 2;
 
@@ -609,15 +609,15 @@ namespace eDoctor.Common.XlsExporters.MyHealthExporters
             {
                 SetInfoList(patient);
 
-                Sheet sheet = wb.CreateSheet("Ερωτηματολόγιο Επιληψίας");
+                ISheet sheet = wb.CreateSheet("Ερωτηματολόγιο Επιληψίας");
 
                 int rowNum = 0;
                 int columnNum = 0;
-                Row row = null;
-                Cell cell = null;
+                IRow row = null;
+                ICell cell = null;
 
                 row = sheet.CreateRow(rowNum);
-                Cell cell0 = row.CreateCell(0);
+                ICell cell0 = row.CreateCell(0);
                 cell0.CellStyle = getStyle(TypeOfElement.ReportTitle);
                 rowNum += 2;
 
@@ -764,13 +764,13 @@ namespace eDoctor.Common.XlsExporters.MyHealthExporters
 
         /// <summary>Gets the style.</summary>
         /// <param name="typeOfElement">The type of element.</param>
-        NPOI.SS.UserModel.CellStyle getStyle(TypeOfElement typeOfElement)
+        NPOI.SS.UserModel.ICellStyle getStyle(TypeOfElement typeOfElement)
         {
             // A new style and a new font are created on every call, once per styled cell. The .xls
             // format has a limited number of styles per workbook, so large exports get close to
             // it.
-            CellStyle cs = wb.CreateCellStyle();
-            Font cFont = wb.CreateFont();
+            ICellStyle cs = wb.CreateCellStyle();
+            IFont cFont = wb.CreateFont();
 
             switch (typeOfElement)
             {
