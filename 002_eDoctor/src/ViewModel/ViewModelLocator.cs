@@ -1,7 +1,8 @@
 using System.Windows;
 
-using Microsoft.Practices.Unity;
-using Microsoft.Practices.Unity.Configuration;
+using Unity;
+using Unity.Configuration;
+using Unity.ServiceLocation;
 using CommonServiceLocator;
 
 

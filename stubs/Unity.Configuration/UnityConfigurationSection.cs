@@ -1,0 +1,170 @@
+// Stand-in for Unity.Configuration (not served by any registry). Only what the program calls:
+// container.LoadConfiguration(), which registers on the served Unity container the type mappings
+// and lifetimes of the unnamed container in the "unity" section of the program's configuration:
+//
+//   <section name="unity" type="Unity.Configuration.UnityConfigurationSection, Unity.Configuration" />
+//   <unity>
+//     <alias alias="IDataContext" type="eDoctor.Repositories.IDataContext, eDoctor.Repositories" />
+//     <namespace name="eDoctor.ViewModel" />
+//     <assembly name="eDoctor" />
+//     <container>
+//       <register type="IDataContext" mapTo="eDoctor.Repositories.EDoctorContext, eDoctor.Repositories" />
+//       <register type="MainViewModel">
+//         <lifetime type="singleton" />
+//       </register>
+//     </container>
+//   </unity>
+//
+// A type is an alias, an assembly-qualified name, or a name found in one of the listed namespaces
+// of one of the listed assemblies. A lifetime is singleton, transient (the default), perthread,
+// perresolve, hierarchical, external, or the name of a LifetimeManager type.
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Linq;
+using System.Xml;
+using Unity.Lifetime;
+
+namespace Unity.Configuration
+{
+    public static class UnityContainerExtensions
+    {
+        /// <summary>
+        /// Registers on the container what the unnamed container of the "unity" section holds.
+        /// </summary>
+        public static IUnityContainer LoadConfiguration(this IUnityContainer container)
+        {
+            if (container == null) throw new ArgumentNullException("container");
+            UnityConfigurationSection section = ConfigurationManager.GetSection(UnityConfigurationSection.SectionName) as UnityConfigurationSection;
+            if (section == null)
+                throw new ConfigurationErrorsException("The configuration has no '" + UnityConfigurationSection.SectionName + "' section.");
+            section.Configure(container, "");
+            return container;
+        }
+    }
+
+    /// <summary>
+    /// The "unity" configuration section: type aliases, the namespaces and assemblies that short
+    /// type names are looked up in, and the registrations of each container.
+    /// </summary>
+    public class UnityConfigurationSection : IConfigurationSectionHandler
+    {
+        public const string SectionName = "unity";
+
+        private readonly Dictionary<string, string> aliases = new Dictionary<string, string>();
+        private readonly List<string> namespaces = new List<string>();
+        private readonly List<string> assemblies = new List<string>();
+        private readonly Dictionary<string, List<Registration>> containers = new Dictionary<string, List<Registration>>();
+
+        private class Registration
+        {
+            public string Type, MapTo, Name, Lifetime;
+        }
+
+        public object Create(object parent, object configContext, XmlNode section)
+        {
+            foreach (XmlElement element in section.ChildNodes.OfType<XmlElement>())
+            {
+                switch (element.LocalName)
+                {
+                    case "alias":
+                        aliases[Required(element, "alias")] = Required(element, "type");
+                        break;
+                    case "namespace":
+                        namespaces.Add(Required(element, "name"));
+                        break;
+                    case "assembly":
+                        assemblies.Add(Required(element, "name"));
+                        break;
+                    case "container":
+                        containers[element.GetAttribute("name")] = element.ChildNodes.OfType<XmlElement>().Select(ReadRegistration).ToList();
+                        break;
+                    default:
+                        throw Unsupported(element);
+                }
+            }
+            return this;
+        }
+
+        private static Registration ReadRegistration(XmlElement element)
+        {
+            if (element.LocalName != "register") throw Unsupported(element);
+            Registration registration = new Registration
+            {
+                Type = Required(element, "type"),
+                MapTo = element.GetAttribute("mapTo"),
+                Name = element.GetAttribute("name"),
+                Lifetime = ""
+            };
+            foreach (XmlElement child in element.ChildNodes.OfType<XmlElement>())
+            {
+                if (child.LocalName != "lifetime") throw Unsupported(child);
+                registration.Lifetime = child.GetAttribute("type");
+            }
+            return registration;
+        }
+
+        /// <summary>
+        /// Registers on the container each mapping of the named container element, with its lifetime.
+        /// </summary>
+        public void Configure(IUnityContainer container, string containerName)
+        {
+            List<Registration> registrations;
+            if (!containers.TryGetValue(containerName ?? "", out registrations))
+                throw new ArgumentException("The unity section has no container named '" + containerName + "'.", "containerName");
+            foreach (Registration registration in registrations)
+            {
+                Type from = ResolveType(registration.Type);
+                Type to = string.IsNullOrEmpty(registration.MapTo) ? from : ResolveType(registration.MapTo);
+                string name = string.IsNullOrEmpty(registration.Name) ? null : registration.Name;
+                container.RegisterType(from, to, name, CreateLifetime(registration.Lifetime));
+            }
+        }
+
+        private ITypeLifetimeManager CreateLifetime(string lifetime)
+        {
+            switch (lifetime.ToLowerInvariant())
+            {
+                case "":
+                case "transient": return new TransientLifetimeManager();
+                case "singleton": return new ContainerControlledLifetimeManager();
+                case "perthread": return new PerThreadLifetimeManager();
+                case "perresolve": return new PerResolveLifetimeManager();
+                case "hierarchical": return new HierarchicalLifetimeManager();
+                case "external": return new ExternallyControlledLifetimeManager();
+                default: return (ITypeLifetimeManager)Activator.CreateInstance(ResolveType(lifetime));
+            }
+        }
+
+        private Type ResolveType(string typeName)
+        {
+            string aliased;
+            if (aliases.TryGetValue(typeName, out aliased)) typeName = aliased;
+            Type type = Type.GetType(typeName, false);
+            foreach (string assembly in assemblies)
+            {
+                foreach (string ns in namespaces)
+                {
+                    if (type == null) type = Type.GetType(ns + "." + typeName + ", " + assembly, false);
+                }
+                if (type == null) type = Type.GetType(typeName + ", " + assembly, false);
+            }
+            if (type == null)
+                throw new ConfigurationErrorsException("The unity section names the type '" + typeName + "', which could not be found.");
+            return type;
+        }
+
+        private static string Required(XmlElement element, string attribute)
+        {
+            string value = element.GetAttribute(attribute);
+            if (string.IsNullOrEmpty(value))
+                throw new ConfigurationErrorsException("The unity section's element '" + element.LocalName + "' needs the attribute '" + attribute + "'.");
+            return value;
+        }
+
+        private static Exception Unsupported(XmlElement element)
+        {
+            return new ConfigurationErrorsException("The unity section's element '" + element.LocalName + "' is not supported here.");
+        }
+    }
+}
