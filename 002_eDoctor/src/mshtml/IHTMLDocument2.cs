@@ -14,6 +14,7 @@ namespace mshtml
     [TypeIdentifier]
     [Guid("332C4425-26CB-11D0-B483-00C04FD90119")]
     [ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IHTMLDocument2 : IHTMLDocument
     {
         [DispId(1004)]
