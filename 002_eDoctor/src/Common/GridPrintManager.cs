@@ -1,4 +1,4 @@
-using eDoctor.ViewModel.MedicinesStatisticsViewModel;
+using static eDoctor.ViewModel.MedicinesStatisticsViewModel;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Data;
 using System;
@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using eDoctor.Repositories.Core;
 using eDoctor.Model;
 using System.IO;
 using Utilities;

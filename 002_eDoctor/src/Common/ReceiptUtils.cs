@@ -10,10 +10,6 @@ namespace eDoctor.Common
     using System.Globalization;
     using Telerik.Windows.Controls;
     using System.IO;
-    using NPOI.XSSF.UserModel;
-    using NPOI.SS.UserModel;
-    using NPOI.HSSF.UserModel;
-    using NPOI.XWPF.UserModel;
     using System.Reflection;
     using System.Windows;
     using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;

@@ -13,7 +13,6 @@ using System.Collections.ObjectModel;
 using CommonServiceLocator;
 using System.Data.Entity;
 using System;
-using System.Data.Entity.Core.Objects;
 using Telerik.Windows.Controls.GridView;
 using System.Windows.Media;
 using System.Windows.Controls;

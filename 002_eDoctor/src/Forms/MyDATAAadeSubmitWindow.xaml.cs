@@ -20,7 +20,6 @@ using System.IO;
 using eDoctor.Common.ApiManager;
 using Utilities;
 using Model.MyDataApi.GeneratedClassFromXSD.Response;
-using eDoctor.Fragments.myDATA;
 
 
 using MessageBox = System.Windows.MessageBox;

@@ -14,7 +14,6 @@ using eDoctor.Repositories;
 using eDoctor.Repositories.MasterData;
 using GalaSoft.MvvmLight.Command;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
-using Microsoft.Practices.Unity;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using eDoctor.Model;
 using eDoctor.Repositories;
 using eDoctor.Repositories.MasterData;
-using eDoctor.Repositories.Master;
 using CommonServiceLocator;
 using Telerik.Windows.Data;
 using Telerik.Windows.Controls.GridView;

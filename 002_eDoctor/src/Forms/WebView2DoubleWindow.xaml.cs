@@ -8,20 +8,16 @@ using System.ComponentModel.DataAnnotations;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Data;
 using eDoctor.Repositories;
-using eDoctor.Views;
 using Telerik.Windows.Controls.Navigation;
 using Telerik.Windows.Controls.GridView;
-using Microsoft.Practices.Unity;
 using Microsoft.Win32;
 using Telerik.Windows.Documents.FormatProviders.Pdf;
 using Telerik.Windows.Documents.FormatProviders.Html;
 using System.Xml.Serialization;
-using eDoctor.Messages;
 using System.Windows.Markup;
 using IClipboard = Telerik.Windows.Documents.FormatProviders.Html.IClipboard;
 using Clipboard = System.Windows.Clipboard;
 using eDoctor.Common.SecurityAndConfiguration;
-using eDoctor.binaryDataCache;
 
 namespace eDoctor.Forms
 {

@@ -1,7 +1,6 @@
 using eDoctor.Common.Controls.SearchesControl;
 using eDoctor.Entities;
 using eDoctor.Model;
-using eDoctor.ViewModel.CitizenServices;
 using Postman.JsonGeneratedClasses.Prescriptions;
 using Postman.JsonGeneratedClasses.Referrals;
 using Postman.JsonGeneratedClasses.Visits;

@@ -8,8 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Telerik.Windows.Controls;
-using CustPostman.Common.Enums;
-using CustPostman.Common.Errors;
 using eDoctor.Common;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using System.Management;
@@ -28,7 +26,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Net.Http;
 using Microsoft.Win32;
 using System.Data.Objects;
-using eDoctor.Model.Lookups;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 

@@ -16,10 +16,8 @@ using eDoctor.Repositories;
 using eDoctor.Repositories.MasterData;
 using System.Collections.ObjectModel;
 
-using Microsoft.Practices.Unity;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Microsoft.Practices.Unity.Utility;
 using System.ComponentModel;
 using System.Windows.Controls;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
@@ -27,7 +25,6 @@ using Utilities;
 using System.Globalization;
 using CommonServiceLocator;
 using eDoctor.Common;
-using eDoctor.Model.MasterData;
 using Postman;
 using Utils = Utilities.Utils;
 

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Telerik.Windows.Controls.GridView;
-using Microsoft.Practices.Unity;
 using CommonServiceLocator;
 using eDoctor.Repositories;
 using Telerik.Windows.Controls;
@@ -19,12 +18,9 @@ using System.Timers;
 using Telerik.Windows.Data;
 using eDoctor.Model;
 using Telerik.Windows.Controls.ChartView;
-using eDoctor.Helpers;
 using eDoctor.Common;
 using System.Net.Http;
-using Google.Apis.Services;
 using System.Diagnostics.Tracing;
-using System.Deployment.Application;
 using eDoctor.Common.Exceptions;
 using eDoctor.Common.Converters;
 using System.Security.RightsManagement;
@@ -33,7 +29,6 @@ using System.Windows.Interop;
 using System.Security.Cryptography;
 using Ionic.Zip;
 using Telerik.Windows.Controls.GridView.BatchEditCommitProcessing;
-using Google.Apis.Drive.v3;
 
 using eDoctor.Common.Controls;
 using eDoctor.Common.Behaviors.Blurring;
@@ -41,8 +36,6 @@ using Telerik.Windows.Controls.TransitionControl;
 using eDoctor.Common.Reports;
 using Telerik.Windows.Documents.FormatProviders.Html;
 
-using eDoctor.Model.RoRResponses.GetAppointment;
-using Google.Apis.Drive.v3.Data;
 using System.Diagnostics.Contracts;
 using Telerik.Windows.Controls.Chart;
 

@@ -13,7 +13,6 @@ using eDoctor.Common.Controls;
 using eDoctor.Entities;
 using eDoctor.Common;
 using System.ServiceModel;
-using PreMVVM;
 using Postman.JsonModels;
 using System.Windows.Media.Animation;
 using Telerik.Windows.Controls.MenuControl;

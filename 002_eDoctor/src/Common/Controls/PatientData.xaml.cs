@@ -1,5 +1,4 @@
 using eDoctor.Entities;
-using eDoctor.View.Patient;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -13,7 +13,6 @@ namespace eDoctor.Common.Controls
 	using Microsoft.Web.WebView2.Core;
 	using eDoctor.Entities;
 	using eDoctor.Model;
-	using eDoctor.Model.Mappings;
 	using eDoctor.Repositories;
 	using Newtonsoft.Json;
 	using Telerik.Windows.Controls.GridView;
@@ -24,9 +23,7 @@ namespace eDoctor.Common.Controls
 	using Utilities;
 	using Telerik.Windows.Controls.Primitives;
 	using System.ServiceModel;
-	using eDoctor.Model.Prescriptions;
 	using eDoctor.ViewModel;
-	using global::eDoctor.Model.Examinations;
 	using global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientInformationByBarcodeOrAMKA;
 	using global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientHomeAddresses;
 	using global::System.IO;

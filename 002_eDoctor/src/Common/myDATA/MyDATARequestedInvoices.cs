@@ -1,4 +1,3 @@
-using eDoctor.Helper;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization.Json;

@@ -1,4 +1,4 @@
-using jalvoZa.Common.Tracker;
+using eDoctor.Common.Tracker;
 using log4net;
 using Newtonsoft.Json;
 using Postman.Services;
