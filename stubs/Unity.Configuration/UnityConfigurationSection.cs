@@ -8,7 +8,9 @@
 //     <namespace name="eDoctor.ViewModel" />
 //     <assembly name="eDoctor" />
 //     <container>
-//       <register type="IDataContext" mapTo="eDoctor.Repositories.EDoctorContext, eDoctor.Repositories" />
+//       <register type="IDataContext" mapTo="eDoctor.Repositories.EDoctorContext, eDoctor.Repositories">
+//         <constructor />
+//       </register>
 //       <register type="MainViewModel">
 //         <lifetime type="singleton" />
 //       </register>
@@ -17,12 +19,14 @@
 //
 // A type is an alias, an assembly-qualified name, or a name found in one of the listed namespaces
 // of one of the listed assemblies. A lifetime is singleton, transient (the default), perthread,
-// perresolve, hierarchical, external, or the name of a LifetimeManager type.
+// perresolve, hierarchical, external, or the name of a LifetimeManager type. An empty
+// <constructor /> builds the type with its parameterless constructor instead of its longest one.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
 using System.Xml;
+using Unity.Injection;
 using Unity.Lifetime;
 
 namespace Unity.Configuration
@@ -59,6 +63,7 @@ namespace Unity.Configuration
         private class Registration
         {
             public string Type, MapTo, Name, Lifetime;
+            public bool DefaultConstructor;
         }
 
         public object Create(object parent, object configContext, XmlNode section)
@@ -98,14 +103,19 @@ namespace Unity.Configuration
             };
             foreach (XmlElement child in element.ChildNodes.OfType<XmlElement>())
             {
-                if (child.LocalName != "lifetime") throw Unsupported(child);
-                registration.Lifetime = child.GetAttribute("type");
+                if (child.LocalName == "lifetime")
+                    registration.Lifetime = child.GetAttribute("type");
+                else if (child.LocalName == "constructor" && !child.ChildNodes.OfType<XmlElement>().Any())
+                    registration.DefaultConstructor = true;
+                else
+                    throw Unsupported(child);
             }
             return registration;
         }
 
         /// <summary>
-        /// Registers on the container each mapping of the named container element, with its lifetime.
+        /// Registers on the container each mapping of the named container element, with its lifetime
+        /// and, where one is given, its constructor.
         /// </summary>
         public void Configure(IUnityContainer container, string containerName)
         {
@@ -117,7 +127,8 @@ namespace Unity.Configuration
                 Type from = ResolveType(registration.Type);
                 Type to = string.IsNullOrEmpty(registration.MapTo) ? from : ResolveType(registration.MapTo);
                 string name = string.IsNullOrEmpty(registration.Name) ? null : registration.Name;
-                container.RegisterType(from, to, name, CreateLifetime(registration.Lifetime));
+                InjectionMember[] members = registration.DefaultConstructor ? new InjectionMember[] { new InjectionConstructor() } : new InjectionMember[0];
+                container.RegisterType(from, to, name, CreateLifetime(registration.Lifetime), members);
             }
         }
 
