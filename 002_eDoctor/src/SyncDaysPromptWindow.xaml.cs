@@ -161,7 +161,7 @@ namespace eDoctor
                 // Subtracts from the current time, not midnight, and only the date part is
                 // compared next.
                 DateTime targetDt = DateTime.Now.AddDays(-long.Parse(DaysBackFromTodayTextBox.Text));
-                DateTime oldestDt = Utils.ConvertStringToDate("14/01/2013", "dd/MM/yyyy").Value;
+                DateTime oldestDt = Utilities.Utils.ConvertStringToDate("14/01/2013", "dd/MM/yyyy").Value;
 
                 // Days reaching before 14/01/2013 are refused. The message gives the largest
                 // allowed count, the whole days from that date to now.

@@ -1,7 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 
 namespace Utilities
 {
@@ -48,6 +52,90 @@ namespace Utilities
                     File.Delete(file);
                 }
             }
+        }
+    
+        /// <summary>
+        /// Names of the files in the folder whose name starts with the given text, without their
+        /// folder, in name order. A missing folder gives an empty list.
+        /// </summary>
+        public static List<string> retrieveFolderFileNames(string folder, string fileNamePrefix)
+        {
+            if (!Directory.Exists(folder))
+                return new List<string>();
+            return Directory.GetFiles(folder)
+                .Select(f => Path.GetFileName(f))
+                .Where(f => f.StartsWith(fileNamePrefix, StringComparison.OrdinalIgnoreCase))
+                .OrderBy(f => f, StringComparer.OrdinalIgnoreCase)
+                .ToList();
+        }
+
+        /// <summary>
+        /// How many processes of this name run on the machine; the name is given without ".exe".
+        /// </summary>
+        public static int CountProcessesAlive(string processName)
+        {
+            return Process.GetProcessesByName(processName).Length;
+        }
+
+        /// <summary>
+        /// Ends every process of this name; one that has already exited is passed over.
+        /// </summary>
+        public static void killProcessIfAlive(string processName)
+        {
+            foreach (Process process in Process.GetProcessesByName(processName))
+            {
+                try
+                {
+                    process.Kill();
+                    process.WaitForExit(5000);
+                }
+                catch (InvalidOperationException)
+                {
+                    // it ended on its own meanwhile
+                }
+            }
+        }
+
+        /// <summary>
+        /// Runs the action on a background worker with the state and returns at once.
+        /// </summary>
+        public static void CallAsync(Action<object> action, object state)
+        {
+            CallAsync(action, state, 0, null);
+        }
+
+        /// <summary>
+        /// Runs the action on a background worker with the state. When it throws, it is run again
+        /// after a second, up to retries more times. Then onCompleted gets the state, on the thread
+        /// that called CallAsync when that thread has a synchronization context (the UI thread),
+        /// whether the action succeeded or not; the last failure goes to the trace.
+        /// </summary>
+        public static void CallAsync(Action<object> action, object state, int retries, Action<object> onCompleted)
+        {
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += (sender, e) =>
+            {
+                for (int attempt = 0; ; attempt++)
+                {
+                    try
+                    {
+                        action(e.Argument);
+                        return;
+                    }
+                    catch (Exception) when (attempt < retries)
+                    {
+                        Thread.Sleep(1000);
+                    }
+                }
+            };
+            worker.RunWorkerCompleted += (sender, e) =>
+            {
+                if (e.Error != null)
+                    Trace.TraceError("CallAsync: " + e.Error);
+                onCompleted?.Invoke(state);
+                worker.Dispose();
+            };
+            worker.RunWorkerAsync(state);
         }
     }
 }

@@ -78,7 +78,7 @@ namespace eDoctor.ViewModel
         }
         // finally save log file
         if (corruptDict.Count() > 0) {
-            Utils.createFileAndInsertData(syntFilePath + logFileName, corruptDict.Keys.ToList());
+            Utilities.Utils.createFileAndInsertData(syntFilePath + logFileName, corruptDict.Keys.ToList());
         }
         cntx.Save();
     }
@@ -104,7 +104,7 @@ namespace eDoctor.ViewModel
         // update log file
         if (dict.Count() > 0)
         {
-            Utils.createFileAndInsertData(syntFilePath + logFileName, dict.Keys.ToList());
+            Utilities.Utils.createFileAndInsertData(syntFilePath + logFileName, dict.Keys.ToList());
         }
     }
         private void LoadDocBudgetData(DateTime? fromDateTime, DateTime? toDateTime, Repositories.IDataContext _context) {

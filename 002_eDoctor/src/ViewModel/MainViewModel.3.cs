@@ -60,8 +60,8 @@ namespace eDoctor.ViewModel
 				doctor.EtaaRegistrationDate = line.GetDateFieldValue("ETAARegisterDate").HasValue ? line.GetDateFieldValue("ETAARegisterDate") : null;
 				doctor.LicenseNumber = line.GetStringFieldValue("LicenceNumber");
 				doctor.MedicalAssociationAm = line.GetStringFieldValue("MedicalCouncilNumber");
-				doctor.SpecialityId = Utils.GetOrCreateLookup(LookupType.DoctorSpeciality, line.GetStringFieldValue("Speciality"), contextForLookUp).ID;
-				doctor.MedicalAssociationId = Utils.GetOrCreateLookup(LookupType.DoctorMedicalAssociation, line.GetStringFieldValue("MedicalCouncil"), contextForLookUp).ID;
+				doctor.SpecialityId = Common.Utils.GetOrCreateLookup(LookupType.DoctorSpeciality, line.GetStringFieldValue("Speciality"), contextForLookUp).ID;
+				doctor.MedicalAssociationId = Common.Utils.GetOrCreateLookup(LookupType.DoctorMedicalAssociation, line.GetStringFieldValue("MedicalCouncil"), contextForLookUp).ID;
 				// A doctor without personal details gets a new record. Otherwise, when a patient
 				// with the same AMKA already exists, the doctor is linked to that patient's
 				// PersonalDetail so that one person is not stored twice.
@@ -85,10 +85,10 @@ namespace eDoctor.ViewModel
 				doctor.PersonalDetail.MotherName = line.GetStringFieldValue("MothersName");
 				doctor.PersonalDetail.Name = line.GetStringFieldValue("FirstName");
 				doctor.PersonalDetail.Surname = line.GetStringFieldValue("Surname");
-				doctor.PersonalDetail.SexId = Utils.GetOrCreateLookup(LookupType.PatientSex, line.GetStringFieldValue("Gender"), contextForLookUp).ID;
+				doctor.PersonalDetail.SexId = Common.Utils.GetOrCreateLookup(LookupType.PatientSex, line.GetStringFieldValue("Gender"), contextForLookUp).ID;
 				// SearchField holds the Greeklish form of the surname for searching, and it is
 				// empty when the surname is null.
-				doctor.PersonalDetail.SearchField = doctor.PersonalDetail.Surname == null ? "" : Utils.ToGreeklish(doctor.PersonalDetail.Surname,cntxForSync);
+				doctor.PersonalDetail.SearchField = doctor.PersonalDetail.Surname == null ? "" : Common.Utils.ToGreeklish(doctor.PersonalDetail.Surname,cntxForSync);
 				cntxForSync.Save();
 				// StoreWins reloads the doctor from the database after the save, so the generated
 				// keys and the values that the database wrote back replace the in-memory values
@@ -119,7 +119,7 @@ namespace eDoctor.ViewModel
 					line = Parser.ParseLine(virtualFile, "DoctorContactDetailsInformation", virtualFileData);
 					ContactDetail contact = new ContactDetail();
 					contact.PersonalDetail = doctor.PersonalDetail;
-					contact.CommunicationTypeId = Utils.GetOrCreateLookup(LookupType.PatientCommunicationType, line.GetStringFieldValue("ContactType"), contextForLookUp).ID;
+					contact.CommunicationTypeId = Common.Utils.GetOrCreateLookup(LookupType.PatientCommunicationType, line.GetStringFieldValue("ContactType"), contextForLookUp).ID;
 					// The site sends "&nbsp;" for empty cells, and it is stored as an empty
 					// string.
 					contact.StreetNumber = line.GetStringFieldValue("StreetNumber").Trim() != "&nbsp;" ? line.GetStringFieldValue("StreetNumber").Trim() : "";
@@ -337,7 +337,7 @@ namespace eDoctor.ViewModel
 					string prescriptionNumber = dataFromSite.primaryFileName.Replace("_pre", "");
 					PrescriptionRepository prescRepo = new PrescriptionRepository(cntxForSync);
 					Prescription storedPresc = prescRepo.GetByPrescriptionNumber(prescriptionNumber);
-					storedPresc.StatusId = Utils.GetOrCreateLookup(LookupType.PrescriptionStatus, line.GetStringFieldValue("PrescriptionStatus"), contextForLookUp).ID;
+					storedPresc.StatusId = Common.Utils.GetOrCreateLookup(LookupType.PrescriptionStatus, line.GetStringFieldValue("PrescriptionStatus"), contextForLookUp).ID;
 					storedPresc.DeadlineDate = line.GetDateFieldValue("PrescriptionDeadlineDate").Value;
 					// A visit number is attached only when the stored visit has none and the file
 					// now supplies one.

@@ -349,7 +349,7 @@ namespace eDoctor.ViewModel
             NEW.MedicineType = medItem.medicineType;
             NEW.ReferencePrice = Utilities.Utils.convertStringToDecimal(medItem.referencePrice, cc);
             NEW.ReferenceReducedPrice = Utilities.Utils.convertStringToDecimal(medItem.referenceReducedPrice, cc);
-            NEW.ParticipationPercentage = Utilities.Utils.convertStringToNullableDecimal(medItem.participationPercentage, cc);
+            NEW.ParticipationPercentage = Utilities.Utils.ConvertStringToNullableDecimal(medItem.participationPercentage, cc);
             NEW.MedicineGroupID = Utilities.Utils.ConvertStringToNullableLong(medItem.medicineGroupId);
             NEW.DefaultPercentage = Utilities.Utils.ConvertStringToBoolean(medItem.defaultPercentage);
             NEW.NoInn = Utilities.Utils.ConvertStringToBoolean(medItem.noInn);

@@ -599,7 +599,7 @@ namespace eDoctor.ViewModel
                         Application.Current.Dispatcher.BeginInvoke(
                          (Action)(() =>
                          {
-                             Page ActivePage = Application.Current.MainWindow.Content as Page;
+                             System.Windows.Controls.Page ActivePage = Application.Current.MainWindow.Content as System.Windows.Controls.Page;
                              if (app != null && ((WorkingAreaViewModel)app.WorkingAreaView.DataContext).bInitialDataLoaded == true)
                              {
                                  ((WorkingAreaViewModel)app.WorkingAreaView.DataContext).LoadBasicMasterData();

@@ -11,7 +11,8 @@ namespace Utilities.Common.Beans
     {
         NONE,
         SYNT,
-        SYNC
+        SYNC,
+        RETRIEVE_PRESCRIPTION
     }
     /// <summary>
     /// Groups related data files in memory under one primary name so they can be written together
