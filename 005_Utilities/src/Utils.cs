@@ -53,7 +53,7 @@ namespace Utilities
                 }
             }
         }
-    
+
         /// <summary>
         /// Names of the files in the folder whose name starts with the given text, without their
         /// folder, in name order. A missing folder gives an empty list.
