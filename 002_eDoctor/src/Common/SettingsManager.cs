@@ -100,9 +100,9 @@ namespace eDoctor.Common
                     return getSerialNumber();
                 case SETTINGS_KIND.DOCTORCONTACTDETAILS:
                     return getDoctorContactDetails();
-                case SETTINGS_KIND.EASYMED_LOGIN_PIN:
+                case SETTINGS_KIND.ALVAREL_LOGIN_PIN:
                     return getEasymedLoginPIN();
-                case SETTINGS_KIND.EASYMED_LOGIN_FLAG_PIN:
+                case SETTINGS_KIND.ALVAREL_LOGIN_FLAG_PIN:
                     return getEasymedLoginFlagPIN();
                 case SETTINGS_KIND.RECEIPT_NUMBER_FOR_EOPYY:
                     return getReceiptNumberForEopyy();

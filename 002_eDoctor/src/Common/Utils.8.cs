@@ -1,10 +1,10 @@
 using System.Collections.Generic;
-using System.Linq;
 
 namespace eDoctor.Common
 {
     /// <summary>
-    /// Helpers over the pages of the IE browser control (MSHTML).
+    /// Helpers over the pages of the IE browser control (MSHTML). The elements are called
+    /// late-bound, by member name through IDispatch, as RegisterDapy calls them.
     /// </summary>
     internal static partial class Utils
     {
@@ -13,12 +13,13 @@ namespace eDoctor.Common
         /// </summary>
         public static void SelectCombo(mshtml.IHTMLSelectElement combo, string optionText)
         {
-            for (int i = 0; i < combo.length; i++)
+            dynamic select = combo;
+            for (int i = 0; i < select.length; i++)
             {
-                mshtml.IHTMLOptionElement option = combo.item(i, i) as mshtml.IHTMLOptionElement;
+                dynamic option = select.item(i, i);
                 if (option != null && option.text == optionText)
                 {
-                    combo.selectedIndex = i;
+                    select.selectedIndex = i;
                     return;
                 }
             }
@@ -29,7 +30,13 @@ namespace eDoctor.Common
         /// </summary>
         public static IEnumerable<mshtml.IHTMLElement> FindElementsByClassName(mshtml.HTMLDocument doc, string tagName, string className)
         {
-            return doc.getElementsByTagName(tagName).Cast<mshtml.IHTMLElement>().Where(e => e.className == className).ToList();
+            var found = new List<mshtml.IHTMLElement>();
+            foreach (dynamic element in ((dynamic)doc).getElementsByTagName(tagName))
+            {
+                if (element.className == className)
+                    found.Add((mshtml.IHTMLElement)element);
+            }
+            return found;
         }
     }
 }
