@@ -4,6 +4,7 @@
 // images are left out); the HTML provider reads an HTML text into paragraphs of plain text.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -69,7 +70,7 @@ namespace Telerik.Windows.Documents.FormatProviders.Pdf
             foreach (var page in pages)
             {
                 var content = new StringBuilder();
-                content.AppendFormat("BT /F1 {0} Tf {1} TL {2} {3} Td\n", FontSize, FontSize * 1.25f, Margin, height - Margin - FontSize);
+                content.AppendFormat(CultureInfo.InvariantCulture, "BT /F1 {0} Tf {1} TL {2} {3} Td\n", FontSize, FontSize * 1.25f, Margin, height - Margin - FontSize);
                 foreach (var line in page)
                 {
                     content.Append('(').Append(line.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)")).Append(") Tj T*\n");
