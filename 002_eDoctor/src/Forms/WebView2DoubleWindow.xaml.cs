@@ -8,14 +8,12 @@ using System.ComponentModel.DataAnnotations;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Data;
 using eDoctor.Repositories;
-using Telerik.Windows.Controls.Navigation;
 using Telerik.Windows.Controls.GridView;
 using Microsoft.Win32;
 using Telerik.Windows.Documents.FormatProviders.Pdf;
 using Telerik.Windows.Documents.FormatProviders.Html;
 using System.Xml.Serialization;
 using System.Windows.Markup;
-using IClipboard = Telerik.Windows.Documents.FormatProviders.Html.IClipboard;
 using Clipboard = System.Windows.Clipboard;
 using eDoctor.Common.SecurityAndConfiguration;
 

@@ -14,7 +14,6 @@ using System.IO;
 using System.Reflection;
 using System.Xml;
 using System.Windows;
-using Telerik.Windows.Controls.Navigation;
 using CommonServiceLocator;
 using System.Data.SQLite;
 using System.Timers;

@@ -11,7 +11,6 @@ using Telerik.Windows.Controls;
 using Utilities;
 using Telerik.Windows.Documents.FormatProviders.Pdf;
 using Telerik.Windows.Documents.FormatProviders.Html;
-using Telerik.Windows.Controls.Navigation;
 using System.Windows.Controls;
 using System.ComponentModel.DataAnnotations;
 using eDoctor.Common;

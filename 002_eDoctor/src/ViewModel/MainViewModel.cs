@@ -23,7 +23,6 @@ using System.IO;
 using Postman;
 using System.Xml.Serialization;
 using HtmlAgilityPack;
-using Telerik.Windows.Controls.Charting;
 using System.Collections;
 using Telerik.Windows.Documents.FormatProviders.Pdf;
 using System.Net.Http;

@@ -8,7 +8,6 @@ using Telerik.Windows.Controls;
 
 
 using Telerik.Windows.Data;
-using Telerik.Windows.DragDrop;
 using Telerik.Windows.Controls.GridView;
 
 using eDoctor.Model;

@@ -17,7 +17,6 @@ using Common.Logging;
 using System.Timers;
 using Telerik.Windows.Data;
 using eDoctor.Model;
-using Telerik.Windows.Controls.ChartView;
 using eDoctor.Common;
 using System.Net.Http;
 using System.Diagnostics.Tracing;
@@ -28,16 +27,13 @@ using System.Security.Cryptography.X509Certificates;
 using System.Windows.Interop;
 using System.Security.Cryptography;
 using Ionic.Zip;
-using Telerik.Windows.Controls.GridView.BatchEditCommitProcessing;
 
 using eDoctor.Common.Controls;
 using eDoctor.Common.Behaviors.Blurring;
-using Telerik.Windows.Controls.TransitionControl;
 using eDoctor.Common.Reports;
 using Telerik.Windows.Documents.FormatProviders.Html;
 
 using System.Diagnostics.Contracts;
-using Telerik.Windows.Controls.Chart;
 
 
 namespace eDoctor.ViewModel

@@ -15,7 +15,6 @@ using eDoctor.Common;
 using System.ServiceModel;
 using Postman.JsonModels;
 using System.Windows.Media.Animation;
-using Telerik.Windows.Controls.MenuControl;
 using CommonServiceLocator;
 using System.Windows.Threading;
 using eDoctor.Repositories.MasterData;

@@ -21,7 +21,6 @@ namespace eDoctor.Common.Controls
 	using Postman;
 	using Postman.JsonModels;
 	using Utilities;
-	using Telerik.Windows.Controls.Primitives;
 	using System.ServiceModel;
 	using eDoctor.ViewModel;
 	using global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientInformationByBarcodeOrAMKA;
