@@ -1,6 +1,5 @@
 using eDoctor.ViewModel;
 using eDoctor.Common;
-using Postman.JsonGeneratedClasses.OpenInsurance;
 using System.Collections.Generic;
 using System.ServiceModel.Channels;
 

@@ -6,7 +6,6 @@ using eDoctor.ViewModel;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using CommonServiceLocator;
 using Model;
-using Model.Helpers;
 using Model.MyDataApi.GeneratedClassFromXSD;
 using Postman;
 using Postman.JsonGeneratedClasses;
@@ -61,7 +60,7 @@ namespace eDoctor.Common
         {
             if (doctorInfo == null)
             {
-                setDoctorInfoAndConvert(Postman.EasymedWS.getDoctorInfo());
+                setDoctorInfoAndConvert(Postman.AlvarelWS.getDoctorInfo());
             }
             return doctorInfo;
         }
@@ -382,7 +381,7 @@ namespace eDoctor.Common
                     // The allergy types list is fetched from the service again for every allergy.
                     // When several types match, the last match wins; with none, MDAllergyType
                     // stays null.
-                    List<DoctorApi.SearchAllergiesTypes.ListItem> allergiesTypes = Postman.EasymedWS.getAllergiesTypes();
+                    List<DoctorApi.SearchAllergiesTypes.ListItem> allergiesTypes = Postman.AlvarelWS.getAllergiesTypes();
                     foreach (DoctorApi.SearchAllergiesTypes.ListItem allergyType in allergiesTypes)
                     {
                         if (patientAllergy.allergyType == allergyType.value)

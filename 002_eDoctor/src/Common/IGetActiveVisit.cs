@@ -1,13 +1,9 @@
 using eDoctor.Entities.DB.Prescription;
 using eDoctor.Entities.DB.ReferenceLink;
 using Model.DoctorApi.GeneratedClassFromXSD.GetVisitStepsTreatmentProtocol;
-using Model.DoctorApi.GeneratedClassFromXSD.SearchInsuranceClass;
 using Model.DoctorApi.GeneratedClassFromXSD.SearchPatientInfo;
 using Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolsByDoctor;
-using Model.DoctorApi.GeneratedClassFromXSD.SearchPatientCardInfo;
-using Model.DoctorApi.GeneratedClassFromXSD.SearchUserInfo;
 using Model.DoctorApi.GeneratedClassFromXSD.SearchUserUnitLimits;
-using Model.DoctorApi.GeneratedClassFromXSD.SearchVisitInfo;
 using Postman.JsonGeneratedClasses.Visits;
 using System.Collections.Generic;
 using Model.DoctorApi.GeneratedClassFromXSD.SearchReferenceOfAnotherDoctor;

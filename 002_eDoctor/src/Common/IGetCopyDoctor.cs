@@ -1,5 +1,4 @@
 using Model.DoctorApi.GeneratedClassFromXSD.GetCopyDoctor;
-using Model.DoctorApi.GeneratedClassFromXSD.GetMyDataInfo;
 
 namespace eDoctor.Common
 {

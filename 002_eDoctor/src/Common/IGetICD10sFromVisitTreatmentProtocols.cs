@@ -2,7 +2,6 @@ using eDoctor.Entities.DB.Prescription;
 using eDoctor.Entities.DB.ReferenceLink;
 using Model.DoctorApi.GeneratedClassFromXSD.SearchICD10InVisitTreatmentProtocols;
 using Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolsByDoctor;
-using Model.DoctorApi.GeneratedClassFromXSD.SearchPatientCardInfo;
 using Postman.JsonGeneratedClasses.Visits;
 
 namespace eDoctor.Common

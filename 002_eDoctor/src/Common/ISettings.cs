@@ -1,4 +1,3 @@
-using Model.DoctorApi.GeneratedClassFromXSD.SearchSpecialties;
 
 namespace eDoctor.Common
 {

@@ -446,7 +446,7 @@ namespace eDoctor.Common
         /// object&gt;. Any exception, including a missing "WSCaller" key, is logged under
         /// "UIPolicy" and shown as a generic error box.
         /// </summary>
-        public static void RunWS(EasymedWS_CMD_MyDATA wsCmd, bool bShowBlockUI, bool showMsgOnSuccess)
+        public static void RunWS(AlvarelWS_CMD_MyDATA wsCmd, bool bShowBlockUI, bool showMsgOnSuccess)
         {
             try
             {
@@ -458,7 +458,7 @@ namespace eDoctor.Common
                     setBlockUIMessageByOperation(wsCmd.wsOperation);
                 }
 
-                WsResponseToUI_MyDATA syncMsg = EasymedWS_MyDATA.runOperation(wsCmd);
+                WsResponseToUI_MyDATA syncMsg = AlvarelWS_MyDATA.runOperation(wsCmd);
 
                 if (syncMsg.hasError())
                 {
@@ -489,7 +489,7 @@ namespace eDoctor.Common
                     switch (wsCmd.wsOperation)
                     {
                         //User Settings in-valid credentials
-                        case EasymedWS_OPERATION.WS_OPERATION_MYDATA_WRONG_LOGIN:
+                        case AlvarelWS_OPERATION.WS_OPERATION_MYDATA_WRONG_LOGIN:
 
                             // This indexes "WSCaller" directly, so a dictionary without that key
                             // throws KeyNotFoundException and ends in the catch below.
@@ -500,7 +500,7 @@ namespace eDoctor.Common
                                 });
                             }
                             break;
-                        case EasymedWS_OPERATION.WS_OPERATION_MYDATA_SEND_INVOICE_OBJ:
+                        case AlvarelWS_OPERATION.WS_OPERATION_MYDATA_SEND_INVOICE_OBJ:
                             // The submit window is told about the failure before the message box
                             // is shown with that window as its owner.
                             if (((Dictionary<string, object>)wsCmd.data)["WSCaller"] is MyDATAAadeSubmitWindow)
@@ -584,7 +584,7 @@ namespace eDoctor.Common
                 {
                     // For the login check, success reports true to the settings screen, while the
                     // error path above reports false.
-                    case EasymedWS_OPERATION.WS_OPERATION_MYDATA_WRONG_LOGIN:
+                    case AlvarelWS_OPERATION.WS_OPERATION_MYDATA_WRONG_LOGIN:
 
                         if (((Dictionary<string, object>)wsCmd.data)["WSCaller"] is ISettings)
                         {
@@ -593,7 +593,7 @@ namespace eDoctor.Common
                             });
                         }
                         break;
-                    case EasymedWS_OPERATION.WS_OPERATION_MYDATA_GET_INVOICES:
+                    case AlvarelWS_OPERATION.WS_OPERATION_MYDATA_GET_INVOICES:
                         {
                             // runFun_WithDispatcher uses the dispatcher of the thread it is called
                             // on. When it is called again from inside an action that is already
@@ -624,7 +624,7 @@ namespace eDoctor.Common
                             });
                         }
                         break;
-                    case EasymedWS_OPERATION.WS_OPERATION_MYDATA_SEND_INVOICE_OBJ:
+                    case AlvarelWS_OPERATION.WS_OPERATION_MYDATA_SEND_INVOICE_OBJ:
                         {
                             runFun_WithDispatcher(() => {
                                 if (((Dictionary<string, object>)wsCmd.data)["WSCaller"] is MyDATAAadeSubmitWindow)
@@ -649,7 +649,7 @@ namespace eDoctor.Common
                     // The transmitted window receives null for a cancel, while a receipts search
                     // receives the ResponseDoc. Only the second path needs "requestedDoc" to be
                     // present.
-                    case EasymedWS_OPERATION.WS_OPERATION_MYDATA_INVOICE_CANCEL:
+                    case AlvarelWS_OPERATION.WS_OPERATION_MYDATA_INVOICE_CANCEL:
                         {
                             runFun_WithDispatcher(() => {
                                 if (((Dictionary<string, object>)wsCmd.data)["WSCaller"] is MyDATAAadeTransmittedWindow)
@@ -704,7 +704,7 @@ namespace eDoctor.Common
         /// treatment-protocol operations. ws_Cmd.data must be a Dictionary&lt;string, object&gt;
         /// holding "WSCaller". The quota toggle also needs "visit" to hold a VisitSummary.
         /// </summary>
-        public static void RunWS(EasymedWS_CMD ws_Cmd, bool bShowBlockUI, bool showMsgOnSuccess)
+        public static void RunWS(AlvarelWS_CMD ws_Cmd, bool bShowBlockUI, bool showMsgOnSuccess)
         {
             try
             {
@@ -714,7 +714,7 @@ namespace eDoctor.Common
                     setBlockUIMessageByOperation(ws_Cmd.wsOperation);
                 }
                     
-                WsResponseToUI_Easymed syncMsg = EasymedWS.runOperation(ws_Cmd);
+                WsResponseToUI syncMsg = AlvarelWS.runOperation(ws_Cmd);
 
                 if (syncMsg.hasError()) // very important !!
                 {
@@ -726,7 +726,7 @@ namespace eDoctor.Common
                         switch (ws_Cmd.wsOperation)
                         {
                             //User Settings in-valid credentials
-                            case EasymedWS_OPERATION.WS_OPERATION_E_PRESCRIPTION_WRONG_LOGIN:
+                            case AlvarelWS_OPERATION.WS_OPERATION_E_PRESCRIPTION_WRONG_LOGIN:
 
                                 if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is ISettings)
                                 {
@@ -739,7 +739,7 @@ namespace eDoctor.Common
 
                                 break;
 
-                            case EasymedWS_OPERATION.WS_OPERATION_DAPI_CONSUMABLES_PRESCRIBE:
+                            case AlvarelWS_OPERATION.WS_OPERATION_DAPI_CONSUMABLES_PRESCRIBE:
 
 
                                 if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is EKPYConsumablesWindow)
@@ -753,7 +753,7 @@ namespace eDoctor.Common
 
                                 break;
 
-                            case EasymedWS_OPERATION.WS_OPERATION_SEND_PATIENT_QUESTIONNAIRE:
+                            case AlvarelWS_OPERATION.WS_OPERATION_SEND_PATIENT_QUESTIONNAIRE:
 
                                 if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is UCPatientQuestionnaire)
                                 {
@@ -770,7 +770,7 @@ namespace eDoctor.Common
 
                             // The caller gets null here, so a screen waiting for an active visit
                             // is released even though the call failed.
-                            case EasymedWS_OPERATION.WS_OPERATION_GET_ACTIVE_VISIT_BY_AMKA:
+                            case AlvarelWS_OPERATION.WS_OPERATION_GET_ACTIVE_VISIT_BY_AMKA:
 
 
                                 runFun_WithDispatcher(() => {
@@ -783,14 +783,14 @@ namespace eDoctor.Common
 
                                 break;
 
-                            case EasymedWS_OPERATION.WS_OPERATION_INSERT_EKAA_PRESCRIPTIONS_DAMAGE:
-                            case EasymedWS_OPERATION.WS_OPERATION_UPDATE_EKAA_PRESCRIPTIONS:
-                            case EasymedWS_OPERATION.WS_OPERATION_CANCEL_E_PRESCRIPTIONS:
-                            case EasymedWS_OPERATION.WS_OPERATION_SEND_PRESCRIPTIONS_DAMAGE:
-                            case EasymedWS_OPERATION.WS_OPERATION_PLHRWNEI_PRESCRIPTIONS:
-                            case EasymedWS_OPERATION.WS_OPERATION_CANCEL_PLHRWNEI_PRESCRIPTION:
-                            case EasymedWS_OPERATION.WS_OPERATION_ŚEND_PRESCRIPTION_TO_PATIENT_PROPOSAL:
-                            case EasymedWS_OPERATION.WS_OPERATION_EKAA_VALIDATE_INSURRED:
+                            case AlvarelWS_OPERATION.WS_OPERATION_INSERT_EKAA_PRESCRIPTIONS_DAMAGE:
+                            case AlvarelWS_OPERATION.WS_OPERATION_UPDATE_EKAA_PRESCRIPTIONS:
+                            case AlvarelWS_OPERATION.WS_OPERATION_CANCEL_E_PRESCRIPTIONS:
+                            case AlvarelWS_OPERATION.WS_OPERATION_SEND_PRESCRIPTIONS_DAMAGE:
+                            case AlvarelWS_OPERATION.WS_OPERATION_PLHRWNEI_PRESCRIPTIONS:
+                            case AlvarelWS_OPERATION.WS_OPERATION_CANCEL_PLHRWNEI_PRESCRIPTION:
+                            case AlvarelWS_OPERATION.WS_OPERATION_ŚEND_PRESCRIPTION_TO_PATIENT_PROPOSAL:
+                            case AlvarelWS_OPERATION.WS_OPERATION_EKAA_VALIDATE_INSURRED:
 
 
                                 runFun_WithDispatcher(() => {
@@ -804,7 +804,7 @@ namespace eDoctor.Common
 
                                 break;
 
-                            case EasymedWS_OPERATION.WS_OPERATION_ΙNSERT_EKAA_PRESCRIPTIONS_TWO_MONTH:
+                            case AlvarelWS_OPERATION.WS_OPERATION_ΙNSERT_EKAA_PRESCRIPTIONS_TWO_MONTH:
 
 
                                 runFun_WithDispatcher(() => {
@@ -817,7 +817,7 @@ namespace eDoctor.Common
                                 });
                                 break;
 
-                            case EasymedWS_OPERATION.WS_OPERATION_INSERT_PRESCRIPTIONS_CHRONIC_EKAA:
+                            case AlvarelWS_OPERATION.WS_OPERATION_INSERT_PRESCRIPTIONS_CHRONIC_EKAA:
 
                                 runFun_WithDispatcher(() => {
 
@@ -831,8 +831,8 @@ namespace eDoctor.Common
                                 break;
 
 
-                            case EasymedWS_OPERATION.WS_OPERATION_SEND_REFERRAL_TO_PATIENT:
-                            case EasymedWS_OPERATION.WS_OPERATION_UPDATE_REFERRAL:
+                            case AlvarelWS_OPERATION.WS_OPERATION_SEND_REFERRAL_TO_PATIENT:
+                            case AlvarelWS_OPERATION.WS_OPERATION_UPDATE_REFERRAL:
                                 
                                 runFun_WithDispatcher(() => {
 
@@ -853,7 +853,7 @@ namespace eDoctor.Common
                         switch (ws_Cmd.wsOperation)
                         {
                             //User Settings in-valid credentials
-                            case EasymedWS_OPERATION.WS_OPERATION_E_PRESCRIPTION_WRONG_LOGIN:
+                            case AlvarelWS_OPERATION.WS_OPERATION_E_PRESCRIPTION_WRONG_LOGIN:
 
                                 if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is ISettings)
                                 {
@@ -868,7 +868,7 @@ namespace eDoctor.Common
 
 
                             //--------------->save_amka_drug part
-                            case EasymedWS_OPERATION.WS_OPERATION_SET_AMKA_DRUG:
+                            case AlvarelWS_OPERATION.WS_OPERATION_SET_AMKA_DRUG:
                                 runFun_WithDispatcher(() => {
 
                                     if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is CreateEKAAPatientWindow)
@@ -881,7 +881,7 @@ namespace eDoctor.Common
                                 break;
                                 
 
-                            case EasymedWS_OPERATION.WS_OPERATION_UPDATE_VISIT_IN_QUOTA:
+                            case AlvarelWS_OPERATION.WS_OPERATION_UPDATE_VISIT_IN_QUOTA:
                                 runFun_WithDispatcher(() => {
                                     if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is IEditVisitInQuota)
                                     {
@@ -891,7 +891,7 @@ namespace eDoctor.Common
 
                                 break;
 
-                            case EasymedWS_OPERATION.WS_OPERATION_DELETE_TREATMENT_PROTOCOL_STEP:
+                            case AlvarelWS_OPERATION.WS_OPERATION_DELETE_TREATMENT_PROTOCOL_STEP:
                                 runFun_WithDispatcher(() => {
                                     if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is IDeleteTreatmentProtocolStep)
                                     {
@@ -900,7 +900,7 @@ namespace eDoctor.Common
                                 });
                                 break;
 
-                            case EasymedWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_STEP_SUBMIT:
+                            case AlvarelWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_STEP_SUBMIT:
                                 runFun_WithDispatcher(() => {
                                     if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is ISetTreatmentProtocolWizardData)
                                     {
@@ -909,7 +909,7 @@ namespace eDoctor.Common
                                 });
                                 break;
 
-                            case EasymedWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_STEP_JUST_SAVED:
+                            case AlvarelWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_STEP_JUST_SAVED:
                                 runFun_WithDispatcher(() => {
                                     if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is ISetTreatmentProtocolWizardData)
                                     {
@@ -918,7 +918,7 @@ namespace eDoctor.Common
                                 });
                                 break;
 
-                            case EasymedWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_SAVE_INTOLERANCES:
+                            case AlvarelWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_SAVE_INTOLERANCES:
                                 runFun_WithDispatcher(() => {
                                     if(((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is TreatmentProtocolIntolerancesWindow)
                                     {
@@ -943,7 +943,7 @@ namespace eDoctor.Common
                 switch (ws_Cmd.wsOperation)
                 {
                     //User Settings in-valid credentials
-                    case EasymedWS_OPERATION.WS_OPERATION_E_PRESCRIPTION_WRONG_LOGIN:
+                    case AlvarelWS_OPERATION.WS_OPERATION_E_PRESCRIPTION_WRONG_LOGIN:
 
                         if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is ISettings)
                         {
@@ -958,7 +958,7 @@ namespace eDoctor.Common
                         break;
 
 
-                    case EasymedWS_OPERATION.WS_OPERATION_ADD_MESSAGE_FROM_APP:
+                    case AlvarelWS_OPERATION.WS_OPERATION_ADD_MESSAGE_FROM_APP:
 
                         runFun_WithDispatcher(() => {
 
@@ -972,7 +972,7 @@ namespace eDoctor.Common
 
                         break;
 
-                    case EasymedWS_OPERATION.WS_OPERATION_GET_ACTIVE_VISIT_BY_AMKA:
+                    case AlvarelWS_OPERATION.WS_OPERATION_GET_ACTIVE_VISIT_BY_AMKA:
 
                         runFun_WithDispatcher(() => {
 
@@ -994,14 +994,14 @@ namespace eDoctor.Common
 
                         break;
 
-                    case EasymedWS_OPERATION.WS_OPERATION_INSERT_EKAA_PRESCRIPTIONS_DAMAGE:
-                    case EasymedWS_OPERATION.WS_OPERATION_UPDATE_EKAA_PRESCRIPTIONS:
-                    case EasymedWS_OPERATION.WS_OPERATION_CANCEL_E_PRESCRIPTIONS:
-                    case EasymedWS_OPERATION.WS_OPERATION_SEND_PRESCRIPTIONS_DAMAGE:
-                    case EasymedWS_OPERATION.WS_OPERATION_PLHRWNEI_PRESCRIPTIONS:
-                    case EasymedWS_OPERATION.WS_OPERATION_CANCEL_PLHRWNEI_PRESCRIPTION:
-                    case EasymedWS_OPERATION.WS_OPERATION_ŚEND_PRESCRIPTION_TO_PATIENT_PROPOSAL:
-                    case EasymedWS_OPERATION.WS_OPERATION_EKAA_VALIDATE_INSURRED:
+                    case AlvarelWS_OPERATION.WS_OPERATION_INSERT_EKAA_PRESCRIPTIONS_DAMAGE:
+                    case AlvarelWS_OPERATION.WS_OPERATION_UPDATE_EKAA_PRESCRIPTIONS:
+                    case AlvarelWS_OPERATION.WS_OPERATION_CANCEL_E_PRESCRIPTIONS:
+                    case AlvarelWS_OPERATION.WS_OPERATION_SEND_PRESCRIPTIONS_DAMAGE:
+                    case AlvarelWS_OPERATION.WS_OPERATION_PLHRWNEI_PRESCRIPTIONS:
+                    case AlvarelWS_OPERATION.WS_OPERATION_CANCEL_PLHRWNEI_PRESCRIPTION:
+                    case AlvarelWS_OPERATION.WS_OPERATION_ŚEND_PRESCRIPTION_TO_PATIENT_PROPOSAL:
+                    case AlvarelWS_OPERATION.WS_OPERATION_EKAA_VALIDATE_INSURRED:
 
 
                         if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is IEditPrescription)
@@ -1017,8 +1017,8 @@ namespace eDoctor.Common
                         break;
 
 
-                    case EasymedWS_OPERATION.WS_OPERATION_SEND_REFERRAL_TO_PATIENT:
-                    case EasymedWS_OPERATION.WS_OPERATION_UPDATE_REFERRAL:
+                    case AlvarelWS_OPERATION.WS_OPERATION_SEND_REFERRAL_TO_PATIENT:
+                    case AlvarelWS_OPERATION.WS_OPERATION_UPDATE_REFERRAL:
                         if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is IEditReferral)
                         {
                             runFun_WithDispatcher(() => {
@@ -1034,7 +1034,7 @@ namespace eDoctor.Common
 
 
                     //--------------->save_amka_drug part
-                    case EasymedWS_OPERATION.WS_OPERATION_SET_AMKA_DRUG:
+                    case AlvarelWS_OPERATION.WS_OPERATION_SET_AMKA_DRUG:
                         if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is CreateEKAAPatientWindow)
                         {
                             runFun_WithDispatcher(() => {
@@ -1048,7 +1048,7 @@ namespace eDoctor.Common
                     // This only subscribes when a patient AMKA is set. Each successful call adds
                     // one more Convert_Click handler to the shared view model's PropertyChanged
                     // event.
-                    case EasymedWS_OPERATION.WS_OPERATION_I_PRESCRIPTION_ACTIVE_USER_BIND:
+                    case AlvarelWS_OPERATION.WS_OPERATION_I_PRESCRIPTION_ACTIVE_USER_BIND:
                         if (eDoctor.ViewModel.MainViewModel.PatientAMKA != null && ((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is eDoctor.Forms.MoreOptionsWindow)
                         {
                             eDoctor.ViewModel.MoreOptionsWindowViewModel.viewModel.PropertyChanged += ((eDoctor.Forms.MoreOptionsWindow)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).Convert_Click;
@@ -1057,7 +1057,7 @@ namespace eDoctor.Common
 
                     // This is the success-path toggle of inQuota, with the same flip rule as the
                     // error-path branch.
-                    case EasymedWS_OPERATION.WS_OPERATION_UPDATE_VISIT_IN_QUOTA:
+                    case AlvarelWS_OPERATION.WS_OPERATION_UPDATE_VISIT_IN_QUOTA:
                         if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is IEditVisitInQuota)
                         {
                             ((VisitSummary)((Dictionary<string, object>)ws_Cmd.data)["visit"]).inQuota = !((VisitSummary)((Dictionary<string, object>)ws_Cmd.data)["visit"]).inQuota;
@@ -1065,7 +1065,7 @@ namespace eDoctor.Common
 
                         break;
 
-                    case EasymedWS_OPERATION.WS_OPERATION_DELETE_TREATMENT_PROTOCOL_STEP:
+                    case AlvarelWS_OPERATION.WS_OPERATION_DELETE_TREATMENT_PROTOCOL_STEP:
                         if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is IDeleteTreatmentProtocolStep)
                         {
                             runFun_WithDispatcher(() => {
@@ -1074,21 +1074,21 @@ namespace eDoctor.Common
                         }
                         break;
 
-                    case EasymedWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_STEP_SUBMIT:
+                    case AlvarelWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_STEP_SUBMIT:
                         if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is ISetTreatmentProtocolWizardData)
                         {
                             ((ISetTreatmentProtocolWizardData)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).treatmentProtocolStepSubmitted(true);
                         }
                         break;
 
-                    case EasymedWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_STEP_JUST_SAVED:
+                    case AlvarelWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_STEP_JUST_SAVED:
                         if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is ISetTreatmentProtocolWizardData)
                         {
                             ((ISetTreatmentProtocolWizardData)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).treatmentProtocolStepSubmitted(false);
                         }
                         break;
 
-                    case EasymedWS_OPERATION.WS_OPERATION_SEND_PATIENT_QUESTIONNAIRE:
+                    case AlvarelWS_OPERATION.WS_OPERATION_SEND_PATIENT_QUESTIONNAIRE:
                         if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is UCPatientQuestionnaire)
                         {
 
@@ -1102,7 +1102,7 @@ namespace eDoctor.Common
 
                         break;
 
-                    case EasymedWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_SAVE_INTOLERANCES:
+                    case AlvarelWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_SAVE_INTOLERANCES:
                         if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is TreatmentProtocolIntolerancesWindow)
                         {
                             ((TreatmentProtocolIntolerancesWindow)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).IntolerancesSaved();

@@ -75,14 +75,14 @@ namespace eDoctor.Common
                     // the "Overrides" list the caller picks reasons from.
                     Postman.Services.IncorrectWSResponseErrorObj incorrectObj = (Postman.Services.IncorrectWSResponseErrorObj)syncMsg.getError();
                     ((IViewVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).OverrideReasonsNeeded(incorrectObj.getViolationDetails(),
-                        (List<Model.DoctorApi.GeneratedClassFromXSD.SearchOverrideTypes.PageItem>)syncMsg.wsResponses["Overrides"]);
+                        (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchOverrideTypes.PageItem>)syncMsg.wsResponses["Overrides"]);
                 }
             }
             internal void NotifyDoctorLimitsRetrieved()
             {
                 if (commandCallbacks.ws_Cmd.data["WSCaller"] is IGetActiveVisit)
                 {
-                    ((IGetActiveVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).DoctorLimitsRetrieved((Model.DoctorApi.GeneratedClassFromXSD.SearchUserUnitLimits.SearchUserUnitLimits)syncMsg.wsResponses["Limits"]);
+                    ((IGetActiveVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).DoctorLimitsRetrieved((global::Model.DoctorApi.GeneratedClassFromXSD.SearchUserUnitLimits.SearchUserUnitLimits)syncMsg.wsResponses["Limits"]);
                     ((IGetActiveVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).ActiveVisitWithStepsRetrieved(null, null, null, null, null);
 
                     // The protocol list is handed over only for EDIT_VISIT. Other operations may
@@ -90,7 +90,7 @@ namespace eDoctor.Common
                     // check could throw KeyNotFoundException.
                     if (commandCallbacks.ws_Cmd.wsOperation == Postman.AlvarelWS_OPERATION.EDIT_VISIT)
                     {
-                        ((IGetActiveVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).SetTreatmentProtocolsOfSpecialty((List<Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolsByDoctor.PageItem>)syncMsg.wsResponses["TreatmentProtocolsByDoctor"]);
+                        ((IGetActiveVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).SetTreatmentProtocolsOfSpecialty((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolsByDoctor.PageItem>)syncMsg.wsResponses["TreatmentProtocolsByDoctor"]);
                     }
                 }
             }
@@ -122,7 +122,7 @@ namespace eDoctor.Common
                     // "Overrides" list. Both must be present or the cast or lookup throws.
                     Postman.Services.IncorrectWSResponseErrorObj incorrectObj = (Postman.Services.IncorrectWSResponseErrorObj)syncMsg.getError();
                     ((IEditVisitInQuota)commandCallbacks.ws_Cmd.data["WSCaller"]).OverrideReasonsNeeded(incorrectObj.getViolationDetails(),
-                        (List<Model.DoctorApi.GeneratedClassFromXSD.SearchOverrideTypes.PageItem>)syncMsg.wsResponses["Overrides"]);
+                        (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchOverrideTypes.PageItem>)syncMsg.wsResponses["Overrides"]);
                 }
             }
             internal void NotifyEKAAPatientSaveError()
@@ -153,7 +153,7 @@ namespace eDoctor.Common
                 if (commandCallbacks.ws_Cmd.data["WSCaller"] is IGetActiveVisit)
                 {
                     ((IGetActiveVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).RequestHospitalizationOverrideReasons(
-                        (Model.DoctorApi.GeneratedClassFromXSD.SearchHospitalizationOverrideReasons.SearchHospitalizationOverrideReasons)syncMsg.wsResponses["HospitalizationOverrideReasons"]);
+                        (global::Model.DoctorApi.GeneratedClassFromXSD.SearchHospitalizationOverrideReasons.SearchHospitalizationOverrideReasons)syncMsg.wsResponses["HospitalizationOverrideReasons"]);
                 }
             }
             internal void NotifyViewVisitOverrideReasonsNeeded()
@@ -162,7 +162,7 @@ namespace eDoctor.Common
                 {
                     Postman.Services.IncorrectWSResponseErrorObj incorrectObj = (Postman.Services.IncorrectWSResponseErrorObj)syncMsg.getError();
                     ((IViewVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).OverrideReasonsNeeded(incorrectObj.getViolationDetails(),
-                        (List<Model.DoctorApi.GeneratedClassFromXSD.SearchOverrideTypes.PageItem>)syncMsg.wsResponses["Overrides"]);
+                        (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchOverrideTypes.PageItem>)syncMsg.wsResponses["Overrides"]);
                 }
             }
             internal void NotifyMedWithBarcodeError()
@@ -180,7 +180,7 @@ namespace eDoctor.Common
                 {
                     Postman.Services.IncorrectWSResponseErrorObj incorrectObj = (Postman.Services.IncorrectWSResponseErrorObj)syncMsg.getError();
                     ((IEditPrescription)commandCallbacks.ws_Cmd.data["WSCaller"]).OverrideReasonsNeeded(incorrectObj.getViolationDetails(),
-                        (List<Model.DoctorApi.GeneratedClassFromXSD.SearchOverrideTypes.PageItem>)syncMsg.wsResponses["Overrides"]);
+                        (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchOverrideTypes.PageItem>)syncMsg.wsResponses["Overrides"]);
                 }
             }
             internal void NotifySPCFiltersWarning()
@@ -203,7 +203,7 @@ namespace eDoctor.Common
                 {
                     Postman.Services.IncorrectWSResponseErrorObj incorrectObj = (Postman.Services.IncorrectWSResponseErrorObj)syncMsg.getError();
                     ((IEditReferral)commandCallbacks.ws_Cmd.data["WSCaller"]).OverrideReasonsNeeded(incorrectObj.getViolationDetails(),
-                        (List<Model.DoctorApi.GeneratedClassFromXSD.SearchOverrideTypes.PageItem>)syncMsg.wsResponses["Overrides"]);
+                        (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchOverrideTypes.PageItem>)syncMsg.wsResponses["Overrides"]);
                 }
             }
             internal void NotifyMissingExaminationReason()
@@ -227,8 +227,8 @@ namespace eDoctor.Common
                 {
                     ((IEditPrescription)commandCallbacks.ws_Cmd.data["WSCaller"]).ProtocolNeedsFix(
                         (string)commandCallbacks.ws_Cmd.data["warningMessage"],
-                        (Dictionary<Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItem, Model.DoctorApi.GeneratedClassFromXSD.GetUsedStepsOfTreatmentProtocolsByPatient.CollectionItem>)commandCallbacks.ws_Cmd.data["treatmentProtocolStepsForFix"],
-                        (Dictionary<string, Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItem>)commandCallbacks.ws_Cmd.data["barcodesOfMedsAndProtocolsForFix"],
+                        (Dictionary<global::Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItem, global::Model.DoctorApi.GeneratedClassFromXSD.GetUsedStepsOfTreatmentProtocolsByPatient.CollectionItem>)commandCallbacks.ws_Cmd.data["treatmentProtocolStepsForFix"],
+                        (Dictionary<string, global::Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItem>)commandCallbacks.ws_Cmd.data["barcodesOfMedsAndProtocolsForFix"],
                         (Postman.JsonGeneratedClasses.Prescriptions.JSPrescription)syncMsg.wsResponses["Prescription"]);
                 }
             }
@@ -308,12 +308,12 @@ namespace eDoctor.Common
                     // The referral JSON is read from "jsonData_GetReferralData". As with
                     // prescriptions, the second argument is always null here.
                     Postman.JsonGeneratedClasses.Referrals.JSReferral jsReferral = Newtonsoft.Json.JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)syncMsg.wsResponses["jsonData_GetReferralData"]);
-                    List<Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults> examResults = null;
+                    List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults> examResults = null;
                     // Exam results are optional in this reply. When the key is absent the caller
                     // gets null, not an empty list, and must allow for that.
                     if (syncMsg.wsResponses.ContainsKey("examResults"))
                     {
-                        examResults = (List<Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)syncMsg.wsResponses["examResults"];
+                        examResults = (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)syncMsg.wsResponses["examResults"];
                     }
                     ((IWorkingArea)commandCallbacks.ws_Cmd.data["WSCaller"]).ReferralRetrieved(jsReferral, null, examResults);
                 }

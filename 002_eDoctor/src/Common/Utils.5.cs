@@ -21,7 +21,7 @@ namespace eDoctor.Common
                 // "WSCaller" is read with the indexer, so a command whose data lacks that key
                 // throws here instead of being skipped. A caller that is not an IGetActiveVisit
                 // gets nothing.
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IGetActiveVisit)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IGetActiveVisit)
                 {
                     // The visit arrives as a JSON string and is parsed here, while the other
                     // entries are already typed objects and are only cast. A null string makes
@@ -44,16 +44,16 @@ namespace eDoctor.Common
                     {
                         doctorConsentRef = (global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperExpres.GetPatientConsentForNoPaperExpres)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["patientConsentForNoPaperRef"];
                     }
-                    ((IGetActiveVisit)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ActiveVisitWithStepsRetrieved(jSVisit, steps, patient, doctorConsentInfo, doctorConsentRef);
-                    ((IGetActiveVisit)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).DoctorLimitsRetrieved((global::Model.DoctorApi.GeneratedClassFromXSD.SearchUserUnitLimits.SearchUserUnitLimits)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["Limits"]);
+                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ActiveVisitWithStepsRetrieved(jSVisit, steps, patient, doctorConsentInfo, doctorConsentRef);
+                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).DoctorLimitsRetrieved((global::Model.DoctorApi.GeneratedClassFromXSD.SearchUserUnitLimits.SearchUserUnitLimits)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["Limits"]);
                     //setReferences
-                    ((IGetActiveVisit)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).setReferences((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchReferenceOfAnotherDoctor.SearchReferenceOfAnotherDoctor>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfAnotherDoctor"], (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchReferenceOfSameDoctor.SearchReferenceOfSameDoctor>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfSameDoctor"]);
+                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).setReferences((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchReferenceOfAnotherDoctor.SearchReferenceOfAnotherDoctor>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfAnotherDoctor"], (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchReferenceOfSameDoctor.SearchReferenceOfSameDoctor>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfSameDoctor"]);
                     // Specialty protocols are passed on only for the
                     // SearchTreatmentProtocolsByDoctor operation. For any other operation
                     // "TreatmentProtocolsByDoctor" is never read, so its absence does no harm.
-                    if (((EasymedWS_CMD_Generic)bwl.ws_Cmd).wsOperation == EasymedWS_OPERATION.SearchTreatmentProtocolsByDoctor)
+                    if (((AlvarelWS_CMD_Generic)bwl.ws_Cmd).wsOperation == AlvarelWS_OPERATION.SearchTreatmentProtocolsByDoctor)
                     {
-                        ((IGetActiveVisit)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).SetTreatmentProtocolsOfSpecialty((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolsByDoctor.PageItem>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["TreatmentProtocolsByDoctor"]);
+                        ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).SetTreatmentProtocolsOfSpecialty((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolsByDoctor.PageItem>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["TreatmentProtocolsByDoctor"]);
                     }
                 }
             }
@@ -65,15 +65,15 @@ namespace eDoctor.Common
             /// </summary>
             internal void bxr()
             {
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is ILogin)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is ILogin)
                 {
-                    ((ILogin)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).UpdatePrescribingUnitInfo();
+                    ((ILogin)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).UpdatePrescribingUnitInfo();
                 }
                 // Only this branch reads "Limits", so a pure ILogin caller does not need that key
                 // in the reply.
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IGetActiveVisit)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IGetActiveVisit)
                 {
-                    ((IGetActiveVisit)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).DoctorLimitsRetrieved((global::Model.DoctorApi.GeneratedClassFromXSD.SearchUserUnitLimits.SearchUserUnitLimits)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["Limits"]);
+                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).DoctorLimitsRetrieved((global::Model.DoctorApi.GeneratedClassFromXSD.SearchUserUnitLimits.SearchUserUnitLimits)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["Limits"]);
                 }
             }
 
@@ -84,7 +84,7 @@ namespace eDoctor.Common
             /// </summary>
             internal void bxs()
             {
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewVisit iViewVisit)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewVisit iViewVisit)
                 {
                     iViewVisit.UpdateDBPatient();
                     if (((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses).ContainsKey("jsvisit"))
@@ -107,19 +107,19 @@ namespace eDoctor.Common
                 // Order matters: a caller implementing IViewVisit as well as IViewPrescription is
                 // notified only as a visit view. The same holds for an HL7ViewerWindow that also
                 // implements IViewPrescription.
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewVisit)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewVisit)
                 {
-                    ((IViewVisit)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionCancelled(jSPrescription);
+                    ((IViewVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionCancelled(jSPrescription);
                     return;
                 }
-                else if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
+                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
                 {
-                    ((HL7ViewerWindow)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionCancelled(jSPrescription);
+                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionCancelled(jSPrescription);
                     return;
                 }
-                else if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewPrescription)
+                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewPrescription)
                 {
-                    ((IViewPrescription)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionCancelled(jSPrescription);
+                    ((IViewPrescription)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionCancelled(jSPrescription);
                 }
             }
 
@@ -130,16 +130,16 @@ namespace eDoctor.Common
             /// </summary>
             internal void bxu()
             {
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IManageConsumables && ((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses).ContainsKey("warnings"))
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IManageConsumables && ((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses).ContainsKey("warnings"))
                 {
                     // ShowMessageBoxFromThread is used because this runs on the reply path, not
                     // necessarily on the WPF UI thread. The title reads "Warning".
                     ShowMessageBoxFromThread((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["warnings"], "Προειδοποίηση", MessageBoxButton.OK, MessageBoxImage.Exclamation, null);
                 }
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IEditPrescription)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IEditPrescription)
                 {
                     Postman.JsonGeneratedClasses.Prescriptions.JSPrescription prescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["prescription"]);
-                    ((IEditPrescription)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionSaved(prescription);
+                    ((IEditPrescription)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionSaved(prescription);
                 }
             }
             /// <summary>
@@ -149,19 +149,19 @@ namespace eDoctor.Common
             internal void bxv()
             {
                 Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["referral"]);
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewVisit)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewVisit)
                 {
-                    ((IViewVisit)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralCancelled(referral);
+                    ((IViewVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralCancelled(referral);
                     return;
                 }
-                else if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
+                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
                 {
-                    ((HL7ViewerWindow)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralCancelled(referral);
+                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralCancelled(referral);
                     return;
                 }
-                else if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewReferral)
+                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewReferral)
                 {
-                    ((IViewReferral)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralCancelled(referral);
+                    ((IViewReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralCancelled(referral);
                 }
             }
 
@@ -171,10 +171,10 @@ namespace eDoctor.Common
             /// </summary>
             internal void bxw()
             {
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IEditReferral)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IEditReferral)
                 {
                     Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["referral"]);
-                    ((IEditReferral)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralSaved(referral);
+                    ((IEditReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralSaved(referral);
                 }
             }
 
@@ -185,25 +185,25 @@ namespace eDoctor.Common
             /// </summary>
             internal void bxx()
             {
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
                 {
-                    ((HL7ViewerWindow)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).InitializeDisplay((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses);
+                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).InitializeDisplay((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses);
                     return;
                 }
-                else if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IWorkingArea)
+                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IWorkingArea)
                 {
                     Postman.JsonGeneratedClasses.Prescriptions.JSPrescription prescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetPrescriptionData"]);
                     // The mode is chosen by key presence in the request data, not by the key's
                     // value. An "IsForEdit" entry set to false still means edit, and it beats
                     // "IsForCopy" when both are present.
-                    if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data).ContainsKey("IsForEdit"))
+                    if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data).ContainsKey("IsForEdit"))
                     {
-                        ((IWorkingArea)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionRetrievedForEdit(prescription);
+                        ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionRetrievedForEdit(prescription);
                         return;
                     }
-                    else if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data).ContainsKey("IsForCopy"))
+                    else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data).ContainsKey("IsForCopy"))
                     {
-                        ((IWorkingArea)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionRetrievedForCopy(prescription);
+                        ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionRetrievedForCopy(prescription);
                         return;
                     }
                     else
@@ -215,14 +215,14 @@ namespace eDoctor.Common
                         {
                             doctorConsentInfo = (global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperPrescription.GetPatientConsentForNoPaperPrescription)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["patientConsentForNoPaper"];
                         }
-                        ((IWorkingArea)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionRetrieved(prescription, doctorConsentInfo);
+                        ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionRetrieved(prescription, doctorConsentInfo);
                         return;
                     }
                 }
-                else if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewPrescription)
+                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewPrescription)
                 {
                     Postman.JsonGeneratedClasses.Prescriptions.JSPrescription prescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetPrescriptionData"]);
-                    ((IViewPrescription)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionUpdated(prescription);
+                    ((IViewPrescription)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionUpdated(prescription);
                     return;
                 }
             }
@@ -232,10 +232,10 @@ namespace eDoctor.Common
             /// </summary>
             internal void bxy()
             {
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IPatientCard)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IPatientCard)
                 {
                     Postman.JsonGeneratedClasses.Prescriptions.JSPrescription prescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetPrescriptionData"]);
-                    ((IPatientCard)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionRetrievedForCopy(prescription);
+                    ((IPatientCard)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionRetrievedForCopy(prescription);
                 }
             }
 
@@ -245,16 +245,16 @@ namespace eDoctor.Common
             /// </summary>
             internal void bxz()
             {
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
                 {
-                    ((HL7ViewerWindow)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).InitializeDisplay((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses);
+                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).InitializeDisplay((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses);
                     return;
                 }
-                else if (!(((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IPatientCard))
+                else if (!(((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IPatientCard))
                 {
                     // IWorkingArea is tested before IUpdateExamResults and IViewReferral, so a
                     // screen implementing several of them gets only the working-area callback.
-                    if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IWorkingArea)
+                    if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IWorkingArea)
                     {
                         Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
                         // Exam results are optional and passed on as null when absent, in both the
@@ -273,10 +273,10 @@ namespace eDoctor.Common
                         {
                             doctorConsentRef = (global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperExpres.GetPatientConsentForNoPaperExpres)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["patientConsentForNoPaper"];
                         }
-                        ((IWorkingArea)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralRetrieved(referral, doctorConsentRef, examResults);
+                        ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralRetrieved(referral, doctorConsentRef, examResults);
                         return;
                     }
-                    else if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IUpdateExamResults)
+                    else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IUpdateExamResults)
                     {
                         Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
                         List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults> examResults = null;
@@ -284,12 +284,12 @@ namespace eDoctor.Common
                         {
                             examResults = (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["examResults"];
                         }
-                        ((IUpdateExamResults)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralRetrieved(referral, examResults);
+                        ((IUpdateExamResults)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralRetrieved(referral, examResults);
                     }
-                    else if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewReferral)
+                    else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewReferral)
                     {
                         Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
-                        ((IViewReferral)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralUpdated(referral);
+                        ((IViewReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralUpdated(referral);
                     }
                     return;
                 }
@@ -300,10 +300,10 @@ namespace eDoctor.Common
             /// </summary>
             internal void bya()
             {
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IWorkingArea)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IWorkingArea)
                 {
                     Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
-                    ((IWorkingArea)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForEdit(referral, (global::Model.DoctorApi.GeneratedClassFromXSD.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["examLimits"]);
+                    ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForEdit(referral, (global::Model.DoctorApi.GeneratedClassFromXSD.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["examLimits"]);
                 }
             }
             /// <summary>
@@ -313,16 +313,16 @@ namespace eDoctor.Common
             internal void byb()
             {
                 // An IPatientCard caller wins over IViewReferral when a screen implements both.
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IPatientCard)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IPatientCard)
                 {
                     Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
-                    ((IPatientCard)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForCopy(referral, new global::Model.DoctorApi.GeneratedClassFromXSD.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit());
+                    ((IPatientCard)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForCopy(referral, new global::Model.DoctorApi.GeneratedClassFromXSD.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit());
                     return;
                 }
-                else if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewReferral)
+                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewReferral)
                 {
                     Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
-                    ((IViewReferral)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForCopy(referral, new global::Model.DoctorApi.GeneratedClassFromXSD.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit());
+                    ((IViewReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForCopy(referral, new global::Model.DoctorApi.GeneratedClassFromXSD.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit());
                 }
             }
 
@@ -332,18 +332,18 @@ namespace eDoctor.Common
             /// </summary>
             internal void byc()
             {
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IDispenseReferral)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IDispenseReferral)
                 {
                     Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
-                    ((IDispenseReferral)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForDispense(referral);
+                    ((IDispenseReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForDispense(referral);
                 }
             }
             internal void byd()
             {
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IDispenseReferral)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IDispenseReferral)
                 {
                     Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["referral"]);
-                    ((IDispenseReferral)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralDispensed(referral);
+                    ((IDispenseReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralDispensed(referral);
                 }
             }
             /// <summary>
@@ -352,9 +352,9 @@ namespace eDoctor.Common
             /// </summary>
             internal void bye()
             {
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IDispenseReferral)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IDispenseReferral)
                 {
-                    ((IDispenseReferral)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ExaminationResultsRetrieved((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ExaminationResults"]);
+                    ((IDispenseReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ExaminationResultsRetrieved((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ExaminationResults"]);
                 }
             }
             /// <summary>
@@ -363,9 +363,9 @@ namespace eDoctor.Common
             /// </summary>
             internal void byf()
             {
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IUpdateExaminationResults)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IUpdateExaminationResults)
                 {
-                    ((IUpdateExaminationResults)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ExamIndicatorRelationsRetrieved((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExamIndicatorRelations.SearchExamIndicatorRelations>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ExaminationIndicators"], (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ExaminationResults"]);
+                    ((IUpdateExaminationResults)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ExamIndicatorRelationsRetrieved((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExamIndicatorRelations.SearchExamIndicatorRelations>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ExaminationIndicators"], (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ExaminationResults"]);
                 }
             }
             /// <summary>
@@ -374,10 +374,10 @@ namespace eDoctor.Common
             /// </summary>
             internal void byg()
             {
-                if (((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IGetActiveVisit)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IGetActiveVisit)
                 {
                     Postman.JsonGeneratedClasses.References.JSReference reference = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.References.JSReference>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferenceData"]);
-                    ((IGetActiveVisit)((Dictionary<string, object>)((EasymedWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralOfAnotherDoctorRetrieved(reference);
+                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralOfAnotherDoctorRetrieved(reference);
                 }
             }
         }

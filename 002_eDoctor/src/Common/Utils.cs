@@ -18,7 +18,7 @@ namespace eDoctor.Common
         /// indicator message; callable from any thread because the work is marshalled to the UI
         /// dispatcher.
         /// </summary>
-        public static void setBlockUIMessageByOperation(Postman.EasymedWS_OPERATION operation)
+        public static void setBlockUIMessageByOperation(Postman.AlvarelWS_OPERATION operation)
         {
             // Dispatcher.Invoke blocks the calling background thread until the UI thread has run
             // the delegate, so the message is set before the caller goes on to the service call.
@@ -34,268 +34,268 @@ namespace eDoctor.Common
                     // adding a new operation here only needs another label.
                     switch (operation)
                     {
-                        case Postman.EasymedWS_OPERATION.WI_cancelPrescription:
+                        case Postman.AlvarelWS_OPERATION.WI_cancelPrescription:
                             message = "Ακύρωση συνταγής";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_cancelReferral:
+                        case Postman.AlvarelWS_OPERATION.WI_cancelReferral:
                             message = "Ακύρωση παραπεμπτικού";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_cancelVisit:
+                        case Postman.AlvarelWS_OPERATION.WI_cancelVisit:
                             message = "Ακύρωση επίσκεψης";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_closeVisit:
+                        case Postman.AlvarelWS_OPERATION.WI_closeVisit:
                             message = "Κλείσιμο επίσκεψης";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_createPEKA:
+                        case Postman.AlvarelWS_OPERATION.WI_createPEKA:
                             message = "Δημιουργία ΕΚΑΑ";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_deleteTreatmentProtocol:
+                        case Postman.AlvarelWS_OPERATION.WI_deleteTreatmentProtocol:
                             message = "Διαγραφή Θεραπευτικού Πρωτοκόλλου";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_deleteTreatmentProtocolStep:
+                        case Postman.AlvarelWS_OPERATION.WI_deleteTreatmentProtocolStep:
                             message = "Διαγραφή βήματος Θεραπευτικού Πρωτοκόλλου";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getBiometrics:
+                        case Postman.AlvarelWS_OPERATION.WI_getBiometrics:
                             message = "Ανανέωση βιομετρικών στοιχείων ασθενή";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getPatient:
+                        case Postman.AlvarelWS_OPERATION.WI_getPatient:
                             message = "Ανανέωση στοιχείων ασθενή";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getPatientContraindictionsIntollerances:
+                        case Postman.AlvarelWS_OPERATION.WI_getPatientContraindictionsIntollerances:
                             message = "Ανανέωση αντενδείξεων-δυσανεξιών ασθενή";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getPatientIntollerances:
+                        case Postman.AlvarelWS_OPERATION.WI_getPatientIntollerances:
                             message = "Ανανέωση δυσανεξιών - αλλεργιών - αντενδείξεων";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getPatientVisitLimits:
+                        case Postman.AlvarelWS_OPERATION.WI_getPatientVisitLimits:
                             message = "Ανανέωση ορίου επισκέψεων";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getTreatmentProtocol:
+                        case Postman.AlvarelWS_OPERATION.WI_getTreatmentProtocol:
                             message = "Προσθήκη Θεραπευτικού Πρωτοκόλλου";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getGenericsSavings:
+                        case Postman.AlvarelWS_OPERATION.WI_getGenericsSavings:
                             message = "Άντληση στόχου γενοσήμων";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getGetConsumablePaymentPerc:
+                        case Postman.AlvarelWS_OPERATION.WI_getGetConsumablePaymentPerc:
                             message = "Άντληση ποσοστών συμμετοχής αναλωσίμου";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getSubstances:
+                        case Postman.AlvarelWS_OPERATION.WI_getSubstances:
                             message = "Άντληση δραστικών ουσιών";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getActiveVisit:
-                        case Postman.EasymedWS_OPERATION.WI_getActiveVisitTreatmentProtocols:
+                        case Postman.AlvarelWS_OPERATION.WI_getActiveVisit:
+                        case Postman.AlvarelWS_OPERATION.WI_getActiveVisitTreatmentProtocols:
                             message = "Άντληση ενεργής επίσκεψης";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getDoctorRating:
+                        case Postman.AlvarelWS_OPERATION.WI_getDoctorRating:
                             message = "Άντληση ιατρού γνωμάτευσης";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getDrugMeasurementUnit:
+                        case Postman.AlvarelWS_OPERATION.WI_getDrugMeasurementUnit:
                             message = "Άντληση μονάδων συνταγογράφησης";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getLastBiometrics:
-                        case Postman.EasymedWS_OPERATION.WI_getLastCustomBiometrics:
+                        case Postman.AlvarelWS_OPERATION.WI_getLastBiometrics:
+                        case Postman.AlvarelWS_OPERATION.WI_getLastCustomBiometrics:
                             message = "Άντληση βιομετρικών στοιχείων";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getTreatmentProtocolData:
+                        case Postman.AlvarelWS_OPERATION.WI_getTreatmentProtocolData:
                             message = "Άντληση δεδομένων του θεραπευτικού πρωτοκόλλου";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getLatestSideEffects:
+                        case Postman.AlvarelWS_OPERATION.WI_getLatestSideEffects:
                             message = "Άντληση ανεπιθύμητων ενεργειών";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getPatientInsuranceData:
+                        case Postman.AlvarelWS_OPERATION.WI_getPatientInsuranceData:
                             message = "Άντληση ασφαλιστικών φορέων";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getPatientData:
+                        case Postman.AlvarelWS_OPERATION.WI_getPatientData:
                             message = "Άντληση στοιχείων ασθενή";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getPrescriptionData:
-                        case Postman.EasymedWS_OPERATION.WI_getPrescriptionData_Barcode:
-                        case Postman.EasymedWS_OPERATION.WI_getPrescriptionData_Barcode_new:
+                        case Postman.AlvarelWS_OPERATION.WI_getPrescriptionData:
+                        case Postman.AlvarelWS_OPERATION.WI_getPrescriptionData_Barcode:
+                        case Postman.AlvarelWS_OPERATION.WI_getPrescriptionData_Barcode_new:
                             message = "Άντληση συνταγής";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getTreatmentProtocolSteps:
+                        case Postman.AlvarelWS_OPERATION.WI_getTreatmentProtocolSteps:
                             message = "Άντληση βημάτων Θεραπευτικού Πρωτοκόλλου";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getReferralData:
-                        case Postman.EasymedWS_OPERATION.WI_getReferralDataCompleted:
-                        case Postman.EasymedWS_OPERATION.WI_getReferralDataInitial:
-                        case Postman.EasymedWS_OPERATION.WI_getReferralDataInitial_Barcode:
-                        case Postman.EasymedWS_OPERATION.WI_getReferralData_Barcode_new:
+                        case Postman.AlvarelWS_OPERATION.WI_getReferralData:
+                        case Postman.AlvarelWS_OPERATION.WI_getReferralDataCompleted:
+                        case Postman.AlvarelWS_OPERATION.WI_getReferralDataInitial:
+                        case Postman.AlvarelWS_OPERATION.WI_getReferralDataInitial_Barcode:
+                        case Postman.AlvarelWS_OPERATION.WI_getReferralData_Barcode_new:
                             message = "Άντληση παραπεμπτικού";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_completeReferral:
+                        case Postman.AlvarelWS_OPERATION.WI_completeReferral:
                             message = "Εκτέλεση παραπεμπτικού";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_completeReferralPartly:
+                        case Postman.AlvarelWS_OPERATION.WI_completeReferralPartly:
                             message = "Μερική Εκτέλεση παραπεμπτικού";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getReferralResultsData:
+                        case Postman.AlvarelWS_OPERATION.WI_getReferralResultsData:
                             message = "Άντληση αποτελεσμάτων εξετάσεων";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_setReferralResultsData:
+                        case Postman.AlvarelWS_OPERATION.WI_setReferralResultsData:
                             message = "Καταχώρηση αποτελεσμάτων εξετάσεων";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getReferralResultsKeysData:
+                        case Postman.AlvarelWS_OPERATION.WI_getReferralResultsKeysData:
                             message = "Άντληση δεικτών εξετάσεων";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getCompletedReferrals:
+                        case Postman.AlvarelWS_OPERATION.WI_getCompletedReferrals:
                             message = "Άντληση εκτελεσμένων παραπεμπτικών";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getNewReferralData:
+                        case Postman.AlvarelWS_OPERATION.WI_getNewReferralData:
                             message = "Άντληση στοιχείων για νέα παραπομπή";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getRelocationData:
-                        case Postman.EasymedWS_OPERATION.WI_getRelocationData_Barcode:
+                        case Postman.AlvarelWS_OPERATION.WI_getRelocationData:
+                        case Postman.AlvarelWS_OPERATION.WI_getRelocationData_Barcode:
                             message = "Άντληση παραπομπής";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_relocate:
+                        case Postman.AlvarelWS_OPERATION.WI_relocate:
                             message = "Καταχώρηση παραπομπής";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_completeRelocation:
+                        case Postman.AlvarelWS_OPERATION.WI_completeRelocation:
                             message = "Ολοκλήρωση παραπομπής";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_cancelRelocation:
+                        case Postman.AlvarelWS_OPERATION.WI_cancelRelocation:
                             message = "Ακύρωση παραπομπής";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_cancelRelocationCompletion:
+                        case Postman.AlvarelWS_OPERATION.WI_cancelRelocationCompletion:
                             message = "Ακύρωση ολοκλήρωσης παραπομπής";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getDrugPatientPrescriptions:
+                        case Postman.AlvarelWS_OPERATION.WI_getDrugPatientPrescriptions:
                             message = "Άντληση ιστορικού συνταγογράφησης φαρμάκου";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getTreatmentProtocolContraindictionsIntollerances:
+                        case Postman.AlvarelWS_OPERATION.WI_getTreatmentProtocolContraindictionsIntollerances:
                             message = "Άντληση αντενδείξεων-δυσανεξιών Θεραπευτικού Πρωτοκόλλου";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getTreatmentProtocolMetrics:
-                        case Postman.EasymedWS_OPERATION.WI_getTreatmentProtocolMetrics_v2:
-                        case Postman.EasymedWS_OPERATION.WI_getTreatmentProtocolMetricsAll:
+                        case Postman.AlvarelWS_OPERATION.WI_getTreatmentProtocolMetrics:
+                        case Postman.AlvarelWS_OPERATION.WI_getTreatmentProtocolMetrics_v2:
+                        case Postman.AlvarelWS_OPERATION.WI_getTreatmentProtocolMetricsAll:
                             message = "Άντληση δεδομένων Θεραπευτικού Πρωτοκόλλου";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getTreatmentProtocols:
+                        case Postman.AlvarelWS_OPERATION.WI_getTreatmentProtocols:
                             message = "Άντληση Θεραπευτικών Πρωτοκόλλων";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getLimit:
+                        case Postman.AlvarelWS_OPERATION.WI_getLimit:
                             message = "Άντληση ορίου εξετάσεων";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_createVisit:
+                        case Postman.AlvarelWS_OPERATION.WI_createVisit:
                             message = "Καταχώρηση επίσκεψης";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_openVisit:
+                        case Postman.AlvarelWS_OPERATION.WI_openVisit:
                             message = "Άνοιγμα επίσκεψης";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_setActiveVisitTreatmentProtocols:
+                        case Postman.AlvarelWS_OPERATION.WI_setActiveVisitTreatmentProtocols:
                             message = "Ρύθμιση Θεραπευτικών Πρωτοκόλλων επίσκεψης";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getVisit:
+                        case Postman.AlvarelWS_OPERATION.WI_getVisit:
                             message = "Άντληση επίσκεψης";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_request_upload:
-                        case Postman.EasymedWS_OPERATION.WI_request_upload_barcode:
+                        case Postman.AlvarelWS_OPERATION.WI_request_upload:
+                        case Postman.AlvarelWS_OPERATION.WI_request_upload_barcode:
                             message = "Φόρτωση αρχείου";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_completeTreatmentProtocolStepAgain:
+                        case Postman.AlvarelWS_OPERATION.WI_completeTreatmentProtocolStepAgain:
                             message = "Επανάληψη βήματος Θεραπευτικού Πρωτοκόλλου";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_syncSubmit:
+                        case Postman.AlvarelWS_OPERATION.WI_syncSubmit:
                             message = "Φόρτωση δεδομένων";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_setPrescription:
+                        case Postman.AlvarelWS_OPERATION.WI_setPrescription:
                             message = "Καταχώρηση συνταγής";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_setReferral:
+                        case Postman.AlvarelWS_OPERATION.WI_setReferral:
                             message = "Καταχώρηση παραπεμπτικού";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_setPrescription_Temporarily:
+                        case Postman.AlvarelWS_OPERATION.WI_setPrescription_Temporarily:
                             message = "Προσωρινή καταχώρηση συνταγής";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_setReferral_Temporarily:
+                        case Postman.AlvarelWS_OPERATION.WI_setReferral_Temporarily:
                             message = "Προσωρινή καταχώρηση παραπεμπτικού";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getICD10TreatmentProtocols:
+                        case Postman.AlvarelWS_OPERATION.WI_getICD10TreatmentProtocols:
                             message = "Άντληση ICD10 Θεραπευτικών Πρωτοκόλλων επίσκεψης";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getTreatmentProtocolDrugs:
+                        case Postman.AlvarelWS_OPERATION.WI_getTreatmentProtocolDrugs:
                             message = "Άντληση φαρμάκων Θεραπευτικού Πρωτοκόλλου";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getHistory:
+                        case Postman.AlvarelWS_OPERATION.WI_getHistory:
                             message = "Άντληση ιστορικού";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getHistoryPrescriptions:
+                        case Postman.AlvarelWS_OPERATION.WI_getHistoryPrescriptions:
                             message = "Άντληση συνταγών ιστορικού";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getHistoryReferrals:
+                        case Postman.AlvarelWS_OPERATION.WI_getHistoryReferrals:
                             message = "Άντληση παραπεμπτικών ιστορικού";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_geTrxsByDate:
+                        case Postman.AlvarelWS_OPERATION.WI_geTrxsByDate:
                             message = "Αναζήτηση συνταγών";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getClinicalTrailsByDate:
+                        case Postman.AlvarelWS_OPERATION.WI_getClinicalTrailsByDate:
                             message = "Αναζήτηση παραπεμπτικών";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getVisitsByDate:
+                        case Postman.AlvarelWS_OPERATION.WI_getVisitsByDate:
                             message = "Αναζήτηση επισκέψεων";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_syncUpdate_Prescription:
+                        case Postman.AlvarelWS_OPERATION.WI_syncUpdate_Prescription:
                             message = "Συγχρονισμός συνταγής";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_syncUpdate_Referral:
+                        case Postman.AlvarelWS_OPERATION.WI_syncUpdate_Referral:
                             message = "Συγχρονισμός παραπεμπτικού";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_syncUpdate_Visit:
+                        case Postman.AlvarelWS_OPERATION.WI_syncUpdate_Visit:
                             message = "Συγχρονισμός επίσκεψης";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getVisitTreatmentProtocolsExceptions:
+                        case Postman.AlvarelWS_OPERATION.WI_getVisitTreatmentProtocolsExceptions:
                             message = "Ανανέωση δεδομένων πριν την οριστική καταχώρηση";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_updateVisit:
+                        case Postman.AlvarelWS_OPERATION.WI_updateVisit:
                             message = "Ανανέωση επίσκεψης";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getFreeVisitsLimit:
+                        case Postman.AlvarelWS_OPERATION.WI_getFreeVisitsLimit:
                             message = "Άντληση ορίου επισκέψεων χωρίς χρέωση";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_initClientApp:
+                        case Postman.AlvarelWS_OPERATION.WI_initClientApp:
                             message = "Αρχικοποίηση περιβάλλοντος Η/Σ";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_changeMeasurementUnit:
+                        case Postman.AlvarelWS_OPERATION.WI_changeMeasurementUnit:
                             message = "Αλλαγή μονάδας συνταγογράφησης";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_eSubmit_prescription:
+                        case Postman.AlvarelWS_OPERATION.WI_eSubmit_prescription:
                             message = "Ηλεκτρονική αποστολή συνταγής";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_eSubmit_referral:
+                        case Postman.AlvarelWS_OPERATION.WI_eSubmit_referral:
                             message = "Ηλεκτρονική αποστολή παραπεμπτικού";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_disableTreatmentProtocols:
+                        case Postman.AlvarelWS_OPERATION.WI_disableTreatmentProtocols:
                             message = "Απενεργοποίηση Θεραπευτικών Πρωτοκόλλων";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getQuestionnaires:
+                        case Postman.AlvarelWS_OPERATION.WI_getQuestionnaires:
                             message = "Αναζήτηση ερωτηματολογίων";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_GetIDHEDABlockingStatus:
+                        case Postman.AlvarelWS_OPERATION.WI_GetIDHEDABlockingStatus:
                             message = "Έλεγχος συγχρονισμού με ΗΔΙΚΑ";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getMyDataDocuments:
+                        case Postman.AlvarelWS_OPERATION.WI_getMyDataDocuments:
                             message = "Άντληση απεσταλμένων παραστατικών από myDATA";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_invoicesSendInvoices:
+                        case Postman.AlvarelWS_OPERATION.WI_invoicesSendInvoices:
                             message = "Αποστολή παραστατικού στο myDATA";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_invoicesCancelInvoice:
+                        case Postman.AlvarelWS_OPERATION.WI_invoicesCancelInvoice:
                             message = "Ακύρωση παραστατικού στο myDATA";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_login:
+                        case Postman.AlvarelWS_OPERATION.WI_login:
                             message = "Επαλήθευση κωδικών Ηλεκτρονικής Συνταγογράφησης";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_loginMyDATA:
+                        case Postman.AlvarelWS_OPERATION.WI_loginMyDATA:
                             message = "Επαλήθευση κωδικών myDATA";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_getDHPCMessages:
+                        case Postman.AlvarelWS_OPERATION.WI_getDHPCMessages:
                             message = "Άντληση μηνυμάτων DHPC προς ενημέρωση";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_readDHPCMessages:
+                        case Postman.AlvarelWS_OPERATION.WI_readDHPCMessages:
                             message = "Άντληση μηνυμάτων DHPC";
                             break;
-                        case Postman.EasymedWS_OPERATION.WI_confirmDHPCMessages:
+                        case Postman.AlvarelWS_OPERATION.WI_confirmDHPCMessages:
                             message = "Ενυμέρωση μηνυμάτων DHPC";
                             break;
                         // Any operation not listed, including ones added to the enum later, falls
@@ -405,17 +405,17 @@ namespace eDoctor.Common
         /// command is passed as the state object and cast back inside the callback, and the
         /// completion callback does nothing.
         /// </summary>
-        public static void callWsForSynt(Postman.EasymedWS_CMD wsCmd, Dictionary<String, Object> browserData, bool showMsgOnSuccess, bool bShowBlockUI = true)
+        public static void callWsForSynt(Postman.AlvarelWS_CMD wsCmd, Dictionary<String, Object> browserData, bool showMsgOnSuccess, bool bShowBlockUI = true)
         {
             // Zero is passed as the third argument to CallAsync and the empty lambda discards the
             // result, so any outcome must be handled inside callWsLayer itself.
-            Utilities.Utils.CallAsync((s) => { callWsLayer((Postman.EasymedWS_CMD)s, browserData, showMsgOnSuccess, bShowBlockUI); }, wsCmd, 0, (d) => { });
+            Utilities.Utils.CallAsync((s) => { callWsLayer((Postman.AlvarelWS_CMD)s, browserData, showMsgOnSuccess, bShowBlockUI); }, wsCmd, 0, (d) => { });
         }
         /// <summary>
         /// Runs the same prescription-service call on the calling thread and returns only when it
         /// finishes; the block UI is always shown on this path.
         /// </summary>
-        public static void callWsForSynt_InSync(Postman.EasymedWS_CMD wsCmd, Dictionary<String, Object> browserData, bool showMsgOnSuccess)
+        public static void callWsForSynt_InSync(Postman.AlvarelWS_CMD wsCmd, Dictionary<String, Object> browserData, bool showMsgOnSuccess)
         {
             // The last argument is fixed to true, unlike the asynchronous variant where callers
             // can suppress the block UI.
@@ -425,11 +425,11 @@ namespace eDoctor.Common
         /// Starts a tax-invoice (myDATA) service call in the background, mirroring callWsForSynt
         /// but with no browser data; results are handled inside callWsLayerMyDATA.
         /// </summary>
-        public static void callWsMyDATA(Postman.EasymedWS_CMD_MyDATA wsCmd, bool showMsgOnSuccess, bool bShowBlockUI = true)
+        public static void callWsMyDATA(Postman.AlvarelWS_CMD_MyDATA wsCmd, bool showMsgOnSuccess, bool bShowBlockUI = true)
         {
             // The command goes through CallAsync as an object and is cast back to
-            // EasymedWS_CMD_MyDATA, so the state argument must stay that type.
-            Utilities.Utils.CallAsync((s) => { callWsLayerMyDATA((Postman.EasymedWS_CMD_MyDATA)s, showMsgOnSuccess, bShowBlockUI); }, wsCmd, 0, (d) => { });
+            // AlvarelWS_CMD_MyDATA, so the state argument must stay that type.
+            Utilities.Utils.CallAsync((s) => { callWsLayerMyDATA((Postman.AlvarelWS_CMD_MyDATA)s, showMsgOnSuccess, bShowBlockUI); }, wsCmd, 0, (d) => { });
         }
 
     }

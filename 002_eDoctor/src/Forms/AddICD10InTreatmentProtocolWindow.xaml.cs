@@ -14,8 +14,8 @@ namespace eDoctor.Forms
     {
         IList<TreatmentProtocolICD10> AlreadySelectedICD10s;
 
-        private Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.GetDiagnosisOfTreatmentProtocol _DiagnosisOfTreatmentProtocol;
-        public Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.GetDiagnosisOfTreatmentProtocol DiagnosisOfTreatmentProtocol {
+        private global::Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.GetDiagnosisOfTreatmentProtocol _DiagnosisOfTreatmentProtocol;
+        public global::Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.GetDiagnosisOfTreatmentProtocol DiagnosisOfTreatmentProtocol {
             get { return _DiagnosisOfTreatmentProtocol; }
             set
             {
@@ -24,8 +24,8 @@ namespace eDoctor.Forms
             }
         }
 
-        private Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.CollectionItem _ICD10Selected;
-        public Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.CollectionItem ICD10Selected
+        private global::Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.CollectionItem _ICD10Selected;
+        public global::Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.CollectionItem ICD10Selected
         {
             get { return _ICD10Selected; }
             // This raises no change notification, so setting it from code does not move the combo
@@ -33,7 +33,7 @@ namespace eDoctor.Forms
             set { _ICD10Selected = value; }
         }
 
-        public AddICD10InTreatmentProtocolWindow(Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.GetDiagnosisOfTreatmentProtocol DiagnosisOfTreatmentProtocol, IList<TreatmentProtocolICD10> alreadySelectedICD10s)
+        public AddICD10InTreatmentProtocolWindow(global::Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.GetDiagnosisOfTreatmentProtocol DiagnosisOfTreatmentProtocol, IList<TreatmentProtocolICD10> alreadySelectedICD10s)
         {
             InitializeComponent();
 
@@ -82,9 +82,9 @@ namespace eDoctor.Forms
         {
             try
             {
-                if (e.Item is Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.CollectionItem)
+                if (e.Item is global::Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.CollectionItem)
                 {
-                    Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.CollectionItem CollectionItem = (Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.CollectionItem)e.Item;
+                    global::Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.CollectionItem CollectionItem = (global::Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.CollectionItem)e.Item;
 
                     foreach (TreatmentProtocolICD10 item in AlreadySelectedICD10s)
                     {

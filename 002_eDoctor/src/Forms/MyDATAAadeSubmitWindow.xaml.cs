@@ -257,12 +257,12 @@ namespace eDoctor.Forms
                 cmd.ws_docAadeUserID = ViewModel.MainViewModel._settingsManager.getSetting(SETTINGS_KIND.MYDATA_AADE_USERID);
                 cmd.ws_docSubscriptionKey = ViewModel.MainViewModel._settingsManager.getSetting(SETTINGS_KIND.MYDATA_SUBSCRIPTION_KEY);
 
-                cmd.wsOperation = AlvarelWS_OPERATION.MyDATA_SendInvoice;
+                cmd.wsOperation = AlvarelWS_OPERATION.WS_OPERATION_MYDATA_SEND_INVOICE_OBJ;
                 cmd.data["body"] = sbased;
                 cmd.data["AA"] = txtAA.Text;
                 cmd.data["WSCaller"] = this;
 
-                var moreThanOne = eDoctor.Common.Utils.callWsMyDATA(cmd, false, true);
+                eDoctor.Common.Utils.callWsMyDATA(cmd, false, true);
 
                 receiptData.sendMyData = true;
             }

@@ -18,7 +18,7 @@ namespace eDoctor.Forms
 		public PatientHistoryWarning()
 		{
 			this.InitializeComponent();
-			List<PageItem> appparams = Postman.EasymedWS.getApplicationParameters();
+			List<PageItem> appparams = Postman.AlvarelWS.getApplicationParameters();
 
 			// Only a public parameter with this id replaces the message and the consent button
 			// text. Otherwise the XAML defaults stay.

@@ -13,9 +13,9 @@ namespace eDoctor.Forms
 	/// </summary>
 	public partial class PrescriptionRuleOverridesWindow : Window
 	{
-		private List<Model.DoctorApi.GeneratedClassFromXSD.SearchOverrideTypes.PageItemReason> _WSPresOverrides;
+		private List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchOverrideTypes.PageItemReason> _WSPresOverrides;
 
-		public List<Model.DoctorApi.GeneratedClassFromXSD.SearchOverrideTypes.PageItemReason> WSPresOverrides
+		public List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchOverrideTypes.PageItemReason> WSPresOverrides
 		{
 			get
 			{

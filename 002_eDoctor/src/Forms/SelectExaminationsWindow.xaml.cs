@@ -166,7 +166,7 @@ namespace eDoctor.Forms
             {
                 return;
             }
-            var data = Postman.EasymedWS.getDoctorFavoriteExaminations();
+            var data = Postman.AlvarelWS.getDoctorFavoriteExaminations();
             foreach (var d in data)
             {
                 foreach (var c in d.contents)

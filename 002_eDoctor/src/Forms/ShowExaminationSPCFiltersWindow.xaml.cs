@@ -82,7 +82,7 @@ namespace eDoctor.Forms
             try
             {
                 // Fetched once per call, not once per filter.
-                var specialities = Postman.EasymedWS.getSearchMedicalSpecialities();
+                var specialities = Postman.AlvarelWS.getSearchMedicalSpecialities();
 
                 foreach (var spc in mdExamination.MDExaminationSPCFilter)
                 {

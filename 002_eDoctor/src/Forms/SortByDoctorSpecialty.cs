@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 namespace eDoctor.Forms
 {
-    public class SortByDoctorSpecialty : IComparer<Model.DoctorApi.GeneratedClassFromXSD.SearchMedicalSpecialities.PageItem>
+    public class SortByDoctorSpecialty : IComparer<global::Model.DoctorApi.GeneratedClassFromXSD.SearchMedicalSpecialities.PageItem>
     {
         int IComparer<PageItem>.Compare(PageItem specialty1, PageItem specialty2)
         {

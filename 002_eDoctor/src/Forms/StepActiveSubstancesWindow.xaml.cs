@@ -16,12 +16,12 @@ namespace eDoctor.Forms
     /// </summary>
     public partial class StepActiveSubstancesWindow : Window, INotifyPropertyChanged
     {
-        private Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItem _TreatmentProtocol;
-        private Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItemStep _TreatmentProtocolStep;
+        private global::Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItem _TreatmentProtocol;
+        private global::Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItemStep _TreatmentProtocolStep;
         
-        private Model.DoctorApi.GeneratedClassFromXSD.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient _GroupsOfActiveSubstances;
+        private global::Model.DoctorApi.GeneratedClassFromXSD.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient _GroupsOfActiveSubstances;
 
-        public Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItem TreatmentProtocol
+        public global::Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItem TreatmentProtocol
         {
             get { return _TreatmentProtocol; }
             set
@@ -31,7 +31,7 @@ namespace eDoctor.Forms
             }
         }
 
-        public Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItemStep TreatmentProtocolStep
+        public global::Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItemStep TreatmentProtocolStep
         {
             get { return _TreatmentProtocolStep; }
             set 
@@ -41,7 +41,7 @@ namespace eDoctor.Forms
             }
         }
         
-        public Model.DoctorApi.GeneratedClassFromXSD.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient GroupsOfActiveSubstances 
+        public global::Model.DoctorApi.GeneratedClassFromXSD.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient GroupsOfActiveSubstances 
         {
             get { return _GroupsOfActiveSubstances; }
             set 
@@ -52,7 +52,7 @@ namespace eDoctor.Forms
             }
         }
         
-        public StepActiveSubstancesWindow(Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItem protocol, Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItemStep step,Model.DoctorApi.GeneratedClassFromXSD.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient groups)
+        public StepActiveSubstancesWindow(global::Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItem protocol, global::Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItemStep step,global::Model.DoctorApi.GeneratedClassFromXSD.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient groups)
         {
             InitializeComponent();
             // XAML bindings, such as those to ExitCommand, resolve against this window's own
@@ -123,7 +123,7 @@ namespace eDoctor.Forms
                     ActiveSubstanceExt act = new ActiveSubstanceExt();
                     // Each entry gets a new object with the fields copied in, so the step's own
                     // substance items are not put into the list.
-                    act.activeSubstance = new Model.DoctorApi.GeneratedClassFromXSD.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient.ProtocolResultSetGroupProtocolGroupSubstance();
+                    act.activeSubstance = new global::Model.DoctorApi.GeneratedClassFromXSD.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient.ProtocolResultSetGroupProtocolGroupSubstance();
 
                     act.activeSubstance.atcCode = substance.atcCode;
                     act.activeSubstance.description = substance.description;

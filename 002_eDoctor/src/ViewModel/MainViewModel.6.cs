@@ -225,7 +225,7 @@ namespace eDoctor.ViewModel
                         // The consumable types are fetched from the web service once per row. When
                         // no type code equals the row's "Comment", MedicinePrescribedByDoctor is
                         // left unset.
-                        var consumablesTypes = Postman.EasymedWS.getConsumablesTypes();
+                        var consumablesTypes = Postman.AlvarelWS.getConsumablesTypes();
 
 
                         foreach (var supplyType in consumablesTypes)

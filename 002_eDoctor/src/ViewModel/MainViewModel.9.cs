@@ -8,8 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Telerik.Windows.Controls;
-using CustPostman.Common.Enums;
-using CustPostman.Common.Errors;
 using eDoctor.Common;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using System.Management;

@@ -290,10 +290,10 @@ namespace eDoctor.ViewModel
         {
             try
             {
-                Postman.EasymedWS_CMD data = new Postman.EasymedWS_CMD();
+                Postman.AlvarelWS_CMD data = new Postman.AlvarelWS_CMD();
                 data.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
                 data.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-                data.wsOperation = Postman.EasymedWS_OPERATION.GetSocInsur;
+                data.wsOperation = Postman.AlvarelWS_OPERATION.GetSocInsur;
                 // The view model passes itself as the caller so the reply can be delivered back
                 // through IGetSocialInsurances.
                 data.data["WSCaller"] = this;

@@ -28,8 +28,6 @@ using Postman.JsonGeneratedClasses.Prescriptions;
 using Global_Code.Services.Nodes;
 using Postman.JsonGeneratedClasses.Visits;
 using Global_Code.Services.Requests;
-using Postman.Services.Recipe;
-using Model.DoctorApi.GeneratedClassFromXSD.Recipe;
 
 namespace eDoctor.Common.Controls
 {
@@ -107,10 +105,10 @@ namespace eDoctor.Common.Controls
         /// <param name="strAMKA"></param>
         private void GetCopyDoctorInfo(string strAMKA)
         {
-            EasymedWS_CMD wsCmd_ = new EasymedWS_CMD();
+            AlvarelWS_CMD wsCmd_ = new AlvarelWS_CMD();
             wsCmd_.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
             wsCmd_.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-            wsCmd_.wsOperation = EasymedWS_OPERATION.GET_COPY_DOCTOR_INFO;
+            wsCmd_.wsOperation = AlvarelWS_OPERATION.GET_COPY_DOCTOR_INFO;
             wsCmd_.data["amka"] = strAMKA;
             wsCmd_.data["WSCaller"] = this;
 
@@ -120,10 +118,10 @@ namespace eDoctor.Common.Controls
         }
         private void GetPatientAllergies(string strAMKA)
         {
-            EasymedWS_CMD wsCmd_ = new EasymedWS_CMD();
+            AlvarelWS_CMD wsCmd_ = new AlvarelWS_CMD();
             wsCmd_.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
             wsCmd_.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-            wsCmd_.wsOperation = EasymedWS_OPERATION.GET_PATIENT_ALLERGIES;
+            wsCmd_.wsOperation = AlvarelWS_OPERATION.GET_PATIENT_ALLERGIES;
             wsCmd_.data["amka"] = strAMKA;
             wsCmd_.data["WSCaller"] = this;
 
@@ -450,10 +448,10 @@ namespace eDoctor.Common.Controls
                 if (string.IsNullOrEmpty(stepID))
                 { return; }
 
-                EasymedWS_CMD wsCmd_ = new EasymedWS_CMD();
+                AlvarelWS_CMD wsCmd_ = new AlvarelWS_CMD();
                 wsCmd_.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
                 wsCmd_.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-                wsCmd_.wsOperation = EasymedWS_OPERATION.DELETE_VISIT_STEP;
+                wsCmd_.wsOperation = AlvarelWS_OPERATION.DELETE_VISIT_STEP;
                 wsCmd_.data["visitId"] = ActiveVisit.visitBarcode.value;
                 wsCmd_.data["stepId"] = stepID;
                 wsCmd_.data["WSCaller"] = this;

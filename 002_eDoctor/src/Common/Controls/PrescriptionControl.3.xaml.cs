@@ -22,9 +22,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using Telerik.Windows.Controls;
 using static eDoctor.Common.Generals;
-using static Model.DoctorApi.GeneratedClassFromXSD.IPREGISTRY;
-using Postman.SaveVisit;
-using Model.DoctorApi.GeneratedClassFromXSD.SaveVisit;
 
 
 namespace eDoctor.Common.Controls {
@@ -230,7 +227,7 @@ namespace eDoctor.Common.Controls {
         {
             try
             {
-                List<Model.DoctorApi.GeneratedClassFromXSD.SearchMedicalSpecialities.PageItem> list = AlvarelWS.getSearchMedicalSpecialities();
+                List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchMedicalSpecialities.PageItem> list = AlvarelWS.getSearchMedicalSpecialities();
               
                 // Ids are compared as strings, so an id with different formatting does not match
                 // and yields null together with the error message.
@@ -250,7 +247,7 @@ namespace eDoctor.Common.Controls {
         {
             try
             {
-                List<Model.DoctorApi.GeneratedClassFromXSD.SearchMedicalSpecialities.PageItem> list = AlvarelWS.getSearchMedicalSpecialities();
+                List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchMedicalSpecialities.PageItem> list = AlvarelWS.getSearchMedicalSpecialities();
              
                 // Returns the first match by exact name; a name with no match gives null after
                 // showing the error.
@@ -266,7 +263,7 @@ namespace eDoctor.Common.Controls {
                 return null;
             }
         }
-        public void RetreiveDigitalGnomateusiDoctor(Model.DoctorApi.GeneratedClassFromXSD.GetDoctorOpinion.GetDoctorOpinion x)
+        public void RetreiveDigitalGnomateusiDoctor(global::Model.DoctorApi.GeneratedClassFromXSD.GetDoctorOpinion.GetDoctorOpinion x)
         {
             try
             {

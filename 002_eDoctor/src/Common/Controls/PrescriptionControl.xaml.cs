@@ -27,8 +27,6 @@ namespace eDoctor.Common.Controls
 	using eDoctor.Model.Prescriptions;
 	using eDoctor.ViewModel;
 	using global::eDoctor.Model.Examinations;
-	using global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientInformationByBarcodeOrAMKA;
-	using global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientHomeAddresses;
 	using global::System.IO;
 	using global::Postman.JsonGeneratedClasses.Visits;
 

@@ -1,6 +1,5 @@
 using eDoctor.Common.Controls;
 using Model.DoctorApi.GeneratedClassFromXSD.GetParameterOfTreatmentProtocolsByPatient;
-using Postman.Factory;
 using Postman.JsonModels;
 using System;
 using System.Globalization;

@@ -1,0 +1,10 @@
+namespace Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperPrescription
+{
+    /// <summary>
+    /// Whether the patient consents to prescriptions without paper ("1").
+    /// </summary>
+    public class GetPatientConsentForNoPaperPrescription
+    {
+        public string Consent { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Model.DoctorApi.GeneratedClassFromXSD.SearchConsumablesParticipationPercent
+{
+    /// <summary>
+    /// The patient's share in the cost of each consumable.
+    /// </summary>
+    public class SearchConsumablesParticipationPercent
+    {
+    }
+}

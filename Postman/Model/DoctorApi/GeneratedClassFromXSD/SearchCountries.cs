@@ -1,0 +1,17 @@
+namespace Model.DoctorApi.GeneratedClassFromXSD.SearchCountries
+{
+    /// <summary>
+    /// Countries.
+    /// </summary>
+    public class SearchCountries
+    {
+    }
+
+    public class PageItem
+    {
+        public string Id { get; set; }
+        public string code { get; set; }
+        public string name { get; set; }
+        public string nameInEnglish { get; set; }
+    }
+}

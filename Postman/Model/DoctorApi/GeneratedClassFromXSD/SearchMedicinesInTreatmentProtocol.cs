@@ -1,0 +1,9 @@
+namespace Model.DoctorApi.GeneratedClassFromXSD.SearchMedicinesInTreatmentProtocol
+{
+    /// <summary>
+    /// The medicines a treatment protocol allows.
+    /// </summary>
+    public class SearchMedicinesInTreatmentProtocol
+    {
+    }
+}

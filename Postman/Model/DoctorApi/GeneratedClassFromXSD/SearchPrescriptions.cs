@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+namespace Model.DoctorApi.GeneratedClassFromXSD.SearchPrescriptions
+{
+    /// <summary>
+    /// Prescriptions found by a search.
+    /// </summary>
+    public class SearchPrescriptions
+    {
+        public string totalEntries { get; set; }
+        [XmlArrayItem("item")]
+        public List<PageItem> contents { get; set; }
+    }
+
+    public class PageItem
+    {
+        public string barcode { get; set; }
+        public string issueDate { get; set; }
+        public PageItemPatientInfo patientInfo { get; set; }
+        public PageItemStatus status { get; set; }
+    }
+
+    public class PageItemPatientInfo
+    {
+        public string amka { get; set; }
+        public string firstName { get; set; }
+        public string lastName { get; set; }
+        public string socialInsuranceShortName { get; set; }
+    }
+
+    public class PageItemStatus
+    {
+        public string status { get; set; }
+    }
+}
