@@ -100,7 +100,6 @@ namespace Postman
             switch (cmd.wsOperation)
             {
                 case AlvarelWS_OPERATION.GET_ALL_DOCTOR_PRESCRIBING_UNITS:
-                case AlvarelWS_OPERATION.GET_DOCTORS_PRESCRIBING_UNITS:
                     r["DoctorsPrescribingUnits"] = service.GetXml<Xsd.SearchDoctorsPrescribingUnits.SearchDoctorsPrescribingUnits>("doctor/units");
                     break;
 

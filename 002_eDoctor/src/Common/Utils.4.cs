@@ -1,13 +1,14 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using Model.Visit;
 using eDoctor.Common.Controls;
 using eDoctor.Common;
 using eDoctor.Forms;
 using Utilities;
 using Common.Logging;
 using eDoctor.Model;
+using eDoctor.Entities;
+using eDoctor.ViewModel;
 
 namespace eDoctor.Common
 {
@@ -15,6 +16,12 @@ namespace eDoctor.Common
     {
         private sealed partial class WsCommandCallbacks
         {
+            /// <summary>
+            /// The command that made the request. Its data dictionary holds "WSCaller" and any
+            /// extra values set when sending.
+            /// </summary>
+            public Postman.AlvarelWS_CMD ws_Cmd;
+
             /// <summary>
             /// Each handler checks the type of "WSCaller" before casting. If another window made
             /// the request, the result is dropped without any notice.
@@ -369,6 +376,84 @@ namespace eDoctor.Common
                 {
                     Postman.JsonGeneratedClasses.Visits.JSVisit jSVisit = Newtonsoft.Json.JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Visits.JSVisit>((string)syncMsg.wsResponses["visit"]);
                     ((IGetActiveVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).ActiveVisitRetrieved(jSVisit);
+                }
+            }
+            /// <summary>
+            /// The doctor's active prescribing units have arrived (sorted). The caller gets the
+            /// list; the session's doctor, fetched from the service when not known yet, gets a
+            /// unit: on a change request the next one in the list (there is no chooser, so the
+            /// request steps through the doctor's units), otherwise the current one while it is
+            /// still active, else the first. The caller then hears whether this was the first unit
+            /// of the session.
+            /// </summary>
+            internal void NotifyDoctorPrescribingUnitsRetrieved(List<PrescribingUnit> prescribingUnits)
+            {
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is ILogin)
+                {
+                    ILogin login = (ILogin)commandCallbacks.ws_Cmd.data["WSCaller"];
+                    login.SetDoctorPrescribingUnits(prescribingUnits);
+                    if (MainViewModel.doctorSessionInfo.doctor == null)
+                    {
+                        MainViewModel.doctorSessionInfo.doctor = ConvertersFromModelToUIClass.getDoctor();
+                    }
+                    DoctorInfo doctor = MainViewModel.doctorSessionInfo.doctor;
+                    bool bFirstTimeSet = doctor.currentPrescribingUnit == null;
+                    int current = bFirstTimeSet ? -1 : prescribingUnits.FindIndex(unit => unit.id == doctor.currentPrescribingUnit.id);
+                    if (commandCallbacks.ws_Cmd.data.ContainsKey("ChangeUnitRequest"))
+                    {
+                        doctor.currentPrescribingUnit = prescribingUnits[(current + 1) % prescribingUnits.Count];
+                    }
+                    else if (current < 0)
+                    {
+                        doctor.currentPrescribingUnit = prescribingUnits[0];
+                    }
+                    login.DoctorPrescribingUnitHasBeenSelected(bFirstTimeSet);
+                }
+            }
+            internal void NotifyTreatmentProtocolsOfSpecialty()
+            {
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is IGetActiveVisit)
+                {
+                    ((IGetActiveVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).SetTreatmentProtocolsOfSpecialty((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolsByDoctor.PageItem>)syncMsg.wsResponses["TreatmentProtocolsByDoctor"]);
+                }
+            }
+            internal void NotifyProtocolStepDeleted()
+            {
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is IDeleteTreatmentProtocolStep)
+                {
+                    ((IDeleteTreatmentProtocolStep)commandCallbacks.ws_Cmd.data["WSCaller"]).ProtocolStepDeleted();
+                }
+            }
+            internal void NotifyDoctorOpinionRetrieved()
+            {
+                // The opinion is looked up by the prescription editor, which fills the copied
+                // doctor's details from it.
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is PrescriptionControl)
+                {
+                    ((PrescriptionControl)commandCallbacks.ws_Cmd.data["WSCaller"]).RetreiveDigitalGnomateusiDoctor((global::Model.DoctorApi.GeneratedClassFromXSD.GetDoctorOpinion.GetDoctorOpinion)syncMsg.wsResponses["DoctorOpinion"]);
+                }
+            }
+            internal void NotifyStepActiveSubstancesRetrieved()
+            {
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is eDoctor.Common.Controls.UCSelectTreatmentProtocolStep)
+                {
+                    ((eDoctor.Common.Controls.UCSelectTreatmentProtocolStep)commandCallbacks.ws_Cmd.data["WSCaller"]).setGroupOfActiveSubstancesInTreatmentProtocolStep((global::Model.DoctorApi.GeneratedClassFromXSD.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient)syncMsg.wsResponses["groupOfActiveSubstances"]);
+                }
+            }
+            internal void NotifyRepeatStepReady()
+            {
+                // A repeated step goes straight to the wizard's final submit with the groups of
+                // active substances the service returned for it.
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is ISetTreatmentProtocolWizardData)
+                {
+                    ((ISetTreatmentProtocolWizardData)commandCallbacks.ws_Cmd.data["WSCaller"]).goForFinalRepeatStepSubmit((global::Model.DoctorApi.GeneratedClassFromXSD.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient)syncMsg.wsResponses["groupOfActiveSubstances"]);
+                }
+            }
+            internal void NotifyPrescriptionDataNeeded()
+            {
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is MedicinesStatisticsViewModel)
+                {
+                    ((MedicinesStatisticsViewModel)commandCallbacks.ws_Cmd.data["WSCaller"]).retrievePrescriptionDataNeeded((List<string>)syncMsg.wsResponses["preBarcodes"], (bool)syncMsg.wsResponses["MDMedicinesUpToDate"]);
                 }
             }
         }

@@ -11,6 +11,12 @@ namespace eDoctor.Common
         private sealed partial class iv
         {
             /// <summary>
+            /// The command that made the request (ws_Cmd) and its reply.
+            /// </summary>
+            public WsCommandCallbacks bwl;
+            public Postman.Services.WsResponseToUI_Abstract syncMsg;
+
+            /// <summary>
             /// Routes an active-visit reply to the screen that asked for it. Every mandatory key
             /// ("visit", "patient", "TreatmentProtocolSteps", "Limits" and both reference lists) is
             /// read with the indexer, so a reply missing any of them throws KeyNotFoundException

@@ -35,12 +35,16 @@ namespace eDoctor.Common
                     switch (operation)
                     {
                         case Postman.AlvarelWS_OPERATION.WI_cancelPrescription:
+                        case Postman.AlvarelWS_OPERATION.CANCEL_PRESCRIPTION:
+                        case Postman.AlvarelWS_OPERATION.CANCEL_PRESCRIPTION_HL7:
                             message = "Ακύρωση συνταγής";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_cancelReferral:
+                        case Postman.AlvarelWS_OPERATION.CANCEL_REFERRAL:
                             message = "Ακύρωση παραπεμπτικού";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_cancelVisit:
+                        case Postman.AlvarelWS_OPERATION.CANCEL_VISIT:
                             message = "Ακύρωση επίσκεψης";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_closeVisit:
@@ -53,6 +57,7 @@ namespace eDoctor.Common
                             message = "Διαγραφή Θεραπευτικού Πρωτοκόλλου";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_deleteTreatmentProtocolStep:
+                        case Postman.AlvarelWS_OPERATION.DELETE_VISIT_STEP:
                             message = "Διαγραφή βήματος Θεραπευτικού Πρωτοκόλλου";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_getBiometrics:
@@ -65,6 +70,8 @@ namespace eDoctor.Common
                             message = "Ανανέωση αντενδείξεων-δυσανεξιών ασθενή";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_getPatientIntollerances:
+                        case Postman.AlvarelWS_OPERATION.GET_PATIENT_ALLERGIES:
+                        case Postman.AlvarelWS_OPERATION.PATIENT_ALLERGIES_GET:
                             message = "Ανανέωση δυσανεξιών - αλλεργιών - αντενδείξεων";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_getPatientVisitLimits:
@@ -80,16 +87,21 @@ namespace eDoctor.Common
                             message = "Άντληση ποσοστών συμμετοχής αναλωσίμου";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_getSubstances:
+                        case Postman.AlvarelWS_OPERATION.YPOSTIRIKTIKA_ASTHENI_SINTAGOLOGISIS_OU_DRWNTOS:
                             message = "Άντληση δραστικών ουσιών";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_getActiveVisit:
+                        case Postman.AlvarelWS_OPERATION.GET_ACTIVE_VISIT:
                         case Postman.AlvarelWS_OPERATION.WI_getActiveVisitTreatmentProtocols:
                             message = "Άντληση ενεργής επίσκεψης";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_getDoctorRating:
+                        case Postman.AlvarelWS_OPERATION._GetDoctorOpinion:
+                        case Postman.AlvarelWS_OPERATION.GET_COPY_DOCTOR_INFO:
                             message = "Άντληση ιατρού γνωμάτευσης";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_getDrugMeasurementUnit:
+                        case Postman.AlvarelWS_OPERATION.GET_ALL_DOCTOR_PRESCRIBING_UNITS:
                             message = "Άντληση μονάδων συνταγογράφησης";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_getLastBiometrics:
@@ -103,12 +115,15 @@ namespace eDoctor.Common
                             message = "Άντληση ανεπιθύμητων ενεργειών";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_getPatientInsuranceData:
+                        case Postman.AlvarelWS_OPERATION.GetSocInsur:
                             message = "Άντληση ασφαλιστικών φορέων";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_getPatientData:
                             message = "Άντληση στοιχείων ασθενή";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_getPrescriptionData:
+                        case Postman.AlvarelWS_OPERATION.GET_PRESCRIPTION_BY_BARCODE:
+                        case Postman.AlvarelWS_OPERATION.GET_PRESCRIPTION_FROM_HISTORY:
                         case Postman.AlvarelWS_OPERATION.WI_getPrescriptionData_Barcode:
                         case Postman.AlvarelWS_OPERATION.WI_getPrescriptionData_Barcode_new:
                             message = "Άντληση συνταγής";
@@ -117,6 +132,9 @@ namespace eDoctor.Common
                             message = "Άντληση βημάτων Θεραπευτικού Πρωτοκόλλου";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_getReferralData:
+                        case Postman.AlvarelWS_OPERATION.GET_REFERRAL_BY_BARCODE:
+                        case Postman.AlvarelWS_OPERATION.GET_REFERRAL_FROM_HISTORY:
+                        case Postman.AlvarelWS_OPERATION.GET_REFERRAL_BY_BARCODE_FOR_EDIT:
                         case Postman.AlvarelWS_OPERATION.WI_getReferralDataCompleted:
                         case Postman.AlvarelWS_OPERATION.WI_getReferralDataInitial:
                         case Postman.AlvarelWS_OPERATION.WI_getReferralDataInitial_Barcode:
@@ -187,6 +205,7 @@ namespace eDoctor.Common
                             message = "Ρύθμιση Θεραπευτικών Πρωτοκόλλων επίσκεψης";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_getVisit:
+                        case Postman.AlvarelWS_OPERATION.GET_VISIT_BY_BARCODE:
                             message = "Άντληση επίσκεψης";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_request_upload:
@@ -194,6 +213,7 @@ namespace eDoctor.Common
                             message = "Φόρτωση αρχείου";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_completeTreatmentProtocolStepAgain:
+                        case Postman.AlvarelWS_OPERATION.ENARXI_VIMATOS_ANTIMETOPISIS_ASTHENI:
                             message = "Επανάληψη βήματος Θεραπευτικού Πρωτοκόλλου";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_syncSubmit:
@@ -227,9 +247,11 @@ namespace eDoctor.Common
                             message = "Άντληση παραπεμπτικών ιστορικού";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_geTrxsByDate:
+                        case Postman.AlvarelWS_OPERATION.FETCH_PRESCRIPTIONS_INFO:
                             message = "Αναζήτηση συνταγών";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_getClinicalTrailsByDate:
+                        case Postman.AlvarelWS_OPERATION.FETCH_REFERRALS_INFO:
                             message = "Αναζήτηση παραπεμπτικών";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_getVisitsByDate:
@@ -257,15 +279,20 @@ namespace eDoctor.Common
                             message = "Αρχικοποίηση περιβάλλοντος Η/Σ";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_changeMeasurementUnit:
+                        case Postman.AlvarelWS_OPERATION.GET_LIMITS_AND_UNIT:
+                        case Postman.AlvarelWS_OPERATION.GET_TREATMENT_PROTOCOLS_AND_LIMITS_AND_UNIT:
                             message = "Αλλαγή μονάδας συνταγογράφησης";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_eSubmit_prescription:
+                        case Postman.AlvarelWS_OPERATION.NO_PAPER_PRESCRIPTION:
                             message = "Ηλεκτρονική αποστολή συνταγής";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_eSubmit_referral:
+                        case Postman.AlvarelWS_OPERATION.NO_PAPER_EXPRES:
                             message = "Ηλεκτρονική αποστολή παραπεμπτικού";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_disableTreatmentProtocols:
+                        case Postman.AlvarelWS_OPERATION.DEACTIVATE_TREATMENT_PROTOCOLS:
                             message = "Απενεργοποίηση Θεραπευτικών Πρωτοκόλλων";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_getQuestionnaires:
@@ -278,6 +305,7 @@ namespace eDoctor.Common
                             message = "Άντληση απεσταλμένων παραστατικών από myDATA";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_invoicesSendInvoices:
+                        case Postman.AlvarelWS_OPERATION.WS_OPERATION_MYDATA_SEND_INVOICE_OBJ:
                             message = "Αποστολή παραστατικού στο myDATA";
                             break;
                         case Postman.AlvarelWS_OPERATION.WI_invoicesCancelInvoice:
@@ -405,7 +433,7 @@ namespace eDoctor.Common
         /// command is passed as the state object and cast back inside the callback, and the
         /// completion callback does nothing.
         /// </summary>
-        public static void callWsForSynt(Postman.AlvarelWS_CMD wsCmd, Dictionary<String, Object> browserData, bool showMsgOnSuccess, bool bShowBlockUI = true)
+        public static void callWsForSynt(Postman.AlvarelWS_CMD wsCmd, Dictionary<String, Object> browserData = null, bool showMsgOnSuccess = false, bool bShowBlockUI = true)
         {
             // Zero is passed as the third argument to CallAsync and the empty lambda discards the
             // result, so any outcome must be handled inside callWsLayer itself.
@@ -415,7 +443,7 @@ namespace eDoctor.Common
         /// Runs the same prescription-service call on the calling thread and returns only when it
         /// finishes; the block UI is always shown on this path.
         /// </summary>
-        public static void callWsForSynt_InSync(Postman.AlvarelWS_CMD wsCmd, Dictionary<String, Object> browserData, bool showMsgOnSuccess)
+        public static void callWsForSynt_InSync(Postman.AlvarelWS_CMD wsCmd, Dictionary<String, Object> browserData = null, bool showMsgOnSuccess = false)
         {
             // The last argument is fixed to true, unlike the asynchronous variant where callers
             // can suppress the block UI.
@@ -423,13 +451,13 @@ namespace eDoctor.Common
         }
         /// <summary>
         /// Starts a tax-invoice (myDATA) service call in the background, mirroring callWsForSynt
-        /// but with no browser data; results are handled inside callWsLayerMyDATA.
+        /// but with no browser data; results are handled inside RunWS.
         /// </summary>
         public static void callWsMyDATA(Postman.AlvarelWS_CMD_MyDATA wsCmd, bool showMsgOnSuccess, bool bShowBlockUI = true)
         {
             // The command goes through CallAsync as an object and is cast back to
             // AlvarelWS_CMD_MyDATA, so the state argument must stay that type.
-            Utilities.Utils.CallAsync((s) => { callWsLayerMyDATA((Postman.AlvarelWS_CMD_MyDATA)s, showMsgOnSuccess, bShowBlockUI); }, wsCmd, 0, (d) => { });
+            Utilities.Utils.CallAsync((s) => { RunWS((Postman.AlvarelWS_CMD_MyDATA)s, bShowBlockUI, showMsgOnSuccess); }, wsCmd, 0, (d) => { });
         }
 
     }

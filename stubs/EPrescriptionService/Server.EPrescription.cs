@@ -1,0 +1,353 @@
+// Stand-in for the national e-prescription service: the calls of the program's Postman client
+// (AlvarelWS.runOperation and its get* calls), answered from the Store.
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace EPrescriptionService
+{
+    public partial class Server
+    {
+        /// <summary>
+        /// Code lists and other documents that are served as they are stored (one page at a time
+        /// when they are lists).
+        /// </summary>
+        private static readonly string[] StoredLists = { "application-parameters", "allergies/types", "allergies/reactions", "specialities", "consumables/types", "social-insurances", "doctor/protocols", "doctor/favorite-examinations" };
+
+        private Reply EPrescription(string method, string path, NameValueCollection query, string body, Doctor doctor)
+        {
+            Match m;
+            if (method == "GET" && StoredLists.Contains(path))
+                return Xml(Page(store.GetXml(path) ?? throw NotFound("Δεν υπάρχει ο κατάλογος " + path + "."), query));
+            if (method == "GET" && path == "doctor")
+                return Xml(doctor.Info);
+            if (method == "GET" && path == "doctor/units")
+                return Xml(doctor.Units);
+            if ((m = Route(path, "doctor/units/([^/]+)/(select|limits)")).Success)
+            {
+                string unitId = m.Groups[1].Value;
+                if (!doctor.Units.Descendants("id").Any(id => id.Parent.Parent.Name == "contents" && id.Value == unitId))
+                    throw NotFound("Η μονάδα συνταγογράφησης δεν ανήκει στον ιατρό.", unitId);
+                if (m.Groups[2].Value == "select")
+                    doctor.SelectedUnitId = unitId;
+                return Xml(store.GetXml("doctor/units/" + unitId + "/limits") ?? new XElement("SearchUserUnitLimits", new XElement("canPrescribeWithCommercialName", "false")));
+            }
+            if (method == "GET" && path == "doctor/references")
+                return Xml(References(doctor, query["direction"], query["amka"]));
+            if ((m = Route(path, "doctors/([^/]+)")).Success)
+                return Xml(CopyDoctor(m.Groups[1].Value));
+
+            if (method == "GET" && path == "visits/active")
+            {
+                JObject active = store.Under("visits/").Select(v => JObject.Parse(v.Value))
+                    .FirstOrDefault(v => Field(v, "visitStatusCode") == "active" && Field(v, "prescribingUnitId") == query["unitId"]);
+                return Json(active == null ? "null" : active.ToString(Formatting.None));
+            }
+            if ((m = Route(path, "visits/([^/]+)/steps")).Success)
+                return Xml(store.GetXml(path) ?? new XElement("GetVisitStepsTreatmentProtocol"));
+            if ((m = Route(path, "visits/([^/]+)/steps/([^/]+)/delete")).Success)
+                return DeleteVisitStep(m.Groups[1].Value, m.Groups[2].Value);
+            if ((m = Route(path, "(prescriptions|referrals|visits)/([^/]+)/cancel")).Success)
+                return Json(Cancel(doctor, m.Groups[1].Value, m.Groups[2].Value).ToString(Formatting.None));
+            if ((m = Route(path, "(prescriptions|referrals)/([^/]+)/nopaper")).Success)
+                return SendWithoutPaper(m.Groups[1].Value, m.Groups[2].Value);
+            if ((m = Route(path, "referrals/([^/]+)/results")).Success)
+                return Xml(Page(store.GetXml(path) ?? new XElement("SearchExaminationResults", new XElement("contents")), query));
+            if ((m = Route(path, "(prescriptions|referrals|visits)/([^/]+)")).Success && method == "GET")
+                return Json(Document(m.Groups[1].Value, m.Groups[2].Value).ToString(Formatting.None));
+            if ((path == "prescriptions" || path == "referrals") && method == "POST")
+                return Json(Save(doctor, path, JObject.Parse(body), query["temporary"] == "true").ToString(Formatting.None));
+            if ((path == "prescriptions" || path == "referrals") && method == "GET")
+                return Xml(Search(doctor, path, query));
+
+            if ((m = Route(path, "patients/([^/]+)/(prescriptions|referrals)/([^/]+)")).Success)
+            {
+                // Another doctor's document, shown only with the patient's consent.
+                if (query["consent"] != "true")
+                    throw new ServiceException(403, 403, "Απαιτείται η συναίνεση του ασθενή.");
+                JObject document = Document(m.Groups[2].Value, m.Groups[3].Value);
+                if (Field(document, "patientAMKA") != m.Groups[1].Value)
+                    throw NotFound("Το έγγραφο δεν ανήκει στον ασθενή.", m.Groups[3].Value);
+                return Json(document.ToString(Formatting.None));
+            }
+            if ((m = Route(path, "patients/([^/]+)/consent/(prescriptions|referrals)")).Success)
+                return Xml(store.GetXml(path) ?? new XElement(m.Groups[2].Value == "prescriptions" ? "GetPatientConsentForNoPaperPrescription" : "GetPatientConsentForNoPaperExpres", new XElement("Consent", "0")));
+            if ((m = Route(path, "patients/([^/]+)/allergies")).Success)
+                return Xml(method == "POST" ? UpdateAllergies(path, XElement.Parse(body)) : store.GetXml(path) ?? new XElement("GetPatientAllergies"));
+            if ((m = Route(path, "patients/([^/]+)/exam-limits")).Success)
+                return Xml(store.GetXml(path) ?? new XElement("SearchInsurancePersonExamsLimit"));
+            if ((m = Route(path, "patients/([^/]+)/protocols/([^/]+)/deactivate")).Success)
+            {
+                store.Put(path.Replace("/deactivate", "/deactivated"), new XElement("Deactivated", new XElement("date", Now()), new XElement("doctor", doctor.Amka), body).ToString());
+                return Empty();
+            }
+            if ((m = Route(path, "patients/([^/]+)/protocols/([^/]+)/steps/([^/]+)/(substances|repeat)")).Success)
+                return Xml(store.GetXml("protocols/" + m.Groups[2].Value + "/steps/" + m.Groups[3].Value + "/substances")
+                    ?? throw NotFound("Λείπουν οι παράμετροι του βήματος του θεραπευτικού πρωτοκόλλου.", m.Groups[3].Value));
+            if ((m = Route(path, "patients/([^/]+)/references")).Success && method == "POST")
+                return Json(AnswerReference(doctor, m.Groups[1].Value, query["visitId"], JObject.Parse(body)).ToString(Formatting.None));
+            if ((m = Route(path, "patients/([^/]+)(/opinions/[^/]+)?")).Success && method == "GET")
+                return Xml(store.GetXml(path) ?? throw NotFound(m.Groups[2].Success ? "Η γνωμάτευση δεν βρέθηκε." : "Ο ασθενής δεν βρέθηκε.", m.Groups[1].Value));
+
+            if (method == "GET" && path == "masterdata/medicines")
+                return Xml(Page(ChangedSince(store.GetXml(path) ?? new XElement("SearchNewOrUpdatedMedicines", new XElement("contents")), query["from"]), query));
+            if (method == "GET" && path == "print")
+                return new Reply { ContentType = "application/pdf", Body = Pdf.Write(PrintLines(doctor, query)) };
+            throw NotFound("Άγνωστη κλήση " + method + " " + path + ".");
+        }
+
+        private JObject Document(string kind, string id)
+        {
+            string text = store.Get(kind + "/" + id);
+            if (text == null)
+                throw NotFound("Το έγγραφο " + id + " δεν βρέθηκε.", id);
+            return JObject.Parse(text);
+        }
+
+        private static readonly Dictionary<string, string[]> Statuses = new Dictionary<string, string[]>
+        {
+            // new, provisional, cancelled: code and label
+            { "prescriptions", new[] { "completed", "ΣΥΝΤΑΓΟΓΡΑΦΗΜΕΝΗ", "provisional", "ΠΡΟΣΩΡΙΝΑ ΣΥΝΤΑΓΟΓΡΑΦΗΜΕΝΗ", "cancelled", "ΑΚΥΡΩΜΕΝΗ" } },
+            { "referrals", new[] { "completed", "ΣΥΝΤΑΓΟΓΡΑΦΗΜΕΝΟ", "provisional", "ΠΡΟΣΩΡΙΝΑ ΣΥΝΤΑΓΟΓΡΑΦΗΜΕΝΟ", "cancelled", "ΑΚΥΡΩΜΕΝΟ" } }
+        };
+
+        private static string BarcodeField(string kind)
+        {
+            return kind == "prescriptions" ? "preBarcode" : kind == "referrals" ? "referralBarcode" : "visitBarcode";
+        }
+
+        private static string StatusLabelField(string kind)
+        {
+            return kind == "prescriptions" ? "preStatusLabel" : "refStatusLabel";
+        }
+
+        /// <summary>
+        /// Issues a prescription or referral: a new one (no barcode, or the all-zeros one) gets the
+        /// next barcode; an existing one is replaced, if it is the doctor's and still prescribed.
+        /// The doctor, the selected unit and the status are the service's to set.
+        /// </summary>
+        private JObject Save(Doctor doctor, string kind, JObject document, bool temporary)
+        {
+            if (string.IsNullOrEmpty(Field(document, "patientAMKA")) || store.Get("patients/" + Field(document, "patientAMKA")) == null)
+                throw new ServiceException(400, 167, "Ο ασθενής του εγγράφου δεν είναι έγκυρος.", Field(document, "patientAMKA"));
+            if (doctor.SelectedUnitId == null)
+                throw new ServiceException(400, 400, "Δεν έχει επιλεγεί μονάδα συνταγογράφησης.");
+            string barcode = Field(document, BarcodeField(kind));
+            if (string.IsNullOrEmpty(barcode) || barcode.Trim('0').Length == 0 || barcode.StartsWith("__"))
+            {
+                long last = store.Under(kind + "/").Select(d => long.Parse(d.Key.Substring(kind.Length + 1))).DefaultIfEmpty(kind == "prescriptions" ? 1000000000000L : 2000000000000L).Max();
+                barcode = (last + 1).ToString(CultureInfo.InvariantCulture);
+            }
+            else
+            {
+                JObject existing = Document(kind, barcode);
+                if (Field(existing, "doctorAMKA") != doctor.Amka || Field(existing, StatusLabelField(kind)) == Statuses[kind][5])
+                    throw new ServiceException(409, 409, "Το έγγραφο δεν μπορεί να τροποποιηθεί.", barcode);
+            }
+            string[] status = Statuses[kind];
+            SetField(document, BarcodeField(kind), barcode);
+            SetField(document, "doctorAMKA", doctor.Amka);
+            SetField(document, "prescribingUnitId", doctor.SelectedUnitId);
+            if (kind == "prescriptions")
+                SetField(document, "preStatusCode", temporary ? status[2] : status[0]);
+            SetField(document, StatusLabelField(kind), temporary ? status[3] : status[1]);
+            string startField = kind == "prescriptions" ? "prescStartDate" : "referralStartDateTime";
+            if (Util.ParseDate(Field(document, startField)) == null)
+                SetField(document, startField, kind == "prescriptions" ? Now().Substring(0, 8) : Now());
+            store.Put(kind + "/" + barcode, document.ToString(Formatting.None));
+            return document;
+        }
+
+        /// <summary>Cancels one of the doctor's documents that is not cancelled yet.</summary>
+        private JObject Cancel(Doctor doctor, string kind, string id)
+        {
+            JObject document = Document(kind, id);
+            if (kind == "visits")
+            {
+                if (Field(document, "visitStatusCode") == "cancelled")
+                    throw new ServiceException(409, 409, "Η επίσκεψη έχει ήδη ακυρωθεί.", id);
+                SetField(document, "visitStatusCode", "cancelled");
+            }
+            else
+            {
+                if (Field(document, "doctorAMKA") != doctor.Amka)
+                    throw new ServiceException(403, 403, "Το έγγραφο δεν ανήκει στον ιατρό.", id);
+                if (Field(document, StatusLabelField(kind)) == Statuses[kind][5])
+                    throw new ServiceException(409, 409, "Το έγγραφο έχει ήδη ακυρωθεί.", id);
+                if (kind == "prescriptions")
+                    SetField(document, "preStatusCode", Statuses[kind][4]);
+                SetField(document, StatusLabelField(kind), Statuses[kind][5]);
+            }
+            store.Put(kind + "/" + id, document.ToString(Formatting.None));
+            return document;
+        }
+
+        /// <summary>Sends a document to the patient without paper, if the patient consents.</summary>
+        private Reply SendWithoutPaper(string kind, string id)
+        {
+            string amka = Field(Document(kind, id), "patientAMKA");
+            XElement consent = store.GetXml("patients/" + amka + "/consent/" + kind);
+            if (consent == null || (string)consent.Element("Consent") != "1")
+                throw new ServiceException(403, 403, "Ο ασθενής δεν έχει συναινέσει στην αποστολή χωρίς χαρτί.", amka);
+            store.Put(kind + "/" + id + "/nopaper", new XElement("SentWithoutPaper", new XElement("date", Now())).ToString());
+            return Empty();
+        }
+
+        /// <summary>
+        /// The doctor's prescriptions or referrals, of a patient (amka) and issued between fromDate
+        /// and toDate (yyyy-MM-dd) when those are given, as a page of the search.
+        /// </summary>
+        private XElement Search(Doctor doctor, string kind, NameValueCollection query)
+        {
+            DateTime? from = Util.ParseDate(query["fromDate"]);
+            DateTime? to = Util.ParseDate(query["toDate"]);
+            string startField = kind == "prescriptions" ? "prescStartDate" : "referralStartDateTime";
+            IEnumerable<XElement> items = store.Under(kind + "/").Select(d => JObject.Parse(d.Value))
+                .Where(d => Field(d, "doctorAMKA") == doctor.Amka)
+                .Where(d => query["amka"] == null || Field(d, "patientAMKA") == query["amka"])
+                .Where(d => (from == null || Util.ParseDate(Field(d, startField)) >= from) && (to == null || Util.ParseDate(Field(d, startField)) < to.Value.AddDays(1)))
+                .OrderBy(d => Field(d, BarcodeField(kind)))
+                .Select(d => new XElement("item",
+                    new XElement("barcode", Field(d, BarcodeField(kind))),
+                    new XElement("issueDate", Util.ParseDate(Field(d, startField)).Value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)),
+                    new XElement("patientInfo", new XElement("amka", Field(d, "patientAMKA")), new XElement("firstName", Field(d, "patientName")),
+                        new XElement("lastName", Field(d, "patientSurname")), new XElement("socialInsuranceShortName", Field(d, "patientInsuranceAgencyName_History"))),
+                    new XElement("status", new XElement("status", Field(d, StatusLabelField(kind))))));
+            return Page(new XElement(kind == "prescriptions" ? "SearchPrescriptions" : "SearchReferrals", new XElement("contents", items)), query);
+        }
+
+        private XElement CopyDoctor(string amka)
+        {
+            Doctor other = store.Doctors.FirstOrDefault(d => d.Amka == amka);
+            if (other == null)
+                throw NotFound("Δεν βρέθηκε ιατρός με ΑΜΚΑ " + amka + ".", amka);
+            return new XElement("GetCopyDoctor", new XElement("amka", amka),
+                new XElement("firstName", (string)other.Info.Element("name").Element("firstname")),
+                new XElement("lastName", (string)other.Info.Element("name").Element("lastname")),
+                new XElement("specialty", (string)other.Info.Element("doctorSpecialty").Element("name")));
+        }
+
+        private Reply DeleteVisitStep(string visitId, string stepId)
+        {
+            string path = "visits/" + visitId + "/steps";
+            XElement steps = store.GetXml(path);
+            XElement step = steps == null ? null : steps.Descendants("visitPastId").Where(id => id.Value == stepId).Select(id => id.Parent).FirstOrDefault();
+            if (step == null)
+                throw NotFound("Το βήμα δεν βρέθηκε στην επίσκεψη.", stepId);
+            step.Remove();
+            store.Put(path, steps.ToString());
+            return Empty();
+        }
+
+        /// <summary>
+        /// Applies a change of the patient's allergies (a Collection of items): an item with a
+        /// known id changes that allergy (expired, cancelled); an item without one is a new
+        /// allergy, whose reactions get their description from the list of reactions.
+        /// </summary>
+        private XElement UpdateAllergies(string path, XElement change)
+        {
+            XElement allergies = store.GetXml(path) ?? new XElement("GetPatientAllergies");
+            XElement reactions = store.GetXml("allergies/reactions") ?? new XElement("SearchAllergiesReactions");
+            foreach (XElement item in change.Elements("item"))
+            {
+                string id = (string)item.Element("id");
+                if (!string.IsNullOrEmpty(id))
+                {
+                    XElement existing = allergies.Elements("item").FirstOrDefault(a => (string)a.Element("id") == id);
+                    if (existing == null)
+                        throw NotFound("Η αλλεργία δεν βρέθηκε.", id);
+                    foreach (string flag in new[] { "isExpired", "isCancelled" })
+                        if (item.Element(flag) != null)
+                            existing.SetElementValue(flag, ((string)item.Element(flag)).ToLowerInvariant());
+                    if ((string)existing.Element("isExpired") == "true")
+                        existing.SetElementValue("expirationDate", Now());
+                    continue;
+                }
+                int next = allergies.Elements("item").Select(a => int.Parse((string)a.Element("id"))).DefaultIfEmpty(0).Max() + 1;
+                XElement added = new XElement("item", new XElement("id", next),
+                    new XElement("activeSubstanceId", (string)item.Element("activeSubstanceId")),
+                    new XElement("medicineId", (string)item.Element("medicineId")),
+                    new XElement("allergyType", (string)item.Element("allergyType")),
+                    new XElement("patientAllergyReactions", item.Descendants("patientAllergyReaction").Select(r =>
+                    {
+                        string reactionId = (string)r.Element("allergyReaction").Element("id");
+                        XElement known = reactions.Descendants("id").Where(e => e.Value == reactionId).Select(e => e.Parent).FirstOrDefault();
+                        return new XElement("item",
+                            new XElement("allergyReaction", new XElement("id", reactionId),
+                                new XElement("allergyType", known == null ? null : (string)known.Element("allergyType")),
+                                new XElement("description", known == null ? null : (string)known.Element("description"))),
+                            new XElement("freeText", (string)r.Element("freeText")));
+                    })),
+                    new XElement("allergyReactionFreeText", (string)item.Element("allergyReactionFreeText")),
+                    new XElement("comment", (string)item.Element("comment")),
+                    new XElement("insertDate", Now()),
+                    new XElement("isCancelled", "false"),
+                    new XElement("isExpired", "false"));
+                allergies.Add(added);
+            }
+            store.Put(path, allergies.ToString());
+            return allergies;
+        }
+
+        /// <summary>Keeps the doctor's answer to a reference of the patient.</summary>
+        private JObject AnswerReference(Doctor doctor, string amka, string visitId, JObject reference)
+        {
+            if (Field(reference, "patientAMKA") != amka)
+                throw new ServiceException(400, 400, "Η παραπομπή δεν αφορά τον ασθενή.", amka);
+            int next = store.Under("references/").Count() + 1;
+            reference["answeredBy"] = doctor.Amka;
+            reference["visitId"] = visitId;
+            store.Put("references/" + next, reference.ToString(Formatting.None));
+            return reference;
+        }
+
+        /// <summary>
+        /// The patient's references: those the doctor answered (outgoing) or those other doctors
+        /// answered (incoming), one item each.
+        /// </summary>
+        private XElement References(Doctor doctor, string direction, string amka)
+        {
+            IEnumerable<JObject> references = store.Under("references/").Select(r => JObject.Parse(r.Value)).Where(r => Field(r, "patientAMKA") == amka);
+            references = direction == "outgoing" ? references.Where(r => (string)r["answeredBy"] == doctor.Amka) : references.Where(r => (string)r["answeredBy"] != doctor.Amka);
+            List<XElement> items = references.Select(r => new XElement("item")).ToList();
+            return new XElement(direction == "outgoing" ? "SearchReferenceOfSameDoctor" : "SearchReferenceOfAnotherDoctor",
+                new XElement("totalEntries", items.Count), new XElement("contents", items));
+        }
+
+        /// <summary>The items of a list changed (updated or inserted) on or after the date, when one is given.</summary>
+        private static XElement ChangedSince(XElement document, string from)
+        {
+            DateTime? since = Util.ParseDate(from);
+            XElement result = new XElement(document);
+            if (since != null)
+                result.Element("contents").Elements().Where(i => (Util.ParseDate((string)i.Element("updateDate")) ?? Util.ParseDate((string)i.Element("insertDate"))) < since).Remove();
+            return result;
+        }
+
+        /// <summary>
+        /// The lines of the printed document: a prescription, referral or visit by its number; one
+        /// of another doctor only with the patient's consent.
+        /// </summary>
+        private IEnumerable<string> PrintLines(Doctor doctor, NameValueCollection query)
+        {
+            string printType = query["printType"] ?? "";
+            string kind = printType.Contains("Prescription") ? "prescriptions" : printType.Contains("Referral") ? "referrals" : "visits";
+            JObject document = Document(kind, query["number"]);
+            if (printType.EndsWith("FromAnotherDoctor") && (query["consent"] != "true" || Field(document, "patientAMKA") != query["amka"]))
+                throw new ServiceException(403, 403, "Απαιτείται η συναίνεση του ασθενή.");
+            yield return printType + " " + query["number"];
+            foreach (JProperty property in document.Properties())
+            {
+                string value = property.Value is JObject && property.Value["value"] is JValue ? (string)property.Value["value"] : null;
+                if (!string.IsNullOrEmpty(value))
+                    yield return property.Name + ": " + value;
+            }
+        }
+    }
+}

@@ -1,0 +1,275 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+using Model.DoctorApi.GeneratedClassFromXSD.SearchPatientInfo;
+using Model.MyDataApi.GeneratedClassFromXSD.InvoicesDoc;
+using Model.MyDataApi.GeneratedClassFromXSD.Response;
+using Newtonsoft.Json;
+using Postman;
+using Postman.JsonGeneratedClasses.Prescriptions;
+using Postman.JsonGeneratedClasses.Referrals;
+using Postman.JsonModels;
+using Postman.Services;
+using Postman.Utils;
+using Xunit;
+using Xsd = Model.DoctorApi.GeneratedClassFromXSD;
+
+namespace eDoctor.Tests
+{
+    /// <summary>
+    /// The e-prescription stand-in, started in this process at the address the settings of the
+    /// program (EPrescriptionServiceUrl, MyDataServiceUrl in App.config) point at, on a copy of
+    /// its register.
+    /// </summary>
+    public class StandInService : IDisposable
+    {
+        private readonly EPrescriptionService.Server server;
+        private readonly string dataFolder;
+
+        public StandInService()
+        {
+            dataFolder = Path.Combine(Path.GetTempPath(), "eprescription-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dataFolder);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "store.xml"), Path.Combine(dataFolder, "store.xml"));
+            server = new EPrescriptionService.Server(ConfigurationManager.AppSettings[AlvarelWS.ServiceUrlSetting], dataFolder);
+            server.Start();
+        }
+
+        public void Dispose()
+        {
+            server.Dispose();
+            Directory.Delete(dataFolder, true);
+        }
+    }
+
+    /// <summary>
+    /// The client of the e-prescription and myDATA services (Postman), through
+    /// AlvarelWS.runOperation as the program calls it, against the stand-in service.
+    /// </summary>
+    public class WebServiceTests : IClassFixture<StandInService>
+    {
+        private const string Patient = "15057812345";
+
+        private static AlvarelWS_CMD Command(AlvarelWS_OPERATION operation, string password = "doctor1-password")
+        {
+            return new AlvarelWS_CMD { ws_docUsername = "doctor1", ws_docPassword = password, wsOperation = operation };
+        }
+
+        private static WsResponseToUI Run(AlvarelWS_CMD cmd)
+        {
+            WsResponseToUI response = AlvarelWS.runOperation(cmd);
+            Assert.False(response.hasError(), response.getUserMsg());
+            return response;
+        }
+
+        private static void SelectUnit()
+        {
+            AlvarelWS_CMD select = Command(AlvarelWS_OPERATION.GET_LIMITS_AND_UNIT);
+            select.data["UnitId"] = "7001";
+            Assert.True(((Xsd.SearchUserUnitLimits.SearchUserUnitLimits)Run(select).wsResponses["Limits"]).canPrescribeWithCommercialName);
+        }
+
+        private static JSPrescription NewPrescription(string amka)
+        {
+            JSPrescription prescription = JsonConvert.DeserializeObject<JSPrescription>(XMLandJsonUtils.LoadJsonDocument(Service.preJsonModel_FilePathName).ToString());
+            prescription.ResetFields();
+            prescription.preBarcode.value = "0000000000000";
+            prescription.patientAMKA.value = amka;
+            prescription.meds.value[0].barcodeOfMedLine.value = "2800000000017";
+            return prescription;
+        }
+
+        private static string SavePrescription(string amka)
+        {
+            AlvarelWS_CMD save = Command(AlvarelWS_OPERATION.WI_setPrescription);
+            save.data["Prescription"] = NewPrescription(amka);
+            return JsonConvert.DeserializeObject<JSPrescription>((string)Run(save).wsResponses["prescription"]).preBarcode.value;
+        }
+
+        [Fact]
+        public void SavedPrescriptionIsFetchedBackByItsBarcode()
+        {
+            SelectUnit();
+            string barcode = SavePrescription(Patient);
+            Assert.NotEqual("0000000000000", barcode);
+
+            AlvarelWS_CMD fetch = Command(AlvarelWS_OPERATION.GET_PRESCRIPTION_BY_BARCODE);
+            fetch.data["preBarcode"] = barcode;
+            fetch.data["getNoPaperConsent"] = true;
+            WsResponseToUI response = Run(fetch);
+
+            JSPrescription fetched = JsonConvert.DeserializeObject<JSPrescription>((string)response.wsResponses["jsonData_GetPrescriptionData"]);
+            Assert.Equal(Patient, fetched.patientAMKA.value);
+            Assert.Equal("ΣΥΝΤΑΓΟΓΡΑΦΗΜΕΝΗ", fetched.preStatusLabel.value);
+            Assert.Equal("01017012345", fetched.doctorAMKA.value);
+            Assert.Equal("7001", fetched.prescribingUnitId.value);
+            Assert.Equal("2800000000017", fetched.meds.value[0].barcodeOfMedLine.value);
+            Assert.Equal("1", ((Xsd.GetPatientConsentForNoPaperPrescription.GetPatientConsentForNoPaperPrescription)response.wsResponses["patientConsentForNoPaper"]).Consent);
+        }
+
+        [Fact]
+        public void SavedReferralIsFetchedBackForEditWithThePatientsExamLimits()
+        {
+            SelectUnit();
+            JSReferral referral = new JSReferral
+            {
+                referralBarcode = new Postman.JsonGeneratedClasses.JSField(),
+                patientAMKA = new Postman.JsonGeneratedClasses.JSField { value = Patient },
+                referralCase = new Postman.JsonGeneratedClasses.JSField { value = "Έλεγχος" }
+            };
+            AlvarelWS_CMD save = Command(AlvarelWS_OPERATION.WI_setReferral_Temporarily);
+            save.data["Referral"] = referral;
+            JSReferral saved = JsonConvert.DeserializeObject<JSReferral>((string)Run(save).wsResponses["referral"]);
+            Assert.Equal("ΠΡΟΣΩΡΙΝΑ ΣΥΝΤΑΓΟΓΡΑΦΗΜΕΝΟ", saved.refStatusLabel.value);
+
+            AlvarelWS_CMD fetch = Command(AlvarelWS_OPERATION.GET_REFERRAL_BY_BARCODE_FOR_EDIT);
+            fetch.data["refBarcode"] = saved.referralBarcode.value;
+            fetch.data["requestExamResults"] = true;
+            WsResponseToUI response = Run(fetch);
+
+            Assert.Equal("Έλεγχος", JsonConvert.DeserializeObject<JSReferral>((string)response.wsResponses["jsonData_GetReferralData"]).referralCase.value);
+            Xsd.SearchInsurancePersonExamsLimit.CollectionItem limit = ((Xsd.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit)response.wsResponses["examLimits"]).item.Single();
+            Assert.Equal("12", limit.limit);
+            Assert.Equal("3", limit.actual);
+            Assert.Empty(((List<Xsd.SearchExaminationResults.SearchExaminationResults>)response.wsResponses["examResults"]).Single().contents);
+        }
+
+        [Fact]
+        public void SearchFindsEverySavedPrescriptionOfThePatientAcrossPages()
+        {
+            SelectUnit();
+            const string other = "20129012345";
+            List<string> saved = Enumerable.Range(0, 23).Select(i => SavePrescription(other)).ToList();
+
+            AlvarelWS_CMD search = Command(AlvarelWS_OPERATION.FETCH_PRESCRIPTIONS_INFO);
+            search.data["amka"] = other;
+            List<Xsd.SearchPrescriptions.SearchPrescriptions> pages = (List<Xsd.SearchPrescriptions.SearchPrescriptions>)Run(search).wsResponses["Prescriptions"];
+
+            Assert.Equal(2, pages.Count);
+            Assert.Equal(saved, pages.SelectMany(p => p.contents).Select(i => i.barcode));
+            Assert.All(pages.SelectMany(p => p.contents), i => Assert.Equal(other, i.patientInfo.amka));
+        }
+
+        [Fact]
+        public void CancellingTwiceIsRefusedAndTheRefusalReachesTheScreen()
+        {
+            SelectUnit();
+            AlvarelWS_CMD cancel = Command(AlvarelWS_OPERATION.CANCEL_PRESCRIPTION_HL7);
+            cancel.data["PrescriptionId"] = SavePrescription(Patient);
+            Assert.Equal("ΑΚΥΡΩΜΕΝΗ", JsonConvert.DeserializeObject<JSPrescription>((string)Run(cancel).wsResponses["prescription"]).preStatusLabel.value);
+
+            WsResponseToUI again = AlvarelWS.runOperation(cancel);
+            Assert.True(again.hasError());
+            Assert.Equal(409, (int)((IncorrectWSResponseErrorObj)again.getError()).getApiErrorCode());
+            Assert.Equal(cancel.data["PrescriptionId"], again.IdentifierForErroneousEntity);
+        }
+
+        [Fact]
+        public void BadCredentialsAreRefusedIntoTheReply()
+        {
+            WsResponseToUI response = AlvarelWS.runOperation(Command(AlvarelWS_OPERATION.GET_ALL_DOCTOR_PRESCRIBING_UNITS, "wrong"));
+
+            Assert.True(response.hasError());
+            IncorrectWSResponseErrorObj error = Assert.IsType<IncorrectWSResponseErrorObj>(response.getError());
+            Assert.Equal(401, (int)error.getApiErrorCode());
+            Assert.Equal("Λανθασμένο όνομα χρήστη ή κωδικός πρόσβασης.", response.getUserMsg());
+            Assert.Empty(response.wsResponses);
+        }
+
+        [Fact]
+        public void AnOperationTheServiceDoesNotCarryOutIsAnErrorNotAnException()
+        {
+            WsResponseToUI response = AlvarelWS.runOperation(Command(AlvarelWS_OPERATION.WI_getHistory));
+
+            Assert.Equal(APPI_ERROR_CODES.APPI_CASE0, ((IncorrectWSResponseErrorObj)response.getError()).getApiErrorCode());
+            Assert.Contains("WI_getHistory", response.getUserMsg());
+        }
+
+        [Fact]
+        public void StoredPatientReplyIsReadIntoItsClass()
+        {
+            XElement stored = XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "store.xml"))
+                .Elements("Document").Single(d => (string)d.Attribute("path") == "patients/" + Patient).Elements().Single();
+
+            SearchPatientInfo patient = ServiceClient.ReadXml<SearchPatientInfo>(Encoding.UTF8.GetBytes(stored.ToString()));
+
+            Assert.Equal("ΚΩΝΣΤΑΝΤΙΝΟΥ", patient.lastName);
+            Assert.Equal("GR", patient.country.code);
+            PatientActiveInsurance insurance = patient.activeInsurances.Single();
+            Assert.Equal("ΕΟΠΥΥ", insurance.socialInsurance.shortName);
+            Assert.True(insurance.socialInsurance.canPrescribeExam);
+            Assert.Equal("true", insurance.socialInsurance.twoMonthEnabled);
+            Assert.Empty(patient.patientPartExceptions);
+        }
+
+        [Fact]
+        public void ActiveVisitComesWithItsPatientStepsAndReferences()
+        {
+            AlvarelWS_CMD cmd = Command(AlvarelWS_OPERATION.GET_ACTIVE_VISIT);
+            cmd.data["UnitId"] = "7001";
+            Dictionary<string, object> reply = Run(cmd).wsResponses;
+
+            Assert.Contains("V70010001", (string)reply["visit"]);
+            Assert.Equal(Patient, ((SearchPatientInfo)reply["patient"]).amka);
+            Assert.Equal(new[] { "S1", "S2" }, ((Xsd.GetVisitStepsTreatmentProtocol.GetVisitStepsTreatmentProtocol)reply["TreatmentProtocolSteps"]).item.Select(s => s.visitPastId));
+            Assert.Equal("0", ((Xsd.GetPatientConsentForNoPaperExpres.GetPatientConsentForNoPaperExpres)reply["patientConsentForNoPaperRef"]).Consent);
+
+            cmd.data["UnitId"] = "7002";
+            reply = Run(cmd).wsResponses;
+            Assert.Null(JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Visits.JSVisit>((string)reply["visit"]));
+            Assert.Null(reply["patient"]);
+            Assert.Empty((List<Xsd.SearchReferenceOfAnotherDoctor.SearchReferenceOfAnotherDoctor>)reply["ReferencesOfAnotherDoctor"]);
+        }
+
+        [Fact]
+        public void InvoiceIsMarkedOrRefusedByTheInvoiceService()
+        {
+            WsResponseToUI_MyDATA sent = AlvarelWS_MyDATA.runOperation(Invoice("A1", 50m, 50m));
+            Assert.False(sent.hasError(), sent.getUserMsg());
+            ResponseType response = ((ResponseDoc)sent.wsResponses["requestedDoc"]).response.Single();
+            Assert.True((long)response.Items[1] > 0);
+            Assert.Contains("/mydata/invoices/", (string)response.Items[2]);
+
+            WsResponseToUI_MyDATA wrongTotal = AlvarelWS_MyDATA.runOperation(Invoice("A2", 50m, 60m));
+            Assert.IsType<IncorrectWSResponseErrorObj_MyDATA>(wrongTotal.getError());
+            Assert.Contains("συνολική αξία", wrongTotal.getUserMsg());
+        }
+
+        private static AlvarelWS_CMD_MyDATA Invoice(string aa, decimal net, decimal gross)
+        {
+            InvoicesDoc doc = new InvoicesDoc
+            {
+                invoice = new[]
+                {
+                    new AadeBookInvoiceType
+                    {
+                        issuer = new PartyType { vatNumber = "123456789", country = CountryType.GR, branch = 0 },
+                        invoiceHeader = new InvoiceHeaderType { series = "A", aa = aa, issueDate = DateTime.Today, invoiceType = InvoiceType.Item11_2, currency = CurrencyType.EUR, currencySpecified = true },
+                        invoiceSummary = new InvoiceSummaryType { totalNetValue = net, totalVatAmount = 0m, totalGrossValue = gross }
+                    }
+                }
+            };
+            AlvarelWS_CMD_MyDATA cmd = new AlvarelWS_CMD_MyDATA { ws_docAadeUserID = "doctor1-mydata", ws_docSubscriptionKey = "doctor1-subscription-key", wsOperation = AlvarelWS_OPERATION.WS_OPERATION_MYDATA_SEND_INVOICE_OBJ };
+            cmd.data["body"] = ServiceClient.WriteXml(doc);
+            return cmd;
+        }
+
+        [Fact]
+        public void EditIsOfferedOnlyForRecentPrescribedSingleDocuments()
+        {
+            string today = DateTime.Today.ToString("yyyyMMdd");
+            string longAgo = DateTime.Today.AddDays(-(Util.EditableDays + 1)).ToString("yyyyMMdd");
+            Assert.True(Util.PrescHasEpexergasiaButton(today, "ΣΥΝΤΑΓΟΓΡΑΦΗΜΕΝΗ", "1", ""));
+            Assert.False(Util.PrescHasEpexergasiaButton(longAgo, "ΣΥΝΤΑΓΟΓΡΑΦΗΜΕΝΗ", "1", ""));
+            Assert.False(Util.PrescHasEpexergasiaButton(today, "ΑΚΥΡΩΜΕΝΗ", "1", ""));
+            Assert.False(Util.PrescHasEpexergasiaButton(today, "ΣΥΝΤΑΓΟΓΡΑΦΗΜΕΝΗ", "2", ""));
+            Assert.True(Util.PrescHasEpexergasiaButton(JSON_OBJ_SPECIAL_VALUES.NOT_SET.GetEnumDescription(), "ΠΡΟΣΩΡΙΝΑ ΣΥΝΤΑΓΟΓΡΑΦΗΜΕΝΗ", "", today + "093000"));
+            Assert.True(Util.RefHasEpexergasiaButton(today + "101500", "ΣΥΝΤΑΓΟΓΡΑΦΗΜΕΝΟ"));
+            Assert.False(Util.RefHasEpexergasiaButton(longAgo + "101500", "ΣΥΝΤΑΓΟΓΡΑΦΗΜΕΝΟ"));
+        }
+    }
+}
