@@ -22,7 +22,6 @@ using eDoctor.UserSettings;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Linq.Expressions;
-using Postman.Exceptions;
 using Postman.Services;
 using eDoctor.Forms;
 using eDoctor.Common;
