@@ -165,8 +165,8 @@ namespace Postman
 
                 case AlvarelWS_OPERATION.WI_setPrescription:
                 case AlvarelWS_OPERATION.WI_setPrescription_Temporarily:
-                    r["prescription"] = service.PostJson(ServiceClient.WithQuery("prescriptions", "temporary", cmd.wsOperation == AlvarelWS_OPERATION.WI_setPrescription_Temporarily ? "true" : null),
-                        Json((JSPrescription)cmd.data["Prescription"]));
+                    r["prescription"] = Issue(service, ServiceClient.WithQuery("prescriptions", "temporary", cmd.wsOperation == AlvarelWS_OPERATION.WI_setPrescription_Temporarily ? "true" : null),
+                        Json((JSPrescription)cmd.data["Prescription"]), r);
                     break;
 
                 case AlvarelWS_OPERATION.CANCEL_PRESCRIPTION:
@@ -206,8 +206,8 @@ namespace Postman
 
                 case AlvarelWS_OPERATION.WI_setReferral:
                 case AlvarelWS_OPERATION.WI_setReferral_Temporarily:
-                    r["referral"] = service.PostJson(ServiceClient.WithQuery("referrals", "temporary", cmd.wsOperation == AlvarelWS_OPERATION.WI_setReferral_Temporarily ? "true" : null),
-                        Json((JSReferral)cmd.data["Referral"]));
+                    r["referral"] = Issue(service, ServiceClient.WithQuery("referrals", "temporary", cmd.wsOperation == AlvarelWS_OPERATION.WI_setReferral_Temporarily ? "true" : null),
+                        Json((JSReferral)cmd.data["Referral"]), r);
                     break;
 
                 case AlvarelWS_OPERATION.CANCEL_REFERRAL:
@@ -298,6 +298,24 @@ namespace Postman
 
                 default:
                     throw new NotSupportedException("Η λειτουργία " + cmd.wsOperation + " δεν εκτελείται από την υπηρεσία ηλεκτρονικής συνταγογράφησης.");
+            }
+        }
+
+        /// <summary>
+        /// Issues a document. When the service refuses it for rules that may be overridden, the
+        /// kinds of override with their reasons go into the reply under "Overrides", for the doctor
+        /// to justify each broken rule and send the document again.
+        /// </summary>
+        private static string Issue(ServiceClient service, string path, string json, Dictionary<string, object> r)
+        {
+            try
+            {
+                return service.PostJson(path, json);
+            }
+            catch (ServiceErrorException ex) when (ex.Violations.Count > 0)
+            {
+                r["Overrides"] = service.GetXml<Xsd.SearchOverrideTypes.SearchOverrideTypes>("override-types").contents ?? new List<Xsd.SearchOverrideTypes.PageItem>();
+                throw;
             }
         }
 

@@ -18,7 +18,7 @@ namespace EPrescriptionService
         /// Code lists and other documents that are served as they are stored (one page at a time
         /// when they are lists).
         /// </summary>
-        private static readonly string[] StoredLists = { "application-parameters", "allergies/types", "allergies/reactions", "specialities", "consumables/types", "social-insurances", "doctor/protocols", "doctor/favorite-examinations" };
+        private static readonly string[] StoredLists = { "application-parameters", "allergies/types", "allergies/reactions", "specialities", "consumables/types", "social-insurances", "doctor/protocols", "doctor/favorite-examinations", "override-types" };
 
         private Reply EPrescription(string method, string path, NameValueCollection query, string body, Doctor doctor)
         {
@@ -150,6 +150,8 @@ namespace EPrescriptionService
                 if (Field(existing, "doctorAMKA") != doctor.Amka || Field(existing, StatusLabelField(kind)) == Statuses[kind][5])
                     throw new ServiceException(409, 409, "Το έγγραφο δεν μπορεί να τροποποιηθεί.", barcode);
             }
+            if (kind == "prescriptions")
+                CheckRules(document, barcode);
             string[] status = Statuses[kind];
             SetField(document, BarcodeField(kind), barcode);
             SetField(document, "doctorAMKA", doctor.Amka);
@@ -162,6 +164,39 @@ namespace EPrescriptionService
                 SetField(document, startField, kind == "prescriptions" ? Now().Substring(0, 8) : Now());
             store.Put(kind + "/" + barcode, document.ToString(Formatting.None));
             return document;
+        }
+
+        /// <summary>
+        /// The rules of a prescription: no more medicines than the application parameter
+        /// MAX_VALUE_OF_MEDICINE_FOR_EACH_PRESCRIPTION allows (the first medicine too many is
+        /// named), and no medicine the patient is allergic to unless its line justifies the
+        /// override ("ALLERGY", accepted) - otherwise the broken rules are listed for override.
+        /// </summary>
+        private void CheckRules(JObject prescription, string barcode)
+        {
+            List<JObject> meds = prescription["meds"] == null ? new List<JObject>() : prescription["meds"]["value"].Children<JObject>().ToList();
+            XElement maxMeds = (store.GetXml("application-parameters") ?? new XElement("none")).Descendants("item").FirstOrDefault(i => (string)i.Element("id") == "MAX_VALUE_OF_MEDICINE_FOR_EACH_PRESCRIPTION");
+            int max;
+            if (maxMeds != null && int.TryParse((string)maxMeds.Element("value"), out max) && meds.Count > max)
+                throw new ServiceException(400, 202, "Η συνταγή έχει περισσότερα από " + max + " φάρμακα.", Field(meds[max], "barcodeOfMedLine"));
+
+            XElement allergies = store.GetXml("patients/" + Field(prescription, "patientAMKA") + "/allergies") ?? new XElement("GetPatientAllergies");
+            XElement medicines = store.GetXml("masterdata/medicines") ?? new XElement("SearchNewOrUpdatedMedicines");
+            ServiceException broken = new ServiceException(400, 203, "Η συνταγή παραβιάζει κανόνες που χρειάζονται αιτιολόγηση.");
+            foreach (JObject med in meds)
+            {
+                XElement medicine = medicines.Descendants("item").FirstOrDefault(i => (string)i.Element("barcode") == Field(med, "barcodeOfMedLine"));
+                bool allergic = medicine != null && allergies.Elements("item").Any(a => (string)a.Element("medicineId") == (string)medicine.Element("id")
+                    && (string)a.Element("isCancelled") != "true" && (string)a.Element("isExpired") != "true");
+                bool justified = med["medsExceptionsInfo"] != null && med["medsExceptionsInfo"]["value"].Children<JObject>()
+                    .Any(e => Field(e, "medExceptionJustificationId") == "ALLERGY" && Field(e, "medExceptionIsAccepted") == "1");
+                if (allergic && !justified)
+                    broken.Violations.Add(new XElement("violation", new XElement("overrideTypeID", "ALLERGY"),
+                        new XElement("ViolationDetailsDescription", "Ο ασθενής έχει αλλεργία στο " + (string)medicine.Element("commercialName") + "."),
+                        new XElement("LineNumber", Field(med, "barcodeOfMedLine")), new XElement("PrescriptionID", barcode)));
+            }
+            if (broken.Violations.Count > 0)
+                throw broken;
         }
 
         /// <summary>Cancels one of the doctor's documents that is not cancelled yet.</summary>

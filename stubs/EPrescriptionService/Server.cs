@@ -23,6 +23,7 @@ namespace EPrescriptionService
         public int Status;
         public int Code;
         public string Entity;
+        public List<XElement> Violations = new List<XElement>();
 
         public ServiceException(int status, int code, string message, string entity = null)
             : base(message)
@@ -95,6 +96,8 @@ namespace EPrescriptionService
                 XElement error = new XElement("Error", new XElement("code", ex.Code), new XElement("message", ex.Message));
                 if (ex.Entity != null)
                     error.Add(new XElement("entity", ex.Entity));
+                if (ex.Violations.Count > 0)
+                    error.Add(new XElement("violations", ex.Violations));
                 Send(context, ex.Status, "application/xml", Encoding.UTF8.GetBytes(error.ToString()));
             }
             catch (Exception ex)

@@ -155,6 +155,32 @@ namespace eDoctor.Tests
         }
 
         [Fact]
+        public void BrokenRuleComesWithItsOverrideReasonsAndAJustifiedResendIsIssued()
+        {
+            SelectUnit();
+            JSPrescription prescription = NewPrescription(Patient);
+            // The patient of the register is allergic to this medicine.
+            prescription.meds.value[0].barcodeOfMedLine.value = "2800000000024";
+            Value8 justification = prescription.meds.value[0].medsExceptionsInfo.value[0];
+            prescription.meds.value[0].medsExceptionsInfo.value.Clear();
+            AlvarelWS_CMD save = Command(AlvarelWS_OPERATION.WI_setPrescription);
+            save.data["Prescription"] = prescription;
+
+            WsResponseToUI refused = AlvarelWS.runOperation(save);
+            ViolationDetail violation = ((IncorrectWSResponseErrorObj)refused.getError()).getViolationDetails().Single();
+            Assert.Equal("ALLERGY", violation.overrideTypeID);
+            Assert.Equal("2800000000024", violation.LineNumber);
+            Xsd.SearchOverrideTypes.PageItem overrideType = ((List<Xsd.SearchOverrideTypes.PageItem>)refused.wsResponses["Overrides"]).Single(o => o.id == violation.overrideTypeID);
+            Assert.Equal(2, overrideType.reasons.Count);
+
+            justification.medExceptionJustificationId.value = violation.overrideTypeID;
+            justification.medExceptionOverrideReasonId.value = overrideType.reasons[0].id;
+            justification.medExceptionIsAccepted.value = "1";
+            prescription.meds.value[0].medsExceptionsInfo.value.Add(justification);
+            Assert.Equal("ΣΥΝΤΑΓΟΓΡΑΦΗΜΕΝΗ", JsonConvert.DeserializeObject<JSPrescription>((string)Run(save).wsResponses["prescription"]).preStatusLabel.value);
+        }
+
+        [Fact]
         public void CancellingTwiceIsRefusedAndTheRefusalReachesTheScreen()
         {
             SelectUnit();
