@@ -23,8 +23,6 @@ namespace eDoctor.Common.Controls
 	using Utilities;
 	using System.ServiceModel;
 	using eDoctor.ViewModel;
-	using global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientInformationByBarcodeOrAMKA;
-	using global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientHomeAddresses;
 	using global::System.IO;
 	using global::Postman.JsonGeneratedClasses.Visits;
 
