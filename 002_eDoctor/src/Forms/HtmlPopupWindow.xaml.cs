@@ -1,4 +1,3 @@
-using eDoctor.Common.Resources;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using mshtml;
 using System;

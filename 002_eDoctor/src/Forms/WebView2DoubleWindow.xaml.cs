@@ -15,7 +15,6 @@ using Telerik.Windows.Documents.FormatProviders.Html;
 using System.Xml.Serialization;
 using System.Windows.Markup;
 using Clipboard = System.Windows.Clipboard;
-using eDoctor.Common.SecurityAndConfiguration;
 
 namespace eDoctor.Forms
 {
