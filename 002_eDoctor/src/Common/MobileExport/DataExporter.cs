@@ -432,7 +432,8 @@ namespace eDoctor.Common.MobileExport
                             }
                         }
 
-                        SetPatientData(patient, visit, visitStatus, referral, icd10Text, referralCategory, prescription, prescriptionStatus, prescriptionRepeat, executedMedBarcodes);
+                        // The one status argument carries the status of whichever of the two was saved.
+                        SetPatientData(patient, visit, visitStatus, referral, icd10Text, referralCategory, prescription, prescription != null ? prescriptionStatus : referralStatus, prescriptionRepeat, executedMedBarcodes);
                     }
                     finally
                     {
@@ -771,7 +772,7 @@ namespace eDoctor.Common.MobileExport
             if (icd10Text.EndsWith("||") == true)
                 icd10Text = icd10Text.Remove(icd10Text.Length - 2);
 
-            SetPatientData(referral.Visit.Patient, referral.Visit, referral.Visit.Status.Title, referral, icd10Text, referral.ExaminationsCategory.Title);
+            SetPatientData(referral.Visit.Patient, referral.Visit, referral.Visit.Status.Title, referral, icd10Text, referral.ExaminationsCategory.Title, null, referral.Status.Title);
         }
 
         public void ExportPatients(DateTime dtFrom, DateTime dtTo, bool exportVisits, bool exportPrescriptions, bool exportReferrals, IProgress<ProgressExport> progress)

@@ -63,8 +63,8 @@ namespace eDoctor.Common.MobileExport.CloudManager
             set { _CurrentUserDeleted = value; RaisePropertyChanged("CurrentUserDeleted"); }
         }
 
-        private MyFolder curentFolder = null;
-        public MyFolder CurentFolder
+        private DirectoryItem curentFolder = null;
+        public DirectoryItem CurentFolder
         {
             get { return curentFolder; }
             set { curentFolder = value; RaisePropertyChanged("MyFolder"); }
@@ -177,7 +177,7 @@ namespace eDoctor.Common.MobileExport.CloudManager
         /// Reuses the first Drive folder named ExportFolderName and creates one only when none
         /// exists. When several folders share the name, the one at index 0 wins.
         /// </summary>
-        private async Task<MyFolder> GetDefaultDirectory()
+        private async Task<DirectoryItem> GetDefaultDirectory()
         {
             FileList directories = await GoogleDriveHelper.GetDirectoriesNamed(ExportFolderName);
 
@@ -188,7 +188,7 @@ namespace eDoctor.Common.MobileExport.CloudManager
             else
             {
                 var defFolder = (directories.Files[0]);
-                return new MyFolder()
+                return new DirectoryItem()
                 {
                     ID = defFolder.Id,
                     Name = defFolder.Name,

@@ -3,6 +3,7 @@ namespace eDoctor.Common.MobileExport.CloudManager
     using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
     using System;
     using System.Collections.Generic;
+    using System.Configuration;
     using System.Globalization;
     using System.IO;
     using System.Linq;
@@ -14,7 +15,8 @@ namespace eDoctor.Common.MobileExport.CloudManager
 
     public class CardavHelper
     {
-        private const string SERVER_URL1 = "https://carddav.example/dav.php/addressbooks/";
+        // The CardDAV server's address books (setting CardDavServerUrl), ending with "/".
+        private static readonly string SERVER_URL1 = ConfigurationManager.AppSettings["CardDavServerUrl"];
         private const string SERVER_URL2 = "/default/";
         public String returnText = "";
 
