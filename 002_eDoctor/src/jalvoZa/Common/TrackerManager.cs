@@ -4,14 +4,16 @@ using Newtonsoft.Json;
 using Postman.Services;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Linq;
 using System.Web.Script.Serialization;
 
-namespace jalvoZa.Common
+namespace eDoctor.Common
 {
     public class TrackerManager
     {
-        const string URL = "https://www.questionnaire-service.example//mobileapps/api/question/";
+        // The questionnaire service's address (setting QuestionnaireServiceUrl), ending with "/".
+        static readonly string URL = ConfigurationManager.AppSettings["QuestionnaireServiceUrl"];
 
         //Post QuestionnaireRequest with QID 
         public  bool UpdateQuestionnaire(out string message, string base64User, string hashedUser, string hashedPatient, string qid, int qduration, int qDayFre, int qMonthFre, DateTime AppointementDate, bool qCanThePatientSeeTheResults,bool qIsEnabled ,CustomQuestionnaireAlert customAlert)
