@@ -6,7 +6,7 @@ namespace M_icrosoft.ServiceModel.Samples
     
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "3.0.0.0")]
-    public class CrossAppDomainComClient : System.ServiceModel.ClientBase<M_icrosoft.ServiceModel.Samples.ICrossAppDomainComService>, M_icrosoft.ServiceModel.Samples.ICrossAppDomainComService {
+    public class CrossAppDomainComClient : System.ServiceModel.ClientBase<Microsoft.ServiceModel.Samples.ICrossAppDomainComService>, Microsoft.ServiceModel.Samples.ICrossAppDomainComService {
         
         public CrossAppDomainComClient() {
         }
@@ -49,6 +49,10 @@ namespace M_icrosoft.ServiceModel.Samples
         
         public void ChangeReferralProgressBar(double totalReferrals, double currentReferralNum) {
             base.Channel.ChangeReferralProgressBar(totalReferrals, currentReferralNum);
+        }
+        
+        public void ChangeMasterDataProgressBar(double totalMasterData, double currentMasterDataNum) {
+            base.Channel.ChangeMasterDataProgressBar(totalMasterData, currentMasterDataNum);
         }
         
         public void ChangeAllProgressBar(double totalVisits, double currentVisitNum, double totalPrescriptions, double currentPrescriptionNum, double totalReferrals, double currentReferralNum) {

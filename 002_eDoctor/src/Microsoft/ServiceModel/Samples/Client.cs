@@ -1,15 +1,22 @@
 using System.ServiceModel;
-using Microsoft.ServiceModel.Samples;
+using M_icrosoft.ServiceModel.Samples;
 
 namespace Microsoft.ServiceModel.Samples
 {
     /// <summary>
-    /// Start has an empty body, so calling it has no effect.
+    /// The client side of the cross-domain channel: Start opens the proxy of
+    /// CrossAppDomainComService through the client endpoint of the configuration, and the sync
+    /// side sends its results and progress through Proxy.
     /// </summary>
     class Client
     {
+        public static CrossAppDomainComClient Proxy { get; private set; }
+
         public static void Start()
         {
+            CrossAppDomainComClient client = new CrossAppDomainComClient();
+            client.Open();
+            Proxy = client;
         }
     }
 }
