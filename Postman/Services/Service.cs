@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -56,15 +57,26 @@ namespace Postman.Services
     }
 
     /// <summary>
-    /// The client of the licence service, holding the program's authorisation token.
+    /// The client of the licence service, holding the program's authorisation token; the service
+    /// is at the address of the setting LicenseServiceUrl (appSettings).
     /// </summary>
     public class Service_License
     {
+        public const string ServiceUrlSetting = "LicenseServiceUrl";
+
         public string AuthorizationToken { get; private set; }
 
         public Service_License(string authorizationToken)
         {
             AuthorizationToken = authorizationToken;
+        }
+
+        /// <summary>
+        /// Calls to the licence service, sent with the authorisation token.
+        /// </summary>
+        public ServiceClient CreateClient()
+        {
+            return new ServiceClient(ServiceUrlSetting, new Dictionary<string, string> { { "Authorization", "Bearer " + AuthorizationToken } });
         }
     }
 }
