@@ -10,6 +10,7 @@ namespace eDoctor.Common.MobileExport.CloudManager
     using System;
     using System.Configuration;
     using System.IO;
+    using File = Google.Apis.Drive.v3.Data.File;
     using System.Linq;
     using System.Text;
     using System.Threading;
