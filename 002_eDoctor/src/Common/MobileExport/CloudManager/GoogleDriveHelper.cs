@@ -1,6 +1,7 @@
 namespace eDoctor.Common.MobileExport.CloudManager
 {
     using Google.Apis.Auth.OAuth2;
+    using Google.Apis.Auth.OAuth2.Flows;
     using Google.Apis.Drive.v3;
     using Google.Apis.Drive.v3.Data;
     using Google.Apis.Services;
@@ -20,7 +21,9 @@ namespace eDoctor.Common.MobileExport.CloudManager
     /// The caller-ID export's Google Drive account: signs the user in (Google's installed-app
     /// sign-in, the token kept in the folder AUTH_FOLDER under the user's application data), finds
     /// and creates the export folder and uploads the export file into it. The program's client id
-    /// and secret are the settings GoogleDriveClientId and GoogleDriveClientSecret.
+    /// and secret are the settings GoogleDriveClientId and GoogleDriveClientSecret; the setting
+    /// GoogleSignInUrl, when present, is the sign-in server (its auth, token and revoke
+    /// addresses), else Google's.
     /// </summary>
     public static class GoogleDriveHelper
     {
@@ -35,14 +38,28 @@ namespace eDoctor.Common.MobileExport.CloudManager
             return new FileDataStore(AUTH_FOLDER);
         }
 
+        /// <summary>
+        /// Google's sign-in with the addresses of another sign-in server.
+        /// </summary>
+        private class SignInServer : GoogleAuthorizationCodeFlow.Initializer
+        {
+            public SignInServer(string url) : base(url + "auth", url + "token", url + "revoke")
+            {
+            }
+        }
+
         private static async Task<UserCredential> Authorize()
         {
-            ClientSecrets secrets = new ClientSecrets
+            string signIn = ConfigurationManager.AppSettings["GoogleSignInUrl"];
+            GoogleAuthorizationCodeFlow.Initializer flow = string.IsNullOrEmpty(signIn)
+                ? new GoogleAuthorizationCodeFlow.Initializer()
+                : new SignInServer(signIn);
+            flow.ClientSecrets = new ClientSecrets
             {
                 ClientId = ConfigurationManager.AppSettings["GoogleDriveClientId"],
                 ClientSecret = ConfigurationManager.AppSettings["GoogleDriveClientSecret"]
             };
-            return await GoogleWebAuthorizationBroker.AuthorizeAsync(secrets, Scopes, AUTH_USER, CancellationToken.None, AuthStore());
+            return await GoogleWebAuthorizationBroker.AuthorizeAsync(flow, Scopes, AUTH_USER, CancellationToken.None, AuthStore());
         }
 
         private static async Task<DriveService> Service()
