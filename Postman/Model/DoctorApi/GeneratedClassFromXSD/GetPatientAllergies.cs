@@ -24,8 +24,8 @@ namespace Model.DoctorApi.GeneratedClassFromXSD.GetPatientAllergies
         public string comment { get; set; }
         public string insertDate { get; set; }
         public string expirationDate { get; set; }
-        public string isCancelled { get; set; }
-        public string isExpired { get; set; }
+        public bool isCancelled { get; set; }
+        public bool isExpired { get; set; }
     }
 
     public class CollectionItemPatientAllergyReaction

@@ -7,7 +7,7 @@ namespace Model.DoctorApi.GeneratedClassFromXSD.GetVisitLimitWithoutCharge
     {
         public object maxVisits { get; set; }
         public object currentVisits { get; set; }
-        public string payable { get; set; }
+        public bool payable { get; set; }
         public string message { get; set; }
     }
 }

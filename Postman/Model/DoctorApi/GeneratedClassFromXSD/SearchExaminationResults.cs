@@ -14,6 +14,7 @@ namespace Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults
 
     public class PageItem
     {
+        public string id { get; set; }
         public string examinationPrescribedId { get; set; }
         public string examIndicatorRelationId { get; set; }
         public string unitOfMeasure { get; set; }
