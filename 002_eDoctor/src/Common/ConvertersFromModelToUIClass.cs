@@ -24,7 +24,6 @@ using MyData = eDoctor.Common.myDATA;
 using System.Xml;
 using DoctorApi = Model.DoctorApi.GeneratedClassFromXSD;
 using MyDataApi = Model.MyDataApi.GeneratedClassFromXSD;
-using eDoctor.Common.Controls.UCPatientHistory;
 
 namespace eDoctor.Common
 {
@@ -887,7 +886,7 @@ namespace eDoctor.Common
                     mdSocialInsurance.Eopyy = pageItem.Eopyy;
                     mdSocialInsurance.ParentSocialInsuranceID = pageItem.parentSocialInsuranceId;
                     mdSocialInsurance.IsN4368 = pageItem.isN4368 == "true"? true : false;
-                    mdSocialInsurance.MaxPrescriptionsNo = pageItem.maxPrescriptionNo;
+                    mdSocialInsurance.MaxPrescriptionNo = pageItem.maxPrescriptionNo;
                     mdSocialInsurance.CanPrescribeConsumables = pageItem.canPrescribeConsumable;
                     mdSocialInsurance.TreatmentProtocolCompliance = pageItem.treatmentProtocolCompliance;
                     mdSocialInsurance.retiredEnabled = pageItem.retiredEnabled;
@@ -895,9 +894,9 @@ namespace eDoctor.Common
                     // A missing twoMonthEnabled counts as enabled. Any value other than "true"
                     // counts as disabled.
                     if (pageItem.twoMonthEnabled == null)
-                        mdSocialInsurance.ΤwoMonthEnabled = "true";
+                        mdSocialInsurance.TwoMonthEnabled = true;
                     else
-                        mdSocialInsurance.ΤwoMonthEnabled = pageItem.twoMonthEnabled.Equals("true") ? "true" : "false";
+                        mdSocialInsurance.TwoMonthEnabled = pageItem.twoMonthEnabled.Equals("true") ? true : false;
                     mdSocialInsurances.Add(mdSocialInsurance);
                 }
             }
@@ -1206,7 +1205,7 @@ namespace eDoctor.Common
         /// yields an empty &lt;Collection&gt;&lt;/Collection&gt;.
         /// </summary>
         public static string convertTreatmentProtocolParametersToXML(DoctorApi.GetParameterOfTreatmentProtocolsByPatient.GetParameterOfTreatmentProtocolsByPatient parameters,
-                                                                     bool bCopyPreviousValue, bool bUseFakeAMKA, IList<Controls.UCTreatmentProtocolICD10s.TreatmentProtocolICD10> icd10s,
+                                                                     bool bCopyPreviousValue, bool bUseFakeAMKA, IList<Controls.UCTreatmentProtocolICD10s.TreatmentProtocolICD10> icd10s = null,
                                                                      bool bIsDummy = false, bool EmulateEmpty = false)
         {
             string xml = "";

@@ -1,5 +1,3 @@
-using eDoctor.Entities.DB.Prescription;
-using eDoctor.Entities.DB.ReferenceLink;
 using Model.DoctorApi.GeneratedClassFromXSD.GetVisitStepsTreatmentProtocol;
 using Model.DoctorApi.GeneratedClassFromXSD.SearchPatientInfo;
 using Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolsByDoctor;

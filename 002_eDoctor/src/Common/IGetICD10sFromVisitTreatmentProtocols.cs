@@ -1,5 +1,3 @@
-using eDoctor.Entities.DB.Prescription;
-using eDoctor.Entities.DB.ReferenceLink;
 using Model.DoctorApi.GeneratedClassFromXSD.SearchICD10InVisitTreatmentProtocols;
 using Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolsByDoctor;
 using Postman.JsonGeneratedClasses.Visits;
