@@ -1,3 +1,4 @@
+using eDoctor.Model;
 using eDoctor.Repositories;
 using eDoctor.ViewModel;
 using CommonServiceLocator;
@@ -33,6 +34,12 @@ namespace eDoctor.Common
 {
     public class CreatePdfDocument
     {
+        /// <summary>
+        /// The statistics portal (appSettings StatisticsPortalUrl, ending with '/'): it stores the
+        /// QR texts (api/QR) and shows them (Home/Statistics).
+        /// </summary>
+        private static readonly string StatisticsPortalUrl = System.Configuration.ConfigurationManager.AppSettings["StatisticsPortalUrl"] ?? "https://statsportal.example/reports/";
+
         SecurityTextCalculator securityTextCalculator;
 
         private Color SecurityBackground;
@@ -62,7 +69,7 @@ namespace eDoctor.Common
             securityTextCalculator = new SecurityTextCalculator(fromDate, toDate, doctorAcronym);
             gridPrintManager = new GridPrintManager(grid as RadGridView, statsDisplay, securityTextCalculator, verifiedStatisticsData);
             gridPrintManager.setFromToDates(fromDate, toDate);
-            if (statsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINES
+            if (statsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINE
                 || statsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.MEDICINE_BY_QUANTITY
                 || statsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.MEDICINE_BY_RETAILPRICE)
                 brokenPagesByGroup = true;
@@ -197,7 +204,7 @@ namespace eDoctor.Common
 
                     CreateQRInfoHeader(QrMaker);
 
-                    if (gridPrintManager.StatsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINES)
+                    if (gridPrintManager.StatsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINE)
                     {
                         // Under ALL_MEDICINES each top-level group holds subgroups, one per
                         // medicine; the cast to QueryableCollectionViewGroup relies on that shape.
@@ -250,7 +257,7 @@ namespace eDoctor.Common
                     // The group footer table has three cells per row, so the security cell spans
                     // all three.
                     cellFooter.ColumnSpan = 3;
-                    if (gridPrintManager.StatsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINES
+                    if (gridPrintManager.StatsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINE
                         || gridPrintManager.StatsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.MEDICINE_BY_RETAILPRICE
                         || gridPrintManager.StatsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.MEDICINE_BY_QUANTITY)
                     {
@@ -286,18 +293,18 @@ namespace eDoctor.Common
 
                         using (var ms = new System.IO.MemoryStream())
                         {
-                            string url = "https://statsportal.example/reports/Home/Statistics?";
+                            string url = StatisticsPortalUrl + "Home/Statistics?";
                             // QRPrint sets QrMaker.QRMethod as a side effect, so the size choice
                             // below must come after this call.
                             QRPrint(i, QrMaker, url).Save(ms, System.Drawing.Imaging.ImageFormat.Png);
                             imgP = new ImageInline(ms);
-                            if (QrMaker.QRMethod == QRMethodType.TextQrCode)
+                            if (QrMaker.QRMethod == QRMethodType.BigQR)
                             {
                                 // Text QR codes hold the whole data and are drawn larger to stay
                                 // readable; API codes hold a short link and are drawn at 150×150.
                                 imgP.Size = new System.Windows.Size(286, 286);
                             }
-                            else if (QrMaker.QRMethod == QRMethodType.ApiQrCode)
+                            else if (QrMaker.QRMethod == QRMethodType.Service)
                             {
                                 imgP.Size = new System.Windows.Size(150, 150);
                             }
@@ -307,7 +314,7 @@ namespace eDoctor.Common
                         qrCodeParagraph.TextAlignment = RadTextAlignment.Right;
                         // The break runs after the image is added, so the first image is always
                         // kept.
-                        if (QrMaker.QRMethod == QRMethodType.ApiQrCode || i >= 2)
+                        if (QrMaker.QRMethod == QRMethodType.Service || i >= 2)
                         {
                             break;
                         }
@@ -347,7 +354,7 @@ namespace eDoctor.Common
 
             // In the single-section layout only ALL_MEDICINES reads grouped data; the header row
             // is added only when groups exist, so an ungrouped grid yields a table with no rows.
-            if (gridPrintManager.StatsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINES)
+            if (gridPrintManager.StatsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINE)
             {
                 if (grid.Items.Groups != null)
                 {
@@ -400,7 +407,7 @@ namespace eDoctor.Common
             // The security cell spans one more than the column count to cover the extra leading
             // cell used for group indentation.
             cellFooter.ColumnSpan = columns.Count+1;
-            if (gridPrintManager.StatsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINES
+            if (gridPrintManager.StatsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINE
                 || gridPrintManager.StatsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.MEDICINE_BY_RETAILPRICE
                 || gridPrintManager.StatsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.MEDICINE_BY_QUANTITY)
             {
@@ -842,7 +849,7 @@ namespace eDoctor.Common
                                     }
 
                                     // Tziros. Basing on this value, create the "Security Text Tziros"
-                                    if (gridPrintManager.StatsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINES)
+                                    if (gridPrintManager.StatsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINE)
                                     {
                                         string[] tziroiLabel = new string[] {  "ΣΥΝΟΛΟ: " };
                                         foreach (string tziros in tziroiLabel)
@@ -1305,14 +1312,14 @@ namespace eDoctor.Common
                 string serializeJsonObj = serializer.Serialize(dataQREncoded);
 
                 //save QR TEXT to server
-                string url2 = "https://statsportal.example/reports/api/QR";
+                string url2 = StatisticsPortalUrl + "api/QR";
                 string exception;
                 string returnedString = Service.PostMessage(out exception, url2, serializeJsonObj, "application/json");
 
                 //if everything is ok then you can use QR CODE API
                 if (returnedString != "false")
                 {
-                    QrMaker.QRMethod = QRMethodType.ApiQrCode;
+                    QrMaker.QRMethod = QRMethodType.Service;
                     // The base URL given by the caller is prefixed to the returned query part to
                     // form the scanned link.
                     return QRDataPrint(url + QRserviceText["toReturn"]);
@@ -1320,14 +1327,14 @@ namespace eDoctor.Common
                 else
                 {
                     //if service is not working use the normal QR CODE TEXT
-                    QrMaker.QRMethod = QRMethodType.TextQrCode;
+                    QrMaker.QRMethod = QRMethodType.BigQR;
                     return QRDataPrint(url + QrMaker.GetText(i));
                 }
             }
             else
             {
                 //there is no internet connection, use the normal QR CODE TEXT
-                QrMaker.QRMethod = QRMethodType.TextQrCode;
+                QrMaker.QRMethod = QRMethodType.BigQR;
                 return QRDataPrint(url + QrMaker.GetText(i));
             }
 

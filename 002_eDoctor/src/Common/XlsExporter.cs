@@ -52,9 +52,9 @@ namespace eDoctor.Common
                 verifiedStatisticsData);
             gridPrintManager.setFromToDates(fromDate, toDate);
 
-            // Whole-record statistics are exported as one sheet per grid group instead of a single
-            // sheet.
-            if (statsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.MEDICINES_WHOLE_RECORD)
+            // The all-medicines statistics (grouped by month) are exported as one sheet per grid
+            // group instead of a single sheet.
+            if (statsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINE)
             {
                 newSheetsByGroup = true;
             }
