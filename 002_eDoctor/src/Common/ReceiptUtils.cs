@@ -22,7 +22,6 @@ namespace eDoctor.Common
     using iTextSharp.text;
     using iTextSharp.text.pdf;
     using Utilities;
-    using eDoctor.Common.PdfExporters;
     using eDoctor.Model;
 
     public class ReceiptUtils
@@ -746,9 +745,9 @@ namespace eDoctor.Common
 
                             count++;
                             var subTokens = token.Split(new char[] { '/' });
-                            if (subTokens.Length == 3 && Utilities.Utils.IsDigitsOnly(subTokens[0])
-                                && Utilities.Utils.IsDigitsOnly(subTokens[1])
-                                && Utilities.Utils.IsDigitsOnly(subTokens[2]))
+                            if (subTokens.Length == 3 && global::Utilities.Utils.IsDigitsOnly(subTokens[0])
+                                && global::Utilities.Utils.IsDigitsOnly(subTokens[1])
+                                && global::Utilities.Utils.IsDigitsOnly(subTokens[2]))
                             {
                                 // The whole line is parsed, not the token, so a line with more
                                 // than the date throws and the date is left unset. The six-hour
@@ -799,7 +798,7 @@ namespace eDoctor.Common
                     // the patient number; the last match wins.
                     if (x.Length == 11 || x.Length == 20)
                     {
-                        if (Utilities.Utils.IsDigitsOnly(x) && doctorsAMKA != x)
+                        if (global::Utilities.Utils.IsDigitsOnly(x) && doctorsAMKA != x)
                         {
                             rec.AMKA = x;
                         }

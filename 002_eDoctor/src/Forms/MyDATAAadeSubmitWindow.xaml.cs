@@ -33,7 +33,7 @@ namespace eDoctor.Forms
     /// <summary>
     /// Interaction logic for MyDATAAadeSubmitWindow.xaml
     /// </summary>
-    public partial class MyDATAAadeSubmitWindow : Window
+    public partial class MyDATAAadeSubmitWindow : Window, INotifyPropertyChanged
     {
         #region Properties
 
@@ -147,7 +147,7 @@ namespace eDoctor.Forms
             set
             {
                 _ReceiptData = value;
-                RaisePropertyChanged("ReceiptData");
+                RaisePropertyChanged("receiptData");
             }
         }
 
@@ -157,7 +157,7 @@ namespace eDoctor.Forms
             set
             {
                 _MyDATAVatCategories = value;
-                RaisePropertyChanged("MyDATAVatCategorys");
+                RaisePropertyChanged("MyDATAVatCategories");
             }
         }
 
@@ -420,6 +420,12 @@ namespace eDoctor.Forms
             {
                 PrintReceipt();
             }
+        }
+
+        private void PaymentMethodChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // The chosen method is what the invoice is sent with.
+            this.receiptData.PaymentMethod = (PaymentMethod)this.cmbPaymentMethod.SelectedItem;
         }
 
         private void VATCategoryChanged(object sender, SelectionChangedEventArgs e)

@@ -100,11 +100,11 @@ namespace eDoctor.Common.Receipts
             // are identical in both branches.
             if (receiptData.printDouble)
             {
-                receiptUtilities.PrintReceipt(receiptData.GetPDFDictionary(), AppConfigManager.PATIENT_RECEIPTS_FOLDER, true, receiptData.qrCodeLink);
+                receiptUtilities.PrintReceipt(receiptUtilities.CreateDictFromReceiptData(receiptData), AppConfigManager.PATIENT_RECEIPTS_FOLDER, true, receiptData.qrCodeLink);
             }
             else
             {
-                receiptUtilities.PrintReceipt(receiptData.GetPDFDictionary(), AppConfigManager.PATIENT_RECEIPTS_FOLDER, false, receiptData.qrCodeLink);
+                receiptUtilities.PrintReceipt(receiptUtilities.CreateDictFromReceiptData(receiptData), AppConfigManager.PATIENT_RECEIPTS_FOLDER, false, receiptData.qrCodeLink);
             }
         }
 
