@@ -18,9 +18,9 @@ namespace Postman.Services
         public static string referenceJsonModel_FilePathName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JsonModels", "Templates", "reference.json");
 
         /// <summary>
-        /// POSTs the body to the address and returns the reply. When the call fails the result is
-        /// "false" and message holds the reply of the service (or the reason it could not be
-        /// reached).
+        /// POSTs the body to the address and returns the reply, which message holds as well. When
+        /// the call fails the result is "false" and message holds the reply of the service (or the
+        /// reason it could not be reached).
         /// </summary>
         public static string PostMessage(out string message, string url, string body, string contentType)
         {
@@ -36,7 +36,7 @@ namespace Postman.Services
                     stream.Write(bytes, 0, bytes.Length);
                 using (WebResponse response = request.GetResponse())
                 using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                    return reader.ReadToEnd();
+                    return message = reader.ReadToEnd();
             }
             catch (WebException ex)
             {

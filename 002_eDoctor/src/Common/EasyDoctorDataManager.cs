@@ -5,7 +5,10 @@ namespace eDoctor.Common
     public static class EasyDoctorDataManager
     {
 
-        private const string URL = @"https://medsuite.example/easydoctordata/api/";
+        /// <summary>
+        /// The referral-pack service (appSettings EasyDoctorDataServiceUrl, ending with '/').
+        /// </summary>
+        private static readonly string URL = System.Configuration.ConfigurationManager.AppSettings["EasyDoctorDataServiceUrl"] ?? @"https://medsuite.example/easydoctordata/api/";
 
         public static bool CreateOrUpdatePacks(out string message, string base64User, string hashedUser, List<ReferralPack> data)
         {

@@ -19,7 +19,8 @@ namespace eDoctor.Common
             VivaWalletAuthentication.accessToken = base64User;
 
 
-            string url = "https://accounts.vivapayments.com/connect/token";
+            // The payment provider's token address (appSettings VivaWalletTokenUrl).
+            string url = System.Configuration.ConfigurationManager.AppSettings["VivaWalletTokenUrl"] ?? "https://accounts.vivapayments.com/connect/token";
 
             string strResult;
             string strEverything_ok_with_request = Utilities.Utils.VivaTokenPostMessage(out strResult, url, base64User, "application/x-www-form-urlencoded");
@@ -81,7 +82,8 @@ namespace eDoctor.Common
             #endregion
 
             string ContentData = new System.Web.Script.Serialization.JavaScriptSerializer().Serialize(VivaWalletCreateOrderCode);
-            string url = "https://api.vivapayments.com/checkout/v2/isv/orders" + ApiEndpointToOauth + MerchantIDInfo;
+            // The payment provider's order address (appSettings VivaWalletOrdersUrl).
+            string url = (System.Configuration.ConfigurationManager.AppSettings["VivaWalletOrdersUrl"] ?? "https://api.vivapayments.com/checkout/v2/isv/orders") + ApiEndpointToOauth + MerchantIDInfo;
 
 
 

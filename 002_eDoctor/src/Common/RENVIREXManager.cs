@@ -11,9 +11,11 @@ namespace eDoctor.Common
         public static bool Flag = false;
         public static RENVIREX_ReferralObject OBJECT_DATA { get; set; }
 
-        private static string RENVIREX_SERVER= "http://192.168.2.250/prevention/";
+        // The programme's web server and FTP folder are on the customer's network: their addresses
+        // are the required appSettings RENVIREXServerUrl (ending with '/') and RENVIREXFtpUrl.
+        private static string RENVIREX_SERVER => System.Configuration.ConfigurationManager.AppSettings["RENVIREXServerUrl"] ?? throw new System.Configuration.ConfigurationErrorsException("appSettings RENVIREXServerUrl is missing.");
 
-        private static string RENVIREX_FTP_SERVER = "ftp://192.168.2.6/%2F/PreventionFiles";
+        private static string RENVIREX_FTP_SERVER => System.Configuration.ConfigurationManager.AppSettings["RENVIREXFtpUrl"] ?? throw new System.Configuration.ConfigurationErrorsException("appSettings RENVIREXFtpUrl is missing.");
 
         private static string RENVIREX_FTP_SERVER_Username = "YOUR_FTP_USERNAME";
         private static string RENVIREX_FTP_SERVER_Password = "YOUR_FTP_PASSWORD";

@@ -66,7 +66,10 @@ namespace eDoctor.Common.ApiManager
     }
     public static class EasyReceiptManager
     {
-        private const string URL = "https://www.service-host.example/easyreceipts/api/";
+        /// <summary>
+        /// The receipt service (appSettings EasyReceiptServiceUrl, ending with '/').
+        /// </summary>
+        private static readonly string URL = System.Configuration.ConfigurationManager.AppSettings["EasyReceiptServiceUrl"] ?? "https://www.service-host.example/easyreceipts/api/";
 
         public static ReceiptData TempReceiptForMyData;
 

@@ -12,7 +12,10 @@ namespace eDoctor.Common.ApiManager
     /// </summary>
     public static class EasyStatisticsManager
     {
-        const string URL = "https://usage.example/easyUsage/api/";
+        /// <summary>
+        /// The usage service (appSettings EasyStatisticsServiceUrl, ending with '/').
+        /// </summary>
+        static readonly string URL = System.Configuration.ConfigurationManager.AppSettings["EasyStatisticsServiceUrl"] ?? "https://usage.example/easyUsage/api/";
         public class EasyStatisticsResponce
         {
             public bool success { get; set;}

@@ -24,7 +24,10 @@ namespace eDoctor.Common.Controls
     public partial class Banner : System.Windows.Controls.UserControl
     {
         private string[] redirectLinks = null;
-        private const string BaseUrl = "https://banners.example/news/banners/";
+        /// <summary>
+        /// The banner pages and their list banners.xml (appSettings BannerServiceUrl, ending with '/').
+        /// </summary>
+        private static readonly string BaseUrl = System.Configuration.ConfigurationManager.AppSettings["BannerServiceUrl"] ?? "https://banners.example/news/banners/";
 
         public Banner()
         {
