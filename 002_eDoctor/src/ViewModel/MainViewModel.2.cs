@@ -5,6 +5,7 @@ using System.Threading;
 using eDoctor.Common;
 using eDoctor.Model;
 using eDoctor.Repositories;
+using eDoctor.Repositories.MasterData;
 using HtmlAgilityPack;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using System.Linq;
@@ -28,7 +29,6 @@ using Postman;
 using Postman.Services;
 using eDoctor.Common.MobileExport;
 using System.Xml.Serialization;
-using eDoctor.Common.MasterDataSyncService;
 
 namespace eDoctor.ViewModel
 {
@@ -560,6 +560,33 @@ namespace eDoctor.ViewModel
             catch(Exception) { }
         }
 
+        /// <summary>
+        /// The date that each master-data list was last brought up to date (table
+        /// MasterDataUpdate), by the list's name, so that the service sends only what changed
+        /// since.
+        /// </summary>
+        private Dictionary<string, string> getSyncMDValues()
+        {
+            using (IDataContext context = ServiceLocator.Current.GetInstance<IDataContext>())
+            {
+                return new MasterDataUpdateRepository(context).GetAllMasterDataUpdates()
+                    .ToDictionary(update => update.MasterDataTable, update => update.LastUpdate.ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture));
+            }
+        }
+
+        /// <summary>
+        /// Adds to a sync command what the service layer needs to hand its results back: this
+        /// view model as the caller, and the doctor's prescribing unit once one is selected.
+        /// </summary>
+        private void createBridgeCmdObj_forWS(ref AlvarelWS_CMD wsCmd)
+        {
+            wsCmd.data["WSCaller"] = this;
+            if (doctorSessionInfo != null && doctorSessionInfo.doctor != null && doctorSessionInfo.doctor.currentPrescribingUnit != null)
+            {
+                wsCmd.data["UnitId"] = doctorSessionInfo.doctor.currentPrescribingUnit.id;
+            }
+        }
+
         private void OnTimedEventNotifications(Object source, EventArgs e)
         {
             try
@@ -674,6 +701,52 @@ namespace eDoctor.ViewModel
             }
         }
 
+
+        /// <summary>
+        /// The news pages of the vendor (under the setting NewsUrl) by the index of the RSS tab
+        /// that shows them, with the image of their items; 5 is the note of a new version and 6
+        /// the notifications.
+        /// </summary>
+        private static readonly Dictionary<int, string[]> RssFeeds = new Dictionary<int, string[]>
+        {
+            { 0, new[] { "news.htm", "rss_news.png" } },
+            { 1, new[] { "eprescription.htm", "rss_eprescription.png" } },
+            { 5, new[] { "newversion.htm", "rss_newversion.png" } },
+            { 6, new[] { "notifications.htm", "rss_notifications.png" } }
+        };
+
+        /// <summary>
+        /// The items of the news page of feed i (empty for an index without a page). For the note
+        /// of a new version (5) the newest item is shown once in a notification.
+        /// </summary>
+        private List<RssSiteData> parseRssFeed(int i)
+        {
+            string[] feed;
+            if (!RssFeeds.TryGetValue(i, out feed))
+            {
+                return new List<RssSiteData>();
+            }
+            string newsUrl = ConfigurationManager.AppSettings["NewsUrl"];
+            HtmlWeb web;
+            HtmlDocument doc;
+            List<RssSiteData> items = parseHtmlAsRssFeed(newsUrl + feed[0], newsUrl, feed[1], out web, out doc);
+            if (i == 5)
+            {
+                showNewVersionNotification = false;
+                RssSiteData newest = items.OrderByDescending(rss => rss.publishDate).FirstOrDefault();
+                if (newest != null)
+                {
+                    Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        NotificationWindow notificationWindow = new NotificationWindow(false);
+                        notificationWindow.notificationTitleText.Text = newest.title;
+                        notificationWindow.notificationText.Text = newest.publishDateAsString;
+                        notificationWindow.Show();
+                    });
+                }
+            }
+            return items;
+        }
 
         private List<RssSiteData> parseHtmlAsRssFeed(string pageUrl, string rssItemUrl, string image, out HtmlWeb web, out HtmlDocument doc)
         {

@@ -7,6 +7,7 @@ namespace eDoctor.ViewModel
 	using eDoctor.Common.MobileExport;
 	using eDoctor.Model;
 	using eDoctor.Repositories;
+	using CommonServiceLocator;
 	using Obvatia.Parsing;
 	using global::Model.DoctorApi.WSEntities;
 	using System;
@@ -137,6 +138,8 @@ namespace eDoctor.ViewModel
 					settingCalerIDContactID.Value = doctor.PersonalDetail.ContactDetails.Select(cd => cd.ID.ToString()).FirstOrDefault();
 					cntxForSync.Save();
 				}
+				// The doctor is stored now, so the silent master-data sync may run.
+				System.Windows.Application.Current.Dispatcher.Invoke(() => System.Windows.Application.Current.Resources["HasDoctor"] = true);
 
 			}
 			catch (Exception ex)
@@ -162,6 +165,82 @@ namespace eDoctor.ViewModel
 			}
 
 
+		}
+
+		/// <summary>
+		/// Saves the patient of a patient_pre file (one line, PatientFromFile): found by AMKA or
+		/// created, then filled from the file as the visit and prescription imports fill theirs.
+		/// </summary>
+		private void savePatientToDBFromSyntag(FilesEquivalentBean dataFromSite, IDataContext cntxForSync, IDataContext contextForLookUp)
+		{
+			try
+			{
+				var line = Parser.ParseLine(dataFromSite.retrieveVirtualFileDataByName<string>(dataFromSite.primaryFileName).First(), "PatientFromFile", null);
+				GetOrCreatePatient(line, cntxForSync, contextForLookUp);
+				cntxForSync.Save();
+			}
+			catch (Exception ex)
+			{
+				((EDoctorContext)contextForLookUp).Connection.Dispose();
+				contextForLookUp.Dispose();
+				((EDoctorContext)cntxForSync).Connection.Dispose();
+				cntxForSync.Dispose();
+				if (AppConfigManager.moveLeftOvers)
+				{
+					dataFromSite.createRealFiles(syncDataErrorFolder);
+				}
+				ExceptionPolicy.HandleException(new ApplicationException("Πρόβλημα με το αρχείο: " + dataFromSite.primaryFileName + ".txt", ex), "UIPolicy");
+			}
+		}
+
+		/// <summary>
+		/// Saves the doctor's monthly budgets of a doctorBudgets_pre file (DocBudgetFromFile, under
+		/// its header file): a month already stored is updated, a new one added. Then the budget of
+		/// the current month is shown again.
+		/// </summary>
+		private void saveDocBudgetToDBFromSyntag(FilesEquivalentBean dataFromSite)
+		{
+			try
+			{
+				string header = dataFromSite.retrieveVirtualFileDataByName<string>(dataFromSite.primaryFileName.Replace("doctorBudgets_pre", "doctorBudgets_pre_h")).First();
+				using (IDataContext context = ServiceLocator.Current.GetInstance<IDataContext>())
+				{
+					((EDoctorContext)context).Connection.Open();
+					DocMonthBudgetRepository repository = new DocMonthBudgetRepository(context);
+					foreach (string row in dataFromSite.retrieveVirtualFileDataByName<string>(dataFromSite.primaryFileName))
+					{
+						var line = Parser.ParseLine(row, "DocBudgetFromFile", header);
+						DateTime? date = line.GetDateFieldValue("MonthBudgetDate");
+						if (!date.HasValue)
+						{
+							throw new Exception("Η εισαγωγή απέτυχε. MonthBudgetDate [" + line.GetStringFieldValue("MonthBudgetDate") + "]");
+						}
+						DateTime month = new DateTime(date.Value.Year, date.Value.Month, 1);
+						DocMonthBudget budget = repository.fetchDocBudgetByDateRange(month, month.AddMonths(1).AddDays(-1)).FirstOrDefault();
+						if (budget == null)
+						{
+							budget = new DocMonthBudget { MonthBudgetDate = month };
+							repository.Add(budget);
+						}
+						budget.MonthBudgetLimit = Utilities.Utils.convertStringToDecimal(line.GetStringFieldValue("MonthBudgetLimit"), CultureInfo.CurrentCulture);
+						budget.MonthBudgetSpent = Utilities.Utils.convertStringToDecimal(line.GetStringFieldValue("MonthBudgetSpent"), CultureInfo.CurrentCulture);
+						budget.EstimatedMonthBudgetSpent = Utilities.Utils.convertStringToDecimal(line.GetStringFieldValue("EstimatedMonthBudgetSpent"), CultureInfo.CurrentCulture);
+						budget.RowUpdateTime = DateTime.Now;
+					}
+					context.Save();
+					DateTime thisMonth = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+					LoadDocBudgetData(thisMonth, thisMonth.AddMonths(1).AddDays(-1), context);
+					((EDoctorContext)context).Connection.Dispose();
+				}
+			}
+			catch (Exception ex)
+			{
+				if (AppConfigManager.moveLeftOvers)
+				{
+					dataFromSite.createRealFiles(syncDataErrorFolder);
+				}
+				ExceptionPolicy.HandleException(new ApplicationException("Πρόβλημα με το αρχείο: doctorBudgets_pre.txt", ex), "UIPolicy");
+			}
 		}
 
 		/// <summary>

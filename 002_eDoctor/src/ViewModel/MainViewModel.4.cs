@@ -9,20 +9,13 @@ using System.Windows.Threading;
 using Telerik.Windows.Controls;
 using Utilities;
 using eDoctor.Common;
-using eDoctor.Common.Beans;
-using eDoctor.Common.Constants;
 using eDoctor.Model;
 using eDoctor.Repositories;
 using eDoctor.Repositories.MasterData;
 using NPOI.Util;
 using Microsoft.Win32;
-using eDoctor.Common.Beans.BeansForStatistics;
-using eDoctor.Common.Interfaces;
-using eDoctor.Common.LanguageResources;
-using eDoctor.Common.Statistics;
 using System.Security.Principal;
 using System.Runtime.Serialization.Json;
-using eDoctor.Common.WCF;
 using Utilities.Common.Beans;
 using Telerik.Windows.Data;
 using Microsoft.Web.WebView2.Core;
@@ -34,7 +27,6 @@ using Model.DoctorApi.GeneratedClassFromXSD.SearchNewOrUpdatedMedicinesSPCFilter
 using Model.DoctorApi.GeneratedClassFromXSD.SearchNewOrUpdatedExaminationsSPCFilters;
 using Model.DoctorApi.GeneratedClassFromXSD.GetEUCountriesSocInsurance;
 using NPOI.Util.Collections;
-using eDoctor.Common.Beans.MasterData;
 
 namespace eDoctor.ViewModel
 {

@@ -79,11 +79,6 @@ namespace eDoctor.ViewModel
             return med;
         }
 
-        enum NEW_VISIT_ACTION
-        {
-            EMPTY, CREATE_VISIT_WITH_NUM_AND_DATE_FROM_VISIT, CREATE_VISIT_WITH_NUM_AND_DATE_FROM_PRESCR_REF_NUM, CREATE_VISIT_WITH_EMTPY_NUM_AND_DATE_FROM_PRESCR_REF_NUM
-        }
-
         Visit GetOrCreateVisitForPatient(string operation, Line ln, Patient patient, IDataContext context, IDataContext contextForLookUp)
         {
             NEW_VISIT_ACTION action = NEW_VISIT_ACTION.EMPTY;

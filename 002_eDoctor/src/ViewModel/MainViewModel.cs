@@ -21,6 +21,7 @@ using eDoctor.Common;
 using System.Timers;
 using System.IO;
 using Postman;
+using Postman.Services;
 using System.Xml.Serialization;
 using HtmlAgilityPack;
 using System.Collections;
@@ -50,7 +51,12 @@ namespace eDoctor.ViewModel
         private bool bBuildMDSQLFiles;
 
         public static string dapyFilePath;
-        public static eDoctor.Entities.DoctorSessionInfo doctorSessionInfo;
+        public static eDoctor.Entities.DoctorSessionInfo doctorSessionInfo = new eDoctor.Entities.DoctorSessionInfo();
+
+        /// <summary>
+        /// The AMKA of the patient whose record is open; null when none is.
+        /// </summary>
+        public static string PatientAMKA;
 
         public void setAllDoctorTargetIndices(ICollection<DoctorGenericTargetIndex> AllDoctorGenericTargetIndices)
         {
@@ -949,6 +955,223 @@ namespace eDoctor.ViewModel
             InitializeLicense(_settingsManager, App.license);
             SetupLicenseCheck();
 
+        }
+
+        /// <summary>
+        /// Loads the stored settings into the cache that the whole program reads
+        /// (_settingsManager).
+        /// </summary>
+        private void InitializeSettingsManager()
+        {
+            try
+            {
+                using (IDataContext context = ServiceLocator.Current.GetInstance<IDataContext>())
+                {
+                    SettingsManager settingsManager = new SettingsManager();
+                    settingsManager.Initialize(context);
+                    _settingsManager = settingsManager;
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionPolicy.HandleException(ex, "UIPolicy");
+            }
+        }
+
+        /// <summary>
+        /// The daily re-check: the licence's expiration date against the time now.
+        /// </summary>
+        private void TimedLicenseCheck(object sender, ElapsedEventArgs e)
+        {
+            App.license.UpdateIsActiveAndDaysLeft(DateTime.Now);
+            this.RaisePropertyChanged("LicenseDays");
+        }
+
+        /// <summary>
+        /// Opens the activation window; a key that it activated is stored (key, expiration date,
+        /// customer) and the settings cache reloaded.
+        /// </summary>
+        private void ShowLicenseActivationWindow(eDoctor.License.EMLicense license)
+        {
+            string activationBefore = license.ActivationID;
+            LicenseActivationWindow window = new LicenseActivationWindow(license);
+            window.Owner = Application.Current.MainWindow;
+            window.ShowDialog();
+            if (string.IsNullOrEmpty(license.ActivationID) || license.ActivationID == activationBefore)
+            {
+                return;
+            }
+            try
+            {
+                using (IDataContext context = ServiceLocator.Current.GetInstance<IDataContext>())
+                {
+                    ((EDoctorContext)context).Connection.Open();
+                    SettingRepository settingRepository = new SettingRepository(context);
+                    settingRepository.GetSettingByCode(SettingsCode.LICENSE_KEY).Value = license.Key;
+                    settingRepository.GetSettingByCode(SettingsCode.LICENSE_TIMESTAMP).Value = license.ExpirationDate.ToString("s");
+                    settingRepository.GetSettingByCode(SettingsCode.CUSTOMER_ID).Value = license.CustomerID;
+                    context.Save();
+                    _settingsManager.Initialize(context);
+                    ((EDoctorContext)context).Connection.Dispose();
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionPolicy.HandleException(ex, "UIPolicy");
+                MessageBox.Show("Δεν ήταν δυνατή η αποθήκευση της άδειας χρήσης.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            this.RaisePropertyChanged("LicenseDays");
+        }
+
+        /// <summary>
+        /// Brings the doctor's documents of a period from the e-prescription service into the
+        /// database. With askForPeriod the user picks the period (starting from fromDate and
+        /// toDate when given) and the kind of sync, visits or prescriptions only; otherwise the
+        /// period is fromDate to toDate, or the days before today of the settings FROM_DAYS_SYNC
+        /// and TO_DAYS_SYNC. The results come back as sync files to the queue that the
+        /// constructor's consumer stores; the progress goes to the progress bars of App.
+        /// </summary>
+        public void syncWithWS(bool askForPeriod, AlvarelWS_OPERATION operation, Dictionary<string, object> browserData = null, DateTime? fromDate = null, DateTime? toDate = null)
+        {
+            if (AppConfigManager.syncWindowIsAlive)
+            {
+                MessageBox.Show("Μια ενέργεια συγχρονισμού είναι σε λειτουργία.\nΠρέπει να τερματιστεί για να συνεχίσετε.", "Ενημέρωση", MessageBoxButton.OK);
+                return;
+            }
+            if (askForPeriod)
+            {
+                SyncDaysPromptWindow window = new SyncDaysPromptWindow(fromDate, toDate);
+                if (window.ShowDialog() != true)
+                {
+                    return;
+                }
+                if (window.rbt1.IsChecked == true)
+                {
+                    fromDate = DateTime.Today.AddDays(-int.Parse(window.DaysBackFromTodayTextBox.Text));
+                    toDate = DateTime.Today;
+                }
+                else
+                {
+                    fromDate = window.FromDateTimePicker.SelectedDate;
+                    toDate = window.ToDateTimePicker.SelectedDate;
+                }
+                operation = window.converOldSyncTypeToNew();
+            }
+            else if (fromDate == null || toDate == null)
+            {
+                fromDate = DateTime.Today.AddDays(-Utilities.Utils.ConvertStringToInt(_settingsManager.getSetting(SETTINGS_KIND.FROM_DAYS_SYNC)));
+                toDate = DateTime.Today.AddDays(-Utilities.Utils.ConvertStringToInt(_settingsManager.getSetting(SETTINGS_KIND.TO_DAYS_SYNC)));
+            }
+
+            AlvarelWS_CMD wsCmd = new AlvarelWS_CMD();
+            wsCmd.ws_docUsername = _settingsManager.getSetting(SETTINGS_KIND.USERNAME);
+            wsCmd.ws_docPassword = _settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
+            wsCmd.wsOperation = operation;
+            wsCmd.data["fromDate"] = fromDate.Value.ToString("yyyy-MM-dd");
+            wsCmd.data["toDate"] = toDate.Value.ToString("yyyy-MM-dd");
+            if (browserData != null)
+            {
+                foreach (var item in browserData)
+                {
+                    wsCmd.data[item.Key] = item.Value;
+                }
+            }
+            foreach (var item in getSyncMDValues())
+            {
+                wsCmd.data[item.Key] = item.Value;
+            }
+            createBridgeCmdObj_forWS(ref wsCmd);
+
+            // The doctor-dependent parts of the screen wait for the sync.
+            this.HasDoctor = false;
+            AppConfigManager.syncWindowIsAlive = true;
+            Thread thread = new Thread(() =>
+            {
+                try
+                {
+                    WsResponseToUI response = AlvarelWS.runOperation(wsCmd, (int currentVisitNum, int totalVisits, int currentPrescriptionNum, int totalPrescriptions, int currentReferralNum, int totalReferrals, int currentMasterDato, int totalMasterData) =>
+                    {
+                        Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                        {
+                            App app = Application.Current as App;
+                            app.VisitProgressBarLabel = (totalVisits == 0) ? "[0/0]" : "[" + currentVisitNum + "/" + totalVisits + "]";
+                            app.VisitProgressBarValue = (totalVisits == 0) ? 0 : ((currentVisitNum * 100) / totalVisits);
+                            app.PrescriptionProgressBarLabel = (totalPrescriptions == 0) ? "[0/0]" : "[" + currentPrescriptionNum + "/" + totalPrescriptions + "]";
+                            app.PrescriptionProgressBarValue = (totalPrescriptions == 0) ? 0 : ((currentPrescriptionNum * 100) / totalPrescriptions);
+                            app.ReferralProgressBarLabel = (totalReferrals == 0) ? "[0/0]" : "[" + currentReferralNum + "/" + totalReferrals + "]";
+                            app.ReferralProgressBarValue = (totalReferrals == 0) ? 0 : ((currentReferralNum * 100) / totalReferrals);
+                            app.MasterDataProgressBarLabel = (totalMasterData == 0) ? "[0/0]" : "[" + currentMasterDato + "/" + totalMasterData + "]";
+                            app.MasterDataProgressBarValue = (totalMasterData == 0) ? 0 : ((currentMasterDato * 100) / totalMasterData);
+                        }));
+                    });
+                    if (response.hasError())
+                    {
+                        Application.Current.Dispatcher.Invoke(() => MessageBox.Show(response.getUserMsg(), "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ExceptionPolicy.HandleException(ex, "UIPolicy");
+                }
+                finally
+                {
+                    AppConfigManager.syncWindowIsAlive = false;
+                    this.HasDoctor = true;
+                }
+            });
+            thread.Name = "automation:WsSync";
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+        }
+
+        /// <summary>
+        /// The first time the main page loads, the work of the session starts: the timers of the
+        /// notifications and of the silent master-data sync, the RSS tab, the vendor's popups,
+        /// the caller-ID export, the usage statistics, the VAT number and the budget of the month.
+        /// </summary>
+        public override void OnPageLoaded(object sender, RoutedEventArgs e)
+        {
+            if (!_IsFirstTime)
+            {
+                return;
+            }
+            _IsFirstTime = false;
+            try
+            {
+                if (!(bool)Application.Current.Resources["HasRedistributablesInstalled"] || !DBInstaller.SqlLiteExists())
+                {
+                    return;
+                }
+                // A version that has not run here before shows its note with the news.
+                string versionFile = Path.Combine(Path.GetDirectoryName(AppConfigManager.DBFILE_PATH), "version.txt");
+                string version = Assembly.GetEntryAssembly().GetName().Version.ToString();
+                showNewVersionNotification = !File.Exists(versionFile) || File.ReadAllText(versionFile) != version;
+                File.WriteAllText(versionFile, version);
+
+                SetVATNumberIfEmpty();
+                using (IDataContext context = ServiceLocator.Current.GetInstance<IDataContext>())
+                {
+                    DateTime thisMonth = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+                    LoadDocBudgetData(thisMonth, thisMonth.AddMonths(1).AddDays(-1), context);
+                }
+                SelectedRssIndex = _SelectedRssIndex;
+                CreateAnnouncementThread();
+                CreateSilentMasterDataThread();
+                ShowPopupNotification();
+                SetupMobile();
+                if (!((App)Application.Current).HasInfoAuthLogRun)
+                {
+                    Thread statistics = new Thread(SendStatsAndUpdateHasInfoAuthLogRun);
+                    statistics.Name = "statistics";
+                    statistics.IsBackground = true;
+                    statistics.Start();
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionPolicy.HandleException(ex, "UIPolicy");
+            }
         }
 
         private void SetupLicenseCheck()

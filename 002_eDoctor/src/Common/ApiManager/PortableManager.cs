@@ -105,7 +105,8 @@ namespace eDoctor.Common.ApiManager
             JavaScriptSerializer js = new JavaScriptSerializer();
             string parameters = js.Serialize(PortableRequest);
 
-            string proUrl = "https://service-host.example/easyauth/api/auth/user";
+            // The sign-in service is at the address of the setting PortableAuthUrl.
+            string proUrl = System.Configuration.ConfigurationManager.AppSettings["PortableAuthUrl"];
 
             string url = proUrl;
             string strMessage;
