@@ -32,6 +32,11 @@ namespace eDoctor
         private int _loginRetryCount;
 
         /// <summary>
+        /// The e-DAPY portal, at the address of the setting EDapyPortalUrl.
+        /// </summary>
+        private static readonly string PortalUrl = System.Configuration.ConfigurationManager.AppSettings["EDapyPortalUrl"];
+
+        /// <summary>
         /// With null visits the new visit form is reached but nothing is sent.
         /// </summary>
         public RegisterDapy()
@@ -67,6 +72,8 @@ namespace eDoctor
             // Cleared so every visit is tried again after the page is shown again.
             _completeVisits.Clear();
             mybrowser.LoadCompleted += browser_LoadCompleted;
+            // The walk through the portal starts at its sign-in page.
+            mybrowser.Navigate(PortalUrl + "/faces/login.xhtml");
         }
 
         private void RegisterDapyUnloaded(object sender, RoutedEventArgs e)
@@ -112,7 +119,7 @@ namespace eDoctor
             }
             //NOT ALLOWED TO SEE OTHER PAGES, SO ENSURE module is on submission page
             //works only with one page, so if other page is found, it is redirected in submission one
-            mybrowser.Navigate("https://apps.ika.gr/eEOPYY/faces/secureAdmin/submissions.xhtml");
+            mybrowser.Navigate(PortalUrl + "/faces/secureAdmin/submissions.xhtml");
         }
 
         /// <summary>
@@ -145,7 +152,7 @@ namespace eDoctor
                     }
                 }
                 if (i == dates.Count - 1)
-                    mybrowser.Navigate("https://apps.ika.gr/eEOPYY/faces/secureUser/newReferral2.xhtml");
+                    mybrowser.Navigate(PortalUrl + "/faces/secureUser/newReferral2.xhtml");
             }
         }
 
@@ -194,7 +201,7 @@ namespace eDoctor
                                 {
                                     // Returning to submissions reruns CheckPeriodsExists for the
                                     // next month.
-                                    mybrowser.Navigate("https://apps.ika.gr/eEOPYY/faces/secureAdmin/submissions.xhtml");
+                                    mybrowser.Navigate(PortalUrl + "/faces/secureAdmin/submissions.xhtml");
                                     return;
                                 }));
                             }, null);

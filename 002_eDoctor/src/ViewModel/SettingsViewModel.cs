@@ -237,7 +237,7 @@ namespace eDoctor.ViewModel
             {
                 return _EOPYYValidateUser ?? (_EOPYYValidateUser = new RelayCommand(() =>
                 {
-                    Process.Start(System.Configuration.ConfigurationManager.AppSettings["BaseUrl"] + "/faces/login.xhtml");
+                    Process.Start(System.Configuration.ConfigurationManager.AppSettings["EDapyPortalUrl"] + "/faces/login.xhtml");
                 }, () => !string.IsNullOrEmpty(this["USERNAME_DAPI"]) && !string.IsNullOrEmpty(this["PASSWORD_DAPI"])));
             }
         }
