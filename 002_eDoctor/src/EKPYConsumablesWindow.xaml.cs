@@ -9,8 +9,8 @@ namespace eDoctor
 {
     /// <summary>
     /// An opinion for the consumables of a patient, prescribed through the e-prescription service
-    /// (WS_OPERATION_DAPI_CONSUMABLES_PRESCRIBE) for the AMKA given; the service's answer comes
-    /// back to setPatientInfo, or to ErrorAMKAGiven when it refuses the AMKA.
+    /// (WS_OPERATION_DAPI_CONSUMABLES_PRESCRIBE) for the AMKA given; a refused AMKA comes back to
+    /// ErrorAMKAGiven, the patient's details to setPatientInfo.
     /// </summary>
     public partial class EKPYConsumablesWindow : Window
     {
@@ -38,7 +38,8 @@ namespace eDoctor
             cmd.wsOperation = AlvarelWS_OPERATION.WS_OPERATION_DAPI_CONSUMABLES_PRESCRIBE;
             cmd.data["amka"] = txtAMKA.Text.Trim();
             cmd.data["WSCaller"] = this;
-            Utils.callWsForSynt(cmd, null, true, true);
+            // RunWS shows the service's answer; a refused AMKA comes back to ErrorAMKAGiven.
+            Utilities.Utils.CallAsync(state => Utils.RunWS((AlvarelWS_CMD)state, true, true), cmd);
         }
 
         public void ErrorAMKAGiven()

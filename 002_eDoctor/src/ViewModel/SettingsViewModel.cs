@@ -222,7 +222,8 @@ namespace eDoctor.ViewModel
                     cmd.ws_docPassword = this["PASSWORD"];
                     cmd.wsOperation = AlvarelWS_OPERATION.WS_OPERATION_E_PRESCRIPTION_WRONG_LOGIN;
                     cmd.data["WSCaller"] = this;
-                    Utils.callWsForSynt(cmd, null, false, true);
+                    // RunWS hands the answer back to EPrescriptionPassValidated.
+                    Utilities.Utils.CallAsync(state => Utils.RunWS((AlvarelWS_CMD)state, true, false), cmd);
                 }, () => !string.IsNullOrEmpty(this["USERNAME"]) && !string.IsNullOrEmpty(this["PASSWORD"])));
             }
         }
