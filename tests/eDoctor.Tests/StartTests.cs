@@ -3,7 +3,6 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using CommonServiceLocator;
 using eDoctor.Common;
 using eDoctor.License;
 using eDoctor.Model;
@@ -12,7 +11,6 @@ using Postman.Services;
 using Unity;
 using Unity.Configuration;
 using Unity.Lifetime;
-using Unity.ServiceLocation;
 using Utilities;
 using Xunit;
 
