@@ -434,5 +434,33 @@ namespace eDoctor
         {
             checkValidityCallerID();
         }
+
+        /// <summary>
+        /// The manual caller-ID export, over the chosen sync period.
+        /// </summary>
+        private void manualImportBtn_Click(object sender, RoutedEventArgs e)
+        {
+            int syncDays = Utilities.Utils.ConvertStringToInt(MobileSyncPeriodsComboBox.SelectedItem as string);
+            new eDoctor.Forms.MobileManualSyncWindow.ManualSyncWindow(syncDays) { Owner = Window.GetWindow(this) }.ShowDialog();
+        }
+
+        /// <summary>
+        /// Checks the iPhone export's CardDAV user and PIN against the address-book server.
+        /// </summary>
+        private void checkCredentialsBtn_Click(object sender, RoutedEventArgs e)
+        {
+            bool ok = new eDoctor.Common.MobileExport.CloudManager.CardavHelper().TestCardDavAuth(txtSyncMobileExportUsename.Text, passMobilePIN.Password);
+            MessageBox.Show(ok ? "Τα στοιχεία είναι σωστά." : "Τα στοιχεία δεν είναι σωστά.", "Έλεγχος στοιχείων", MessageBoxButton.OK, ok ? MessageBoxImage.Information : MessageBoxImage.Warning);
+        }
+
+        /// <summary>
+        /// Choosing the cloud asks for the export folder there.
+        /// </summary>
+        private void rdCloudLocation_Checked(object sender, RoutedEventArgs e)
+        {
+            var browseWindow = new eDoctor.Common.MobileExport.CloudManager.BrowseFolderWindow(CloudService.GoogleDrive, txtSyncFileMobile.Text, System.IO.Path.GetFileName(Utilities.AppConfigManager.TEMP_MOBILEXPORT_FILE)) { Owner = Window.GetWindow(this) };
+            if (browseWindow.ShowDialog() == true)
+                txtSyncFileMobile.Text = browseWindow.CloudExportPath;
+        }
     }
 }

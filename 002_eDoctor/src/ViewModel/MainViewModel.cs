@@ -826,6 +826,7 @@ namespace eDoctor.ViewModel
                             try
                             {
                                 Microsoft.ServiceModel.Samples.CrossAppDomainComService.startService();
+                                Microsoft.ServiceModel.Samples.Client.Start();
                                 signal0.Set();
                             }
                             catch (Exception ex)
