@@ -180,7 +180,7 @@ namespace Postman
 
                 case AlvarelWS_OPERATION.FETCH_PRESCRIPTIONS_INFO:
                     r["Prescriptions"] = service.GetAllPages<Xsd.SearchPrescriptions.SearchPrescriptions>(
-                        ServiceClient.WithQuery("prescriptions", "amka", OptionalArg(cmd, "amka"), "fromDate", OptionalArg(cmd, "fromDate"), "toDate", OptionalArg(cmd, "toDate")),
+                        ServiceClient.WithQuery("prescriptions", "amka", OptionalArg(cmd, "amka"), "fromDate", OptionalArg(cmd, "fromDate"), "toDate", OptionalArg(cmd, "toDate"), "unitId", OptionalArg(cmd, "UnitId")),
                         page => page.contents == null ? 0 : page.contents.Count, page => page.totalEntries);
                     break;
 

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using eDoctor.Model;
 using Telerik.Windows.Controls;
 using eDoctor.Repositories;
@@ -14,11 +15,20 @@ namespace eDoctor
     public partial class SearchExaminationsView : eDoctor.Common.PageBase
     {
         /// <summary>
-        /// Only loads the markup, which declares the header and the referrals grid.
+        /// Loads the markup, which declares the header, the referrals grid and the examination
+        /// search.
         /// </summary>
         public SearchExaminationsView()
         {
             this.InitializeComponent();
+        }
+
+        /// <summary>
+        /// Each key press searches the referred examinations by the text typed so far.
+        /// </summary>
+        private void txtExamination_KeyUp(object sender, KeyEventArgs e)
+        {
+            ((SearchExaminationViewModel)DataContext).KeyDownCommand.Execute(txtExamination.Text);
         }
     }
 }

@@ -4,6 +4,7 @@ using eDoctor.Common.Controls;
 using eDoctor.ViewModel;
 using System;
 using System.Windows;
+using System.Windows.Controls;
 
 namespace eDoctor
 {
@@ -25,6 +26,8 @@ namespace eDoctor
                 ((SearchesViewModel)this.DataContext).ucSearchReferrals = ucSearchReferrals;
                 ((SearchesViewModel)this.DataContext).ucPatients = ucPatientsView;
                 ((SearchesViewModel)this.DataContext).ucPatientHistory = ucPatientHistory;
+                ((SearchesViewModel)this.DataContext).ucSearchReceipts = ucSearchReceipts;
+                ((SearchesViewModel)this.DataContext).ucPatientQuestionnaire = ucPatientQuestionnaire;
             }
 
             headerControl.backToPatientSearchButton.Visibility = Visibility.Collapsed;

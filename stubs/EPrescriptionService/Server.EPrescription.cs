@@ -235,8 +235,9 @@ namespace EPrescriptionService
         }
 
         /// <summary>
-        /// The doctor's prescriptions or referrals, of a patient (amka) and issued between fromDate
-        /// and toDate (yyyy-MM-dd) when those are given, as a page of the search.
+        /// The doctor's prescriptions or referrals, of a patient (amka), of a prescribing unit
+        /// (unitId) and issued between fromDate and toDate (yyyy-MM-dd) when those are given, as a
+        /// page of the search.
         /// </summary>
         private XElement Search(Doctor doctor, string kind, NameValueCollection query)
         {
@@ -246,6 +247,7 @@ namespace EPrescriptionService
             IEnumerable<XElement> items = store.Under(kind + "/").Select(d => JObject.Parse(d.Value))
                 .Where(d => Field(d, "doctorAMKA") == doctor.Amka)
                 .Where(d => query["amka"] == null || Field(d, "patientAMKA") == query["amka"])
+                .Where(d => query["unitId"] == null || Field(d, "prescribingUnitId") == query["unitId"])
                 .Where(d => (from == null || Util.ParseDate(Field(d, startField)) >= from) && (to == null || Util.ParseDate(Field(d, startField)) < to.Value.AddDays(1)))
                 .OrderBy(d => Field(d, BarcodeField(kind)))
                 .Select(d => new XElement("item",

@@ -37,7 +37,7 @@ namespace eDoctor.Common
 
             if (Producer == MedochemieCompany)
             {
-                if (statisticsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.STATISTICS_ALL_MEDICINE)
+                if (statisticsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINE)
                 {
                     bResult = this._bProducerMEDOCHEMIEFilteringActivatedAllMedicine;
                 }
@@ -52,7 +52,7 @@ namespace eDoctor.Common
             }
             else if (Producer == HelpCompany)
             {
-                if (statisticsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.STATISTICS_ALL_MEDICINE)
+                if (statisticsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINE)
                 {
                     bResult = this._bProducerHELPFilteringActivatedAllMedicine;
                 }
@@ -67,7 +67,7 @@ namespace eDoctor.Common
             }
             else if (Producer == RafarmCompany)
             {
-                if (statisticsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.STATISTICS_ALL_MEDICINE)
+                if (statisticsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINE)
                 {
                     bResult = this._bProducerRAFARMFilteringActivatedAllMedicine;
                 }
@@ -92,7 +92,7 @@ namespace eDoctor.Common
         {
             if (Producer == MedochemieCompany)
             {
-                if (statisticsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.STATISTICS_ALL_MEDICINE)
+                if (statisticsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINE)
                 {
                     this._bProducerMEDOCHEMIEFilteringActivatedAllMedicine = bValue;
                     return;
@@ -110,7 +110,7 @@ namespace eDoctor.Common
             }
             else if (Producer == HelpCompany)
             {
-                if (statisticsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.STATISTICS_ALL_MEDICINE)
+                if (statisticsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINE)
                 {
                     this._bProducerHELPFilteringActivatedAllMedicine = bValue;
                     return;
@@ -128,7 +128,7 @@ namespace eDoctor.Common
             }
             else if (Producer == RafarmCompany)
             {
-                if (statisticsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.STATISTICS_ALL_MEDICINE)
+                if (statisticsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINE)
                 {
                     this._bProducerRAFARMFilteringActivatedAllMedicine = bValue;
                     return;

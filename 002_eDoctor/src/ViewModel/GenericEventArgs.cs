@@ -1,4 +1,4 @@
-using eDoctor.Common.Controls.SearchesControl;
+using static eDoctor.Common.Controls.SearchesControl;
 using eDoctor.Entities;
 using eDoctor.Model;
 using Postman.JsonGeneratedClasses.Prescriptions;

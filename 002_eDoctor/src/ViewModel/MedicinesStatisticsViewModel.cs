@@ -1462,6 +1462,33 @@ namespace eDoctor.ViewModel
             worker.RunWorkerAsync();
         }
 
+        // The prescribed medicines, consumables and referrals of the range, read from this page's
+        // context: by publication date, or by the prescription's execution date.
+        private IList<PrescribedMedicinesWithPreNum> fetchPrescribedMedicines(DateTime? fromDateTime, DateTime? toDateTime)
+        {
+            return PrescribedMedicinesWithPreNum.Fetch(_context, fromDateTime, toDateTime, false);
+        }
+
+        private IList<PrescribedMedicinesWithPreNum> fetchPrescribedMedicinesByExecutionDate(DateTime? fromDateTime, DateTime? toDateTime)
+        {
+            return PrescribedMedicinesWithPreNum.Fetch(_context, fromDateTime, toDateTime, true);
+        }
+
+        private IList<PrescribedConsumablesWithPreNum> fetchPrescribedConsumables(DateTime? fromDateTime, DateTime? toDateTime)
+        {
+            return PrescribedConsumablesWithPreNum.Fetch(_context, fromDateTime, toDateTime, false);
+        }
+
+        private IList<PrescribedConsumablesWithPreNum> fetchPrescribedConsumablesByExecutionDate(DateTime? fromDateTime, DateTime? toDateTime)
+        {
+            return PrescribedConsumablesWithPreNum.Fetch(_context, fromDateTime, toDateTime, true);
+        }
+
+        private IList<PrescribedReferral> fetchAllPrescribedReferrals(DateTime? fromDateTime, DateTime? toDateTime)
+        {
+            return PrescribedReferral.Fetch(_context, fromDateTime, toDateTime);
+        }
+
         private ICollection<PrescribedMedicinesExt> CalculateSpecialView(MedicineStatisticsOperation operation)
         {
             IList<PrescribedMedicinesExt> medlist = null;
@@ -1991,6 +2018,38 @@ namespace eDoctor.ViewModel
             public DateTime DeadlineDate { get; set; }
             public DateTime ExecutionDate { get; set; }
             #endregion
+
+            /// <summary>
+            /// The medicines prescribed in the range (PrescriptionMedicineRepository), each with its
+            /// prescription's number and repetition, the patient, and the master-data medicine of
+            /// the same barcode (null when master data lacks it).
+            /// </summary>
+            public static IList<PrescribedMedicinesWithPreNum> Fetch(IDataContext context, DateTime? fromDate, DateTime? toDate, bool byExecutionDate)
+            {
+                PrescriptionMedicineRepository repository = new PrescriptionMedicineRepository(context);
+                IList<PrescriptionMedicine> prescribed = byExecutionDate ? repository.FetchPrescribedByExecutionDate(fromDate, toDate) : repository.FetchPrescribed(fromDate, toDate);
+
+                List<string> barcodes = prescribed.Select(pm => pm.Medicine.Barcode).Distinct().ToList();
+                Dictionary<string, MDMedicine> mdMedicines = context.MDMedicines.Where(md => barcodes.Contains(md.Barcode)).ToList()
+                    .GroupBy(md => md.Barcode).ToDictionary(g => g.Key, g => g.First());
+
+                return prescribed.Select(pm =>
+                {
+                    MDMedicine md;
+                    mdMedicines.TryGetValue(pm.Medicine.Barcode, out md);
+                    PersonalDetail person = pm.Prescription.Visit.Patient.PersonalDetail;
+                    return new PrescribedMedicinesWithPreNum
+                    {
+                        prescMed = pm,
+                        MDMedData = md,
+                        PrescriptionNumber = pm.Prescription.PrescriptionNumber,
+                        Repetition = pm.Prescription.Repetition != null ? pm.Prescription.Repetition.Title : "",
+                        PatientName = person.Name,
+                        PatientSurname = person.Surname,
+                        PatientAMKA = person.AMKA
+                    };
+                }).ToList();
+            }
         }
         public class PrescribedConsumablesWithPreNum
         {
@@ -2004,6 +2063,32 @@ namespace eDoctor.ViewModel
             public DateTime DeadlineDate { get; set; }
             public DateTime ExecutionDate { get; set; }
             #endregion
+
+            /// <summary>
+            /// The consumables prescribed in the range, by the prescription's publication date or
+            /// execution date (inclusive; a null bound matches nothing), with the prescription's
+            /// number and the patient.
+            /// </summary>
+            public static IList<PrescribedConsumablesWithPreNum> Fetch(IDataContext context, DateTime? fromDate, DateTime? toDate, bool byExecutionDate)
+            {
+                var prescribed = context.Prescriptions.Join(context.PrescriptionConsumables, pre => pre.ID, preCon => preCon.PrescriptionId, (pre, preCon) => new { pre, preCon });
+                prescribed = byExecutionDate
+                    ? prescribed.Where(h => h.pre.ExecutionDate >= fromDate && h.pre.ExecutionDate <= toDate)
+                    : prescribed.Where(h => h.pre.PublicationDate >= fromDate && h.pre.PublicationDate <= toDate);
+
+                return prescribed.Select(h => h.preCon).ToList().Select(pc =>
+                {
+                    PersonalDetail person = pc.Prescription.Visit.Patient.PersonalDetail;
+                    return new PrescribedConsumablesWithPreNum
+                    {
+                        prescConsumable = pc,
+                        PrescriptionNumber = pc.Prescription.PrescriptionNumber,
+                        PatientName = person.Name,
+                        PatientSurname = person.Surname,
+                        PatientAMKA = person.AMKA
+                    };
+                }).ToList();
+            }
         }
         public class PrescribedReferralExt : ICloneable
         {
@@ -2036,6 +2121,28 @@ namespace eDoctor.ViewModel
             public string PatientSurname { get; set; }
             public string PatientAMKA { get; set; }
             #endregion
+
+            /// <summary>
+            /// The referrals of the visits in the range (ReferralRepository; both bounds required),
+            /// with their status, examination category, visit date and patient.
+            /// </summary>
+            public static IList<PrescribedReferral> Fetch(IDataContext context, DateTime? fromDate, DateTime? toDate)
+            {
+                return new ReferralRepository(context).FetchReferralsByVisitDate(fromDate, toDate).Select(r =>
+                {
+                    PersonalDetail person = r.Visit.Patient.PersonalDetail;
+                    return new PrescribedReferral
+                    {
+                        ReferralNumber = r.ReferralNumber,
+                        PublicationDate = r.Visit.VisitDate,
+                        ReferralStatus = r.Status != null ? r.Status.Title : "",
+                        ExaminationCategory = r.ExaminationsCategory != null ? r.ExaminationsCategory.Title : "",
+                        PatientName = person.Name,
+                        PatientSurname = person.Surname,
+                        PatientAMKA = person.AMKA
+                    };
+                }).ToList();
+            }
         }
 
         public class GroupedPieMed

@@ -20,7 +20,6 @@ using eDoctor.Model;
 using eDoctor.Common;
 using System.Net.Http;
 using System.Diagnostics.Tracing;
-using eDoctor.Common.Exceptions;
 using eDoctor.Common.Converters;
 using System.Security.RightsManagement;
 using System.Security.Cryptography.X509Certificates;
@@ -29,8 +28,6 @@ using System.Security.Cryptography;
 using Ionic.Zip;
 
 using eDoctor.Common.Controls;
-using eDoctor.Common.Behaviors.Blurring;
-using eDoctor.Common.Reports;
 using Telerik.Windows.Documents.FormatProviders.Html;
 
 using System.Diagnostics.Contracts;
@@ -318,8 +315,7 @@ namespace eDoctor.ViewModel
                         mcSocialInsurancesForViewMode.Add(ss);
                 }
             }
-            // Sort relies on MDSocialInsurance's own comparison; it throws if that type does not
-            // define one.
+            // Sort uses MDSocialInsurance's own comparison, by name.
             mcSocialInsurancesForViewMode.Sort();
 
             // visit tab

@@ -118,9 +118,9 @@ namespace eDoctor.ViewModel
         /// </summary>
         public void setControlVisibility(MedicinesStatisticsViewModel.StatisticsDisplay statsDisplay)
         {
-            // DEFAULT is the only display that shows the group-by-for-print button; every other
+            // ALL_MEDICINE is the only display that shows the group-by-for-print button; every other
             // branch hides it.
-            if (statsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.DEFAULT)
+            if (statsDisplay == MedicinesStatisticsViewModel.StatisticsDisplay.ALL_MEDICINE)
             {
                 // The checks before assigning only skip a redundant write. Without change
                 // notification, setting the value directly would behave the same.

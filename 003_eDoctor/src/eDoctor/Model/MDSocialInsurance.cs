@@ -7,7 +7,7 @@ namespace eDoctor.Model
     /// Insurance fund row. Its three child collections keep each child's SocialInsurance or
     /// MDSocialInsurance reference pointing back here.
     /// </summary>
-    public class MDSocialInsurance
+    public class MDSocialInsurance : IComparable
     {
         private ICollection<MDExamSocialInsurance> _mDExamSocialInsurances;
         private ICollection<MDExaminationSPCFilter> _mDExaminationSPCFilter;
@@ -244,6 +244,15 @@ namespace eDoctor.Model
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Insurers sort by name, as the search filters list them.
+        /// </summary>
+        public int CompareTo(object obj)
+        {
+            MDSocialInsurance other = obj as MDSocialInsurance;
+            return other == null ? 1 : string.Compare(Name, other.Name, StringComparison.CurrentCulture);
         }
     }
 }
