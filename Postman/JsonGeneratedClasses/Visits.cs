@@ -15,5 +15,9 @@ namespace Postman.JsonGeneratedClasses.Visits
         public JSField patientSurname { get; set; }
         public JSField patientInsuranceAgencyId_History { get; set; }
         public JSField patientInsuranceAgencyName_History { get; set; }
+        public JSField patientInsuranceType_History { get; set; }
+        public JSField patientAMA_History { get; set; }
+        public JSField visitStartDateTime { get; set; }
+        public JSField visitEndDateTime { get; set; }
     }
 }

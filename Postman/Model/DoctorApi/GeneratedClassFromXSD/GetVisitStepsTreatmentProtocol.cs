@@ -14,5 +14,20 @@ namespace Model.DoctorApi.GeneratedClassFromXSD.GetVisitStepsTreatmentProtocol
     public class CollectionItem
     {
         public string visitPastId { get; set; }
+        public CollectionItemStep step { get; set; }
+        public CollectionItemActiveSubstance activeSubstance { get; set; }
+        public string content { get; set; }
+    }
+
+    public class CollectionItemStep
+    {
+        public string id { get; set; }
+        public string description { get; set; }
+    }
+
+    public class CollectionItemActiveSubstance
+    {
+        public string id { get; set; }
+        public string description { get; set; }
     }
 }

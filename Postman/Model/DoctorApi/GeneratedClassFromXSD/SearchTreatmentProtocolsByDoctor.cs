@@ -14,5 +14,12 @@ namespace Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolsByDoctor
 
     public class PageItem
     {
+        public string id { get; set; }
+        public string description { get; set; }
+        /// <summary>
+        /// The ICD10 codes of the diagnoses the protocol treats.
+        /// </summary>
+        [XmlArrayItem("code")]
+        public List<string> icd10s { get; set; }
     }
 }
