@@ -22,5 +22,9 @@ namespace eDoctor.Common
         void InvalidParticipationException(string strMessage);
         void OverrideReasonsNeeded(List<ViolationDetail> violationDetails, List<PageItem> overrideTypes);
         void UnsupportedRepeatTypePrescription();
+        /// <summary>
+        /// The result of an insurance (EKAA) prescription operation.
+        /// </summary>
+        void EPrescriptionOperationHandler(WsResponseToUI syncMsg);
     }
 }

@@ -29,6 +29,7 @@ namespace eDoctor.Entities
         /// </summary>
         public string FrequencyValue { get; set; }
         public string FrequencyUnit { get; set; }
+        public MDMedicineFrequency MDMedicineFrequency { get; set; }
         /// <summary>
         /// Whether the doctor proposes that a generic be dispensed.
         /// </summary>
@@ -36,6 +37,7 @@ namespace eDoctor.Entities
         public string MedComments { get; set; }
         public string ProtocolStepId { get; set; }
         public string ProtocolStepDescription { get; set; }
+        public bool ContainsTreamentProtocol { get { return !string.IsNullOrEmpty(ProtocolStepDescription); } }
         /// <summary>
         /// The active substance and content of the treatment protocol step the medicine was
         /// chosen for.

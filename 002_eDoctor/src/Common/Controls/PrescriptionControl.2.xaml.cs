@@ -419,6 +419,145 @@ namespace eDoctor.Common.Controls
         #endregion
 
         #region Medicine selection
+        /// <summary>
+        /// Lists the prescribable medicines whose commercial name starts with the text typed (three
+        /// characters at least), or whose barcode is the text.
+        /// </summary>
+        private void txtMedicineSearch_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            MedicineSearchResults.Clear();
+            string text = txtMedicineSearch.Text.Trim();
+            if (text.Length < 3 || MDMedicines == null)
+            {
+                return;
+            }
+            foreach (MDMedicine mdMedicine in MDMedicines.Where(m => !m.Withdrawn && !m.NonPrescriptable && !m.IsConsumable
+                         && (m.Barcode == text || (m.CommercialName != null && m.CommercialName.StartsWith(text, StringComparison.CurrentCultureIgnoreCase)))).Take(100))
+            {
+                MedicineSearchResults.Add(mdMedicine);
+            }
+        }
+
+        /// <summary>
+        /// Adds the medicine chosen in the search to the prescription. With one diagnosis on the
+        /// prescription the medicine is related to it at once; with a treatment protocol step of the
+        /// visit selected, the medicine follows that step.
+        /// </summary>
+        private void btnAddMedicine_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                MDMedicine mdMedicine = lstMedicineSearchResults.SelectedItem as MDMedicine;
+                if (mdMedicine == null)
+                {
+                    return;
+                }
+                if (MyPrescription.Meds.Any(m => m.MDMedicine.Barcode == mdMedicine.Barcode))
+                {
+                    MessageBox.Show("Το φάρμακο υπάρχει ήδη στη συνταγή.", "Προειδοποίηση", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
+
+                MyPrescriptionMedicine med = new MyPrescriptionMedicine();
+                med.MDMedicine = mdMedicine;
+                med.ProtocolStepId = "";
+                if (MyPrescription.ICD10s.Count == 1)
+                {
+                    med.ICD10Relations.Add(MyPrescription.ICD10s[0]);
+                }
+                VisitStepWrapper step = gridVisitSteps.SelectedItem as VisitStepWrapper;
+                if (step != null)
+                {
+                    med.ActiveSubstanceId = step.collectionItem.activeSubstance.id;
+                    med.ActiveSubstanceContent = step.collectionItem.content;
+                    med.ProtocolStepId = step.collectionItem.step.id;
+                    med.ProtocolStepDescription = step.collectionItem.step.description;
+                }
+
+                List<MyPrescriptionMedicine> meds = MyPrescription.Meds.ToList();
+                meds.Add(med);
+                AddMedicinesInPre(meds);
+
+                UpdateGnomateusiBooleans();
+                ShowGnomateusiInfoMessage();
+                txtMedicineSearch.Text = "";
+            }
+            catch (Exception ex)
+            {
+                ExceptionPolicy.HandleException(ex, "UIPolicy");
+                MessageBox.Show("Σφάλμα κατά την προσθήκη φαρμάκου.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
+        }
+
+        /// <summary>
+        /// The diagnoses of the prescription, chosen in the ICD10 window: those no longer chosen
+        /// are removed (with their relations), the new ones added.
+        /// </summary>
+        private void btnSelectICD10s_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                SelectICD10sWindow selectICD10s = new SelectICD10sWindow(MDICD10s, false, PatientInfo, MyPrescription.ICD10s, Window.GetWindow(this));
+                if (selectICD10s.ShowDialog() != true)
+                {
+                    return;
+                }
+
+                foreach (MyICD10 myICD10 in MyPrescription.ICD10s.Where(i => !selectICD10s.SelectedICD10s.Any(m => m.ID == i.ModelICD10.ID)).ToList())
+                {
+                    RemoveICD10FromPrescription(myICD10);
+                }
+                List<MyICD10> newICD10s = new List<MyICD10>();
+                foreach (MDICD10 modelICD10 in selectICD10s.SelectedICD10s.Where(m => !MyPrescription.ICD10s.Any(i => i.ModelICD10.ID == m.ID)))
+                {
+                    MyICD10 myICD10 = new MyICD10 { ModelICD10 = modelICD10, Icd10CurrentLabel = modelICD10.Title };
+                    AddICD10InPrescription(myICD10);
+                    newICD10s.Add(myICD10);
+                }
+                if (AutoRelateSubstancesToICD10s)
+                {
+                    AutoRelateICD10s(newICD10s);
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionPolicy.HandleException(ex, "UIPolicy");
+                MessageBox.Show("Συνέβη κάποιο σφάλμα.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
+        }
+
+        /// <summary>
+        /// The patient's allergies and intolerances, kept with the service; the medicine panels are
+        /// checked again against them afterwards.
+        /// </summary>
+        private void btnPatientAllergies_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                EditPatientIntolerancesReactions window = new EditPatientIntolerancesReactions(PatientInfo.AMKA, MDMedicines);
+                window.Owner = Window.GetWindow(this);
+                window.ShowDialog();
+                GetPatientAllergies(PatientInfo.AMKA);
+            }
+            catch (Exception ex)
+            {
+                ExceptionPolicy.HandleException(ex, "UIPolicy");
+                MessageBox.Show("Συνέβη κάποιο σφάλμα.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
+        }
+
+        /// <summary>
+        /// The free-text diagnosis of the prescription (individual diagnosis form).
+        /// </summary>
+        private void btnFreeTextDiagnosis_Click(object sender, RoutedEventArgs e)
+        {
+            atomikoEntypoDiagnosiWindow window = new atomikoEntypoDiagnosiWindow(MyPrescription.PreFreeTextDiagnosis ?? "", "Ατομικό έντυπο διάγνωσης", "Διάγνωση");
+            window.Owner = Window.GetWindow(this);
+            if (window.ShowDialog() == true)
+            {
+                MyPrescription.PreFreeTextDiagnosis = window.ResponseTextBox.Text;
+            }
+        }
         #endregion
 
         #region Prescription Printing

@@ -1,5 +1,3 @@
-using eDoctor.Common.Converter;
-using eDoctor.Common.DatabaseQueries;
 using eDoctor.Entities;
 using eDoctor.Repositories;
 using eDoctor.ViewModel;
@@ -17,7 +15,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using Telerik.Windows.Controls;
-using static eDoctor.Common.Generals;
 
 
 namespace eDoctor.Common.Controls {

@@ -16,11 +16,11 @@ namespace eDoctor.Common.Controls
 	using eDoctor.Repositories;
 	using Newtonsoft.Json;
 	using Telerik.Windows.Controls.GridView;
+	using Postman.JsonGeneratedClasses;
 	using Postman.JsonGeneratedClasses.Prescriptions;
 	using Postman.Services;
 	using Postman;
 	using Postman.JsonModels;
-	using Utilities;
 	using System.ServiceModel;
 	using eDoctor.ViewModel;
 	using global::System.IO;
@@ -28,6 +28,604 @@ namespace eDoctor.Common.Controls
 
 	public partial class PrescriptionControl : UserControl, INotifyPropertyChanged, IEditPrescription, IGetCopyDoctor, IDisposable, IDeleteTreatmentProtocolStep, IGetICD10sFromVisitTreatmentProtocols, IGetPatientAllergies
 	{
+		#region Shared state
+
+		private IDataContext _context = null;
+		/// <summary>
+		/// The last save command sent, kept so that it can be sent again with the override
+		/// reasons or the patient's mobile that the service asked for.
+		/// </summary>
+		private AlvarelWS_CMD _lastWsCmd = null;
+		private bool _bInitialDataLoaded = false;
+		private JSPrescription _jsPrescriptionForEditOrCopy = null;
+		private bool _AddingExtraMedsFlag = false;
+
+		public PrescriptionManageMode ManageMode { get; private set; }
+		public JSVisit ActiveVisit { get; set; }
+		public IList<MDMedicine> MDMedicines { get; set; }
+		public IList<MDICD10> MDICD10s { get; set; }
+		public PatientInfo PatientInfo { get; set; }
+		private global::Model.DoctorApi.GeneratedClassFromXSD.GetVisitStepsTreatmentProtocol.GetVisitStepsTreatmentProtocol _VisitSteps;
+		/// <summary>
+		/// The treatment protocol steps of the active visit; VisitStepsWrapperList follows them,
+		/// each marked Used when a medicine of the prescription follows it.
+		/// </summary>
+		public global::Model.DoctorApi.GeneratedClassFromXSD.GetVisitStepsTreatmentProtocol.GetVisitStepsTreatmentProtocol VisitSteps
+		{
+			get { return _VisitSteps; }
+			set
+			{
+				_VisitSteps = value;
+				VisitStepsWrapperList.Clear();
+				if (value != null && value.item != null)
+				{
+					foreach (var item in value.item)
+					{
+						VisitStepsWrapperList.Add(new VisitStepWrapper
+						{
+							collectionItem = item,
+							Used = MyPrescription.Meds.Any(m => item.activeSubstance.id == m.ActiveSubstanceId && item.content == m.ActiveSubstanceContent)
+						});
+					}
+				}
+			}
+		}
+		public global::Model.DoctorApi.GeneratedClassFromXSD.SearchUserUnitLimits.SearchUserUnitLimits UserUnitLimits { get; set; }
+		public List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolsByDoctor.PageItem> TreatmentProtocolsOfDoctorSpecialty { get; set; }
+		public List<AllergyIntoleranceItem> PatientAllergyIntolerances { get; set; }
+		/// <summary>
+		/// The DHPC messages of the master data, each with whether the doctor acknowledged it.
+		/// </summary>
+		public Dictionary<MDDHPCMessage, bool> DocMessages { get; private set; }
+		/// <summary>
+		/// The barcode of the prescription this screen edits or copies; empty for a new one.
+		/// </summary>
+		public string RelatedBarcode { get { return _jsPrescriptionForEditOrCopy == null ? "" : _jsPrescriptionForEditOrCopy.preBarcode.value; } }
+
+		public MyPrescription MyPrescription { get; private set; }
+		public IList<MDPrescType> MDPrescTypes { get; private set; }
+		public IList<MDPrescriptionRepeatType> MDPrescriptionRepeatTypes { get; private set; }
+		public IList<PrescriptionRepeatPeriod> PrescriptionRepeatPeriods { get { return PrescriptionRepeatPeriod.All; } }
+		public IList<MDNullParticipationCase> MDNullParticipationCases { get; private set; }
+		public IList<MDPrescribingReasonWithCommercialName> MDPrescribingReasonsWithCommercialName { get; private set; }
+		public System.Collections.ObjectModel.ObservableCollection<VisitStepWrapper> VisitStepsWrapperList { get; private set; }
+		public System.Collections.ObjectModel.ObservableCollection<MDMedicine> MedicineSearchResults { get; private set; }
+
+		private bool _HasSendBarcode;
+		public bool HasSendBarcode { get { return _HasSendBarcode; } set { _HasSendBarcode = value; RaisePropertyChanged("HasSendBarcode"); } }
+		public bool HasEnabledNoPaperPre { get; set; }
+		public bool CanUpdateGnomateusi { get; set; }
+		public bool HasGnomateusiMessagePoppedUp { get; set; }
+		private bool _AllMedsDeliverable;
+		public bool AllMedsDeliverable { get { return _AllMedsDeliverable; } set { _AllMedsDeliverable = value; RaisePropertyChanged("AllMedsDeliverable"); } }
+		public bool InsuranceToEOPYY { get; set; }
+		private bool _EKASEnabled = true;
+		public bool EKASEnabled { get { return _EKASEnabled; } set { _EKASEnabled = value; RaisePropertyChanged("EKASEnabled"); } }
+		private bool _SocAllowsTwoMonthPresc = true;
+		public bool SocAllowsTwoMonthPresc { get { return _SocAllowsTwoMonthPresc; } set { _SocAllowsTwoMonthPresc = value; RaisePropertyChanged("SocAllowsTwoMonthPresc"); } }
+		private bool _ContainsVisitSteps;
+		public bool ContainsVisitSteps { get { return _ContainsVisitSteps; } set { _ContainsVisitSteps = value; RaisePropertyChanged("ContainsVisitSteps"); } }
+		private bool _ContainsICD10s;
+		public bool ContainsICD10s { get { return _ContainsICD10s; } set { _ContainsICD10s = value; RaisePropertyChanged("ContainsICD10s"); } }
+		private bool _ContainsMedicines;
+		public bool ContainsMedicines { get { return _ContainsMedicines; } set { _ContainsMedicines = value; RaisePropertyChanged("ContainsMedicines"); } }
+		/// <summary>
+		/// When set, a diagnosis added to the prescription is related by itself to the medicines
+		/// whose active substances the doctor related to it before.
+		/// </summary>
+		public bool AutoRelateSubstancesToICD10s { get; set; }
+		private bool _PrescriptionWithCommercialNameDisabled;
+		public bool PrescriptionWithCommercialNameDisabled { get { return _PrescriptionWithCommercialNameDisabled; } set { _PrescriptionWithCommercialNameDisabled = value; RaisePropertyChanged("PrescriptionWithCommercialNameDisabled"); } }
+
+		public event EventHandler<PrescriptionEventArgs> PrescriptionCreated;
+		public event EventHandler ProtocolStepsUpdated;
+		public event EventHandler<PrescriptionEventArgs> ProtocolStepsUpdatedForCopyPre;
+		public event EventHandler<PatientShowEventArgs> SelfDestructRequested;
+		public event EventHandler<ExtraMedsInPrescriptionEventArgs> CreateNewPrescriptionsRequested;
+
+		/// <summary>
+		/// A new, edited or copied prescription (jsPrescription is the one edited or copied). The
+		/// host sets the master data, the visit, the patient and the limits before the control is
+		/// shown; the data is filled in when it loads.
+		/// </summary>
+		public PrescriptionControl(PrescriptionManageMode manageMode, IList<MDDHPCMessage> docMessages, JSPrescription jsPrescription)
+		{
+			ManageMode = manageMode;
+			_jsPrescriptionForEditOrCopy = jsPrescription;
+			MyPrescription = new MyPrescription();
+			CanUpdateGnomateusi = true;
+			VisitStepsWrapperList = new System.Collections.ObjectModel.ObservableCollection<VisitStepWrapper>();
+			MedicineSearchResults = new System.Collections.ObjectModel.ObservableCollection<MDMedicine>();
+			if (docMessages != null && ((App)Application.Current).EnableDHPCMessages)
+			{
+				DocMessages = docMessages.ToDictionary(m => m, m => false);
+			}
+
+			InitializeComponent();
+			this.DataContext = this;
+		}
+
+		/// <summary>
+		/// Loads the lists the screen chooses from and sets the defaults of a new prescription.
+		/// </summary>
+		private void InitializeControlsWithData()
+		{
+			MDPrescTypes = new eDoctor.Repositories.MasterData.MDPrescTypeRepository(_context).All().ToList();
+			MDPrescriptionRepeatTypes = new eDoctor.Repositories.MasterData.MDPrescriptionRepeatTypeRepository(_context).All().ToList();
+			MDNullParticipationCases = new eDoctor.Repositories.MasterData.MDNullParticipationCaseRepository(_context).getActive();
+			MDPrescribingReasonsWithCommercialName = new eDoctor.Repositories.MasterData.MDPrescribingReasonWithCommercialNameRepository(_context).All().ToList();
+			RaisePropertyChanged("MDPrescTypes");
+			RaisePropertyChanged("MDPrescriptionRepeatTypes");
+			RaisePropertyChanged("MDNullParticipationCases");
+			RaisePropertyChanged("MDPrescribingReasonsWithCommercialName");
+
+			MyPrescription.PrescType = MDPrescTypes.FirstOrDefault(t => t.ID == 1);
+			MyPrescription.PreRepeatType = MDPrescriptionRepeatTypes.FirstOrDefault(t => t.ID == 1);
+			MyPrescription.PreStartDate = DateTime.Today;
+			dtGnomateusis.SelectedDate = DateTime.Today;
+			ContainsICD10s = MyPrescription.ICD10s.Count > 0;
+			ContainsMedicines = MyPrescription.Meds.Count > 0;
+
+			if (PatientInfo != null && ((App)Application.Current).EnableAllergyCheck)
+			{
+				GetPatientAllergies(PatientInfo.AMKA);
+			}
+
+			_bInitialDataLoaded = true;
+		}
+
+		/// <summary>
+		/// Fills the screen with the prescription being edited; it keeps its barcode and dates.
+		/// </summary>
+		public void InitializePrescriptionForEdit()
+		{
+			MyPrescription.PreBarcode = _jsPrescriptionForEditOrCopy.preBarcode.value;
+			FillPrescriptionFromJS(_jsPrescriptionForEditOrCopy, true);
+		}
+
+		/// <summary>
+		/// Fills the screen with a copy of a prescription, to be issued today. A medicine that can
+		/// no longer be prescribed stops the copy with a CopyPrescriptionException.
+		/// </summary>
+		public void InitializePrescriptionForCopy()
+		{
+			if (_jsPrescriptionForEditOrCopy == null || MyPrescription.Meds.Count > 0)
+			{
+				return;
+			}
+			foreach (Value4 med in _jsPrescriptionForEditOrCopy.meds.value)
+			{
+				MDMedicine mdMedicine = MDMedicines.FirstOrDefault(m => m.Barcode == med.barcodeOfMedLine.value);
+				if (mdMedicine == null || mdMedicine.Withdrawn || mdMedicine.NonPrescriptable)
+				{
+					throw new CopyPrescriptionException("Το φάρμακο \"" + med.medName.value + "\" δεν μπορεί πλέον να συνταγογραφηθεί. Η συνταγή δεν μπορεί να επαναληφθεί.");
+				}
+			}
+			FillPrescriptionFromJS(_jsPrescriptionForEditOrCopy, false);
+		}
+
+		/// <summary>
+		/// A new prescription for the medicines that did not fit on another one: it takes that
+		/// prescription's settings and its diagnoses that these medicines are related to.
+		/// </summary>
+		public void InitializeByExtraMeds(JSPrescription jsPrescription, List<MyPrescriptionMedicine> extraMeds)
+		{
+			_AddingExtraMedsFlag = true;
+			try
+			{
+				MyPrescription.bAutomationsOn = false;
+				FillPrescriptionFromJS(jsPrescription, false, false);
+				foreach (MyICD10 icd10 in extraMeds.SelectMany(m => m.ICD10Relations).Distinct().ToList())
+				{
+					AddICD10InPrescription(icd10);
+				}
+				AddMedicinesInPre(extraMeds);
+			}
+			finally
+			{
+				_AddingExtraMedsFlag = false;
+			}
+		}
+
+		/// <summary>
+		/// A value of the document, or null where it holds one of the service's markers (not set,
+		/// empty, ignored, null).
+		/// </summary>
+		private static string JsValue(JSField field)
+		{
+			if (field == null || string.IsNullOrEmpty(field.value))
+				return null;
+			foreach (JSON_OBJ_SPECIAL_VALUES marker in Enum.GetValues(typeof(JSON_OBJ_SPECIAL_VALUES)))
+			{
+				if (marker.GetEnumDescription() == field.value)
+					return null;
+			}
+			return field.value;
+		}
+
+		/// <summary>
+		/// The text of a reference item of the document ("#med_notes_1" names the item
+		/// "med_notes_1").
+		/// </summary>
+		private static string ReferenceValue(JSPrescription jsPrescription, string strReferenceID)
+		{
+			if (string.IsNullOrEmpty(strReferenceID) || jsPrescription.prescriptionReferences == null)
+				return null;
+			Value2 item = jsPrescription.prescriptionReferences.value.FirstOrDefault(r => r.itemID.value == strReferenceID.TrimStart('#'));
+			return item == null ? null : JsValue(item.itemValue);
+		}
+
+		/// <summary>
+		/// Puts a stored prescription into MyPrescription and the medicine panels: its settings, its
+		/// diagnoses and (unless bWithMeds is false) its medicines. bKeepDates keeps the stored start
+		/// date; a copy starts today.
+		/// </summary>
+		private void FillPrescriptionFromJS(JSPrescription js, bool bKeepDates, bool bWithMeds = true)
+		{
+			MyPrescription.bAutomationsOn = false;
+
+			long id;
+			if (long.TryParse(JsValue(js.prescType), out id))
+				MyPrescription.PrescType = MDPrescTypes.FirstOrDefault(t => t.ID == id) ?? MyPrescription.PrescType;
+			if (long.TryParse(JsValue(js.repetitionId), out id))
+				MyPrescription.PreRepeatType = MDPrescriptionRepeatTypes.FirstOrDefault(t => t.ID == id) ?? MyPrescription.PreRepeatType;
+			if (long.TryParse(JsValue(js.ifRepetitive_repetitionPeriod), out id))
+				MyPrescription.PreRepeatPeriod = PrescriptionRepeatPeriod.All.FirstOrDefault(t => t.ID == id);
+			if (long.TryParse(JsValue(js.preZeroPartisipationId), out id))
+				MyPrescription.ZeroParticipationType = MDNullParticipationCases.FirstOrDefault(t => t.ID == id);
+
+			DateTime startDate;
+			if (bKeepDates && DateTime.TryParseExact(JsValue(js.prescStartDate), "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out startDate))
+				MyPrescription.PreStartDate = startDate;
+
+			MyPrescription.PreIsChronicIllness = JsValue(js.preIschronicIllness) == "1";
+			MyPrescription.PreIsMonthlyPresc = JsValue(js.isMonthlyPresc) == "1";
+			MyPrescription.IsTwoMonthPresc = JsValue(js.isTwoMonthPresc) == "1";
+			MyPrescription.IsEkasBeneficiary = JsValue(js.isEkasBeneficiary) == "1";
+			MyPrescription.PreIsOneDose = JsValue(js.preIsOneDose) == "1";
+			MyPrescription.HomeDelivery = JsValue(js.prePatientChoiceForHomeDelivery) == "1";
+			MyPrescription.PreFreeTextDiagnosis = JsValue(js.preFreeTextDiagnosis);
+			MyPrescription.PreComments = ReferenceValue(js, JsValue(js.preNoteReferenceID));
+			MyPrescription.PreWithCommercialName = JsValue(js.prescWithComName) == "1";
+			if (long.TryParse(JsValue(js.prescWithComNameReasonId), out id))
+				MyPrescription.PrescribingReasonWithCommercialName = MDPrescribingReasonsWithCommercialName.FirstOrDefault(r => r.ID == id);
+			MyPrescription.CommentPrescribingWithCommercialName = JsValue(js.prescWithComNameCommentReasonId);
+
+			if (JsValue(js.preIsCopiedFromOtherDoctor) == "1")
+			{
+				MyPrescription.ContainsGnomateusi = true;
+				chkboxGnomateusi.IsChecked = true;
+				MyPrescription.BarcodeGnomateusis = JsValue(js.preBarcodeGnomateusis);
+				if (MyPrescription.BarcodeGnomateusis != null)
+				{
+					rbOpinionBarcode.IsChecked = true;
+					txtMedOpinionSearchField.Text = MyPrescription.BarcodeGnomateusis;
+				}
+				else
+				{
+					rbOpinionAMKA.IsChecked = true;
+					txtMedOpinionSearchField.Text = JsValue(js.preOtherDoctorsName);
+				}
+			}
+
+			// Diagnoses by code, as valid on the prescription's date.
+			foreach (Value3 icd in js.icd10s.value)
+			{
+				MDICD10 mdICD10 = GetOriginalICD10(JsValue(icd.preIcd10Code), MyPrescription.PreStartDate);
+				if (mdICD10 == null || MyPrescription.ICD10s.Any(i => i.ModelICD10.Code == mdICD10.Code))
+					continue;
+				AddICD10InPrescription(new MyICD10 { ModelICD10 = mdICD10, Icd10CurrentLabel = JsValue(icd.preIcd10HandWrittenDiagnosis) ?? mdICD10.Title });
+			}
+
+			if (bWithMeds)
+			{
+				List<MyPrescriptionMedicine> meds = new List<MyPrescriptionMedicine>();
+				eDoctor.Repositories.MasterData.MDMedicineFrequencyRepository frequencies = new eDoctor.Repositories.MasterData.MDMedicineFrequencyRepository(_context);
+				eDoctor.Repositories.MasterData.MDHighRiskGroupRepository highRiskGroups = new eDoctor.Repositories.MasterData.MDHighRiskGroupRepository(_context);
+				foreach (Value4 med in js.meds.value)
+				{
+					MDMedicine mdMedicine = MDMedicines.FirstOrDefault(m => m.Barcode == med.barcodeOfMedLine.value);
+					if (mdMedicine == null)
+						continue;
+					MyPrescriptionMedicine myMed = new MyPrescriptionMedicine();
+					myMed.MDMedicine = mdMedicine;
+					myMed.Quantity = JsValue(med.medQuantity);
+					myMed.DoseQuantity = JsValue(med.medDoseQuantityValue);
+					myMed.DurationDays = JsValue(med.medRateQuantityValue) == null ? null : new JSField { value = med.medRateQuantityValue.value };
+					myMed.FrequencyValue = JsValue(med.medFrequencyValue);
+					myMed.FrequencyUnit = JsValue(med.medFrequencyUnit);
+					if (long.TryParse(myMed.FrequencyValue, out id))
+						myMed.MDMedicineFrequency = frequencies.All().FirstOrDefault(f => f.ID == id);
+					myMed.ParticipationPercentage = JsValue(med.medPercentageParticipation);
+					myMed.MedDisease = mdMedicine.MDMedicineDiseases.FirstOrDefault(d => d.DiseaseID.ToString() == JsValue(med.medDiseaseId));
+					if (long.TryParse(JsValue(med.medHighRiskGroupId), out id))
+						myMed.MDHighRiskGroup = highRiskGroups.All().FirstOrDefault(g => g.ID == id);
+					myMed.GenSuggestion = JsValue(med.medHasProposalGeneric) == "1";
+					myMed.MedComments = ReferenceValue(js, JsValue(med.medCommentsReferenceItemID));
+					myMed.ProtocolStepId = JsValue(med.medTreatmentProtocolStepId) ?? "";
+					myMed.ProtocolStepDescription = JsValue(med.medTreatmentProtocolLabel);
+					foreach (Value7 medIcd in med.medIcd10s.value)
+					{
+						MyICD10 related = MyPrescription.ICD10s.FirstOrDefault(i => i.ModelICD10.Code == JsValue(medIcd.medIcd10Code));
+						if (related != null)
+							myMed.ICD10Relations.Add(related);
+					}
+					meds.Add(myMed);
+				}
+				AddMedicinesInPre(meds);
+			}
+
+			UpdateGnomateusiBooleans();
+			MyPrescription.bAutomationsOn = true;
+		}
+
+		/// <summary>
+		/// Saves the prescription with the service, finally or temporarily. The command is kept, so
+		/// that it is sent again when the service asks for override reasons or the patient's
+		/// mobile.
+		/// </summary>
+		private void SavePrescription(bool bTemporarily)
+		{
+			try
+			{
+				if (!CheckData(!bTemporarily))
+				{
+					return;
+				}
+
+				AlvarelWS_CMD wsCmd_ = new AlvarelWS_CMD();
+				wsCmd_.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
+				wsCmd_.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
+				wsCmd_.wsOperation = bTemporarily ? AlvarelWS_OPERATION.WI_setPrescription_Temporarily : AlvarelWS_OPERATION.WI_setPrescription;
+				wsCmd_.data["Prescription"] = GetJSPrescriptionFromControls(null, null);
+				wsCmd_.data["WSCaller"] = this;
+
+				_lastWsCmd = wsCmd_;
+				SaveActiveSubstanceToICD10sRelations();
+
+				Utils.callWsForSynt(wsCmd_, null, false, true);
+			}
+			catch (Exception E)
+			{
+				ExceptionPolicy.HandleException(E, "UIPolicy");
+
+				MessageBox.Show("Συνέβη κάποιο σφάλμα κατά την καταχώρηση της συνταγής.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error);
+			}
+		}
+
+		private void btnSave_Click(object sender, RoutedEventArgs e)
+		{
+			SavePrescription(false);
+		}
+
+		private void btnSaveTemporarily_Click(object sender, RoutedEventArgs e)
+		{
+			SavePrescription(true);
+		}
+
+		/// <summary>
+		/// Remembers, for each active substance of the prescription, the diagnoses its medicine is
+		/// related to, which AutoRelateICD10s offers again on later prescriptions.
+		/// </summary>
+		private void SaveActiveSubstanceToICD10sRelations()
+		{
+			DoctorsActiveSubstanceToICD10sRelationRepository repository = new DoctorsActiveSubstanceToICD10sRelationRepository(_context);
+			foreach (MyPrescriptionMedicine med in MyPrescription.Meds)
+			{
+				string codes = string.Join(",", med.ICD10Relations.Select(i => i.ModelICD10.Code));
+				foreach (MDMedicineActiveSubstance substance in med.MDMedicine.MDMedicineActiveSubstances)
+				{
+					DoctorsActiveSubstanceToICD10sRelation relation = repository.GetActiveSubstanceMatch(substance.ActiveSubstance.Code);
+					if (relation == null)
+					{
+						relation = new DoctorsActiveSubstanceToICD10sRelation { ActiveSubstance = substance.ActiveSubstance.Code };
+						repository.Add(relation);
+					}
+					relation.ICD10s = codes;
+				}
+			}
+			_context.Save();
+		}
+
+		/// <summary>
+		/// Relates each of the given diagnoses to the medicines of the prescription whose active
+		/// substance the doctor related to it on an earlier prescription.
+		/// </summary>
+		private void AutoRelateICD10s(List<MyICD10> myICD10s)
+		{
+			DoctorsActiveSubstanceToICD10sRelationRepository repository = new DoctorsActiveSubstanceToICD10sRelationRepository(_context);
+			foreach (PrescMedicineUC medUC in GetCurrentPrescriptionMedicinePanelList())
+			{
+				List<string> relatedCodes = new List<string>();
+				foreach (MDMedicineActiveSubstance substance in medUC.Medicine.MDMedicine.MDMedicineActiveSubstances)
+				{
+					DoctorsActiveSubstanceToICD10sRelation relation = repository.GetActiveSubstanceMatch(substance.ActiveSubstance.Code);
+					if (relation != null && relation.ICD10s != null)
+						relatedCodes.AddRange(relation.ICD10s.Split(','));
+				}
+				foreach (MyICD10 myICD10 in myICD10s)
+				{
+					if (relatedCodes.Contains(myICD10.ModelICD10.Code) && !medUC.Medicine.ICD10Relations.Contains(myICD10))
+						medUC.AddICD10InRelations(myICD10);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The medicines of one prescription are either all deliverable at home or none.
+		/// </summary>
+		private bool checkValidDeliverability()
+		{
+			return MyPrescription.Meds.Select(m => m.MDMedicine.isDeliverable == true).Distinct().Count() <= 1;
+		}
+
+		/// <summary>
+		/// The DHPC messages about a medicine (by its own id or its group's), with whether the
+		/// doctor acknowledged each.
+		/// </summary>
+		private Dictionary<MDDHPCMessage, bool> GetMedicineDHPCMessages(long medicineID)
+		{
+			MDMedicine mdMedicine = MDMedicines.FirstOrDefault(m => m.ID == medicineID);
+			return DocMessages.Where(pair => pair.Key.DHPCMedicine.Any(dm => dm.MedicineID == medicineID
+					|| (mdMedicine != null && mdMedicine.MedicineGroupID.HasValue && dm.MedicineGroupID == mdMedicine.MedicineGroupID.Value)))
+				.ToDictionary(pair => pair.Key, pair => pair.Value);
+		}
+
+		/// <summary>
+		/// A medicine panel had DHPC messages acknowledged: the other panels show them acknowledged
+		/// too.
+		/// </summary>
+		private void UpdateDoctorAckowledgedDHPCMessages(object sender, EventArgs e)
+		{
+			foreach (KeyValuePair<MDDHPCMessage, bool> pair in ((PrescMedicineUC)sender).MedicineDHPCMessages.Where(p => p.Value).ToList())
+			{
+				DocMessages[pair.Key] = true;
+			}
+			foreach (PrescMedicineUC medUC in GetCurrentPrescriptionMedicinePanelList())
+			{
+				if (medUC != sender)
+					medUC.SetMedicineDHPCMessages(GetMedicineDHPCMessages(medUC.Medicine.MDMedicine.ID));
+			}
+		}
+
+		/// <summary>
+		/// Under EOPYY a generic medicine is prescribed with the suggestion of a generic marked.
+		/// </summary>
+		private void GetGenericTargetByMedicine(List<string> medicineBarcodes)
+		{
+			foreach (PrescMedicineUC medUC in GetCurrentPrescriptionMedicinePanelList())
+			{
+				if (medicineBarcodes.Contains(medUC.Medicine.MDMedicine.Barcode))
+					medUC.SetGenericSuggestion(true);
+			}
+		}
+
+		/// <summary>
+		/// A medicine panel asked to be removed (a null event argument is passed when the screen
+		/// removes it itself).
+		/// </summary>
+		private void prescMedicineControl_MedicineDeleted(object sender, EventArgs e)
+		{
+			PrescMedicineUC medUC = (PrescMedicineUC)sender;
+			pnlMedicines.Children.Remove(medUC);
+			MyPrescription.Meds.Remove(medUC.Medicine);
+			MyPrescription.SetTreatmentValuesAccordingToMeds();
+			ContainsMedicines = MyPrescription.Meds.Count > 0;
+
+			foreach (VisitStepWrapper stepWrapper in VisitStepsWrapperList)
+			{
+				stepWrapper.Used = MyPrescription.Meds.Any(m => stepWrapper.collectionItem.activeSubstance.id == m.ActiveSubstanceId
+					&& stepWrapper.collectionItem.content == m.ActiveSubstanceContent);
+			}
+			UpdateGnomateusiBooleans();
+		}
+
+		/// <summary>
+		/// A two-month prescription is a prescription for a chronic illness.
+		/// </summary>
+		private void AUTOMATION_ChronicDisease()
+		{
+			if (MyPrescription.bAutomationsOn && MyPrescription.IsTwoMonthPresc == true)
+			{
+				MyPrescription.PreIsChronicIllness = true;
+			}
+		}
+
+		#endregion
+
+		#region Service answers to the save
+
+		public void InvalidTwoMonthPrescription()
+		{
+			MessageBox.Show("Η συνταγή δεν έγινε δεκτή ως δίμηνη. Ο ασφαλιστικός φορέας του ασθενή ή τα φάρμακά της δεν επιτρέπουν δίμηνη συνταγή.", "Προειδοποίηση", MessageBoxButton.OK, MessageBoxImage.Warning);
+			MyPrescription.IsTwoMonthPresc = false;
+		}
+
+		public void UnsupportedRepeatTypePrescription()
+		{
+			MessageBox.Show("Η επαναληψιμότητα που επιλέξατε δεν επιτρέπεται για αυτή τη συνταγή. Παρακαλώ επιλέξτε άλλη.", "Προειδοποίηση", MessageBoxButton.OK, MessageBoxImage.Warning);
+		}
+
+		public void InvalidParticipationException(string strMessage)
+		{
+			MessageBox.Show(Application.Current.MainWindow, strMessage, "Προειδοποίηση", MessageBoxButton.OK, MessageBoxImage.Warning);
+		}
+
+		/// <summary>
+		/// The active visit now holds the protocol steps of the prescription being copied: the
+		/// host refreshes the visit, then the copy goes on (InitializePrescriptionForCopy).
+		/// </summary>
+		public void VisitReadyForPreCopy(JSPrescription jsPrescription)
+		{
+			if (jsPrescription != null)
+				_jsPrescriptionForEditOrCopy = jsPrescription;
+			if (ProtocolStepsUpdatedForCopyPre != null)
+				ProtocolStepsUpdatedForCopyPre(this, new PrescriptionEventArgs(RelatedBarcode));
+		}
+
+		/// <summary>
+		/// The service found medicines whose treatment protocol needs a step of the patient
+		/// repeated. After the warning, the doctor repeats the step of each such protocol; the
+		/// prescription is then sent again with the same command.
+		/// </summary>
+		public void ProtocolNeedsFix(string strWarningMessage, Dictionary<global::Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItem, global::Model.DoctorApi.GeneratedClassFromXSD.GetUsedStepsOfTreatmentProtocolsByPatient.CollectionItem> protocolsNeedingFix,
+									 Dictionary<string, global::Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItem> barcodesOfMedsWithProtocolsForFix, JSPrescription jsPrescription)
+		{
+			try
+			{
+				MessageBox.Show(Application.Current.MainWindow, strWarningMessage, "Προειδοποίηση", MessageBoxButton.OK, MessageBoxImage.Warning);
+
+				bool bAllFixed = true;
+				foreach (var protocol in barcodesOfMedsWithProtocolsForFix.Values.Distinct())
+				{
+					string medicines = string.Join(", ", barcodesOfMedsWithProtocolsForFix.Where(p => p.Value == protocol)
+						.Select(p => MDMedicines.Where(m => m.Barcode == p.Key).Select(m => m.CommercialName + " " + m.FormCode).FirstOrDefault() ?? p.Key));
+
+					UCSelectTreatmentProtocolStep ucStep = new UCSelectTreatmentProtocolStep();
+					ucStep.PatientAMKA = PatientInfo.AMKA;
+					ucStep.setTreatmentProtocol(protocol);
+					Window window = new Window
+					{
+						Title = protocol.treatmentProtocol.description + " - " + medicines,
+						Content = ucStep,
+						Owner = Application.Current.MainWindow,
+						Width = 700,
+						Height = 400,
+						WindowStartupLocation = WindowStartupLocation.CenterOwner
+					};
+					ucStep.RepeatStepEvent += (s, e) => Utils.callWsForSynt(ucStep.RepeatStepCommand, null, false, true);
+					ucStep.StepSubmitted += (s, e) => window.DialogResult = true;
+					bAllFixed &= window.ShowDialog() == true;
+				}
+
+				if (bAllFixed && _lastWsCmd != null)
+				{
+					_lastWsCmd.data["Prescription"] = jsPrescription ?? GetJSPrescriptionFromControls(null, null);
+					Utils.callWsForSynt(_lastWsCmd, null, false, true);
+				}
+			}
+			catch (Exception ex)
+			{
+				ExceptionPolicy.HandleException(ex, "UIPolicy");
+				MessageBox.Show("Συνέβη κάποιο σφάλμα.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Hand);
+			}
+		}
+
+		/// <summary>
+		/// The result of the insurance (EKAA) prescription operations: the prescription it carries
+		/// is taken as saved.
+		/// </summary>
+		public void EPrescriptionOperationHandler(WsResponseToUI syncMsg)
+		{
+			object prescription;
+			if (syncMsg.wsResponses.TryGetValue("Prescription", out prescription) && prescription is JSPrescription)
+			{
+				PrescriptionSaved((JSPrescription)prescription);
+			}
+		}
+
+		#endregion
+
 		/// <summary>
 		/// Builds the e-prescription message from the JSON template file. Each list in the template
 		/// is expected to hold one prototype entry at index 0. That entry is taken, the list is
@@ -57,7 +655,7 @@ namespace eDoctor.Common.Controls
 			// New and copied prescriptions send the all-zeros barcode with status "new", while
 			// edits resend the existing barcode with "completed". Any other mode leaves both
 			// fields as the template has them.
-			if (ManageMode == PrescriptionManageMode.CREATE || ManageMode == PrescriptionManageMode.COPY)
+			if (ManageMode == PrescriptionManageMode.NEW || ManageMode == PrescriptionManageMode.COPY)
 			{
 				jsPrescription.preBarcode.value = "0000000000000";
 				jsPrescription.preStatusCode.value = "new";
@@ -677,6 +1275,16 @@ namespace eDoctor.Common.Controls
 
 				MessageBox.Show("Συνέβη κάποιο σφάλμα", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error);
 			}
+		}
+	}
+
+	/// <summary>
+	/// A prescription cannot be copied (repeated): the message tells the doctor why.
+	/// </summary>
+	public class CopyPrescriptionException : Exception
+	{
+		public CopyPrescriptionException(string message) : base(message)
+		{
 		}
 	}
 }

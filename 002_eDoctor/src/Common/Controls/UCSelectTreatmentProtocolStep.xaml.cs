@@ -19,7 +19,7 @@ namespace eDoctor.Common.Controls
     /// <summary>
     /// Interaction logic for UCSelectTreatmentProtocolStep.xaml
     /// </summary>
-    public partial class UCSelectTreatmentProtocolStep : UserControl, INotifyPropertyChanged
+    public partial class UCSelectTreatmentProtocolStep : UserControl, INotifyPropertyChanged, ISetTreatmentProtocolWizardData
     {
         private CollectionItem _TreatmentProtocol;
         public CollectionItem TreatmentProtocol
@@ -83,6 +83,10 @@ namespace eDoctor.Common.Controls
 
         #region events
         public event EventHandler RepeatStepEvent;
+        /// <summary>
+        /// The service took the step the doctor repeated (or a new one).
+        /// </summary>
+        public event EventHandler StepSubmitted;
 
         #endregion
 
@@ -274,5 +278,37 @@ namespace eDoctor.Common.Controls
             Forms.StepActiveSubstancesWindow frm = new Forms.StepActiveSubstancesWindow(TreatmentProtocol, TreatmentProtocolStepSelected, null);
             bool? res = frm.ShowDialog();
         }
+
+        #region ISetTreatmentProtocolWizardData
+
+        /// <summary>
+        /// The step the doctor repeated is ready: its active substances, grouped as the service
+        /// returned them, are shown, and the step counts as submitted.
+        /// </summary>
+        public void goForFinalRepeatStepSubmit(GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient groupOfActiveSubstances)
+        {
+            setGroupOfActiveSubstancesInTreatmentProtocolStep(groupOfActiveSubstances);
+            treatmentProtocolStepSubmitted(false);
+        }
+
+        public void treatmentProtocolStepSubmitted(bool bNewStep)
+        {
+            if (StepSubmitted != null)
+            {
+                StepSubmitted(this, EventArgs.Empty);
+            }
+        }
+
+        // The data of the wizard's other pages (diagnosis, the patient's steps, suggested steps,
+        // parameter lists, the pre-save update) does not concern the choice of a step.
+        public void setDiagnosisOfTreatmentProtocol(global::Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.GetDiagnosisOfTreatmentProtocol diagnosis) { }
+        public void setPatientTreatmentProtocolSteps(global::Model.DoctorApi.GeneratedClassFromXSD.GetUsedStepsOfTreatmentProtocolsByPatient.GetUsedStepsOfTreatmentProtocolsByPatient getUsedStepsOfTreatmentProtocolsByPatient) { }
+        public void setTreatmentProtocolSuggestedSteps(global::Model.DoctorApi.GeneratedClassFromXSD.GetStepOfTreatmentProtocolsByPatient.GetStepOfTreatmentProtocolsByPatient steps) { }
+        public void setUpdateTreatmentProtocolParameters(global::Model.DoctorApi.GeneratedClassFromXSD.UpdateValuesOfTreatmentProtocolsByPatient.UpdateValuesOfTreatmentProtocolsByPatient parametersUpdated) { }
+        public void goForFinalSubmit(global::Model.DoctorApi.GeneratedClassFromXSD.UpdateTreatmentProtocolDataBeforeFinalSaveForPatient.UpdateTreatmentProtocolDataBeforeFinalSaveForPatient responce) { }
+        public void setMDTreatmentProtocolParameters(List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolParameters.SearchTreatmentProtocolParameters> MDTreatmentProtocolParameters) { }
+        public void setMDParametersOfTreatmentProtocols(List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchParametersOfTreatmentProtocols.SearchParametersOfTreatmentProtocols> MDParametersOfTreatmentProtocols) { }
+
+        #endregion
     }
 }
