@@ -527,6 +527,50 @@ namespace eDoctor.Common.Controls
         }
 
         /// <summary>
+        /// A diagnosis of one of the treatment protocols of the doctor's specialty, not yet on the
+        /// prescription, is added and related to the medicines that follow that protocol.
+        /// </summary>
+        private void btnProtocolICD10_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (TreatmentProtocolsOfDoctorSpecialty == null || TreatmentProtocolsOfDoctorSpecialty.Count == 0)
+                {
+                    MessageBox.Show("Δεν υπάρχουν θεραπευτικά πρωτόκολλα για την ειδικότητά σας.", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Information);
+                    return;
+                }
+                AddTreatmentProtocolWindow protocolWindow = new AddTreatmentProtocolWindow(TreatmentProtocolsOfDoctorSpecialty);
+                protocolWindow.Owner = Window.GetWindow(this);
+                if (protocolWindow.ShowDialog() != true)
+                {
+                    return;
+                }
+
+                var diagnosis = new global::Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.GetDiagnosisOfTreatmentProtocol();
+                diagnosis.collection = (protocolWindow.TreatmentProtocolSelected.icd10s ?? new List<string>())
+                    .Select(code => new global::Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol.CollectionItem { code = code }).ToList();
+                List<UCTreatmentProtocolICD10s.TreatmentProtocolICD10> alreadySelected = MyPrescription.ICD10s
+                    .Select(i => new UCTreatmentProtocolICD10s.TreatmentProtocolICD10 { code = i.ModelICD10.Code, title = i.Icd10CurrentLabel }).ToList();
+
+                AddICD10InTreatmentProtocolWindow icd10Window = new AddICD10InTreatmentProtocolWindow(diagnosis, alreadySelected);
+                icd10Window.Owner = Window.GetWindow(this);
+                if (icd10Window.ShowDialog() == true)
+                {
+                    MDICD10 mdICD10 = MDICD10s.FirstOrDefault(i => i.Code == icd10Window.ICD10Selected.code);
+                    SetICD10sFromTreatmentProtocolManaged(new List<UCTreatmentProtocolICD10s.TreatmentProtocolICD10>
+                    {
+                        new UCTreatmentProtocolICD10s.TreatmentProtocolICD10 { code = icd10Window.ICD10Selected.code, title = mdICD10 == null ? "" : mdICD10.Title }
+                    });
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionPolicy.HandleException(ex, "UIPolicy");
+                MessageBox.Show("Συνέβη κάποιο σφάλμα.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
+        }
+
+        /// <summary>
         /// The patient's allergies and intolerances, kept with the service; the medicine panels are
         /// checked again against them afterwards.
         /// </summary>

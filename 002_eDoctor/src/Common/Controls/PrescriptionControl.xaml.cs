@@ -595,6 +595,7 @@ namespace eDoctor.Common.Controls
 					};
 					ucStep.RepeatStepEvent += (s, e) => Utils.callWsForSynt(ucStep.RepeatStepCommand, null, false, true);
 					ucStep.StepSubmitted += (s, e) => window.DialogResult = true;
+					ucStep.ProtocolDeactivated += (s, e) => window.DialogResult = true;
 					bAllFixed &= window.ShowDialog() == true;
 				}
 

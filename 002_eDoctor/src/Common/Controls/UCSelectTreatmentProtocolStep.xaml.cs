@@ -87,6 +87,10 @@ namespace eDoctor.Common.Controls
         /// The service took the step the doctor repeated (or a new one).
         /// </summary>
         public event EventHandler StepSubmitted;
+        /// <summary>
+        /// The doctor deactivated the patient's treatment protocol.
+        /// </summary>
+        public event EventHandler ProtocolDeactivated;
 
         #endregion
 
@@ -277,6 +281,19 @@ namespace eDoctor.Common.Controls
         {
             Forms.StepActiveSubstancesWindow frm = new Forms.StepActiveSubstancesWindow(TreatmentProtocol, TreatmentProtocolStepSelected, null);
             bool? res = frm.ShowDialog();
+        }
+
+        /// <summary>
+        /// Deactivates the patient's treatment protocol, after the doctor confirms it.
+        /// </summary>
+        private void DeactivateProtocol_Click(object sender, RoutedEventArgs e)
+        {
+            Forms.TreatmentProtocolsToBeDeactivatedWindow frm = new Forms.TreatmentProtocolsToBeDeactivatedWindow(PatientAMKA, TreatmentProtocol, null);
+            frm.Owner = Window.GetWindow(this);
+            if (frm.ShowDialog() == true && ProtocolDeactivated != null)
+            {
+                ProtocolDeactivated(this, EventArgs.Empty);
+            }
         }
 
         #region ISetTreatmentProtocolWizardData
