@@ -213,7 +213,12 @@ namespace eDoctor.Common.Controls
 			_AddingExtraMedsFlag = true;
 			try
 			{
-				MyPrescription.bAutomationsOn = false;
+				// Called before the control is shown: the lists it chooses from are loaded now.
+				if (!_bInitialDataLoaded)
+				{
+					_context = ServiceLocator.Current.GetInstance<IDataContext>();
+					InitializeControlsWithData();
+				}
 				FillPrescriptionFromJS(jsPrescription, false, false);
 				foreach (MyICD10 icd10 in extraMeds.SelectMany(m => m.ICD10Relations).Distinct().ToList())
 				{
@@ -256,8 +261,8 @@ namespace eDoctor.Common.Controls
 		}
 
 		/// <summary>
-		/// Puts a stored prescription into MyPrescription and the medicine panels: its settings, its
-		/// diagnoses and (unless bWithMeds is false) its medicines. bKeepDates keeps the stored start
+		/// Puts a stored prescription into MyPrescription and the medicine panels: its settings and
+		/// (unless bWithMeds is false) its diagnoses and medicines. bKeepDates keeps the stored start
 		/// date; a copy starts today.
 		/// </summary>
 		private void FillPrescriptionFromJS(JSPrescription js, bool bKeepDates, bool bWithMeds = true)
@@ -309,7 +314,7 @@ namespace eDoctor.Common.Controls
 			}
 
 			// Diagnoses by code, as valid on the prescription's date.
-			foreach (Value3 icd in js.icd10s.value)
+			foreach (Value3 icd in bWithMeds ? js.icd10s.value : new List<Value3>())
 			{
 				MDICD10 mdICD10 = GetOriginalICD10(JsValue(icd.preIcd10Code), MyPrescription.PreStartDate);
 				if (mdICD10 == null || MyPrescription.ICD10s.Any(i => i.ModelICD10.Code == mdICD10.Code))
@@ -1149,7 +1154,7 @@ namespace eDoctor.Common.Controls
 					}
 				}
 			}
-			catch (Exception E)
+			catch (Exception E) when (!(E is CopyPrescriptionException))
 			{
 				ExceptionPolicy.HandleException(E, "UIPolicy");
 
