@@ -265,6 +265,10 @@ namespace Postman
                         ProtocolPath(Arg(cmd, "amka"), Arg(cmd, "trProtocolId")) + "/steps/" + ServiceClient.Segment(Arg(cmd, "trProtocolStepId")) + "/repeat", "");
                     break;
 
+                case AlvarelWS_OPERATION.WI_confirmDHPCMessages:
+                    service.Post("doctor/dhpc-messages/confirm", Arg(cmd, "body"));
+                    break;
+
                 case AlvarelWS_OPERATION.DEACTIVATE_TREATMENT_PROTOCOLS:
                     service.Post(ProtocolPath(Arg(cmd, "amka"), Arg(cmd, "trProtocolId")) + "/deactivate", OptionalArg(cmd, "body"));
                     break;

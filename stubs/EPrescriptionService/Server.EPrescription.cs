@@ -87,6 +87,22 @@ namespace EPrescriptionService
                 store.Put(path.Replace("/deactivate", "/deactivated"), new XElement("Deactivated", new XElement("date", Now()), new XElement("doctor", doctor.Amka), body).ToString());
                 return Empty();
             }
+            if (path == "doctor/dhpc-messages/confirm" && method == "POST")
+            {
+                // The DHPC messages the doctor read and acknowledged, kept per doctor.
+                string acknowledgedPath = "doctors/" + doctor.Amka + "/dhpc-messages";
+                XElement acknowledged = store.GetXml(acknowledgedPath) ?? new XElement("AcknowledgedDHPCMessages");
+                foreach (XElement item in XElement.Parse(body).Elements("item"))
+                {
+                    string messageId = ((string)item.Element("dhpcMessageId") ?? "").Trim();
+                    if (messageId.Length == 0)
+                        throw new ServiceException(400, 400, "Λείπει ο κωδικός του μηνύματος DHPC.");
+                    if (!acknowledged.Elements("dhpcMessageId").Any(e => e.Value == messageId))
+                        acknowledged.Add(new XElement("dhpcMessageId", messageId, new XAttribute("date", Now())));
+                }
+                store.Put(acknowledgedPath, acknowledged.ToString());
+                return Empty();
+            }
             if ((m = Route(path, "patients/([^/]+)/protocols/([^/]+)/steps/([^/]+)/(substances|repeat)")).Success)
                 return Xml(store.GetXml("protocols/" + m.Groups[2].Value + "/steps/" + m.Groups[3].Value + "/substances")
                     ?? throw NotFound("Λείπουν οι παράμετροι του βήματος του θεραπευτικού πρωτοκόλλου.", m.Groups[3].Value));

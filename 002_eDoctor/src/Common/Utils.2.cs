@@ -246,6 +246,9 @@ namespace eDoctor.Common
                         case AlvarelWS_OPERATION.DEACTIVATE_TREATMENT_PROTOCOLS:
                             runFun_WithDispatcher(commandCallbacks.NotifyTreatmentProtocolsDeactivated);
                             break;
+                        case AlvarelWS_OPERATION.WI_confirmDHPCMessages:
+                            runFun_WithDispatcher(commandCallbacks.NotifyDHPCsUpdate);
+                            break;
                         case AlvarelWS_OPERATION.SET_REFERENCE_ANSWER:
                             runFun_WithDispatcher(replyHandlers.byi);
                             break;
