@@ -5,73 +5,55 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 
 namespace eDoctor.Forms
 {
     /// <summary>
-    /// The choice of diagnoses in ICD10 coding: the codes in force are searched by code or
-    /// description; the ones already on the document start chosen. After ShowDialog returns true
-    /// the caller reads SelectedICD10s.
+    /// A row of a selection list: the item and whether it is chosen.
+    /// </summary>
+    public class SelectableItem<T>
+    {
+        public T Item { get; set; }
+        public bool IsSelected { get; set; }
+    }
+
+    /// <summary>
+    /// Picks diagnoses from the ICD10 master data: those already chosen come checked, the list is
+    /// filtered by code or title, and SelectedICD10s holds the checked ones when the window closes
+    /// with true. ICD10s that are no longer in force are listed only when asked for.
     /// </summary>
     public partial class SelectICD10sWindow : Window
     {
-        private readonly IList<MDICD10> _MDICD10s;
-        private readonly bool _bSingleSelection;
+        private readonly List<SelectableItem<MDICD10>> _items;
 
-        public ObservableCollection<MDICD10> FoundICD10s { get; private set; }
-        public ObservableCollection<MDICD10> SelectedICD10s { get; private set; }
+        public List<MDICD10> SelectedICD10s = new List<MDICD10>();
 
-        /// <summary>
-        /// bSingleSelection keeps one diagnosis at most; the patient's name is shown in the title.
-        /// </summary>
-        public SelectICD10sWindow(IList<MDICD10> mdICD10s, bool bSingleSelection, PatientInfo patientInfo, IEnumerable<MyICD10> alreadySelected, Window owner)
+        public SelectICD10sWindow(IList<MDICD10> MDICD10s, bool bShowInactive, PatientInfo patientInfo, ObservableCollection<MyICD10> currentICD10s, Window owner)
         {
             InitializeComponent();
-            _MDICD10s = mdICD10s ?? new List<MDICD10>();
-            _bSingleSelection = bSingleSelection;
             Owner = owner;
             if (patientInfo != null)
                 Title += " - " + patientInfo.LastName + " " + patientInfo.FirstName;
-            FoundICD10s = new ObservableCollection<MDICD10>();
-            SelectedICD10s = new ObservableCollection<MDICD10>(alreadySelected == null ? new List<MDICD10>() : alreadySelected.Select(i => i.ModelICD10));
-            DataContext = this;
+            _items = MDICD10s.Where(icd10 => bShowInactive || new MyICD10 { ModelICD10 = icd10 }.isActive())
+                .OrderBy(icd10 => icd10.Code)
+                .Select(icd10 => new SelectableItem<MDICD10> { Item = icd10, IsSelected = currentICD10s != null && currentICD10s.Any(current => current.ModelICD10.ID == icd10.ID) })
+                .ToList();
+            gridICD10s.ItemsSource = _items;
         }
 
-        private void txtSearch_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
+        private void txtFilter_TextChanged(object sender, TextChangedEventArgs e)
         {
-            FoundICD10s.Clear();
-            string text = txtSearch.Text.Trim();
-            if (text.Length < 2)
-                return;
-            DateTime today = DateTime.Today;
-            foreach (MDICD10 icd10 in _MDICD10s.Where(i => (i.EndDate == null || i.EndDate >= today)
-                         && ((i.Code != null && i.Code.StartsWith(text, StringComparison.CurrentCultureIgnoreCase))
-                             || (i.Title != null && i.Title.IndexOf(text, StringComparison.CurrentCultureIgnoreCase) >= 0)))
-                     .OrderBy(i => i.Code).Take(200))
-            {
-                FoundICD10s.Add(icd10);
-            }
+            string filter = eDoctor.Common.Utils.getAccentInsensitive(txtFilter.Text.Trim()).ToUpperInvariant();
+            gridICD10s.ItemsSource = filter == "" ? _items : _items.Where(row => row.IsSelected
+                || row.Item.Code.StartsWith(filter, StringComparison.OrdinalIgnoreCase)
+                || eDoctor.Common.Utils.getAccentInsensitive(row.Item.Title ?? "").ToUpperInvariant().Contains(filter)).ToList();
         }
 
-        private void btnAdd_Click(object sender, RoutedEventArgs e)
+        private void ButtonSave_Click(object sender, RoutedEventArgs e)
         {
-            MDICD10 icd10 = lstFound.SelectedItem as MDICD10;
-            if (icd10 == null || SelectedICD10s.Any(i => i.ID == icd10.ID))
-                return;
-            if (_bSingleSelection)
-                SelectedICD10s.Clear();
-            SelectedICD10s.Add(icd10);
-        }
-
-        private void btnRemove_Click(object sender, RoutedEventArgs e)
-        {
-            MDICD10 icd10 = lstSelected.SelectedItem as MDICD10;
-            if (icd10 != null)
-                SelectedICD10s.Remove(icd10);
-        }
-
-        private void btnOK_Click(object sender, RoutedEventArgs e)
-        {
+            gridICD10s.CommitEdit(DataGridEditingUnit.Row, true);
+            SelectedICD10s = _items.Where(row => row.IsSelected).Select(row => row.Item).ToList();
             DialogResult = true;
         }
     }

@@ -8,61 +8,48 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
 
 namespace eDoctor.Forms
 {
     /// <summary>
-    /// The choice of diagnoses in ICPC-2 coding, from the master data, searched by code or title;
-    /// the ones already on the document start chosen. After ShowDialog returns true the caller
-    /// reads SelectedICPC2s.
+    /// Picks diagnoses from the ICPC-2 master data, as SelectICD10sWindow does for ICD10.
     /// </summary>
     public partial class SelectICPC2sWindow : Window
     {
-        private readonly IList<MDICPC2> _MDICPC2s;
+        private readonly List<SelectableItem<MDICPC2>> _items;
 
-        public ObservableCollection<MDICPC2> FoundICPC2s { get; private set; }
-        public ObservableCollection<MDICPC2> SelectedICPC2s { get; private set; }
+        public List<MDICPC2> SelectedICPC2s = new List<MDICPC2>();
 
-        public SelectICPC2sWindow(Window owner, IEnumerable<MyICPC2> alreadySelected)
+        public SelectICPC2sWindow(Window owner, ObservableCollection<MyICPC2> currentICPC2s)
         {
             InitializeComponent();
             Owner = owner;
-            _MDICPC2s = new MDICPC2Repository(ServiceLocator.Current.GetInstance<IDataContext>()).All();
-            FoundICPC2s = new ObservableCollection<MDICPC2>();
-            SelectedICPC2s = new ObservableCollection<MDICPC2>(alreadySelected == null ? new List<MDICPC2>() : alreadySelected.Select(i => i.ModelICPC2));
-            DataContext = this;
-        }
-
-        private void txtSearch_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
-        {
-            FoundICPC2s.Clear();
-            string text = txtSearch.Text.Trim();
-            if (text.Length < 1)
-                return;
-            foreach (MDICPC2 icpc2 in _MDICPC2s.Where(i => (i.Code != null && i.Code.StartsWith(text, StringComparison.CurrentCultureIgnoreCase))
-                             || (i.Title != null && i.Title.IndexOf(text, StringComparison.CurrentCultureIgnoreCase) >= 0))
-                     .OrderBy(i => i.Code).Take(200))
+            IList<MDICPC2> icpc2s;
+            using (IDataContext context = ServiceLocator.Current.GetInstance<IDataContext>())
             {
-                FoundICPC2s.Add(icpc2);
+                ((EDoctorContext)context).Connection.Open();
+                icpc2s = new MDICPC2Repository(context).All();
+                ((EDoctorContext)context).Connection.Dispose();
             }
+            _items = icpc2s.OrderBy(icpc2 => icpc2.Code)
+                .Select(icpc2 => new SelectableItem<MDICPC2> { Item = icpc2, IsSelected = currentICPC2s != null && currentICPC2s.Any(current => current.ModelICPC2.ID == icpc2.ID) })
+                .ToList();
+            gridICPC2s.ItemsSource = _items;
         }
 
-        private void btnAdd_Click(object sender, RoutedEventArgs e)
+        private void txtFilter_TextChanged(object sender, TextChangedEventArgs e)
         {
-            MDICPC2 icpc2 = lstFound.SelectedItem as MDICPC2;
-            if (icpc2 != null && !SelectedICPC2s.Any(i => i.ID == icpc2.ID))
-                SelectedICPC2s.Add(icpc2);
+            string filter = eDoctor.Common.Utils.getAccentInsensitive(txtFilter.Text.Trim()).ToUpperInvariant();
+            gridICPC2s.ItemsSource = filter == "" ? _items : _items.Where(row => row.IsSelected
+                || row.Item.Code.StartsWith(filter, StringComparison.OrdinalIgnoreCase)
+                || eDoctor.Common.Utils.getAccentInsensitive(row.Item.Title ?? "").ToUpperInvariant().Contains(filter)).ToList();
         }
 
-        private void btnRemove_Click(object sender, RoutedEventArgs e)
+        private void ButtonSave_Click(object sender, RoutedEventArgs e)
         {
-            MDICPC2 icpc2 = lstSelected.SelectedItem as MDICPC2;
-            if (icpc2 != null)
-                SelectedICPC2s.Remove(icpc2);
-        }
-
-        private void btnOK_Click(object sender, RoutedEventArgs e)
-        {
+            gridICPC2s.CommitEdit(DataGridEditingUnit.Row, true);
+            SelectedICPC2s = _items.Where(row => row.IsSelected).Select(row => row.Item).ToList();
             DialogResult = true;
         }
     }

@@ -80,7 +80,22 @@ namespace eDoctor.Common.Controls
 		/// <summary>
 		/// The barcode of the prescription this screen edits or copies; empty for a new one.
 		/// </summary>
-		public string RelatedBarcode { get { return _jsPrescriptionForEditOrCopy == null ? "" : _jsPrescriptionForEditOrCopy.preBarcode.value; } }
+		public string GetRelatedIdentifier()
+		{
+			return _jsPrescriptionForEditOrCopy == null ? "" : _jsPrescriptionForEditOrCopy.preBarcode.value;
+		}
+
+		/// <summary>
+		/// The patient's allergies changed: the medicine panels are checked against the new list.
+		/// </summary>
+		public void UpdatePatientAllergies(List<AllergyIntoleranceItem> patientAllergies)
+		{
+			PatientAllergyIntolerances = patientAllergies;
+			foreach (PrescMedicineUC medUC in GetCurrentPrescriptionMedicinePanelList())
+			{
+				medUC.PatientAllergyIntolerances = patientAllergies;
+			}
+		}
 
 		public MyPrescription MyPrescription { get; private set; }
 		public IList<MDPrescType> MDPrescTypes { get; private set; }
@@ -565,7 +580,7 @@ namespace eDoctor.Common.Controls
 			if (jsPrescription != null)
 				_jsPrescriptionForEditOrCopy = jsPrescription;
 			if (ProtocolStepsUpdatedForCopyPre != null)
-				ProtocolStepsUpdatedForCopyPre(this, new PrescriptionEventArgs(RelatedBarcode));
+				ProtocolStepsUpdatedForCopyPre(this, new PrescriptionEventArgs(GetRelatedIdentifier()));
 		}
 
 		/// <summary>
