@@ -18,7 +18,6 @@ using Model.MyDataApi.GeneratedClassFromXSD.RequestedInvoicesDoc;
 using Model.MyDataApi.GeneratedClassFromXSD.Response;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using Postman;
-using eDoctor.UserSettings;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Linq.Expressions;
