@@ -16,5 +16,9 @@ namespace eDoctor.Entities
         /// </summary>
         public string etaa { get; set; }
         public string specialtyTrainee { get; set; }
+        /// <summary>
+        /// The prescribing unit the doctor works in for this session.
+        /// </summary>
+        public PrescribingUnit currentPrescribingUnit { get; set; }
     }
 }
