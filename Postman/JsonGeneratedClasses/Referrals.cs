@@ -19,6 +19,7 @@ namespace Postman.JsonGeneratedClasses.Referrals
         public JSField patientAMKA { get; set; }
         public JSField patientName { get; set; }
         public JSField patientSurname { get; set; }
+        public JSField patientTelephone { get; set; }
         public JSField patientInsuranceAgencyId_History { get; set; }
         public JSField patientInsuranceAgencyName_History { get; set; }
         public JSList<Value2> exams { get; set; }

@@ -8,6 +8,8 @@ namespace Postman.JsonGeneratedClasses.Visits
         public JSField visitBarcode { get; set; }
         public JSField visitStatusCode { get; set; }
         public JSField prescribingUnitId { get; set; }
+        public JSField visitStartDateTime { get; set; }
+        public JSField visitEndDateTime { get; set; }
         public JSField visitCause { get; set; }
         public JSField visitComments { get; set; }
         public JSField patientAMKA { get; set; }
@@ -15,5 +17,7 @@ namespace Postman.JsonGeneratedClasses.Visits
         public JSField patientSurname { get; set; }
         public JSField patientInsuranceAgencyId_History { get; set; }
         public JSField patientInsuranceAgencyName_History { get; set; }
+        public JSField patientInsuranceType_History { get; set; }
+        public JSField patientAMA_History { get; set; }
     }
 }
