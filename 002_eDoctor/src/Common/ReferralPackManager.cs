@@ -1,5 +1,6 @@
 using Postman.JsonGeneratedClasses.Referrals;
 using System.Collections.Generic;
+using System.Linq;
 using eDoctor.Common.Controls;
 
 namespace eDoctor.Common
@@ -23,15 +24,7 @@ namespace eDoctor.Common
         {
             try
             {
-                // The ID is the pack count before adding, so it starts at 0 and runs upward, but
-                // may repeat once packs are removed from PackList.
-                ReferralPack pack = new ReferralPack
-                {
-                    Description = packDescreption ?? "",
-                    Title = packName,
-                    ID = PackList?.Count ?? 0
-                };
-
+                List<JSReferral> referrals = new List<JSReferral>();
                 // Tabs that are neither referral control type are skipped; a null radTabItems list
                 // throws and makes the method return false.
                 foreach (var item in radTabItems)
@@ -39,24 +32,40 @@ namespace eDoctor.Common
                     if (item.GetRealContentItem() is UCReferralHL7)
                     {
                         UCReferralHL7 ucReferral = (UCReferralHL7)item.GetRealContentItem();
-                        pack.ReferralList.Add(ucReferral.GetJSReferral());
+                        referrals.Add(ucReferral.GetJSReferral());
                     }
                     else if (item.GetRealContentItem() is ReferralControl)
                     {
                         ReferralControl reg = (ReferralControl)item.GetRealContentItem();
                         // Passing null arguments here follows the existing call convention of that
                         // control.
-                        pack.ReferralList.Add(reg.GetJSReferralFromControls(null, null));
+                        referrals.Add(reg.GetJSReferralFromControls(null, null));
                     }
                 }
 
-                if (pack.ReferralList.Count == 0)
-                    return false;
-
-                PackList.Add(pack);
-                return true;
+                return AddReferralPack(packName, packDescreption, referrals);
             }
             catch { return false; }
+        }
+
+        /// <summary>
+        /// Adds a pack of the referrals, if there is one; its ID is one more than the largest ID
+        /// in the list, so it stays unique after packs are removed.
+        /// </summary>
+        public bool AddReferralPack(string packName, string packDescreption, List<JSReferral> referrals)
+        {
+            if (referrals.Count == 0)
+                return false;
+
+            ReferralPack pack = new ReferralPack
+            {
+                Description = packDescreption ?? "",
+                Title = packName,
+                ID = PackList.Count == 0 ? 0 : PackList.Max(p => p.ID) + 1
+            };
+            pack.ReferralList.AddRange(referrals);
+            PackList.Add(pack);
+            return true;
         }
     }
 
