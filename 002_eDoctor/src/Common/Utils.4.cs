@@ -340,6 +340,10 @@ namespace eDoctor.Common
                     Postman.JsonGeneratedClasses.Visits.JSVisit jSVisit = Newtonsoft.Json.JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Visits.JSVisit>((string)syncMsg.wsResponses["visit"]);
                     ((IViewVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).VisitCancelled(jSVisit);
                 }
+                else if (commandCallbacks.ws_Cmd.data["WSCaller"] is HL7ViewerWindow)
+                {
+                    ((HL7ViewerWindow)commandCallbacks.ws_Cmd.data["WSCaller"]).VisitCancelled(Newtonsoft.Json.JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Visits.JSVisit>((string)syncMsg.wsResponses["visit"]));
+                }
             }
             internal void NotifyVisitUpdated()
             {

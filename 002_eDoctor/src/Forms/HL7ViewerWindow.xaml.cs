@@ -435,6 +435,23 @@ namespace eDoctor.Forms
         }
 
         /// <summary>
+        /// The visit shown was cancelled (CANCEL_VISIT); the opener reads VisitWasCancelled.
+        /// </summary>
+        public void VisitCancelled(JSVisit jsVisit)
+        {
+            try
+            {
+                this.VisitWasCancelled = true;
+                this.ManagedBarcode = jsVisit.visitBarcode.value;
+            }
+            catch (Exception ex)
+            {
+                ExceptionPolicy.HandleException(ex, "UIPolicy");
+                MessageBox.Show("Σφάλμα κατά την άντληση της επίσκεψης.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+        }
+
+        /// <summary>
         /// ManagedBarcode is shared with PrescriptionCancelled, so whichever of the two runs last
         /// decides its value.
         /// </summary>

@@ -12,6 +12,7 @@ using eDoctor.Model;
 using eDoctor.Common.Controls;
 using eDoctor.Entities;
 using eDoctor.Common;
+using eDoctor.Forms;
 using System.ServiceModel;
 using Postman.JsonModels;
 using System.Windows.Media.Animation;
@@ -1575,13 +1576,38 @@ namespace eDoctor.ViewModel
             }
         }
 
+        /// <summary>
+        /// A reference another doctor made for the patient: the doctor answers it, and the visit
+        /// tab shows the patient's references as they are after the answer.
+        /// </summary>
         public void ReferralOfAnotherDoctorRetrieved(JSReference jsReference)
         {
+            try
+            {
+                CompleteReferenceWindow completeReferenceWindow = new CompleteReferenceWindow(ActiveVisit == null ? null : ActiveVisit.visitBarcode.value, jsReference, PatientInfo, MDICD10s);
+                completeReferenceWindow.Owner = System.Windows.Application.Current.MainWindow;
+                if (completeReferenceWindow.ShowDialog() == true)
+                    setReferences(completeReferenceWindow.ReferencesOfAnotherDoctor, completeReferenceWindow.ReferencesOfSameDoctor);
+            }
+            catch (Exception ex)
+            {
+                ExceptionPolicy.HandleException(ex, "UIPolicy");
+
+                System.Windows.MessageBox.Show("Συνέβη κάποιο σφάλμα στην απάντηση της παραπομπής.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
+
+        /// <summary>
+        /// The reasons the service accepts for prescribing to a hospitalized patient; they are
+        /// kept for the editors of the visit, and the doctor is told that they are needed.
+        /// </summary>
+        public global::Model.DoctorApi.GeneratedClassFromXSD.SearchHospitalizationOverrideReasons.SearchHospitalizationOverrideReasons HospitalizationOverrideReasons { get; private set; }
 
         public void RequestHospitalizationOverrideReasons(global::Model.DoctorApi.GeneratedClassFromXSD.SearchHospitalizationOverrideReasons.SearchHospitalizationOverrideReasons dummy)
         {
-
+            HospitalizationOverrideReasons = dummy;
+            RaisePropertyChanged("HospitalizationOverrideReasons");
+            MessageBox.Show("Ο ασθενής νοσηλεύεται: οι συνταγές της επίσκεψης χρειάζονται αιτιολόγηση.", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Information);
         }
 
         public void UpdatePrescribingUnitInfo()
@@ -1654,9 +1680,16 @@ namespace eDoctor.ViewModel
             }
         }
 
+        /// <summary>
+        /// The active visit without its steps and patient: without one the tabs are told there is
+        /// none; with one, the visit is taken again with everything that goes with it.
+        /// </summary>
         public void ActiveVisitRetrieved(JSVisit jsvisitActive)
         {
-            MessageBox.Show("Not implemented!", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Warning);
+            if (jsvisitActive == null)
+                ActiveVisitWithStepsRetrieved(null, null, null, null, null);
+            else
+                GetActiveVisitData(false);
         }
 
         public void SetTreatmentProtocolsOfSpecialty(List<PageItem> treatmentProtocolsOfDoctor)
@@ -1819,8 +1852,8 @@ namespace eDoctor.ViewModel
                     MyRadTabItem tabVisit = new MyRadTabItem(ucMeeting, true);
                     tabVisit.TabClosed += tabItem_TabClosed;
                     // The new visit tab is inserted at index 1, right after the first tab, and not
-                    // at the end. This assumes at least one tab is already open.
-                    radTabControl.Items.Insert(1, tabVisit);
+                    // at the end; it is the first tab when none is open.
+                    radTabControl.Items.Insert(Math.Min(1, radTabControl.Items.Count), tabVisit);
                     // When the refresh was started from the patients button, the searches tab
                     // keeps focus.
                     if(bFromPatientsButton == false)
@@ -1871,7 +1904,7 @@ namespace eDoctor.ViewModel
 
                     MyRadTabItem tabVisit = new MyRadTabItem(ucMeeting, true);
                     tabVisit.TabClosed += tabItem_TabClosed;
-                    radTabControl.Items.Insert(1, tabVisit);
+                    radTabControl.Items.Insert(Math.Min(1, radTabControl.Items.Count), tabVisit);
                     if (bFromPatientsButton == false)
                         radTabControl.SelectedItem = tabVisit;
                 }
@@ -2048,18 +2081,27 @@ namespace eDoctor.ViewModel
             }
         }
 
+        /// <summary>
+        /// The treatment-protocol steps of the active visit changed: the open prescriptions get
+        /// them, as they do with a new active visit.
+        /// </summary>
         public void setProtocolSteps(global::Model.DoctorApi.GeneratedClassFromXSD.GetVisitStepsTreatmentProtocol.GetVisitStepsTreatmentProtocol steps)
         {
-            MessageBox.Show("Not implemented!", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Warning);
+            VisitSteps = steps;
+            foreach (MyRadTabItem tab in radTabControl.Items)
+            {
+                if (tab.GetRealContentItem() is PrescriptionControl)
+                    ((PrescriptionControl)tab.GetRealContentItem()).setProtocolSteps(steps);
+            }
         }
 
         public void SetDoctorPrescribingUnits(List<PrescribingUnit> prescribingUnits)
         {
             this.DoctorPrescribingUnits = prescribingUnits;
-            // Passes the unit list to the searches tab, so that tab must already be open when
-            // units arrive.
+            // Passes the unit list to the searches tab when it is open.
             MyRadTabItem searchTab = this.GetFirstTabOf<SearchesControl>();
-            (searchTab.Content as SearchesControl).ucSearchPrescriptions.SetPrescribingUnitList(prescribingUnits);
+            if (searchTab != null)
+                (searchTab.Content as SearchesControl).ucSearchPrescriptions.SetPrescribingUnitList(prescribingUnits);
         }
 
         public void VisitRetrievedForPreview(JSVisit jsVisit, List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchReferenceOfAnotherDoctor.SearchReferenceOfAnotherDoctor> ReferencesOfAnotherDoctor,
