@@ -1,20 +1,27 @@
+using CommonServiceLocator;
 using eDoctor.Model;
+using eDoctor.Repositories;
 using eDoctor.ViewModel;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using System;
-using System.ComponentModel;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
 namespace eDoctor.Common.Controls
 {
     /// <summary>
-    /// The tab of a patient's record (PatientRecordViewModel): from it the doctor starts the
-    /// patient's prescriptions and referrals (through the visit), opens the history, the
-    /// questionnaires and the GDPR form, and previews the visits, prescriptions and referrals.
+    /// The tab of a patient's record: the record page (PatientRecordView, whose
+    /// PatientRecordViewModel is this control's DataContext too) with the patient's details,
+    /// visits and notes, and the patient's prescriptions and referrals kept in the database. From
+    /// it the doctor starts the patient's prescriptions and referrals (through the visit), opens
+    /// the history, the questionnaires and the GDPR form, and previews the documents.
     /// </summary>
     public partial class PatientControl : UserControl
     {
+        private readonly PatientRecordView _recordView;
+
         public Patient Patient { get; private set; }
 
         public event EventHandler<PatientActionEventArgs> PatientActionRequested;
@@ -28,24 +35,28 @@ namespace eDoctor.Common.Controls
         {
             InitializeComponent();
             Patient = patient;
-            PatientRecordViewModel viewModel = new PatientRecordViewModel();
-            viewModel.PropertyChanged += ViewModel_PropertyChanged;
-            DataContext = viewModel;
+            _recordView = new PatientRecordView();
+            DataContext = _recordView.DataContext;
+            // The record page takes its patient from the navigation, as it does in the main window.
+            frmRecord.Navigated += (s, e) => ((PatientRecordViewModel)_recordView.DataContext).OnNavigatedTo(s, e);
+            frmRecord.Navigate(_recordView, new Dictionary<string, object> { { "Patient", patient } });
             try
             {
-                viewModel.Load(patient);
+                using (IDataContext context = ServiceLocator.Current.GetInstance<IDataContext>())
+                {
+                    ((EDoctorContext)context).Connection.Open();
+                    List<Visit> visits = context.Visits.Include("Prescriptions.Status").Include("Referrals.Status")
+                        .Where(v => v.PatientId == patient.ID).ToList();
+                    gridPrescriptions.ItemsSource = visits.SelectMany(v => v.Prescriptions).OrderByDescending(p => p.PublicationDate).ToList();
+                    gridReferrals.ItemsSource = visits.OrderByDescending(v => v.VisitDate).SelectMany(v => v.Referrals).ToList();
+                    ((EDoctorContext)context).Connection.Dispose();
+                }
             }
             catch (Exception ex)
             {
                 ExceptionPolicy.HandleException(ex, "UIPolicy");
                 MessageBox.Show("Σφάλμα κατά την άντληση της καρτέλας ασθενή.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error);
             }
-        }
-
-        private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            if (e.PropertyName == "LastVisit")
-                ucLastVisit.setVisit(((PatientRecordViewModel)DataContext).LastVisit);
         }
 
         private void RaisePatientAction(PatientOperation operation)
@@ -82,8 +93,8 @@ namespace eDoctor.Common.Controls
 
         private void PreviewVisit_Click(object sender, RoutedEventArgs e)
         {
-            Visit visit = (Visit)((FrameworkElement)sender).DataContext;
-            if (VisitPreviewRequested != null && !string.IsNullOrEmpty(visit.VisitNumber))
+            Visit visit = _recordView.gvVisits.SelectedItem as Visit;
+            if (visit != null && VisitPreviewRequested != null && !string.IsNullOrEmpty(visit.VisitNumber))
                 VisitPreviewRequested(this, new eDoctor.ViewModel.VisitEventArgs(visit.VisitNumber));
         }
 
