@@ -1,5 +1,4 @@
 using eDoctor.Common;
-using eDoctor.Common.Resources;
 using eDoctor.ViewModel;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using Newtonsoft.Json;

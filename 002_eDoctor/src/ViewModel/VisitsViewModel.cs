@@ -19,6 +19,21 @@ using System.Windows.Input;
 
 namespace eDoctor.ViewModel
 {
+    /// <summary>
+    /// A count of the visits of one submission period (month, MM/yyyy).
+    /// </summary>
+    public class ap<K, V>
+    {
+        public ap(K visitMonthDate, V grpNum)
+        {
+            VisitMonthDate = visitMonthDate;
+            this.grpNum = grpNum;
+        }
+
+        public K VisitMonthDate { get; set; }
+        public V grpNum { get; set; }
+    }
+
     public class VisitsViewModel : NavigationViewModel
     {
         private IDataContext _context;
@@ -112,7 +127,7 @@ namespace eDoctor.ViewModel
             /// </summary>
             public bool HasDistanceLessThan(VisitExt visitExtNext, int iMinutes)
             {
-                return (visitExtNext.V.VisitDate - this.V.VisitDate).TotalMinutes < 15;
+                return (visitExtNext.V.VisitDate - this.V.VisitDate).TotalMinutes < iMinutes;
             }
 
             public bool HasInvalidDistanceFromNextXreosimi {get;set;}
@@ -684,14 +699,13 @@ namespace eDoctor.ViewModel
         }
 
         /// <summary>
-        /// For every registered visit from index 1 on, finds the next registered visit on the same
-        /// day and flags it if the gap is under 15 minutes. The scan stops at the first visit on
-        /// another day, which relies on Visits being sorted by date. Index 0 is never the "current"
-        /// visit, so the first visit in the list is never the one measured from.
+        /// For every registered visit, finds the next registered visit on the same day and flags
+        /// it if the gap is under 15 minutes. The scan stops at the first visit on another day,
+        /// which relies on Visits being sorted by date.
         /// </summary>
         private void SetValidDistancesForRegisteredVisits()
         {
-            for (Int32 i = 1; i < Visits.Count; i++)
+            for (Int32 i = 0; i < Visits.Count; i++)
             {
                 // ElementAt on the ICollection is linear for non-list collections. Visits is
                 // assigned a List here, so the access is indexed.
