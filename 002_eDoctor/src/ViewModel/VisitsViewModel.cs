@@ -703,7 +703,7 @@ namespace eDoctor.ViewModel
         /// it if the gap is under 15 minutes. The scan stops at the first visit on another day,
         /// which relies on Visits being sorted by date.
         /// </summary>
-        private void SetValidDistancesForRegisteredVisits()
+        internal void SetValidDistancesForRegisteredVisits()
         {
             for (Int32 i = 0; i < Visits.Count; i++)
             {
