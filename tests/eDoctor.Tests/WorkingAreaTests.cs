@@ -36,10 +36,7 @@ namespace eDoctor.Tests
             VisitsViewModel.VisitExt afterNotCharged = VisitAt("2024-03-01 09:24", true);
             VisitsViewModel.VisitExt apart = VisitAt("2024-03-01 09:40", true);
             VisitsViewModel.VisitExt nextDay = VisitAt("2024-03-02 09:41", true);
-            VisitsViewModel viewModel = new VisitsViewModel();
-            viewModel.Visits = new List<VisitsViewModel.VisitExt> { first, close, notCharged, afterNotCharged, apart, nextDay };
-
-            viewModel.SetValidDistancesForRegisteredVisits();
+            VisitsViewModel.VisitExt.SetValidDistancesForRegisteredVisits(new List<VisitsViewModel.VisitExt> { first, close, notCharged, afterNotCharged, apart, nextDay });
 
             // The second visit of the list is measured from the first one as well.
             Assert.True(close.HasInvalidDistanceFromNextXreosimi);

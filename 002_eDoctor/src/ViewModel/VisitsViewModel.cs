@@ -133,6 +133,52 @@ namespace eDoctor.ViewModel
             public bool HasInvalidDistanceFromNextXreosimi {get;set;}
 
             /// <summary>
+            /// For every registered visit, finds the next registered visit on the same day and flags
+            /// it if the gap is under 15 minutes. The scan stops at the first visit on another day,
+            /// which relies on Visits being sorted by date.
+            /// </summary>
+            internal static void SetValidDistancesForRegisteredVisits(ICollection<VisitExt> Visits)
+            {
+                for (Int32 i = 0; i < Visits.Count; i++)
+                {
+                    // ElementAt on the ICollection is linear for non-list collections. Visits is
+                    // assigned a List here, so the access is indexed.
+                    VisitExt currentVisical = Visits.ElementAt(i);
+                    if (currentVisical.isXreosimi())
+                    {
+                        int nextVisicalIdx = i;
+                        VisitExt nextVisicalXreosimi = null;
+                        while (nextVisicalIdx < Visits.Count - 1)
+                        {
+                            nextVisicalIdx++;
+                            VisitExt nextVisical = Visits.ElementAt(nextVisicalIdx);
+                            if (!nextVisical.IsInSameDay(currentVisical))
+                            {
+                                break;
+                            }
+                            if (nextVisical.RegisteredEDiagnosis)
+                            {
+                                nextVisicalXreosimi = nextVisical;
+                                break;
+                            }
+                        }
+
+                        if (nextVisicalXreosimi != null)
+                        {
+                            if (currentVisical.HasDistanceLessThan(nextVisicalXreosimi, 15))
+                            {
+                                nextVisicalXreosimi.HasInvalidDistanceFromNextXreosimi = true;
+                            }
+                            else
+                            {
+                                nextVisicalXreosimi.HasInvalidDistanceFromNextXreosimi = false;
+                            }
+                        }
+                    }
+                }
+            }
+
+            /// <summary>
             /// When the no-paper flag is set, the number is taken from the first prescription. If
             /// there is none, it falls back to the first referral. A count of "", "0" or "-1" means
             /// that collection is skipped. Clearing the flag always empties the number.
@@ -691,57 +737,11 @@ namespace eDoctor.ViewModel
                 {
                     Visits = data.OrderBy(vExt=>vExt.V.VisitDate).ToList();
 
-                    SetValidDistancesForRegisteredVisits();
+                    VisitExt.SetValidDistancesForRegisteredVisits(Visits);
                     DataLoading = false;
                 });
             };
             worker.RunWorkerAsync();
-        }
-
-        /// <summary>
-        /// For every registered visit, finds the next registered visit on the same day and flags
-        /// it if the gap is under 15 minutes. The scan stops at the first visit on another day,
-        /// which relies on Visits being sorted by date.
-        /// </summary>
-        internal void SetValidDistancesForRegisteredVisits()
-        {
-            for (Int32 i = 0; i < Visits.Count; i++)
-            {
-                // ElementAt on the ICollection is linear for non-list collections. Visits is
-                // assigned a List here, so the access is indexed.
-                VisitExt currentVisical = Visits.ElementAt(i);
-                if (currentVisical.isXreosimi())
-                {
-                    int nextVisicalIdx = i;
-                    VisitExt nextVisicalXreosimi = null;
-                    while (nextVisicalIdx < Visits.Count - 1)
-                    {
-                        nextVisicalIdx++;
-                        VisitExt nextVisical = Visits.ElementAt(nextVisicalIdx);
-                        if (!nextVisical.IsInSameDay(currentVisical))
-                        {
-                            break;
-                        }
-                        if (nextVisical.RegisteredEDiagnosis)
-                        {
-                            nextVisicalXreosimi = nextVisical;
-                            break;
-                        }
-                    }
-
-                    if (nextVisicalXreosimi != null)
-                    {
-                        if (currentVisical.HasDistanceLessThan(nextVisicalXreosimi, 15))
-                        {
-                            nextVisicalXreosimi.HasInvalidDistanceFromNextXreosimi = true;
-                        }
-                        else
-                        {
-                            nextVisicalXreosimi.HasInvalidDistanceFromNextXreosimi = false;
-                        }
-                    }
-                }
-            }
         }
 
         /// <summary>
