@@ -15,5 +15,6 @@ namespace eDoctor.Common
         void DisplayErrorMessageForLackOfExaminationReason(string strMessage, string strXMLInfo);
         void InvalidParticipationException(string strMessage);
         void AskMobileForValidation();
+        void EReferralOperationHandler(WsResponseToUI_Abstract syncMsg);
     }
 }
