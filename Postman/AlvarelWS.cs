@@ -296,6 +296,99 @@ namespace Postman
                         break;
                     }
 
+                case AlvarelWS_OPERATION.WI_getPatient:
+                    {
+                        Xsd.SearchPatientInfo.SearchPatientInfo patient = Patient(service, Arg(cmd, "amka"));
+                        r["patient"] = patient;
+                        r["lastPrescriptionDt"] = patient.lastPrescriptionDate ?? "";
+                        break;
+                    }
+
+                // The visits of the doctor's selected unit: started for a patient and insurance,
+                // changed, closed (charged or not), reopened once closed. Rules a visit breaks are
+                // overridden with the reasons the command carries ("overrides").
+                case AlvarelWS_OPERATION.WI_createVisit:
+                    r["visit"] = Issue(service, ServiceClient.WithQuery("visits", "unitId", Arg(cmd, "UnitId")), Json(new Dictionary<string, string>
+                    {
+                        { "patientAMKA", Arg(cmd, "amka") }, { "insuranceId", Arg(cmd, "insuranceId") }, { "visitCause", OptionalArg(cmd, "visitCause") },
+                        { "visitComments", OptionalArg(cmd, "visitComments") }, { "uninsuredException", OptionalArg(cmd, "uninsuredException") }, { "overrides", OptionalArg(cmd, "overrides") }
+                    }), r);
+                    break;
+
+                case AlvarelWS_OPERATION.WI_updateVisit:
+                    r["visit"] = service.PostJson("visits/" + ServiceClient.Segment(Arg(cmd, "VisitId")) + "/update", Json(new Dictionary<string, string>
+                    {
+                        { "visitCause", OptionalArg(cmd, "visitCause") }, { "visitComments", OptionalArg(cmd, "visitComments") }
+                    }));
+                    break;
+
+                case AlvarelWS_OPERATION.WI_closeVisit:
+                    r["visit"] = Issue(service, "visits/" + ServiceClient.Segment(Arg(cmd, "VisitId")) + "/close", Json(new Dictionary<string, string>
+                    {
+                        { "xreosimi", Arg(cmd, "xreosimi") }, { "overrides", OptionalArg(cmd, "overrides") }
+                    }), r);
+                    break;
+
+                case AlvarelWS_OPERATION.WI_openVisit:
+                    r["visit"] = service.PostJson("visits/" + ServiceClient.Segment(Arg(cmd, "VisitId")) + "/open", "");
+                    break;
+
+                case AlvarelWS_OPERATION.WI_getFreeVisitsLimit:
+                    r["visitQuota"] = service.GetXml<Xsd.GetVisitLimitWithoutCharge.GetVisitLimitWithoutCharge>(ServiceClient.WithQuery("doctor/visit-quota", "visitId", OptionalArg(cmd, "VisitId")));
+                    break;
+
+                case AlvarelWS_OPERATION.WI_getRelocationData_Barcode:
+                    r["reference"] = service.GetJson(ServiceClient.WithQuery("references/" + ServiceClient.Segment(Arg(cmd, "barcode")), "amka", OptionalArg(cmd, "amka")));
+                    break;
+
+                // A referral executed (dispensed) by the doctor: found for execution, executed
+                // wholly or in the examinations given, and the results of its examinations.
+                case AlvarelWS_OPERATION.WI_getReferralDataInitial_Barcode:
+                    {
+                        string barcode = Arg(cmd, "refBarcode");
+                        r["referral"] = service.GetJson("referrals/" + ServiceClient.Segment(barcode));
+                        r["examResults"] = ExaminationResults(service, barcode);
+                        break;
+                    }
+
+                case AlvarelWS_OPERATION.WI_completeReferral:
+                case AlvarelWS_OPERATION.WI_completeReferralPartly:
+                    r["referral"] = service.PostJson(ServiceClient.WithQuery("referrals/" + ServiceClient.Segment(Arg(cmd, "refBarcode")) + "/execute",
+                        "examIds", cmd.wsOperation == AlvarelWS_OPERATION.WI_completeReferralPartly ? Arg(cmd, "examIds") : null), "");
+                    break;
+
+                case AlvarelWS_OPERATION.WI_getCompletedReferrals:
+                    r["jsreferrals"] = JsonConvert.DeserializeObject<List<JSReferral>>(service.GetJson(ServiceClient.WithQuery("referrals/executed",
+                        "fromDate", OptionalArg(cmd, "fromDate"), "toDate", OptionalArg(cmd, "toDate"))));
+                    break;
+
+                case AlvarelWS_OPERATION.WI_getReferralResultsKeysData:
+                    {
+                        string barcode = Arg(cmd, "refBarcode");
+                        r["ExamIndicatorRelations"] = Arg(cmd, "examIds").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                            .Select(id => service.GetXml<Xsd.SearchExamIndicatorRelations.SearchExamIndicatorRelations>("examinations/" + ServiceClient.Segment(id) + "/indicators")).ToList();
+                        r["ExaminationResults"] = ExaminationResults(service, barcode);
+                        break;
+                    }
+
+                case AlvarelWS_OPERATION.WI_setReferralResultsData:
+                    {
+                        string barcode = Arg(cmd, "refBarcode");
+                        service.Post("referrals/" + ServiceClient.Segment(barcode) + "/results", Arg(cmd, "body"));
+                        r["ExaminationResults"] = ExaminationResults(service, barcode);
+                        break;
+                    }
+
+                // The patient's prescriptions and referrals from every doctor; another doctor's
+                // need the patient's consent.
+                case AlvarelWS_OPERATION.WI_getHistory:
+                    {
+                        string path = "patients/" + ServiceClient.Segment(Arg(cmd, "amka")) + "/history/";
+                        r["jsprescriptions"] = JsonConvert.DeserializeObject<List<JSPrescription>>(service.GetJson(ServiceClient.WithQuery(path + "prescriptions", "consent", OptionalArg(cmd, "patientsConsent"))));
+                        r["jsreferrals"] = JsonConvert.DeserializeObject<List<JSReferral>>(service.GetJson(ServiceClient.WithQuery(path + "referrals", "consent", OptionalArg(cmd, "patientsConsent"))));
+                        break;
+                    }
+
                 default:
                     throw new NotSupportedException("Η λειτουργία " + cmd.wsOperation + " δεν εκτελείται από την υπηρεσία ηλεκτρονικής συνταγογράφησης.");
             }
@@ -317,6 +410,12 @@ namespace Postman
                 r["Overrides"] = service.GetXml<Xsd.SearchOverrideTypes.SearchOverrideTypes>("override-types").contents ?? new List<Xsd.SearchOverrideTypes.PageItem>();
                 throw;
             }
+        }
+
+        private static List<Xsd.SearchExaminationResults.SearchExaminationResults> ExaminationResults(ServiceClient service, string referralBarcode)
+        {
+            return service.GetAllPages<Xsd.SearchExaminationResults.SearchExaminationResults>("referrals/" + ServiceClient.Segment(referralBarcode) + "/results",
+                page => page.contents == null ? 0 : page.contents.Count, page => null);
         }
 
         private static string ProtocolPath(string amka, string protocolId)

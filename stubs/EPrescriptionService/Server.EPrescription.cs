@@ -23,6 +23,9 @@ namespace EPrescriptionService
         private Reply EPrescription(string method, string path, NameValueCollection query, string body, Doctor doctor)
         {
             Match m;
+            Reply visitsAndExecution = VisitsAndExecution(method, path, query, body, doctor);
+            if (visitsAndExecution != null)
+                return visitsAndExecution;
             if (method == "GET" && StoredLists.Contains(path))
                 return Xml(Page(store.GetXml(path) ?? throw NotFound("Δεν υπάρχει ο κατάλογος " + path + "."), query));
             if (method == "GET" && path == "doctor")

@@ -91,6 +91,15 @@ namespace eDoctor.Common
                                 return;
                             }
                             break;
+                        case AlvarelWS_OPERATION.WI_createVisit:
+                        case AlvarelWS_OPERATION.WI_closeVisit:
+                            // Rules a visit breaks are offered for override.
+                            if (((IncorrectWSResponseErrorObj)syncMsg.getError()).getViolationDetails().Count > 0)
+                            {
+                                runFun_WithDispatcher(responseCallbacks.NotifyVisitOverrideReasonsNeeded);
+                                return;
+                            }
+                            break;
                         case AlvarelWS_OPERATION.WI_setReferral:
                         case AlvarelWS_OPERATION.WI_setReferral_Temporarily:
                             // The same for referrals, where the entity named is the examination
@@ -254,6 +263,69 @@ namespace eDoctor.Common
                             break;
                         case AlvarelWS_OPERATION.FETCH_MD_SPEC_DATA:
                             runFun_WithDispatcher(responseCallbacks.NotifyPrescriptionDataNeeded);
+                            break;
+                        case AlvarelWS_OPERATION.WI_getPatient:
+                            runFun_WithDispatcher(replyHandlers.byq);
+                            break;
+                        case AlvarelWS_OPERATION.WI_createVisit:
+                            runFun_WithDispatcher(responseCallbacks.NotifyVisitSubmitted);
+                            break;
+                        case AlvarelWS_OPERATION.WI_updateVisit:
+                            runFun_WithDispatcher(responseCallbacks.NotifyVisitUpdated);
+                            break;
+                        case AlvarelWS_OPERATION.WI_closeVisit:
+                            runFun_WithDispatcher(responseCallbacks.NotifyVisitClosed);
+                            break;
+                        case AlvarelWS_OPERATION.WI_openVisit:
+                            runFun_WithDispatcher(responseCallbacks.NotifyVisitOpened);
+                            break;
+                        case AlvarelWS_OPERATION.WI_getFreeVisitsLimit:
+                            runFun_WithDispatcher(replyHandlers.byp);
+                            break;
+                        case AlvarelWS_OPERATION.WI_getRelocationData_Barcode:
+                            runFun_WithDispatcher((Action)delegate
+                            {
+                                if (ws_Cmd.data["WSCaller"] is IGetActiveVisit)
+                                    ((IGetActiveVisit)ws_Cmd.data["WSCaller"]).ReferralOfAnotherDoctorRetrieved(Newtonsoft.Json.JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.References.JSReference>((string)responseCallbacks.syncMsg.wsResponses["reference"]));
+                            });
+                            break;
+                        case AlvarelWS_OPERATION.WI_getReferralDataInitial_Barcode:
+                        case AlvarelWS_OPERATION.WI_completeReferral:
+                            runFun_WithDispatcher((Action)delegate
+                            {
+                                if (!(ws_Cmd.data["WSCaller"] is IDispenseReferral))
+                                    return;
+                                IDispenseReferral dispenseReferral = (IDispenseReferral)ws_Cmd.data["WSCaller"];
+                                Postman.JsonGeneratedClasses.Referrals.JSReferral referral = Newtonsoft.Json.JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)responseCallbacks.syncMsg.wsResponses["referral"]);
+                                if (ws_Cmd.wsOperation == AlvarelWS_OPERATION.WI_completeReferral)
+                                {
+                                    dispenseReferral.ReferralDispensed(referral);
+                                    return;
+                                }
+                                dispenseReferral.ReferralRetrievedForDispense(referral);
+                                dispenseReferral.ExaminationResultsRetrieved((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)responseCallbacks.syncMsg.wsResponses["examResults"]);
+                            });
+                            break;
+                        case AlvarelWS_OPERATION.WI_completeReferralPartly:
+                            runFun_WithDispatcher(replyHandlers.byn);
+                            break;
+                        case AlvarelWS_OPERATION.WI_getCompletedReferrals:
+                            runFun_WithDispatcher(replyHandlers.bym);
+                            break;
+                        case AlvarelWS_OPERATION.WI_getReferralResultsKeysData:
+                            runFun_WithDispatcher((Action)delegate
+                            {
+                                if (ws_Cmd.data["WSCaller"] is IUpdateExaminationResults)
+                                    ((IUpdateExaminationResults)ws_Cmd.data["WSCaller"]).ExamIndicatorRelationsRetrieved(
+                                        (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExamIndicatorRelations.SearchExamIndicatorRelations>)responseCallbacks.syncMsg.wsResponses["ExamIndicatorRelations"],
+                                        (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)responseCallbacks.syncMsg.wsResponses["ExaminationResults"]);
+                            });
+                            break;
+                        case AlvarelWS_OPERATION.WI_setReferralResultsData:
+                            runFun_WithDispatcher(replyHandlers.byl);
+                            break;
+                        case AlvarelWS_OPERATION.WI_getHistory:
+                            runFun_WithDispatcher(replyHandlers.bzc);
                             break;
                     }
                 }

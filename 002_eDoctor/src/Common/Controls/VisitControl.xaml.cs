@@ -285,6 +285,15 @@ namespace eDoctor.Common.Controls
             cmd.data["visitCause"] = txtVisitCause.Text;
             cmd.data["visitComments"] = txtVisitComments.Text;
             cmd.data["UnitId"] = MainViewModel.doctorSessionInfo.doctor.currentPrescribingUnit.id;
+            if (insurance.IsN4368)
+            {
+                // An uninsured patient (law 4368) is seen under one of the law's exceptions.
+                PromptForUninsuredException exception = new PromptForUninsuredException();
+                exception.Owner = Window.GetWindow(this);
+                if (exception.ShowDialog() != true)
+                    return;
+                cmd.data["uninsuredException"] = exception.selectedData;
+            }
             _lastVisitCmd = cmd;
             Utils.callWsForSynt(cmd);
         }
