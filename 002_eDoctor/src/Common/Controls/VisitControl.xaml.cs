@@ -59,6 +59,12 @@ namespace eDoctor.Common.Controls
 
         public JSVisit Visit { get; set; }
 
+        /// <summary>
+        /// What the tab is doing: a past visit shown, the doctor's own work, or the visit an
+        /// operation waits for (submitted, after closing another patient's, or reopened).
+        /// </summary>
+        public VisitCase Case { get; private set; }
+
         public event EventHandler<PrescriptionEventArgs> PrescriptionPreviewRequested;
         public event EventHandler<PrescriptionEventArgs> PrescriptionEditRequested;
         public event EventHandler<ReferralEventArgs> ReferralPreviewRequested;
@@ -73,6 +79,7 @@ namespace eDoctor.Common.Controls
             _mode = mode;
             _owner = owner;
             Visit = jsVisit;
+            Case = mode == PrescriptionManageMode.DISPLAY ? VisitCase.DISPLAY_OLD : VisitCase.UI;
         }
 
         private void VisitControl_Loaded(object sender, RoutedEventArgs e)
@@ -245,7 +252,7 @@ namespace eDoctor.Common.Controls
                     }
                 }
 
-                if (_automations.Count > 0 && _automations[0].amka == patientInfo.AMKA)
+                if (Case == VisitCase.NEW_VISIT && _automations.Count > 0 && _automations[0].amka == patientInfo.AMKA)
                     SubmitVisit();
             }
             catch (Exception ex)
@@ -464,8 +471,9 @@ namespace eDoctor.Common.Controls
             txtVisitCause.Text = "";
             txtVisitComments.Text = "";
             RefreshByVisitStatus();
-            if (_automations.Count > 0)
+            if (Case == VisitCase.CLOSE_OTHER_EXISTING && _automations.Count > 0)
             {
+                Case = VisitCase.NEW_VISIT;
                 txtAMKA.Text = _automations[0].amka;
                 RequestPatient(_automations[0].amka);
             }
@@ -682,6 +690,7 @@ namespace eDoctor.Common.Controls
             _automations.Add(e);
             if (waiting)
                 return;
+            Case = VisitCase.NEW_VISIT;
             txtAMKA.Text = e.amka;
             RequestPatient(e.amka);
         }
@@ -698,6 +707,7 @@ namespace eDoctor.Common.Controls
                 return;
             _automations.Clear();
             _automations.Add(e);
+            Case = VisitCase.CLOSE_OTHER_EXISTING;
             RequestCloseVisit();
         }
 
@@ -712,6 +722,7 @@ namespace eDoctor.Common.Controls
                 return;
             _automations.Clear();
             _automations.Add(e);
+            Case = VisitCase.OPEN_OLD_VISIT;
             OpenVisit(e.JSPrescription.visitBarcode.value);
         }
 
@@ -725,6 +736,7 @@ namespace eDoctor.Common.Controls
                 return;
             List<PatientActionEventArgs> pending = new List<PatientActionEventArgs>(_automations);
             _automations.Clear();
+            Case = VisitCase.UI;
             foreach (PatientActionEventArgs e in pending)
             {
                 if (e.amka != "" && e.amka != _owner.ActiveVisit.patientAMKA.value)
