@@ -20,14 +20,18 @@ namespace eDoctor.Common.Controls
     /// <summary>
     /// A patient's history of medicines and referrals, from every doctor, as the service gives it.
     /// The doctor confirms first that they treat the patient (PatientHistoryWarning), which the
-    /// service needs for the full history. Each prescription or referral of it opens in the
-    /// viewer window.
+    /// service needs for the full history. Each prescription or referral of it opens where the
+    /// history is shown: as a tab of the working area, which listens to the preview events, or
+    /// else in the viewer window.
     /// </summary>
     public partial class UCPatientHistory : UserControl, ISearchHistory
     {
         private IList<MDExamCategory> _examCategories = new List<MDExamCategory>();
         private string _amka = "";
         private bool _patientsConsent;
+
+        public event EventHandler<PrescriptionEventArgs> PrescriptionPreviewRequested;
+        public event EventHandler<ReferralEventArgs> ReferralPreviewRequested;
 
         public UCPatientHistory()
         {
@@ -107,6 +111,11 @@ namespace eDoctor.Common.Controls
         private void PreviewPrescription_Click(object sender, RoutedEventArgs e)
         {
             HistoryMedicine medicine = (HistoryMedicine)((FrameworkElement)sender).DataContext;
+            if (PrescriptionPreviewRequested != null)
+            {
+                PrescriptionPreviewRequested(this, new PrescriptionEventArgs(medicine.PrescriptionNum) { IsFromHistory = true, HistoryAMKA = _amka });
+                return;
+            }
             AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.GET_PRESCRIPTION_FROM_HISTORY);
             cmd.data["preBarcode"] = medicine.PrescriptionNum;
             ShowInViewer(cmd);
@@ -115,6 +124,11 @@ namespace eDoctor.Common.Controls
         private void PreviewReferral_Click(object sender, RoutedEventArgs e)
         {
             HistoryReferral referral = (HistoryReferral)((FrameworkElement)sender).DataContext;
+            if (ReferralPreviewRequested != null)
+            {
+                ReferralPreviewRequested(this, new ReferralEventArgs(referral.ReferralNum) { IsFromHistory = true, HistoryAMKA = _amka });
+                return;
+            }
             AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.GET_REFERRAL_FROM_HISTORY);
             cmd.data["refBarcode"] = referral.ReferralNum;
             ShowInViewer(cmd);
