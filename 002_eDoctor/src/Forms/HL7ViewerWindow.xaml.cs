@@ -1,5 +1,4 @@
 using eDoctor.Common;
-using eDoctor.Common.Resources;
 using eDoctor.ViewModel;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using Newtonsoft.Json;
@@ -431,6 +430,23 @@ namespace eDoctor.Forms
             {
                 ExceptionPolicy.HandleException(ex, "UIPolicy");
                 MessageBox.Show("Σφάλμα κατά την άντληση της συνταγής.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+        }
+
+        /// <summary>
+        /// The visit shown was cancelled (CANCEL_VISIT); the opener reads VisitWasCancelled.
+        /// </summary>
+        public void VisitCancelled(JSVisit jsVisit)
+        {
+            try
+            {
+                this.VisitWasCancelled = true;
+                this.ManagedBarcode = jsVisit.visitBarcode.value;
+            }
+            catch (Exception ex)
+            {
+                ExceptionPolicy.HandleException(ex, "UIPolicy");
+                MessageBox.Show("Σφάλμα κατά την άντληση της επίσκεψης.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

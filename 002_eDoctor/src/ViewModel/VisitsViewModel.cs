@@ -19,6 +19,21 @@ using System.Windows.Input;
 
 namespace eDoctor.ViewModel
 {
+    /// <summary>
+    /// A count of the visits of one submission period (month, MM/yyyy).
+    /// </summary>
+    public class ap<K, V>
+    {
+        public ap(K visitMonthDate, V grpNum)
+        {
+            VisitMonthDate = visitMonthDate;
+            this.grpNum = grpNum;
+        }
+
+        public K VisitMonthDate { get; set; }
+        public V grpNum { get; set; }
+    }
+
     public class VisitsViewModel : NavigationViewModel
     {
         private IDataContext _context;
@@ -112,10 +127,56 @@ namespace eDoctor.ViewModel
             /// </summary>
             public bool HasDistanceLessThan(VisitExt visitExtNext, int iMinutes)
             {
-                return (visitExtNext.V.VisitDate - this.V.VisitDate).TotalMinutes < 15;
+                return (visitExtNext.V.VisitDate - this.V.VisitDate).TotalMinutes < iMinutes;
             }
 
             public bool HasInvalidDistanceFromNextXreosimi {get;set;}
+
+            /// <summary>
+            /// For every registered visit, finds the next registered visit on the same day and flags
+            /// it if the gap is under 15 minutes. The scan stops at the first visit on another day,
+            /// which relies on Visits being sorted by date.
+            /// </summary>
+            internal static void SetValidDistancesForRegisteredVisits(ICollection<VisitExt> Visits)
+            {
+                for (Int32 i = 0; i < Visits.Count; i++)
+                {
+                    // ElementAt on the ICollection is linear for non-list collections. Visits is
+                    // assigned a List here, so the access is indexed.
+                    VisitExt currentVisical = Visits.ElementAt(i);
+                    if (currentVisical.isXreosimi())
+                    {
+                        int nextVisicalIdx = i;
+                        VisitExt nextVisicalXreosimi = null;
+                        while (nextVisicalIdx < Visits.Count - 1)
+                        {
+                            nextVisicalIdx++;
+                            VisitExt nextVisical = Visits.ElementAt(nextVisicalIdx);
+                            if (!nextVisical.IsInSameDay(currentVisical))
+                            {
+                                break;
+                            }
+                            if (nextVisical.RegisteredEDiagnosis)
+                            {
+                                nextVisicalXreosimi = nextVisical;
+                                break;
+                            }
+                        }
+
+                        if (nextVisicalXreosimi != null)
+                        {
+                            if (currentVisical.HasDistanceLessThan(nextVisicalXreosimi, 15))
+                            {
+                                nextVisicalXreosimi.HasInvalidDistanceFromNextXreosimi = true;
+                            }
+                            else
+                            {
+                                nextVisicalXreosimi.HasInvalidDistanceFromNextXreosimi = false;
+                            }
+                        }
+                    }
+                }
+            }
 
             /// <summary>
             /// When the no-paper flag is set, the number is taken from the first prescription. If
@@ -676,58 +737,11 @@ namespace eDoctor.ViewModel
                 {
                     Visits = data.OrderBy(vExt=>vExt.V.VisitDate).ToList();
 
-                    SetValidDistancesForRegisteredVisits();
+                    VisitExt.SetValidDistancesForRegisteredVisits(Visits);
                     DataLoading = false;
                 });
             };
             worker.RunWorkerAsync();
-        }
-
-        /// <summary>
-        /// For every registered visit from index 1 on, finds the next registered visit on the same
-        /// day and flags it if the gap is under 15 minutes. The scan stops at the first visit on
-        /// another day, which relies on Visits being sorted by date. Index 0 is never the "current"
-        /// visit, so the first visit in the list is never the one measured from.
-        /// </summary>
-        private void SetValidDistancesForRegisteredVisits()
-        {
-            for (Int32 i = 1; i < Visits.Count; i++)
-            {
-                // ElementAt on the ICollection is linear for non-list collections. Visits is
-                // assigned a List here, so the access is indexed.
-                VisitExt currentVisical = Visits.ElementAt(i);
-                if (currentVisical.isXreosimi())
-                {
-                    int nextVisicalIdx = i;
-                    VisitExt nextVisicalXreosimi = null;
-                    while (nextVisicalIdx < Visits.Count - 1)
-                    {
-                        nextVisicalIdx++;
-                        VisitExt nextVisical = Visits.ElementAt(nextVisicalIdx);
-                        if (!nextVisical.IsInSameDay(currentVisical))
-                        {
-                            break;
-                        }
-                        if (nextVisical.RegisteredEDiagnosis)
-                        {
-                            nextVisicalXreosimi = nextVisical;
-                            break;
-                        }
-                    }
-
-                    if (nextVisicalXreosimi != null)
-                    {
-                        if (currentVisical.HasDistanceLessThan(nextVisicalXreosimi, 15))
-                        {
-                            nextVisicalXreosimi.HasInvalidDistanceFromNextXreosimi = true;
-                        }
-                        else
-                        {
-                            nextVisicalXreosimi.HasInvalidDistanceFromNextXreosimi = false;
-                        }
-                    }
-                }
-            }
         }
 
         /// <summary>
