@@ -140,8 +140,8 @@ namespace VendorServices
         }
 
         /// <summary>
-        /// createupdate (packs replace the stored ones with the same ID, others are added) and read
-        /// of the referral-pack service.
+        /// createupdate (the program sends the doctor's whole list, which replaces the stored one,
+        /// so deleted and reordered packs stay so) and read of the referral-pack service.
         /// </summary>
         private JObject EasyPacks(string operation, JObject request)
         {
@@ -149,14 +149,9 @@ namespace VendorServices
             switch (operation.ToLowerInvariant())
             {
                 case "createupdate":
+                    account.Packs.Clear();
                     foreach (JObject pack in (request["referralPacks"] as JArray ?? new JArray()).OfType<JObject>())
-                    {
-                        JObject stored = account.Packs.OfType<JObject>().FirstOrDefault(p => (int?)p["ID"] == (int?)pack["ID"]);
-                        if (stored != null)
-                            stored.Replace(pack);
-                        else
-                            account.Packs.Add(pack);
-                    }
+                        account.Packs.Add(pack);
                     return Ok("Αποθηκεύτηκαν " + account.Packs.Count + " πακέτα.");
                 case "read":
                     JObject reply = Ok("OK");
