@@ -33,6 +33,16 @@ namespace Obvatia.Parsing.Model
         }
 
         /// <summary>
+        /// Replaces the field's text; a field that the layout does not have throws ParseException.
+        /// </summary>
+        public void SetStringFieldValue(string fieldId, string value)
+        {
+            if (!values.ContainsKey(fieldId))
+                throw new ParseException("Line " + config.Name + " has no field " + fieldId + ".", null);
+            values[fieldId] = value;
+        }
+
+        /// <summary>
         /// The field read as a date in one of the configured formats; null when it is empty or
         /// reads as none of them.
         /// </summary>
