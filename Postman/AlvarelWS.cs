@@ -393,6 +393,55 @@ namespace Postman
                         break;
                     }
 
+                // The patient's biometric values with the catalogue of measurements; a change
+                // answers with the values as they stand after it.
+                case AlvarelWS_OPERATION.WI_getBiometrics:
+                    r["BiometricData"] = service.GetXml<Xsd.SearchBiometricData.SearchBiometricData>("biometrics");
+                    r["patientBiometrics"] = service.GetXml<Xsd.GetPatientBiovalues.GetPatientBiovalues>("patients/" + ServiceClient.Segment(Arg(cmd, "amka")) + "/biometrics");
+                    break;
+
+                case AlvarelWS_OPERATION.WI_setBiometrics:
+                    r["patientBiometrics"] = service.PostXml<Xsd.GetPatientBiovalues.GetPatientBiovalues>("patients/" + ServiceClient.Segment(Arg(cmd, "amka")) + "/biometrics", Arg(cmd, "body"));
+                    break;
+
+                // A patient's details changed, a patient with a European health insurance card
+                // (EKAA) entered, and the code lists of their form.
+                case AlvarelWS_OPERATION.WI_getPatientData:
+                    r["genders"] = service.GetXml<Xsd.SearchGenders.SearchGenders>("genders");
+                    r["countries"] = service.GetXml<Xsd.SearchCountries.SearchCountries>("countries");
+                    break;
+
+                case AlvarelWS_OPERATION.WI_updatePatient:
+                    r["patient"] = service.PostXml<Xsd.SearchPatientInfo.SearchPatientInfo>("patients/" + ServiceClient.Segment(Arg(cmd, "amka")), Arg(cmd, "body"));
+                    break;
+
+                case AlvarelWS_OPERATION.WI_createPatient:
+                    r["patient"] = service.PostXml<Xsd.SearchPatientInfo.SearchPatientInfo>("patients", Arg(cmd, "body"));
+                    break;
+
+                // A new reference of the patient to another doctor, and the categories of doctors
+                // and the specialities it can be made to.
+                case AlvarelWS_OPERATION.WI_getRelocationData:
+                    r["CategoriesOfReferenceDoctors"] = service.GetAllPages<Xsd.SearchCategoriesOfReferenceDoctors.SearchCategoriesOfReferenceDoctors>("reference-doctor-categories",
+                        page => page.contents == null ? 0 : page.contents.Count, page => page.totalEntries);
+                    r["MedicalSpecialities"] = service.GetAllPages<Xsd.SearchMedicalSpecialities.SearchMedicalSpecialities>("specialities", page => page.contents == null ? 0 : page.contents.Count, page => null);
+                    break;
+
+                case AlvarelWS_OPERATION.WI_relocate:
+                    r["reference"] = service.PostJson(ServiceClient.WithQuery("references", "visitId", OptionalArg(cmd, "activeVisitId")), Json((JSReference)cmd.data["Reference"]));
+                    break;
+
+                // The patient's intolerances to the substances of a treatment protocol.
+                case AlvarelWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_SAVE_INTOLERANCES:
+                    service.Post(ProtocolPath(Arg(cmd, "amka"), Arg(cmd, "trProtocolId")) + "/intolerances", Arg(cmd, "body"));
+                    break;
+
+                // The patient is bound to the doctor's e-prescription user: their prescriptions
+                // can then be sent to them without paper.
+                case AlvarelWS_OPERATION.WS_OPERATION_I_PRESCRIPTION_ACTIVE_USER_BIND:
+                    service.Post("patients/" + ServiceClient.Segment(Arg(cmd, "amka")) + "/bind");
+                    break;
+
                 default:
                     throw new NotSupportedException("Η λειτουργία " + cmd.wsOperation + " δεν εκτελείται από την υπηρεσία ηλεκτρονικής συνταγογράφησης.");
             }
@@ -499,6 +548,12 @@ namespace Postman
         public static List<Xsd.SearchDoctorFavoriteExaminations.SearchDoctorFavoriteExaminations> getDoctorFavoriteExaminations()
         {
             return SessionService().GetAllPages<Xsd.SearchDoctorFavoriteExaminations.SearchDoctorFavoriteExaminations>("doctor/favorite-examinations",
+                page => page.contents == null ? 0 : page.contents.Count, page => null);
+        }
+
+        public static List<Xsd.SearchIntolerances.SearchIntolerances> getTreatmentProtocolIntolerances(string treatmentProtocolId)
+        {
+            return SessionService().GetAllPages<Xsd.SearchIntolerances.SearchIntolerances>("protocols/" + ServiceClient.Segment(treatmentProtocolId) + "/intolerances",
                 page => page.contents == null ? 0 : page.contents.Count, page => null);
         }
 

@@ -18,7 +18,7 @@ namespace EPrescriptionService
         /// Code lists and other documents that are served as they are stored (one page at a time
         /// when they are lists).
         /// </summary>
-        private static readonly string[] StoredLists = { "application-parameters", "allergies/types", "allergies/reactions", "specialities", "consumables/types", "social-insurances", "doctor/protocols", "doctor/favorite-examinations", "override-types" };
+        private static readonly string[] StoredLists = { "application-parameters", "allergies/types", "allergies/reactions", "specialities", "consumables/types", "social-insurances", "doctor/protocols", "doctor/favorite-examinations", "override-types", "biometrics", "genders", "countries", "reference-doctor-categories" };
 
         private Reply EPrescription(string method, string path, NameValueCollection query, string body, Doctor doctor)
         {
@@ -109,6 +109,41 @@ namespace EPrescriptionService
             if ((m = Route(path, "patients/([^/]+)/protocols/([^/]+)/steps/([^/]+)/(substances|repeat)")).Success)
                 return Xml(store.GetXml("protocols/" + m.Groups[2].Value + "/steps/" + m.Groups[3].Value + "/substances")
                     ?? throw NotFound("Λείπουν οι παράμετροι του βήματος του θεραπευτικού πρωτοκόλλου.", m.Groups[3].Value));
+            if ((m = Route(path, "protocols/([^/]+)/intolerances")).Success && method == "GET")
+                return Xml(Page(store.GetXml(path) ?? new XElement("SearchIntolerances", new XElement("contents")), query));
+            if ((m = Route(path, "patients/([^/]+)/protocols/([^/]+)/intolerances")).Success && method == "POST")
+            {
+                store.Put(path, XElement.Parse(body).ToString());
+                return Empty();
+            }
+            if ((m = Route(path, "patients/([^/]+)/biometrics")).Success)
+                return Xml(method == "POST" ? UpdateBiometrics(path, XElement.Parse(body)) : store.GetXml(path) ?? new XElement("GetPatientBiovalues"));
+            if ((m = Route(path, "patients/([^/]+)/bind")).Success && method == "POST")
+            {
+                // Bound to the doctor's e-prescription user, the patient takes prescriptions without paper.
+                if (store.Get("patients/" + m.Groups[1].Value) == null)
+                    throw NotFound("Ο ασθενής δεν βρέθηκε.", m.Groups[1].Value);
+                store.Put("patients/" + m.Groups[1].Value + "/consent/prescriptions", new XElement("GetPatientConsentForNoPaperPrescription", new XElement("Consent", "1")).ToString());
+                return Empty();
+            }
+            if (path == "patients" && method == "POST")
+                return Xml(SavePatient(null, XElement.Parse(body)));
+            if ((m = Route(path, "patients/([^/]+)")).Success && method == "POST")
+                return Xml(SavePatient(m.Groups[1].Value, XElement.Parse(body)));
+            if (path == "references" && method == "POST")
+            {
+                // A new reference of the patient, numbered as the references stored, which another
+                // doctor finds by its number.
+                JObject reference = JObject.Parse(body);
+                if (store.Get("patients/" + Field(reference, "patientAMKA")) == null)
+                    throw new ServiceException(400, 167, "Ο ασθενής της παραπομπής δεν είναι έγκυρος.", Field(reference, "patientAMKA"));
+                string number = (store.Under("references/").Count() + 1).ToString(CultureInfo.InvariantCulture);
+                reference["barcode"] = number;
+                reference["madeBy"] = doctor.Amka;
+                reference["visitId"] = query["visitId"];
+                store.Put("references/" + number, reference.ToString(Formatting.None));
+                return Json(reference.ToString(Formatting.None));
+            }
             if ((m = Route(path, "patients/([^/]+)/references")).Success && method == "POST")
                 return Json(AnswerReference(doctor, m.Groups[1].Value, query["visitId"], JObject.Parse(body)).ToString(Formatting.None));
             if ((m = Route(path, "patients/([^/]+)(/opinions/[^/]+)?")).Success && method == "GET")
@@ -351,6 +386,57 @@ namespace EPrescriptionService
             return allergies;
         }
 
+        /// <summary>
+        /// Enters a patient (amka null: a new one, whose id must be free) or changes the details
+        /// of one: the elements sent replace those held.
+        /// </summary>
+        private XElement SavePatient(string amka, XElement change)
+        {
+            string id = amka ?? ((string)change.Element("amka") ?? "").Trim();
+            XElement patient = store.GetXml("patients/" + id);
+            if (amka == null && (id.Length == 0 || patient != null))
+                throw new ServiceException(409, 409, "Υπάρχει ήδη ασθενής με αυτόν τον αριθμό ή δεν δόθηκε αριθμός.", id);
+            if (amka != null && patient == null)
+                throw NotFound("Ο ασθενής δεν βρέθηκε.", amka);
+            if (patient == null)
+                patient = new XElement("SearchPatientInfo", new XElement("amka", id), new XElement("patientPartExceptions"), new XElement("activeInsurances"));
+            foreach (XElement element in change.Elements().Where(e => e.Name != "amka"))
+            {
+                XElement held = patient.Element(element.Name);
+                if (held != null)
+                    held.ReplaceWith(element);
+                else
+                    patient.Element("patientPartExceptions").AddBeforeSelf(element);
+            }
+            store.Put("patients/" + id, patient.ToString());
+            return patient;
+        }
+
+        /// <summary>
+        /// Sets the patient's biometric values (a Collection of items): each measurement of the
+        /// catalogue sent takes its new value, dated now; a blank value removes it.
+        /// </summary>
+        private XElement UpdateBiometrics(string path, XElement change)
+        {
+            XElement values = store.GetXml(path) ?? new XElement("GetPatientBiovalues");
+            XElement catalogue = store.GetXml("biometrics") ?? new XElement("SearchBiometricData");
+            foreach (XElement item in change.Elements("item"))
+            {
+                string id = (string)item.Element("biometricsPool").Element("id");
+                XElement known = catalogue.Descendants("id").Where(e => e.Value == id).Select(e => e.Parent).FirstOrDefault();
+                if (known == null)
+                    throw NotFound("Η βιομετρική μέτρηση δεν υπάρχει.", id);
+                values.Elements("item").Where(v => (string)v.Element("biometricsPool").Element("id") == id).Remove();
+                string value = ((string)item.Element("bioValue") ?? "").Trim();
+                if (value.Length > 0)
+                    values.Add(new XElement("item", new XElement("bioValue", value),
+                        new XElement("biometricsPool", new XElement("id", id), new XElement(known.Element("description")), new XElement(known.Element("mesUnit"))),
+                        new XElement("dateInserted", Now())));
+            }
+            store.Put(path, values.ToString());
+            return values;
+        }
+
         /// <summary>Keeps the doctor's answer to a reference of the patient.</summary>
         private JObject AnswerReference(Doctor doctor, string amka, string visitId, JObject reference)
         {
@@ -370,7 +456,7 @@ namespace EPrescriptionService
         private XElement References(Doctor doctor, string direction, string amka)
         {
             IEnumerable<JObject> references = store.Under("references/").Select(r => JObject.Parse(r.Value)).Where(r => Field(r, "patientAMKA") == amka);
-            references = direction == "outgoing" ? references.Where(r => (string)r["answeredBy"] == doctor.Amka) : references.Where(r => (string)r["answeredBy"] != doctor.Amka);
+            references = direction == "outgoing" ? references.Where(r => (string)r["answeredBy"] == doctor.Amka) : references.Where(r => (string)r["answeredBy"] != doctor.Amka && (string)r["madeBy"] != doctor.Amka);
             List<XElement> items = references.Select(r => new XElement("item")).ToList();
             return new XElement(direction == "outgoing" ? "SearchReferenceOfSameDoctor" : "SearchReferenceOfAnotherDoctor",
                 new XElement("totalEntries", items.Count), new XElement("contents", items));

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
 namespace Model.DoctorApi.GeneratedClassFromXSD.SearchBiometricData
 {
     /// <summary>
@@ -5,5 +8,14 @@ namespace Model.DoctorApi.GeneratedClassFromXSD.SearchBiometricData
     /// </summary>
     public class SearchBiometricData
     {
+        [XmlArrayItem("item")]
+        public List<PageItem> contents { get; set; }
+    }
+
+    public class PageItem
+    {
+        public string id { get; set; }
+        public string description { get; set; }
+        public string mesUnit { get; set; }
     }
 }

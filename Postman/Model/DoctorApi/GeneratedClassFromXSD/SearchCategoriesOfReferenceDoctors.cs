@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
 namespace Model.DoctorApi.GeneratedClassFromXSD.SearchCategoriesOfReferenceDoctors
 {
     /// <summary>
@@ -5,5 +8,14 @@ namespace Model.DoctorApi.GeneratedClassFromXSD.SearchCategoriesOfReferenceDocto
     /// </summary>
     public class SearchCategoriesOfReferenceDoctors
     {
+        [XmlArrayItem("item")]
+        public List<PageItem> contents { get; set; }
+        public string totalEntries { get; set; }
+    }
+
+    public class PageItem
+    {
+        public string id { get; set; }
+        public string description { get; set; }
     }
 }

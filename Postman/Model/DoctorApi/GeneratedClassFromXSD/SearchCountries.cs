@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
 namespace Model.DoctorApi.GeneratedClassFromXSD.SearchCountries
 {
     /// <summary>
@@ -5,6 +8,8 @@ namespace Model.DoctorApi.GeneratedClassFromXSD.SearchCountries
     /// </summary>
     public class SearchCountries
     {
+        [XmlArrayItem("item")]
+        public List<PageItem> contents { get; set; }
     }
 
     public class PageItem

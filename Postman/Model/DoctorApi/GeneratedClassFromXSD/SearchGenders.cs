@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
 namespace Model.DoctorApi.GeneratedClassFromXSD.SearchGenders
 {
     /// <summary>
@@ -5,6 +8,8 @@ namespace Model.DoctorApi.GeneratedClassFromXSD.SearchGenders
     /// </summary>
     public class SearchGenders
     {
+        [XmlElement("item")]
+        public List<ListItem> item { get; set; }
     }
 
     public class ListItem

@@ -14,6 +14,9 @@ namespace Model.DoctorApi.GeneratedClassFromXSD.SearchIntolerances
 
     public class PageItem
     {
+        public string id { get; set; }
+        public string description { get; set; }
+        public string ordinal { get; set; }
         public PageItemActiveSubstance activeSubstance { get; set; }
     }
 
