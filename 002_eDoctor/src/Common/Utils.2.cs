@@ -73,6 +73,15 @@ namespace eDoctor.Common
                         case AlvarelWS_OPERATION.YPOSTIRIKTIKA_ASTHENI_SINTAGOLOGISIS_OU_DRWNTOS:
                             runFun_WithDispatcher(responseCallbacks.NotifyStepMissingParameters);
                             return;
+                        case AlvarelWS_OPERATION.WI_updatePatient:
+                            runFun_WithDispatcher(responseCallbacks.NotifyUpdatePatientError);
+                            return;
+                        case AlvarelWS_OPERATION.WI_setBiometrics:
+                            runFun_WithDispatcher(responseCallbacks.NotifyBiometricsUpdateError);
+                            return;
+                        case AlvarelWS_OPERATION.WI_createPatient:
+                            runFun_WithDispatcher(responseCallbacks.NotifyEKAAPatientSaveError);
+                            return;
                         case AlvarelWS_OPERATION.ENARXI_VIMATOS_ANTIMETOPISIS_ASTHENI:
                             runFun_WithDispatcher(responseCallbacks.NotifyWizardMissingParameters);
                             return;
@@ -329,6 +338,36 @@ namespace eDoctor.Common
                             break;
                         case AlvarelWS_OPERATION.WI_getHistory:
                             runFun_WithDispatcher(replyHandlers.bzc);
+                            break;
+                        case AlvarelWS_OPERATION.WI_getBiometrics:
+                            runFun_WithDispatcher(replyHandlers.byx);
+                            runFun_WithDispatcher(replyHandlers.byt);
+                            break;
+                        case AlvarelWS_OPERATION.WI_setBiometrics:
+                            runFun_WithDispatcher(replyHandlers.byu);
+                            break;
+                        case AlvarelWS_OPERATION.WI_getPatientData:
+                            runFun_WithDispatcher(replyHandlers.bys);
+                            break;
+                        case AlvarelWS_OPERATION.WI_updatePatient:
+                            runFun_WithDispatcher(replyHandlers.byr);
+                            break;
+                        case AlvarelWS_OPERATION.WI_createPatient:
+                            runFun_WithDispatcher((Action)delegate
+                            {
+                                if (ws_Cmd.data["WSCaller"] is eDoctor.Forms.CreateEKAAPatientWindow)
+                                    ((eDoctor.Forms.CreateEKAAPatientWindow)ws_Cmd.data["WSCaller"]).EKAAPatientCreated();
+                            });
+                            break;
+                        case AlvarelWS_OPERATION.WI_getRelocationData:
+                            runFun_WithDispatcher(replyHandlers.byj);
+                            break;
+                        case AlvarelWS_OPERATION.WI_relocate:
+                            runFun_WithDispatcher((Action)delegate
+                            {
+                                if (ws_Cmd.data["WSCaller"] is eDoctor.Forms.NewReferenceWindow)
+                                    ((eDoctor.Forms.NewReferenceWindow)ws_Cmd.data["WSCaller"]).ReferenceSaved((string)responseCallbacks.syncMsg.wsResponses["reference"]);
+                            });
                             break;
                     }
                 }

@@ -647,13 +647,13 @@ namespace eDoctor.Common
         }
 
         /// <summary>
-        /// Dispatcher.CurrentDispatcher returns the dispatcher of the calling thread and creates
-        /// one if that thread has none. Invoke then runs the action synchronously. It therefore
-        /// reaches UI objects safely only when RunWS is already on their thread.
+        /// Runs the action synchronously on the program's UI thread, where the windows it reaches
+        /// live, whichever thread the service call ran on (without an application, on the calling
+        /// thread's dispatcher).
         /// </summary>
         public static void runFun_WithDispatcher(Action act)
         {
-            Dispatcher.CurrentDispatcher.Invoke(act);
+            (Application.Current != null ? Application.Current.Dispatcher : Dispatcher.CurrentDispatcher).Invoke(act);
         }
 
         /// <summary>

@@ -85,6 +85,12 @@ namespace eDoctor.Common.Controls
             RaisePatientAction(PatientOperation.QUESTIONNAIRE);
         }
 
+        private void btnMoreOptions_Click(object sender, RoutedEventArgs e)
+        {
+            MainViewModel.PatientAMKA = Patient.PersonalDetail.AMKA;
+            new Forms.MoreOptionsWindow { Owner = Window.GetWindow(this) }.ShowDialog();
+        }
+
         private void btnGDPR_Click(object sender, RoutedEventArgs e)
         {
             if (GDPRPrintRequested != null)

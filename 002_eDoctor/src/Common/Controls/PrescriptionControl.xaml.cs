@@ -601,22 +601,9 @@ namespace eDoctor.Common.Controls
 					string medicines = string.Join(", ", barcodesOfMedsWithProtocolsForFix.Where(p => p.Value == protocol)
 						.Select(p => MDMedicines.Where(m => m.Barcode == p.Key).Select(m => m.CommercialName + " " + m.FormCode).FirstOrDefault() ?? p.Key));
 
-					UCSelectTreatmentProtocolStep ucStep = new UCSelectTreatmentProtocolStep();
-					ucStep.PatientAMKA = PatientInfo.AMKA;
-					ucStep.setTreatmentProtocol(protocol);
-					Window window = new Window
-					{
-						Title = protocol.treatmentProtocol.description + " - " + medicines,
-						Content = ucStep,
-						Owner = Application.Current.MainWindow,
-						Width = 700,
-						Height = 400,
-						WindowStartupLocation = WindowStartupLocation.CenterOwner
-					};
-					ucStep.RepeatStepEvent += (s, e) => Utils.callWsForSynt(ucStep.RepeatStepCommand, null, false, true);
-					ucStep.StepSubmitted += (s, e) => window.DialogResult = true;
-					ucStep.ProtocolDeactivated += (s, e) => window.DialogResult = true;
-					bAllFixed &= window.ShowDialog() == true;
+					Forms.TreatmentProtocolWizardWindow wizard = new Forms.TreatmentProtocolWizardWindow(PatientInfo.AMKA, protocol) { Owner = Application.Current.MainWindow };
+					wizard.Title += " - " + medicines;
+					bAllFixed &= wizard.ShowDialog() == true;
 				}
 
 				if (bAllFixed && _lastWsCmd != null)

@@ -248,6 +248,7 @@ namespace eDoctor.Common.Controls
                     {
                         // The doctor updates the patient's card first; nothing is submitted.
                         _automations.Clear();
+                        EditPatient();
                         return;
                     }
                 }
@@ -260,6 +261,43 @@ namespace eDoctor.Common.Controls
                 ExceptionPolicy.HandleException(ex, "UIPolicy");
                 MessageBox.Show("Σφάλμα κατά την άντληση των στοιχείων του ασθενή.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error);
             }
+        }
+
+        private void btnNewEKAAPatient_Click(object sender, RoutedEventArgs e)
+        {
+            CreateEKAAPatientWindow frm = new CreateEKAAPatientWindow { Owner = Window.GetWindow(this) };
+            if (frm.ShowDialog() == true)
+                ShowPatient(frm.PatientInfo);
+        }
+
+        /// <summary>
+        /// The patient's details changed at the service are shown as the service returned them.
+        /// </summary>
+        private void EditPatient()
+        {
+            EditPatientDataWindow frm = new EditPatientDataWindow(_patientInfo) { Owner = Window.GetWindow(this) };
+            if (frm.ShowDialog() == true)
+                ShowPatient(frm.PatientInfo);
+        }
+
+        private void btnEditPatient_Click(object sender, RoutedEventArgs e)
+        {
+            if (_patientInfo != null)
+                EditPatient();
+        }
+
+        private void btnBiometrics_Click(object sender, RoutedEventArgs e)
+        {
+            JSVisit visit = CurrentVisit();
+            if (visit != null)
+                new PatientBiometricsWindow(visit.patientAMKA.value) { Owner = Window.GetWindow(this) }.ShowDialog();
+        }
+
+        private void btnNewReference_Click(object sender, RoutedEventArgs e)
+        {
+            JSVisit visit = CurrentVisit();
+            if (visit != null)
+                new NewReferenceWindow(visit.patientAMKA.value, visit.visitBarcode.value) { Owner = Window.GetWindow(this) }.ShowDialog();
         }
 
         private void btnSubmitVisit_Click(object sender, RoutedEventArgs e)
