@@ -399,14 +399,21 @@ namespace EPrescriptionService
             if (amka != null && patient == null)
                 throw NotFound("Ο ασθενής δεν βρέθηκε.", amka);
             if (patient == null)
-                patient = new XElement("SearchPatientInfo", new XElement("amka", id), new XElement("patientPartExceptions"), new XElement("activeInsurances"));
+                patient = new XElement("SearchPatientInfo", new XElement("amka", id), new XElement("greekCitizen", "false"), new XElement("showInfo", "false"),
+                    new XElement("euPpa", "false"), new XElement("ekasLoss", "false"), new XElement("patientPartExceptions"), new XElement("activeInsurances"));
             foreach (XElement element in change.Elements().Where(e => e.Name != "amka"))
             {
+                // Flags as the service writes them; the gender and country as its code lists hold them.
+                if (element.Value == "True" || element.Value == "False")
+                    element.Value = element.Value.ToLowerInvariant();
+                XElement listed = element.Name == "sex" ? store.GetXml("genders").Elements("item").FirstOrDefault(i => (string)i.Element("id") == (string)element.Element("id"))
+                    : element.Name == "country" ? store.GetXml("countries").Descendants("item").FirstOrDefault(i => (string)i.Element("Id") == (string)element.Element("Id")) : null;
+                XElement value = listed == null ? element : new XElement(element.Name, listed.Elements());
                 XElement held = patient.Element(element.Name);
                 if (held != null)
-                    held.ReplaceWith(element);
+                    held.ReplaceWith(value);
                 else
-                    patient.Element("patientPartExceptions").AddBeforeSelf(element);
+                    patient.Element("patientPartExceptions").AddBeforeSelf(value);
             }
             store.Put("patients/" + id, patient.ToString());
             return patient;

@@ -285,6 +285,75 @@ namespace eDoctor.Tests
         }
 
         [Fact]
+        public void PatientsBiometricValuesAreChangedAndReadBackWithTheCatalogue()
+        {
+            AlvarelWS_CMD set = Command(AlvarelWS_OPERATION.WI_setBiometrics);
+            set.data["amka"] = Patient;
+            set.data["body"] = eDoctor.Common.ConvertersFromModelToUIClass.convertBiometricItemsToXML(new List<eDoctor.Entities.BiometricItem>
+            {
+                new eDoctor.Entities.BiometricItem { ID = "1", biovalue = "82" }, new eDoctor.Entities.BiometricItem { ID = "2", biovalue = "171" }
+            });
+            Run(set);
+            set.data["body"] = eDoctor.Common.ConvertersFromModelToUIClass.convertBiometricItemsToXML(new List<eDoctor.Entities.BiometricItem> { new eDoctor.Entities.BiometricItem { ID = "2", biovalue = "" } });
+            Run(set);
+
+            AlvarelWS_CMD get = Command(AlvarelWS_OPERATION.WI_getBiometrics);
+            get.data["amka"] = Patient;
+            WsResponseToUI reply = Run(get);
+            Assert.Equal(3, ((Xsd.SearchBiometricData.SearchBiometricData)reply.wsResponses["BiometricData"]).contents.Count);
+            eDoctor.Entities.BiometricItem weight = Assert.Single(eDoctor.Common.ConvertersFromModelToUIClass.convertToBiometricItems((Xsd.GetPatientBiovalues.GetPatientBiovalues)reply.wsResponses["patientBiometrics"]));
+            Assert.Equal(new[] { "1", "82", "kg" }, new[] { weight.ID, weight.biovalue, weight.unit });
+            Assert.NotNull(weight.InsertDate);
+        }
+
+        [Fact]
+        public void EuropeanCardPatientIsEnteredOnceAndTheirDetailsChanged()
+        {
+            eDoctor.Entities.PatientInfo patient = new eDoctor.Entities.PatientInfo
+            {
+                AMKA = "DE000000000000000042", FirstName = "ANNA", LastName = "SCHMIDT", BirthDate = new DateTime(1985, 3, 2),
+                Sex = new Xsd.SearchGenders.ListItem { id = "2" }, Country = new Xsd.SearchCountries.PageItem { Id = "2" }, City = "BERLIN",
+                euPpa = true, euSocialInsurance = "AOK", euRegistryNo = "80276", euCardExpiration = new DateTime(2030, 1, 31)
+            };
+            AlvarelWS_CMD create = Command(AlvarelWS_OPERATION.WI_createPatient);
+            create.data["body"] = eDoctor.Common.ConvertersFromModelToUIClass.convertPatientInfoToXML(patient);
+            Run(create);
+            Assert.True(AlvarelWS.runOperation(create).hasError());
+
+            patient.City = "ΑΘΗΝΑ";
+            AlvarelWS_CMD update = Command(AlvarelWS_OPERATION.WI_updatePatient);
+            update.data["amka"] = patient.AMKA;
+            update.data["body"] = eDoctor.Common.ConvertersFromModelToUIClass.convertPatientInfoForEditToXML(patient);
+            Run(update);
+
+            AlvarelWS_CMD get = Command(AlvarelWS_OPERATION.WI_getPatient);
+            get.data["amka"] = patient.AMKA;
+            eDoctor.Entities.PatientInfo stored = eDoctor.Common.ConvertersFromModelToUIClass.convertToPatientInfo((SearchPatientInfo)Run(get).wsResponses["patient"]);
+            Assert.Equal(new[] { "SCHMIDT", "ΑΘΗΝΑ", "80276" }, new[] { stored.LastName, stored.City, stored.euRegistryNo });
+            Assert.Equal(new DateTime(2030, 1, 31), stored.euCardExpiration);
+        }
+
+        [Fact]
+        public void NewReferenceIsFoundByAnotherDoctorByItsNumber()
+        {
+            WsResponseToUI data = Run(Command(AlvarelWS_OPERATION.WI_getRelocationData));
+            Assert.Equal(2, ((List<Xsd.SearchCategoriesOfReferenceDoctors.SearchCategoriesOfReferenceDoctors>)data.wsResponses["CategoriesOfReferenceDoctors"]).Sum(page => page.contents.Count));
+
+            Postman.JsonGeneratedClasses.References.JSReference reference = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.References.JSReference>(XMLandJsonUtils.LoadJsonDocument(Service.referenceJsonModel_FilePathName).ToString());
+            reference.patientAMKA.value = Patient;
+            reference.referenceCustomDiagnosis.value = "Δύσπνοια";
+            AlvarelWS_CMD relocate = Command(AlvarelWS_OPERATION.WI_relocate);
+            relocate.data["Reference"] = reference;
+            string number = (string)Newtonsoft.Json.Linq.JObject.Parse((string)Run(relocate).wsResponses["reference"])["barcode"];
+
+            AlvarelWS_CMD find = new AlvarelWS_CMD { ws_docUsername = "doctor2", ws_docPassword = "doctor2-password", wsOperation = AlvarelWS_OPERATION.WI_getRelocationData_Barcode };
+            find.data["barcode"] = number;
+            find.data["amka"] = Patient;
+            Postman.JsonGeneratedClasses.References.JSReference found = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.References.JSReference>((string)Run(find).wsResponses["reference"]);
+            Assert.Equal("Δύσπνοια", found.referenceCustomDiagnosis.value);
+        }
+
+        [Fact]
         public void EditIsOfferedOnlyForRecentPrescribedSingleDocuments()
         {
             string today = DateTime.Today.ToString("yyyyMMdd");
