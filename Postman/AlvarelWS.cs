@@ -393,6 +393,14 @@ namespace Postman
                         break;
                     }
 
+                // The patient's treatment protocols with their steps; with RetrieveProtocolsBySpecialty
+                // also the protocols of the doctor's specialty.
+                case AlvarelWS_OPERATION.WI_getTreatmentProtocols:
+                    r["TreatmentProtocols"] = service.GetXml<Xsd.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.GetUsedTreatmentProtocolsAndDiagnosisByDoctor>("patients/" + ServiceClient.Segment(Arg(cmd, "amka")) + "/protocols");
+                    if (cmd.data.ContainsKey("RetrieveProtocolsBySpecialty"))
+                        r["TreatmentProtocolsByDoctor"] = TreatmentProtocolsByDoctor(service);
+                    break;
+
                 // The patient's biometric values with the catalogue of measurements; a change
                 // answers with the values as they stand after it.
                 case AlvarelWS_OPERATION.WI_getBiometrics:

@@ -116,6 +116,8 @@ namespace EPrescriptionService
                 store.Put(path, XElement.Parse(body).ToString());
                 return Empty();
             }
+            if ((m = Route(path, "patients/([^/]+)/protocols")).Success && method == "GET")
+                return Xml(store.GetXml(path) ?? new XElement("GetUsedTreatmentProtocolsAndDiagnosisByDoctor"));
             if ((m = Route(path, "patients/([^/]+)/biometrics")).Success)
                 return Xml(method == "POST" ? UpdateBiometrics(path, XElement.Parse(body)) : store.GetXml(path) ?? new XElement("GetPatientBiovalues"));
             if ((m = Route(path, "patients/([^/]+)/bind")).Success && method == "POST")

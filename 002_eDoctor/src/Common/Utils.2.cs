@@ -76,6 +76,9 @@ namespace eDoctor.Common
                         case AlvarelWS_OPERATION.WI_updatePatient:
                             runFun_WithDispatcher(responseCallbacks.NotifyUpdatePatientError);
                             return;
+                        case AlvarelWS_OPERATION.WI_getTreatmentProtocols:
+                            runFun_WithDispatcher(responseCallbacks.NotifyTreatmentProtocolsRetrieveError);
+                            return;
                         case AlvarelWS_OPERATION.WI_setBiometrics:
                             runFun_WithDispatcher(responseCallbacks.NotifyBiometricsUpdateError);
                             return;
@@ -338,6 +341,9 @@ namespace eDoctor.Common
                             break;
                         case AlvarelWS_OPERATION.WI_getHistory:
                             runFun_WithDispatcher(replyHandlers.bzc);
+                            break;
+                        case AlvarelWS_OPERATION.WI_getTreatmentProtocols:
+                            runFun_WithDispatcher(replyHandlers.bzg);
                             break;
                         case AlvarelWS_OPERATION.WI_getBiometrics:
                             runFun_WithDispatcher(replyHandlers.byx);

@@ -3,37 +3,48 @@ using Model.DoctorApi.GeneratedClassFromXSD.GetDiagnosisOfTreatmentProtocol;
 using Model.DoctorApi.GeneratedClassFromXSD.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient;
 using Model.DoctorApi.GeneratedClassFromXSD.GetParameterOfTreatmentProtocolsByPatient;
 using Model.DoctorApi.GeneratedClassFromXSD.GetStepOfTreatmentProtocolsByPatient;
+using Model.DoctorApi.GeneratedClassFromXSD.GetTreatmentProtocolsToBeDeactivated;
+using Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor;
 using Model.DoctorApi.GeneratedClassFromXSD.GetUsedStepsOfTreatmentProtocolsByPatient;
 using Model.DoctorApi.GeneratedClassFromXSD.SearchParametersOfTreatmentProtocols;
 using Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolParameters;
 using Model.DoctorApi.GeneratedClassFromXSD.UpdateTreatmentProtocolDataBeforeFinalSaveForPatient;
 using Model.DoctorApi.GeneratedClassFromXSD.UpdateValuesOfTreatmentProtocolsByPatient;
+using eDoctor.ViewModel;
+using Postman;
 using System.Collections.Generic;
 using System.Windows;
+using System.Windows.Controls;
 using CollectionItem = Model.DoctorApi.GeneratedClassFromXSD.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItem;
 
 namespace eDoctor.Forms
 {
     /// <summary>
-    /// The wizard of a patient's treatment protocol: the doctor picks a step of the protocol
+    /// The wizard of a patient's treatment protocol (given, or chosen among the patient's protocols
+    /// that the service holds): the doctor picks a step of the protocol
     /// (UCSelectTreatmentProtocolStep) and repeats it at the service, or deactivates the protocol,
     /// or records the patient's intolerances to its substances. The service's answers to the
     /// wizard go to the step choice; a step whose parameters are missing is reported. Closes with
     /// true once a step is repeated or the protocol deactivated.
     /// </summary>
-    public partial class TreatmentProtocolWizardWindow : Window, ISetTreatmentProtocolWizardData
+    public partial class TreatmentProtocolWizardWindow : Window, ISetTreatmentProtocolWizardData, IManageTreatmentProtocol
     {
         private readonly string _patientAMKA;
-        private readonly CollectionItem _treatmentProtocol;
+        private CollectionItem _treatmentProtocol;
 
-        public TreatmentProtocolWizardWindow(string patientAMKA, CollectionItem treatmentProtocol)
+        public TreatmentProtocolWizardWindow(string patientAMKA, CollectionItem treatmentProtocol) : this(patientAMKA)
+        {
+            ShowProtocol(treatmentProtocol);
+        }
+
+        /// <summary>
+        /// The patient's protocols are asked of the service on opening, for the doctor to choose.
+        /// </summary>
+        public TreatmentProtocolWizardWindow(string patientAMKA)
         {
             InitializeComponent();
             _patientAMKA = patientAMKA;
-            _treatmentProtocol = treatmentProtocol;
-            Title = treatmentProtocol.treatmentProtocol.description;
             ucStep.PatientAMKA = patientAMKA;
-            ucStep.setTreatmentProtocol(treatmentProtocol);
             // The repeat is sent by the wizard, which hears the service's answer.
             ucStep.RepeatStepEvent += (s, e) =>
             {
@@ -43,6 +54,63 @@ namespace eDoctor.Forms
             ucStep.StepSubmitted += (s, e) => DialogResult = true;
             ucStep.ProtocolDeactivated += (s, e) => DialogResult = true;
         }
+
+        private void ShowProtocol(CollectionItem treatmentProtocol)
+        {
+            _treatmentProtocol = treatmentProtocol;
+            Title = treatmentProtocol.treatmentProtocol.description;
+            ucStep.setTreatmentProtocol(treatmentProtocol);
+            ucStep.IsEnabled = true;
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (_treatmentProtocol != null)
+                return;
+            AlvarelWS_CMD cmd = new AlvarelWS_CMD();
+            cmd.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
+            cmd.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
+            cmd.wsOperation = AlvarelWS_OPERATION.WI_getTreatmentProtocols;
+            cmd.data["amka"] = _patientAMKA;
+            cmd.data["WSCaller"] = this;
+            Utils.callWsForSynt(cmd, null, false, true);
+        }
+
+        private void cmbProtocols_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (cmbProtocols.SelectedItem is CollectionItem)
+                ShowProtocol((CollectionItem)cmbProtocols.SelectedItem);
+        }
+
+        #region IManageTreatmentProtocol
+
+        public void setPatientTreatmentProtocols(GetUsedTreatmentProtocolsAndDiagnosisByDoctor treatmentProtocolsList)
+        {
+            if (treatmentProtocolsList == null || treatmentProtocolsList.item == null || treatmentProtocolsList.item.Count == 0)
+            {
+                MessageBox.Show(this, "Ο ασθενής δεν έχει θεραπευτικά πρωτόκολλα.", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
+            }
+            cmbProtocols.ItemsSource = treatmentProtocolsList.item;
+            cmbProtocols.Visibility = Visibility.Visible;
+            cmbProtocols.SelectedIndex = 0;
+        }
+
+        // The wizard does not ask for the protocols of the doctor's specialty.
+        public void setTreatmentProtocolsByDoctor(List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolsByDoctor.PageItem> treatmentProtocolsByDoctor) { }
+
+        public void PatientTreatmentProtocolsRetrieveError(string strMessage)
+        {
+            MessageBox.Show(this, strMessage, "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+
+        public void TreatmentProtocolsToBeDeactivatedRetrieved(GetTreatmentProtocolsToBeDeactivated getTreatmentProtocolsToBeDeactivated)
+        {
+            if (new TreatmentProtocolsToBeDeactivatedWindow(_patientAMKA, _treatmentProtocol, getTreatmentProtocolsToBeDeactivated) { Owner = this }.ShowDialog() == true)
+                DialogResult = true;
+        }
+
+        #endregion
 
         /// <summary>
         /// The step cannot be repeated: the service's message says which parameters it lacks.
@@ -54,6 +122,8 @@ namespace eDoctor.Forms
 
         private void Intolerances_Click(object sender, RoutedEventArgs e)
         {
+            if (_treatmentProtocol == null)
+                return;
             TreatmentProtocolIntolerancesWindow frm = new TreatmentProtocolIntolerancesWindow(_patientAMKA, _treatmentProtocol);
             frm.Owner = this;
             frm.ShowDialog();

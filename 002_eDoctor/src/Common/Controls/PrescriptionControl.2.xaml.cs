@@ -530,6 +530,16 @@ namespace eDoctor.Common.Controls
         /// A diagnosis of one of the treatment protocols of the doctor's specialty, not yet on the
         /// prescription, is added and related to the medicines that follow that protocol.
         /// </summary>
+        /// <summary>
+        /// The wizard of the patient's treatment protocols; a step repeated there changes the
+        /// visit's steps, which the host then takes again.
+        /// </summary>
+        private void btnTreatmentProtocols_Click(object sender, RoutedEventArgs e)
+        {
+            if (new TreatmentProtocolWizardWindow(PatientInfo.AMKA) { Owner = Window.GetWindow(this) }.ShowDialog() == true && ProtocolStepsUpdated != null)
+                ProtocolStepsUpdated(this, null);
+        }
+
         private void btnProtocolICD10_Click(object sender, RoutedEventArgs e)
         {
             try
