@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using eDoctor.Common;
+using eDoctor.Common.ApiManager;
 using eDoctor.Common.myDATA;
 using eDoctor.Common.XlsExporters;
 using eDoctor.Entities;
@@ -199,6 +200,29 @@ namespace eDoctor.Tests
 
             Assert.False(EasyVivaWalletManager.ReqVivaAccessToken(out message, Convert.ToBase64String(Encoding.UTF8.GetBytes("client"))));
             Assert.Null(message);
+        }
+    
+
+        [Fact]
+        public void ReceiptServiceKeepsAReceiptOnceAndGivesItBackOnlyToItsUser()
+        {
+            string token = Convert.ToBase64String(Encoding.UTF8.GetBytes("receipts-user:secret"));
+            string hashedUser = Utilities.Utils.createHash("receipts-user");
+            ReceiptData receipt = Receipt("17", new DateTime(2024, 3, 5), 40);
+            receipt.CreateUUID(hashedUser);
+            string message;
+
+            Assert.True(EasyReceiptManager.CreateReceipt(out message, token, hashedUser, new List<ReceiptData> { receipt }));
+            Assert.False(EasyReceiptManager.CreateReceipt(out message, token, hashedUser, new List<ReceiptData> { receipt }));
+
+            List<ReceiptData> found;
+            Assert.True(EasyReceiptManager.GetReceipts(out message, token, hashedUser, out found, new DateTime(2024, 3, 1), new DateTime(2024, 3, 31)));
+            ReceiptData stored = found.Single();
+            Assert.Equal(receipt.UUID, stored.UUID);
+            Assert.Equal("17", stored.AA);
+            Assert.Equal(40, stored.Amount);
+
+            Assert.False(EasyReceiptManager.GetReceipts(out message, token, Utilities.Utils.createHash("someone-else"), out found, new DateTime(2024, 3, 1), new DateTime(2024, 3, 31)));
         }
     }
 }
