@@ -118,6 +118,9 @@ namespace EPrescriptionService
                 return Xml(Page(ChangedSince(store.GetXml(path) ?? new XElement("SearchNewOrUpdatedMedicines", new XElement("contents")), query["from"]), query));
             if (method == "GET" && path == "print")
                 return new Reply { ContentType = "application/pdf", Body = Pdf.Write(PrintLines(doctor, query)) };
+            Reply sync = Sync(method, path, query, doctor);
+            if (sync != null)
+                return sync;
             throw NotFound("Άγνωστη κλήση " + method + " " + path + ".");
         }
 
@@ -160,8 +163,9 @@ namespace EPrescriptionService
             string barcode = Field(document, BarcodeField(kind));
             if (string.IsNullOrEmpty(barcode) || barcode.Trim('0').Length == 0 || barcode.StartsWith("__"))
             {
-                long last = store.Under(kind + "/").Select(d => long.Parse(d.Key.Substring(kind.Length + 1))).DefaultIfEmpty(kind == "prescriptions" ? 1000000000000L : 2000000000000L).Max();
-                barcode = (last + 1).ToString(CultureInfo.InvariantCulture);
+                // The day of issue (yyMMdd) and a running number of seven digits.
+                long last = store.Under(kind + "/").Select(d => long.Parse(d.Key.Substring(d.Key.Length - 7))).DefaultIfEmpty(0L).Max();
+                barcode = Now().Substring(2, 6) + (last + 1).ToString("0000000", CultureInfo.InvariantCulture);
             }
             else
             {
@@ -181,6 +185,9 @@ namespace EPrescriptionService
             string startField = kind == "prescriptions" ? "prescStartDate" : "referralStartDateTime";
             if (Util.ParseDate(Field(document, startField)) == null)
                 SetField(document, startField, kind == "prescriptions" ? Now().Substring(0, 8) : Now());
+            // The last day a prescription can be dispensed: ten days after its start, in the stand-in.
+            if (kind == "prescriptions" && Util.ParseDate(Field(document, "prescDeadLineDate")) == null)
+                SetField(document, "prescDeadLineDate", Util.ParseDate(Field(document, startField)).Value.AddDays(10).ToString("yyyyMMdd", CultureInfo.InvariantCulture));
             store.Put(kind + "/" + barcode, document.ToString(Formatting.None));
             return document;
         }

@@ -90,7 +90,7 @@ namespace EPrescriptionService
 
             int next = Visits().Count(v => Field(v, "prescribingUnitId") == unitId) + 1;
             JObject visit = new JObject();
-            SetField(visit, "visitBarcode", "V" + unitId + next.ToString("0000", CultureInfo.InvariantCulture));
+            SetField(visit, "visitBarcode", unitId + next.ToString("0000", CultureInfo.InvariantCulture));
             SetField(visit, "visitStatusCode", "active");
             SetField(visit, "prescribingUnitId", unitId);
             SetField(visit, "visitStartDateTime", Now());

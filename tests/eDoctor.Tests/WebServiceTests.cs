@@ -239,7 +239,7 @@ namespace eDoctor.Tests
             cmd.data["UnitId"] = "7001";
             Dictionary<string, object> reply = Run(cmd).wsResponses;
 
-            Assert.Contains("V70010001", (string)reply["visit"]);
+            Assert.Contains("70010001", (string)reply["visit"]);
             Assert.Equal(Patient, ((SearchPatientInfo)reply["patient"]).amka);
             Assert.Equal(new[] { "S1", "S2" }, ((Xsd.GetVisitStepsTreatmentProtocol.GetVisitStepsTreatmentProtocol)reply["TreatmentProtocolSteps"]).item.Select(s => s.visitPastId));
             Assert.Equal("0", ((Xsd.GetPatientConsentForNoPaperExpres.GetPatientConsentForNoPaperExpres)reply["patientConsentForNoPaperRef"]).Consent);
