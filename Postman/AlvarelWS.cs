@@ -21,7 +21,7 @@ namespace Postman
     /// the names the screens read them by, into a WsResponseToUI, or the service's error into it.
     /// The synchronous get* calls use the credentials of the last command.
     /// </summary>
-    public static class AlvarelWS
+    public static partial class AlvarelWS
     {
         public const string ServiceUrlSetting = "EPrescriptionServiceUrl";
 
@@ -36,6 +36,8 @@ namespace Postman
                 AlvarelWS_CMD command = (AlvarelWS_CMD)cmd;
                 sessionUsername = command.ws_docUsername;
                 sessionPassword = command.ws_docPassword;
+                if (SyncOperations.Contains(command.wsOperation))
+                    return RunSync(command, progress);
                 Run(command, new ServiceClient(ServiceUrlSetting, ServiceClient.BasicAuthorization(command.ws_docUsername, command.ws_docPassword)), response.wsResponses);
                 response.setUserMsg("Η ενέργεια ολοκληρώθηκε επιτυχώς.");
             }

@@ -9,12 +9,16 @@ using Model.DoctorApi.GeneratedClassFromXSD.SearchPatientInfo;
 using Model.MyDataApi.GeneratedClassFromXSD.InvoicesDoc;
 using Model.MyDataApi.GeneratedClassFromXSD.Response;
 using Newtonsoft.Json;
+using Obvatia.Parsing;
+using Obvatia.Parsing.Model;
 using Postman;
 using Postman.JsonGeneratedClasses.Prescriptions;
 using Postman.JsonGeneratedClasses.Referrals;
 using Postman.JsonModels;
 using Postman.Services;
 using Postman.Utils;
+using Utilities;
+using Utilities.Common.Beans;
 using Xunit;
 using Xsd = Model.DoctorApi.GeneratedClassFromXSD;
 
@@ -296,6 +300,99 @@ namespace eDoctor.Tests
             Assert.True(Util.PrescHasEpexergasiaButton(JSON_OBJ_SPECIAL_VALUES.NOT_SET.GetEnumDescription(), "ΠΡΟΣΩΡΙΝΑ ΣΥΝΤΑΓΟΓΡΑΦΗΜΕΝΗ", "", today + "093000"));
             Assert.True(Util.RefHasEpexergasiaButton(today + "101500", "ΣΥΝΤΑΓΟΓΡΑΦΗΜΕΝΟ"));
             Assert.False(Util.RefHasEpexergasiaButton(longAgo + "101500", "ΣΥΝΤΑΓΟΓΡΑΦΗΜΕΝΟ"));
+        }
+        /// <summary>Takes every sync file from the queue that the main window's consumer reads.</summary>
+        private static List<FilesEquivalentBean> TakeQueued()
+        {
+            List<FilesEquivalentBean> beans = new List<FilesEquivalentBean>();
+            FilesEquivalentBean bean;
+            while (AppConfigManager.virtualFilesBlockCol.TryTake(out bean))
+                beans.Add(bean);
+            return beans;
+        }
+
+        private static WsResponseToUI RunSync(AlvarelWS_CMD cmd, List<int[]> progress)
+        {
+            WsResponseToUI response = AlvarelWS.runOperation(cmd, (v, vt, p, pt, r, rt, m, mt) => progress.Add(new[] { v, vt, p, pt, r, rt, m, mt }));
+            Assert.False(response.hasError(), response.getUserMsg());
+            return response;
+        }
+
+        [Fact]
+        public void PrescriptionsSyncQueuesEachIssuedPrescriptionInTheLayoutsTheConsumerParses()
+        {
+            SelectUnit();
+            JSPrescription prescription = NewPrescription(Patient);
+            prescription.meds.value[0].medQuantity.value = "2";
+            prescription.meds.value[0].medRateQuantityValue.value = "30";
+            AlvarelWS_CMD save = Command(AlvarelWS_OPERATION.WI_setPrescription);
+            save.data["Prescription"] = prescription;
+            string barcode = JsonConvert.DeserializeObject<JSPrescription>((string)Run(save).wsResponses["prescription"]).preBarcode.value;
+            AlvarelWS_CMD provisional = Command(AlvarelWS_OPERATION.WI_setPrescription_Temporarily);
+            provisional.data["Prescription"] = NewPrescription(Patient);
+            string provisionalBarcode = JsonConvert.DeserializeObject<JSPrescription>((string)Run(provisional).wsResponses["prescription"]).preBarcode.value;
+            TakeQueued();
+
+            AlvarelWS_CMD sync = Command(AlvarelWS_OPERATION.Synch_PRESC);
+            sync.data["fromDate"] = sync.data["toDate"] = DateTime.Today.ToString("yyyy-MM-dd");
+            List<int[]> progress = new List<int[]>();
+            RunSync(sync, progress);
+            List<FilesEquivalentBean> queued = TakeQueued();
+
+            Assert.DoesNotContain(queued, b => b.primaryFileName == provisionalBarcode + "_pre");
+            Assert.Equal(new[] { 0, 0, queued.Count, queued.Count, 0, 0, 0, 0 }, progress.Last());
+            FilesEquivalentBean bean = queued.Single(b => b.primaryFileName == barcode + "_pre");
+            Assert.Equal(FEBSource.SYNC, bean.c_processName);
+            Line line = Parser.ParseLine(bean.retrieveVirtualFileDataByName<string>(bean.primaryFileName).Single(), "PrescriptionFromFile", null);
+            Assert.Equal(barcode, line.GetStringFieldValue("PrescriptionNumber"));
+            Assert.Equal("ΣΥΝΤΑΓΟΓΡΑΦΗΜΕΝΗ", line.GetStringFieldValue("PrescriptionStatus"));
+            Assert.Equal("ΟΧΙ (ΑΠΛΗ)", line.GetStringFieldValue("PrescriptionRepeat"));
+            Assert.Equal(DateTime.Today, line.GetDateFieldValue("IssueDate"));
+            Assert.Equal(DateTime.Today.AddDays(10), line.GetDateFieldValue("PrescriptionDeadlineDate"));
+            Assert.Equal(Patient, line.GetStringFieldValue("AMKA"));
+            Assert.Equal("ΜΑΡΙΑ ΚΩΝΣΤΑΝΤΙΝΟΥ", line.GetStringFieldValue("Name"));
+            Assert.Equal(new DateTime(1978, 5, 15), line.GetDateFieldValue("BirthDate"));
+            Assert.Equal("ΕΟΠΥΥ", line.GetStringFieldValue("Insurance"));
+            Assert.Equal("άμεσος", line.GetStringFieldValue("InsuranceType").ToLowerInvariant());
+
+            string header = bean.retrieveVirtualFileDataByName<string>(barcode + "_meds_h").Single();
+            Line med = Parser.ParseLine(bean.retrieveVirtualFileDataByName<string>(barcode + "_meds").Single(), "MedicinesFromFile", header);
+            Assert.Equal("2800000000017", med.GetStringFieldValue("Barcode"));
+            Assert.Equal("2", med.GetStringFieldValue("Quantity"));
+            Assert.Equal("2", med.GetStringFieldValue("ResidualQuantity"));
+            Assert.Equal("30", med.GetStringFieldValue("Days"));
+        }
+
+        [Fact]
+        public void MasterDataSyncQueuesTheListsChangedSinceTheStoredDatesWithTheNextDate()
+        {
+            TakeQueued();
+            AlvarelWS_CMD sync = Command(AlvarelWS_OPERATION.MASTER_DATA);
+            sync.data["Medicine"] = "2024-03-01T00:00:00.000";
+            sync.data["ICPC2"] = "2030-01-01T00:00:00.000";
+            List<int[]> progress = new List<int[]>();
+            RunSync(sync, progress);
+            List<FilesEquivalentBean> queued = TakeQueued();
+
+            Assert.Equal(new[] { 0, 0, 0, 0, 0, 0, 12, 12 }, progress.Last());
+            Assert.DoesNotContain(queued, b => b.primaryFileName.Contains("ICPC2"));
+            Assert.All(queued, b => Assert.Contains("MasterDataSync", b.primaryFileName));
+            FilesEquivalentBean medicines = queued.Single(b => b.ContainsVirtualFile("MDMedicinesData"));
+            List<Xsd.SearchNewOrUpdatedMedicines.SearchNewOrUpdatedMedicines> pages = Assert.IsType<List<Xsd.SearchNewOrUpdatedMedicines.SearchNewOrUpdatedMedicines>>(medicines.retrieveVirtualFileDataByName<object>("MDMedicinesData").Single());
+            Xsd.SearchNewOrUpdatedMedicines.PageItem medicine = pages.SelectMany(p => p.contents).Single();
+            Assert.Equal("2800000000024", medicine.barcode);
+            Assert.Equal("C09AA05", medicine.activeSubstances.Single().activeSubstance.code);
+            Assert.Equal(new List<string> { "Medicine", "2024-06-01T12:00:01.000" }, medicines.retrieveVirtualFileDataByName<object>("MDMedicinesUpdate").Single());
+            Assert.Equal("ΑΙΜΑΤΟΛΟΓΙΚΕΣ", queued.Single(b => b.ContainsVirtualFile("MDExaminationCategories"))
+                .retrieveVirtualFileDataByName<Xsd.SearchExaminationCategories.PageItem>("MDExaminationCategories").Single().name);
+        }
+
+        [Fact]
+        public void RefusedCredentialsCheckIsThePassExpiredErrorTheSettingsScreenAwaits()
+        {
+            WsResponseToUI refused = AlvarelWS.runOperation(Command(AlvarelWS_OPERATION.WS_OPERATION_E_PRESCRIPTION_WRONG_LOGIN, "wrong"));
+            Assert.IsType<Pass_expired_ErrorObj>(refused.getError());
+            Assert.False(Run(Command(AlvarelWS_OPERATION.WS_OPERATION_E_PRESCRIPTION_WRONG_LOGIN)).hasError());
         }
     }
 }
