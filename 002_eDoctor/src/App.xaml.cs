@@ -187,7 +187,7 @@ namespace eDoctor
                     SettingsManager settings = new SettingsManager();
                     settings.Initialize(context);
                     Resources["HasDoctor"] = new DoctorRepository(context).GetPage(0, 1).Any();
-                    if (!PinGate(settings))
+                    if (!PinGate(settings) || !TermsAccepted(context))
                         Environment.Exit(0);
                 }
             }
@@ -216,6 +216,20 @@ namespace eDoctor
                     return true;
                 MessageBox.Show("Λάθος PIN.", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
+        }
+
+        /// <summary>
+        /// The terms of use are shown until the doctor accepts them; the acceptance is kept as the
+        /// ShowTermsAndConditions lookup titled "false". False when the doctor does not accept them.
+        /// </summary>
+        private static bool TermsAccepted(IDataContext context)
+        {
+            if (new LookupRepository(context).GetLookupByTitle(LookupType.ShowTermsAndConditions, "false") != null)
+                return true;
+            if (new BrowserWindow(BrowserWindow.ACTION.SHOW_TERMS_AND_CONDITIONS, null).ShowDialog() != true)
+                return false;
+            eDoctor.Common.Utils.GetOrCreateLookup(LookupType.ShowTermsAndConditions, "false", context);
+            return true;
         }
 
         /// <summary>

@@ -1155,6 +1155,7 @@ namespace eDoctor.ViewModel
                 {
                     DateTime thisMonth = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
                     LoadDocBudgetData(thisMonth, thisMonth.AddMonths(1).AddDays(-1), context);
+                    ShowNewFeatures(context);
                 }
                 SelectedRssIndex = _SelectedRssIndex;
                 CreateAnnouncementThread();
@@ -1173,6 +1174,24 @@ namespace eDoctor.ViewModel
             {
                 ExceptionPolicy.HandleException(ex, "UIPolicy");
             }
+        }
+
+        /// <summary>
+        /// The page of the new features that ships with the program (Assets) is shown once for each
+        /// version of it, which is kept as VersionNumOfNewFeatureDisplayedLast; a ShowNewFeature
+        /// lookup titled "false" turns it off.
+        /// </summary>
+        private static void ShowNewFeatures(IDataContext context)
+        {
+            string version = BrowserWindow.getNewFeatureFileVersioning();
+            LookupRepository repository = new LookupRepository(context);
+            LookUp shownLast = repository.GetFirstLookupByType(LookupType.VersionNumOfNewFeatureDisplayedLast);
+            if (version == "0.0.0.0" || (shownLast != null && shownLast.Title == version) || repository.GetLookupByTitle(LookupType.ShowNewFeature, "false") != null)
+                return;
+            new BrowserWindow(BrowserWindow.ACTION.SHOW_NEW_FEATURE, null).ShowDialog();
+            shownLast = shownLast ?? eDoctor.Common.Utils.GetOrCreateLookup(LookupType.VersionNumOfNewFeatureDisplayedLast, version, context);
+            shownLast.Title = shownLast.Description = version;
+            context.Save();
         }
 
         private void SetupLicenseCheck()
