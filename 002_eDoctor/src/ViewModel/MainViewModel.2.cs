@@ -381,7 +381,19 @@ namespace eDoctor.ViewModel
             // background popup thread.
             Application.Current.Dispatcher.Invoke(() =>
             {
-                if (string.IsNullOrEmpty(fileData.Filename2)) //if only one html file exists then call a window type which has a single webbrowser
+                // The WebView2 windows run on the WebView2 runtime in the program's folder; without
+                // it the pop-up opens in the window of the system's browser control.
+                if (!Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WebView2")))
+                {
+                    HtmlPopupWindow popupWindow = new HtmlPopupWindow();
+                    popupWindow.SetTitle(fileData.Title);
+                    if (string.IsNullOrEmpty(fileData.Filename2))
+                        popupWindow.LoadUrl(fileData.Filename);
+                    else
+                        popupWindow.LoadDoubleUrl(fileData.Filename, fileData.Filename2);
+                    popupWindow.Show();
+                }
+                else if (string.IsNullOrEmpty(fileData.Filename2)) //if only one html file exists then call a window type which has a single webbrowser
                 {
                     WebView2WindowView newWindow = new WebView2WindowView();
                     newWindow.Title = fileData.Title;
