@@ -217,6 +217,17 @@ namespace eDoctor.Common.Controls
 				}
 			}
 			FillPrescriptionFromJS(_jsPrescriptionForEditOrCopy, false);
+
+			// The copy is issued anew: the doctor chooses its repetition and whether it is for one
+			// or two months (only without repetition, the first type).
+			List<MDPrescriptionRepeatType> repeatTypes = MDPrescriptionRepeatTypes.Where(t => t.ID != 2).OrderBy(t => t.ID).ToList();
+			ComboBoxPromptWindow prompt = new ComboBoxPromptWindow(repeatTypes.Select(t => t.Name).ToList(), MyPrescription.PreRepeatType == null ? "" : MyPrescription.PreRepeatType.Name, MyPrescription.IsTwoMonthPresc == true) { Owner = Window.GetWindow(this) };
+			if (prompt.ShowDialog() == true)
+			{
+				MyPrescription.PreRepeatType = repeatTypes[prompt.repetitionField.SelectedIndex];
+				MyPrescription.PreIsMonthlyPresc = prompt.month1Field.IsChecked == true;
+				MyPrescription.IsTwoMonthPresc = prompt.month2Field.IsChecked == true;
+			}
 		}
 
 		/// <summary>
