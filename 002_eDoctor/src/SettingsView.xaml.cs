@@ -355,6 +355,17 @@ namespace eDoctor
         }
 
         /// <summary>
+        /// An encrypted copy of the database, with the password the doctor gives, in the folder
+        /// chosen.
+        /// </summary>
+        private void btnExportDBLock_Click(object sender, RoutedEventArgs e)
+        {
+            eDoctor.Forms.ExportDBLockWindow window = new eDoctor.Forms.ExportDBLockWindow { Owner = Window.GetWindow(this) };
+            if (window.ShowDialog() == true)
+                MessageBox.Show("Η βάση αποθηκεύτηκε στο αρχείο " + window.Filename, "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Information);
+        }
+
+        /// <summary>
         /// The rules are as follows. Export "OXI" disables both buttons. iPhone enables the check
         /// button when the username and PIN are non-empty. Android, or no phone type yet, enables
         /// manual import when the sync file is set and the PIN has at least 4 characters. Each
