@@ -193,6 +193,14 @@ namespace eDoctor.Common.Controls
         }
 
         /// <summary>
+        /// All the invoices sent to myDATA, where one can be cancelled.
+        /// </summary>
+        private void btnTransmittedMyDATA_Click(object sender, RoutedEventArgs e)
+        {
+            new eDoctor.Forms.MyDATAAadeTransmittedWindow { Owner = Window.GetWindow(this) }.ShowDialog();
+        }
+
+        /// <summary>
         /// The register of the receipts found, one sheet per month of the period.
         /// </summary>
         private void btnRegister_Click(object sender, RoutedEventArgs e)
