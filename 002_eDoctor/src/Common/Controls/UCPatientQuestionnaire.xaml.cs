@@ -12,6 +12,7 @@ using eDoctor.Repositories;
 using eDoctor.ViewModel;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using Model.DoctorApi.GeneratedClassFromXSD.SearchPatientInfo;
+using Postman;
 using Utilities;
 
 namespace eDoctor.Common.Controls
@@ -25,6 +26,10 @@ namespace eDoctor.Common.Controls
     {
         private IDataContext _context;
         private string searchedAMKA;
+        /// <summary>
+        /// The searched patient as the e-prescription service describes them.
+        /// </summary>
+        private SearchPatientInfo searchedPatient;
 
         public UCPatientQuestionnaire()
         {
@@ -39,6 +44,7 @@ namespace eDoctor.Common.Controls
         public void UnloadControl()
         {
             gridQuestionnaires.ItemsSource = null;
+            ucQuestionnaireDisplay.Visibility = Visibility.Collapsed;
             if (_context != null)
                 _context.Dispose();
             _context = null;
@@ -59,6 +65,28 @@ namespace eDoctor.Common.Controls
         public void setPatientInfo(SearchPatientInfo patient)
         {
             txtPatient.Text = patient.lastName + " " + patient.firstName;
+            searchedPatient = patient;
+            ShowSelectedQuestionnaire();
+        }
+
+        private void gridQuestionnaires_SelectionChanged(object sender, Telerik.Windows.Controls.SelectionChangeEventArgs e)
+        {
+            ShowSelectedQuestionnaire();
+        }
+
+        /// <summary>
+        /// The chosen questionnaire with its answers, once the service has described the patient.
+        /// </summary>
+        private void ShowSelectedQuestionnaire()
+        {
+            EasyHealthQuestionaireAnswers questionnaire = gridQuestionnaires.SelectedItem as EasyHealthQuestionaireAnswers;
+            if (questionnaire == null || searchedPatient == null)
+            {
+                ucQuestionnaireDisplay.Visibility = Visibility.Collapsed;
+                return;
+            }
+            ucQuestionnaireDisplay.setQuestionnaire(searchedPatient, questionnaire);
+            ucQuestionnaireDisplay.Visibility = Visibility.Visible;
         }
 
         private void btnSearch_Click(object sender, RoutedEventArgs e)
@@ -84,7 +112,16 @@ namespace eDoctor.Common.Controls
                     doctor.PersonalDetail.Name, doctor.PersonalDetail.Surname, doctor.Speciality != null ? doctor.Speciality.Title : "", doctor.PersonalDetail.MobileNumber);
 
                 searchedAMKA = amka;
+                searchedPatient = null;
                 gridQuestionnaires.ItemsSource = questionnaires ?? new List<EasyHealthQuestionaireAnswers>();
+                // The patient's details come back to setPatientInfo.
+                AlvarelWS_CMD cmd = new AlvarelWS_CMD();
+                cmd.ws_docUsername = username;
+                cmd.ws_docPassword = password;
+                cmd.wsOperation = AlvarelWS_OPERATION.WI_getPatient;
+                cmd.data["amka"] = amka;
+                cmd.data["WSCaller"] = this;
+                Utils.callWsForSynt(cmd);
                 if (questionnaires == null)
                     MessageBox.Show("Δεν βρέθηκαν ερωτηματολόγια του ασθενή.", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Information);
             }
