@@ -631,6 +631,34 @@ namespace eDoctor.Common.Controls
             Utils.callWsForSynt(cmd);
         }
 
+        /// <summary>
+        /// The individual form of the visit, from the visit as the program's database holds it, with
+        /// the diagnosis the doctor gives; the PDF opens when written.
+        /// </summary>
+        private void btnPrintVisitForm_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                using (IDataContext context = ServiceLocator.Current.GetInstance<IDataContext>())
+                {
+                    eDoctor.Model.Visit visit = new VisitRepository(context).GetByVisitNumber(Visit.visitBarcode.value);
+                    if (visit == null)
+                    {
+                        MessageBox.Show("Η επίσκεψη δεν έχει ακόμη συγχρονιστεί με τη βάση του προγράμματος.", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Information);
+                        return;
+                    }
+                    atomikoEntypoDiagnosiWindow diagnosisWindow = new atomikoEntypoDiagnosiWindow(string.Join(", ", visit.Diagnoses.Select(d => d.DiagnosisText)), "Ατομικό έντυπο", "Διάγνωση:") { Owner = Window.GetWindow(this) };
+                    diagnosisWindow.ShowDialog();
+                    System.Diagnostics.Process.Start(new VisitPdfWriter().PrintVisit(visit, diagnosisWindow.ResponseTextBox.Text));
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionPolicy.HandleException(ex, "UIPolicy");
+                MessageBox.Show("Συνέβη κάποιο σφάλμα κατά την εκτύπωση.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+        }
+
         #endregion
 
         #region Documents of the visit
