@@ -187,8 +187,9 @@ namespace eDoctor
                     SettingsManager settings = new SettingsManager();
                     settings.Initialize(context);
                     Resources["HasDoctor"] = new DoctorRepository(context).GetPage(0, 1).Any();
-                    if (!PinGate(settings) || !TermsAccepted(context))
+                    if (!PinGate(settings))
                         Environment.Exit(0);
+                    ShowTermsAndConditions(context);
                 }
             }
 
@@ -219,17 +220,15 @@ namespace eDoctor
         }
 
         /// <summary>
-        /// The terms of use are shown until the doctor accepts them; the acceptance is kept as the
-        /// ShowTermsAndConditions lookup titled "false". False when the doctor does not accept them.
+        /// The terms of use are shown at each start until the doctor accepts them; the acceptance is
+        /// kept as the ShowTermsAndConditions lookup titled "false".
         /// </summary>
-        private static bool TermsAccepted(IDataContext context)
+        private static void ShowTermsAndConditions(IDataContext context)
         {
             if (new LookupRepository(context).GetLookupByTitle(LookupType.ShowTermsAndConditions, "false") != null)
-                return true;
-            if (new BrowserWindow(BrowserWindow.ACTION.SHOW_TERMS_AND_CONDITIONS, null).ShowDialog() != true)
-                return false;
-            eDoctor.Common.Utils.GetOrCreateLookup(LookupType.ShowTermsAndConditions, "false", context);
-            return true;
+                return;
+            if (new BrowserWindow(BrowserWindow.ACTION.SHOW_TERMS_AND_CONDITIONS, null).ShowDialog() == true)
+                eDoctor.Common.Utils.GetOrCreateLookup(LookupType.ShowTermsAndConditions, "false", context);
         }
 
         /// <summary>
