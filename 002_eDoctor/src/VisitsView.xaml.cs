@@ -1,6 +1,7 @@
 using eDoctor.ViewModel;
 using Microsoft.Practices.EnterpriseLibrary.ExceptionHandling;
 using System;
+using System.Linq;
 using System.Windows;
 using Telerik.Windows.Controls.GridView;
 using eDoctor.Common.Controls;
@@ -15,6 +16,21 @@ namespace eDoctor
 
             if (!BannerControl.Isloaded())
                 BannerControl.LoadBanner(App.license.CustomerID, BANNER_TYPE.SMALL);
+        }
+
+        /// <summary>
+        /// The selected visits are registered through the portal's visit form (RegisterDapy), in
+        /// the order of their dates.
+        /// </summary>
+        private void RegisterDapy_Click(object sender, RoutedEventArgs e)
+        {
+            var visits = gvVisits.SelectedItems.OfType<VisitsViewModel.VisitExt>().Select(vxt => vxt.V).OrderBy(v => v.VisitDate).ToList();
+            if (visits.Count == 0)
+            {
+                MessageBox.Show("Πρέπει να επιλέξετε κάποια επίσκεψη για καταχώρηση.", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                return;
+            }
+            NavigationService.Navigate(new RegisterDapy(visits));
         }
 
         private void gvVisits_RowLoaded(object sender, RowLoadedEventArgs e)
