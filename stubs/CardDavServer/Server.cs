@@ -12,49 +12,22 @@ using System.Linq;
 using System.Net;
 using System.Security;
 using System.Text;
-using System.Threading;
 
 namespace CardDavServer
 {
-    public class Server : IDisposable
+    public class Server : StandIns.StandInServer
     {
-        private readonly HttpListener listener = new HttpListener();
-        private readonly string prefix;
         private readonly string dataFolder;
         private readonly object storeLock = new object();
 
         /// <summary>Listens at the prefix (e.g. http://127.0.0.1:8735/dav.php/addressbooks/) on the data folder.</summary>
         public Server(string prefix, string dataFolder)
+            : base(prefix)
         {
-            this.prefix = prefix.EndsWith("/") ? prefix : prefix + "/";
             this.dataFolder = dataFolder;
-            listener.Prefixes.Add(this.prefix);
         }
 
-        public void Start()
-        {
-            listener.Start();
-            Thread thread = new Thread(() =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); }
-                    catch (HttpListenerException) { return; }
-                    catch (ObjectDisposedException) { return; }
-                    ThreadPool.QueueUserWorkItem(_ => Handle(context));
-                }
-            });
-            thread.IsBackground = true;
-            thread.Start();
-        }
-
-        public void Dispose()
-        {
-            listener.Close();
-        }
-
-        private void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             HttpListenerRequest request = context.Request;
             string body;

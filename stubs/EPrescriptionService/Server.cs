@@ -12,7 +12,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 
@@ -34,46 +33,19 @@ namespace EPrescriptionService
         }
     }
 
-    public partial class Server : IDisposable
+    public partial class Server : StandIns.StandInServer
     {
         private const int PageSize = 20;
-        private readonly HttpListener listener = new HttpListener();
         private readonly Store store;
-        private readonly string prefix;
-        private Thread thread;
 
         /// <summary>Listens at the prefix (e.g. http://127.0.0.1:8731/) on the store kept in the data folder.</summary>
         public Server(string prefix, string dataFolder)
+            : base(prefix)
         {
-            this.prefix = prefix.EndsWith("/") ? prefix : prefix + "/";
             store = new Store(dataFolder);
-            listener.Prefixes.Add(this.prefix);
         }
 
-        public void Start()
-        {
-            listener.Start();
-            thread = new Thread(() =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); }
-                    catch (HttpListenerException) { return; }
-                    catch (ObjectDisposedException) { return; }
-                    ThreadPool.QueueUserWorkItem(_ => Handle(context));
-                }
-            });
-            thread.IsBackground = true;
-            thread.Start();
-        }
-
-        public void Dispose()
-        {
-            listener.Close();
-        }
-
-        private void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             HttpListenerRequest request = context.Request;
             string path = request.Url.AbsolutePath.Trim('/');

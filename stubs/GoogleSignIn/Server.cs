@@ -13,51 +13,24 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Net;
 using System.Text;
-using System.Threading;
 using System.Web;
 
 namespace GoogleSignIn
 {
-    public class Server : IDisposable
+    public class Server : StandIns.StandInServer
     {
-        private readonly HttpListener listener = new HttpListener();
-        private readonly string prefix;
         private readonly string email;
         private readonly HashSet<string> codes = new HashSet<string>();
         private readonly HashSet<string> refreshTokens = new HashSet<string>();
 
         /// <summary>Listens at the prefix (e.g. http://127.0.0.1:8737/) and signs in the account with this e-mail address.</summary>
         public Server(string prefix, string email)
+            : base(prefix)
         {
-            this.prefix = prefix.EndsWith("/") ? prefix : prefix + "/";
             this.email = email;
-            listener.Prefixes.Add(this.prefix);
         }
 
-        public void Start()
-        {
-            listener.Start();
-            Thread thread = new Thread(() =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); }
-                    catch (HttpListenerException) { return; }
-                    catch (ObjectDisposedException) { return; }
-                    ThreadPool.QueueUserWorkItem(_ => Handle(context));
-                }
-            });
-            thread.IsBackground = true;
-            thread.Start();
-        }
-
-        public void Dispose()
-        {
-            listener.Close();
-        }
-
-        private void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             HttpListenerRequest request = context.Request;
             string path = request.Url.AbsolutePath.Substring(new Uri(prefix).AbsolutePath.Length);

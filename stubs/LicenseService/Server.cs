@@ -5,48 +5,21 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
-using System.Threading;
 using System.Xml.Linq;
 
 namespace LicenseService
 {
-    public class Server : IDisposable
+    public class Server : StandIns.StandInServer
     {
         public const string RefusalMessage = "Η υπηρεσία αδειών δεν ενεργοποίησε το κλειδί.";
 
-        private readonly HttpListener listener = new HttpListener();
-        private Thread thread;
-
         /// <summary>Listens at the prefix (e.g. http://127.0.0.1:8733/).</summary>
         public Server(string prefix)
+            : base(prefix)
         {
-            listener.Prefixes.Add(prefix.EndsWith("/") ? prefix : prefix + "/");
         }
 
-        public void Start()
-        {
-            listener.Start();
-            thread = new Thread(() =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); }
-                    catch (HttpListenerException) { return; }
-                    catch (ObjectDisposedException) { return; }
-                    ThreadPool.QueueUserWorkItem(_ => Refuse(context));
-                }
-            });
-            thread.IsBackground = true;
-            thread.Start();
-        }
-
-        public void Dispose()
-        {
-            listener.Close();
-        }
-
-        private static void Refuse(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             try
             {

@@ -16,52 +16,25 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace QuestionnaireService
 {
-    public class Server : IDisposable
+    public class Server : StandIns.StandInServer
     {
-        private readonly HttpListener listener = new HttpListener();
-        private readonly string prefix;
         private readonly string dataFolder;
         private readonly object storeLock = new object();
         private readonly Random random = new Random();
 
         /// <summary>Listens at the prefix (e.g. http://127.0.0.1:8736/mobileapps/api/question/) on the data folder.</summary>
         public Server(string prefix, string dataFolder)
+            : base(prefix)
         {
-            this.prefix = prefix.EndsWith("/") ? prefix : prefix + "/";
             this.dataFolder = dataFolder;
-            listener.Prefixes.Add(this.prefix);
         }
 
-        public void Start()
-        {
-            listener.Start();
-            Thread thread = new Thread(() =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); }
-                    catch (HttpListenerException) { return; }
-                    catch (ObjectDisposedException) { return; }
-                    ThreadPool.QueueUserWorkItem(_ => Handle(context));
-                }
-            });
-            thread.IsBackground = true;
-            thread.Start();
-        }
-
-        public void Dispose()
-        {
-            listener.Close();
-        }
-
-        private void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             string operation = context.Request.Url.AbsolutePath.Substring(new Uri(prefix).AbsolutePath.Length).Trim('/');
             int status = 200;

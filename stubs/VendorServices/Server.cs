@@ -13,7 +13,6 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -30,39 +29,14 @@ namespace VendorServices
         }
     }
 
-    public partial class Server : IDisposable
+    public partial class Server : StandIns.StandInServer
     {
-        private readonly HttpListener listener = new HttpListener();
         private readonly object storeLock = new object();
-        private Thread thread;
 
         /// <summary>Listens at the prefix (e.g. http://127.0.0.1:8732/).</summary>
         public Server(string prefix)
+            : base(prefix)
         {
-            listener.Prefixes.Add(prefix.EndsWith("/") ? prefix : prefix + "/");
-        }
-
-        public void Start()
-        {
-            listener.Start();
-            thread = new Thread(() =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); }
-                    catch (HttpListenerException) { return; }
-                    catch (ObjectDisposedException) { return; }
-                    ThreadPool.QueueUserWorkItem(_ => Handle(context));
-                }
-            });
-            thread.IsBackground = true;
-            thread.Start();
-        }
-
-        public void Dispose()
-        {
-            listener.Close();
         }
 
         private class Reply
@@ -72,7 +46,7 @@ namespace VendorServices
             public string Body;
         }
 
-        private void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             HttpListenerRequest request = context.Request;
             string path = string.Join("/", request.Url.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries));
