@@ -1,17 +1,26 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
 using eDoctor.Common;
 using eDoctor.Common.MobileExport;
 using eDoctor.Common.MobileExport.CloudManager;
+using eDoctor.Common.Tracker;
+using eDoctor.Common.XlsExporters.MyHealthExporters;
 using eDoctor.Model;
+using Google.Apis.Auth.OAuth2.Responses;
+using Google.Apis.Util.Store;
 using Ionic.Zip;
 using M_icrosoft.ServiceModel.Samples;
 using Microsoft.ServiceModel.Samples;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using NPOI.HSSF.UserModel;
 using Postman.JsonGeneratedClasses;
 using Postman.JsonGeneratedClasses.Visits;
 using Utilities;
@@ -21,9 +30,10 @@ using Xunit;
 namespace eDoctor.Tests
 {
     /// <summary>
-    /// The caller-ID export's file and its updates, the CardDAV credentials check against the
-    /// stand-in, the escaping of free text for the service and the cross-domain channel. The
-    /// exporter's own steps that read the App or convert notes with WPF do not run here.
+    /// The caller-ID export's file, its updates and its upload to Drive, the CardDAV credentials
+    /// check against the stand-in, the questionnaires' export, the escaping of free text for the
+    /// service and the cross-domain channel. The exporter's own steps that read the App or convert
+    /// notes with WPF do not run here.
     /// </summary>
     public class ExportTests : IDisposable
     {
@@ -184,6 +194,62 @@ namespace eDoctor.Tests
             Assert.Equal(FEBSource.SYNC, queued.c_processName);
             Assert.Equal(new[] { "4711_7#GR#01017012345" }, queued.retrieveVirtualFileDataByName<string>(bean.primaryFileName));
             Assert.Equal(new[] { "A/A#Φορέας#Α.Μ.Κ.Α." }, queued.retrieveVirtualFileDataByName<string>(bean.primaryFileName + "_h"));
+        }
+
+        [Fact]
+        public void QuestionnaireIsReadBackWithItsAnswersAndExportedInTheSheetOfItsKind()
+        {
+            using (QuestionnaireService.Server server = new QuestionnaireService.Server(ConfigurationManager.AppSettings["QuestionnaireServiceUrl"], folder))
+            {
+                server.Start();
+                string token = Convert.ToBase64String(Encoding.UTF8.GetBytes("doctor1:doctor1-password")), user = Utilities.Utils.createHash("doctor1"), patient = Utilities.Utils.createHash("15057812345");
+                string message;
+                Assert.True(new TrackerManager().CreateQuestionnaire(out message, token, user, patient, "Πίεσης", 30, 1, 1, DateTime.Today.AddDays(30), true, new CustomQuestionnaireAlert()), message);
+                // The patient's phone app, which is not here, adds an answer to the service's record.
+                string record = Path.Combine(folder, user, patient + ".json");
+                JObject stored = JObject.Parse(File.ReadAllText(record));
+                stored["questionnaires"][0]["Answers"] = JArray.FromObject(new[] { new Answers { DateTaken = new DateTime(2024, 3, 1),
+                    AnswerList = new[] { "135", "85", "70", "82", "false" }.Select(v => new SingleAnswer { value = v }).ToList() } });
+                File.WriteAllText(record, stored.ToString());
+
+                // As UCPatientQuestionnaire searches and exports (a WPF control).
+                string pass;
+                EasyHealthQuestionaireAnswers questionnaire = new TrackerManager().GetPatientData(out pass, token, user, patient, "ΜΑΡΙΑ", "ΓΕΩΡΓΙΟΥ", "Παθολόγος", "6900000000").Single();
+                Assert.True(questionnaire.IsPressure());
+                string file = Path.Combine(folder, "Questionnaire.xls");
+                Patient patientRow = new Patient { PersonalDetail = new PersonalDetail { AMKA = "15057812345", Surname = "ΚΩΝΣΤΑΝΤΙΝΟΥ", Name = "ΜΑΡΙΑ" } };
+                Exception opened = Record.Exception(() => new XlsQuestionnariesExporters().XlsPressureExporter(questionnaire.Answers, "ΓΕΩΡΓΙΟΥ ΜΑΡΙΑ", file, patientRow));
+                Assert.True(opened == null || opened is Win32Exception, opened?.ToString());
+                using (FileStream stream = File.OpenRead(file))
+                    Assert.Equal(new[] { "1", "01/03/2024", "135", "85", "70", "82", "Παράλειψη της φαρμακευτικής αγωγής" },
+                        new HSSFWorkbook(stream).GetSheetAt(0).GetRow(7).Cells.Select(c => c.StringCellValue));
+            }
+        }
+
+        [Fact]
+        public async Task CallerIdExportIsUploadedIntoItsDriveFolder()
+        {
+            // The account signed in before, as Google's sign-in (a browser) leaves its token in the program's store.
+            await new FileDataStore("AlvarelCallerIDGoogleDrive").StoreAsync("user", new TokenResponse { AccessToken = "access", RefreshToken = "refresh", ExpiresInSeconds = 3600, IssuedUtc = DateTime.UtcNow });
+            try
+            {
+                // As BrowseFolderWindow finds or makes the export folder and UploadAndroid uploads the file (both WPF-bound).
+                string name = "CallerID-" + Guid.NewGuid().ToString("N");
+                Assert.Empty((await GoogleDriveHelper.GetDirectoriesNamed(name)).Files);
+                DirectoryItem created = await GoogleDriveHelper.CreateFolder(name);
+                Assert.Equal(created.ID, (await GoogleDriveHelper.GetDirectoriesNamed(name)).Files.Single().Id);
+                string zip = Path.Combine(folder, "CallerID.zip");
+                File.WriteAllBytes(zip, new byte[] { 80, 75, 5, 6 });
+                await GoogleDriveHelper.GoogleDrive_UploadFile(zip, created.ID, "Easymed Export for Caller ID");
+
+                Google.Apis.Drive.v3.FilesResource.ListRequest inFolder = new Google.Apis.Drive.v3.DriveService(null).Files.List();
+                inFolder.Q = "'" + created.ID + "' in parents";
+                Assert.Equal("CallerID.zip", inFolder.Execute().Files.Single().Name);
+            }
+            finally
+            {
+                GoogleDriveHelper.DeleteCurrentAuthData();
+            }
         }
     }
 }

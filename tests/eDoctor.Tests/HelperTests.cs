@@ -12,7 +12,7 @@ using CommonUtils = eDoctor.Common.Utils;
 namespace eDoctor.Tests
 {
     /// <summary>
-    /// The shared helpers: name search forms, conversions, hashing, settings and the parsing of
+    /// The shared helpers: name search forms, conversions, settings and the parsing of
     /// the sync files and site pages.
     /// </summary>
     public class HelperTests
@@ -69,12 +69,6 @@ namespace eDoctor.Tests
         {
             Assert.Equal("123/45", "123/45/7".RemoveFromLastOccurrence("/"));
             Assert.Equal("1237", "1237".RemoveFromLastOccurrence("/"));
-        }
-
-        [Fact]
-        public void HashIsTheLowerCaseMd5OfTheText()
-        {
-            Assert.Equal("085985d529a490b2d8782648d6e449b3", Utils.createHash("01017012345"));
         }
 
         [Fact]

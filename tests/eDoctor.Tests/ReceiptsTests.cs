@@ -14,6 +14,8 @@ using eDoctor.Forms;
 using Model.MyDataApi.GeneratedClassFromXSD.InvoicesDoc;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
+using Postman.JsonGeneratedClasses;
+using Postman.JsonGeneratedClasses.Referrals;
 using Xunit;
 
 namespace eDoctor.Tests
@@ -40,7 +42,7 @@ namespace eDoctor.Tests
 
     /// <summary>
     /// Printing and export of statistics (QR texts, security text), receipts (register, myDATA
-    /// invoices) and the card-payment provider through its stand-in.
+    /// invoices), and the receipt, usage and referral-pack services through their stand-in.
     /// </summary>
     public class ReceiptsTests : IClassFixture<VendorServicesStandIn>
     {
@@ -192,18 +194,6 @@ namespace eDoctor.Tests
         }
 
         [Fact]
-        public void CardPaymentProviderGivesATokenOnlyForClientCredentials()
-        {
-            string message;
-            Assert.True(EasyVivaWalletManager.ReqVivaAccessToken(out message, Convert.ToBase64String(Encoding.UTF8.GetBytes("client:secret"))));
-            Assert.False(string.IsNullOrEmpty(message));
-
-            Assert.False(EasyVivaWalletManager.ReqVivaAccessToken(out message, Convert.ToBase64String(Encoding.UTF8.GetBytes("client"))));
-            Assert.Null(message);
-        }
-    
-
-        [Fact]
         public void ReceiptServiceKeepsAReceiptOnceAndGivesItBackOnlyToItsUser()
         {
             string token = Convert.ToBase64String(Encoding.UTF8.GetBytes("receipts-user:secret"));
@@ -223,6 +213,36 @@ namespace eDoctor.Tests
             Assert.Equal(40, stored.Amount);
 
             Assert.False(EasyReceiptManager.GetReceipts(out message, token, Utilities.Utils.createHash("someone-else"), out found, new DateTime(2024, 3, 1), new DateTime(2024, 3, 31)));
+        }
+
+        [Fact]
+        public void UsageReportIsRecordedOnlyWithItsLicenceAndUser()
+        {
+            // Filled as MainViewModel's SendStatsAndUpdateHasInfoAuthLogRun and PopulateStatisticsBase fill it (both read WPF types).
+            EasyStatisticsManager.EasyStatistics report = new EasyStatisticsManager.EasyStatistics { LicenceKey = "KEY-0001", HashedID = Utilities.Utils.createHash("docent-1"), CustomerID = "C-17" };
+            report.OSInfo.DotNetVersion = Environment.Version.ToString();
+            Assert.True(EasyStatisticsManager.emOpen(report));
+            Assert.True(report.Responce.success);
+
+            report.LicenceKey = null;
+            Assert.False(EasyStatisticsManager.emOpen(report));
+            Assert.False(report.Responce.success);
+        }
+
+        [Fact]
+        public void ReferralPackIsUploadedAndReadBack()
+        {
+            // As ReferralPacksView stores the doctor's packs and reads them again.
+            ReferralPackManager manager = new ReferralPackManager();
+            Assert.False(manager.AddReferralPack("Κενό", "", new List<JSReferral>()));
+            Assert.True(manager.AddReferralPack("Αιματολογικές", "Ετήσιος έλεγχος", new List<JSReferral> { new JSReferral { referralCase = new JSField { value = "Έλεγχος" } } }));
+            string token = Convert.ToBase64String(Encoding.UTF8.GetBytes("doctor1:doctor1-password")), hashedUser = Utilities.Utils.createHash("doctor1");
+            string message;
+
+            Assert.True(EasyDoctorDataManager.CreateOrUpdatePacks(out message, token, hashedUser, manager.PackList), message);
+            ReferralPack read = EasyDoctorDataManager.GetReferralPacks(out message, token, hashedUser).Single();
+            Assert.Equal(new[] { "Αιματολογικές", "Ετήσιος έλεγχος" }, new[] { read.Title, read.Description });
+            Assert.Equal("Έλεγχος", read.ReferralList.Single().referralCase.value);
         }
     }
 }

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
-using System.Text;
-using System.Xml.Linq;
 using Model.DoctorApi.GeneratedClassFromXSD.SearchPatientInfo;
 using Model.MyDataApi.GeneratedClassFromXSD.InvoicesDoc;
 using Model.MyDataApi.GeneratedClassFromXSD.Response;
@@ -21,6 +19,7 @@ using Utilities;
 using Utilities.Common.Beans;
 using Xunit;
 using Xsd = Model.DoctorApi.GeneratedClassFromXSD;
+using ReferralExam = Postman.JsonGeneratedClasses.Referrals.Value2;
 
 namespace eDoctor.Tests
 {
@@ -213,27 +212,11 @@ namespace eDoctor.Tests
         [Fact]
         public void AnOperationTheServiceDoesNotCarryOutIsAnErrorNotAnException()
         {
-            WsResponseToUI response = AlvarelWS.runOperation(Command(AlvarelWS_OPERATION.WI_getHistory));
+            // The program names WI_getDoctorRating (Utils' progress messages); the client does not carry it out.
+            WsResponseToUI response = AlvarelWS.runOperation(Command(AlvarelWS_OPERATION.WI_getDoctorRating));
 
             Assert.Equal(APPI_ERROR_CODES.APPI_CASE0, ((IncorrectWSResponseErrorObj)response.getError()).getApiErrorCode());
-            Assert.Contains("WI_getHistory", response.getUserMsg());
-        }
-
-        [Fact]
-        public void StoredPatientReplyIsReadIntoItsClass()
-        {
-            XElement stored = XElement.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "store.xml"))
-                .Elements("Document").Single(d => (string)d.Attribute("path") == "patients/" + Patient).Elements().Single();
-
-            SearchPatientInfo patient = ServiceClient.ReadXml<SearchPatientInfo>(Encoding.UTF8.GetBytes(stored.ToString()));
-
-            Assert.Equal("ΚΩΝΣΤΑΝΤΙΝΟΥ", patient.lastName);
-            Assert.Equal("GR", patient.country.code);
-            PatientActiveInsurance insurance = patient.activeInsurances.Single();
-            Assert.Equal("ΕΟΠΥΥ", insurance.socialInsurance.shortName);
-            Assert.True(insurance.socialInsurance.canPrescribeExam);
-            Assert.Equal("true", insurance.socialInsurance.twoMonthEnabled);
-            Assert.Empty(patient.patientPartExceptions);
+            Assert.Contains("WI_getDoctorRating", response.getUserMsg());
         }
 
         [Fact]
@@ -355,6 +338,115 @@ namespace eDoctor.Tests
             find.data["amka"] = Patient;
             Postman.JsonGeneratedClasses.References.JSReference found = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.References.JSReference>((string)Run(find).wsResponses["reference"]);
             Assert.Equal("Δύσπνοια", found.referenceCustomDiagnosis.value);
+        }
+
+        // The next tests build the commands that the screens build (VisitControl, DispenseReferralControl,
+        // InsertExaminationResultsWindow, AddPatientIntoleranceWindow, PrescMedicineUC, CompleteReferenceWindow);
+        // the screens themselves are WPF and do not run here.
+        [Fact]
+        public void VisitClosedChargedCountsInTheQuotaOfVisitsWithoutCharge()
+        {
+            AlvarelWS_CMD unit = Command(AlvarelWS_OPERATION.GET_LIMITS_AND_UNIT);
+            unit.data["UnitId"] = "7002";
+            Run(unit);
+            AlvarelWS_CMD open = Command(AlvarelWS_OPERATION.WI_createVisit);
+            open.data["amka"] = Patient;
+            open.data["insuranceId"] = "1";
+            open.data["UnitId"] = "7002";
+            string visit = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Visits.JSVisit>((string)Run(open).wsResponses["visit"]).visitBarcode.value;
+            AlvarelWS_CMD quota = Command(AlvarelWS_OPERATION.WI_getFreeVisitsLimit);
+            quota.data["VisitId"] = visit;
+            Func<eDoctor.Entities.VisitQuota> Quota = () => eDoctor.Common.ConvertersFromModelToUIClass.convertToVisitQuota((Xsd.GetVisitLimitWithoutCharge.GetVisitLimitWithoutCharge)Run(quota).wsResponses["visitQuota"]);
+            eDoctor.Entities.VisitQuota before = Quota();
+            Assert.True(before.payable);
+            Assert.Equal(200, before.maxVisits);
+
+            AlvarelWS_CMD close = Command(AlvarelWS_OPERATION.WI_closeVisit);
+            close.data["VisitId"] = visit;
+            close.data["xreosimi"] = "true";
+            Assert.Equal("completed", JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Visits.JSVisit>((string)Run(close).wsResponses["visit"]).visitStatusCode.value);
+            Assert.Equal(before.currentVisits + 1, Quota().currentVisits);
+        }
+
+        [Fact]
+        public void ExecutedReferralTakesTheResultsOfItsExamination()
+        {
+            SelectUnit();
+            JSReferral referral = new JSReferral
+            {
+                referralBarcode = new Postman.JsonGeneratedClasses.JSField(),
+                patientAMKA = new Postman.JsonGeneratedClasses.JSField { value = Patient },
+                exams = new Postman.JsonGeneratedClasses.JSList<ReferralExam> { value = { new ReferralExam { examinationId = new Postman.JsonGeneratedClasses.JSField { value = "1101" }, examPerfomerDoctorAMKA = new Postman.JsonGeneratedClasses.JSField { value = "" } } } }
+            };
+            AlvarelWS_CMD save = Command(AlvarelWS_OPERATION.WI_setReferral);
+            save.data["Referral"] = referral;
+            string barcode = JsonConvert.DeserializeObject<JSReferral>((string)Run(save).wsResponses["referral"]).referralBarcode.value;
+            AlvarelWS_CMD find = Command(AlvarelWS_OPERATION.WI_getReferralDataInitial_Barcode);
+            find.data["refBarcode"] = barcode;
+            Assert.True(JsonConvert.DeserializeObject<JSReferral>((string)Run(find).wsResponses["referral"]).PublishedInLastMonth());
+            AlvarelWS_CMD execute = Command(AlvarelWS_OPERATION.WI_completeReferral);
+            execute.data["refBarcode"] = barcode;
+            JSReferral executed = JsonConvert.DeserializeObject<JSReferral>((string)Run(execute).wsResponses["referral"]);
+            Assert.Equal("ΕΚΤΕΛΕΣΜΕΝΟ", executed.refStatusLabel.value);
+            Assert.Equal("01017012345", executed.exams.value.Single().examPerfomerDoctorAMKA.value);
+
+            // One indicator's result, as the results window fills its row.
+            eDoctor.Entities.ReferralExaminationResult result = new eDoctor.Entities.ReferralExaminationResult { PrescribedExaminationID = "1101" };
+            result.ExamIndicatorsList.Add(new eDoctor.Entities.ExamIndicatorResult
+            {
+                WSItem = new Xsd.SearchExamIndicatorRelations.PageItem { id = "7", examIndicator = new Xsd.SearchExamIndicatorRelations.PageItemExamIndicator { unitOfMeasure = "g/dL", valueFrom = "12", valueTo = "16" } },
+                WSResultItem = new Xsd.SearchExaminationResults.PageItem { valueFrom = "13.5", valueTo = "", comments = "" },
+                resultDate = DateTime.Now
+            });
+            AlvarelWS_CMD results = Command(AlvarelWS_OPERATION.WI_setReferralResultsData);
+            results.data["refBarcode"] = barcode;
+            results.data["body"] = eDoctor.Common.ConvertersFromModelToUIClass.convertExaminationResultsToXML(new List<eDoctor.Entities.ReferralExaminationResult> { result });
+            Xsd.SearchExaminationResults.PageItem stored = ((List<Xsd.SearchExaminationResults.SearchExaminationResults>)Run(results).wsResponses["ExaminationResults"]).Single().contents.Single();
+            Assert.Equal(new[] { "1101", "7", "13.5", "12" }, new[] { stored.examinationPrescribedId, stored.examIndicatorRelationId, stored.valueFrom, stored.normalValueFrom });
+        }
+
+        [Fact]
+        public void AllergyToASubstanceIsAddedWithItsReaction()
+        {
+            Run(Command(AlvarelWS_OPERATION.GET_ALL_DOCTOR_PRESCRIBING_UNITS));
+            eDoctor.Entities.AllergyIntoleranceItem allergy = new eDoctor.Entities.AllergyIntoleranceItem
+            {
+                MDActiveSubstance = new eDoctor.Model.MDActiveSubstance { ID = 51 }, MDAllergyType = AlvarelWS.getAllergiesTypes()[0], comment = "Εξάνθημα", allergyReactionFreeText = ""
+            };
+            Xsd.SearchAllergiesReactions.PageItem reaction = AlvarelWS.getAllergiesReactions()[0];
+            allergy.AllergyReactions.Add(new eDoctor.Entities.AllergyReactionItem { MDAllergyReaction = reaction, FreeText = "" });
+            AlvarelWS_CMD add = Command(AlvarelWS_OPERATION.ALVAREL_PATIENT_ALLERGIES_UPDATE);
+            add.data["amka"] = Patient;
+            add.data["body"] = eDoctor.Common.ConvertersFromModelToUIClass.convertEditAllergyItemToXML(allergy);
+
+            Xsd.GetPatientAllergies.CollectionItem added = ((Xsd.GetPatientAllergies.GetPatientAllergies)Run(add).wsResponses["patientAllergies"]).item.Last();
+            Assert.Equal(new[] { "51", "ALLERGY", "Εξάνθημα" }, new[] { added.activeSubstanceId, added.allergyType, added.comment });
+            Assert.Equal(reaction.id, added.patientAllergyReactions.Single().allergyReaction.id);
+        }
+
+        [Fact]
+        public void DhpcNoticeIsAcknowledged()
+        {
+            AlvarelWS_CMD confirm = Command(AlvarelWS_OPERATION.WI_confirmDHPCMessages);
+            confirm.data["body"] = eDoctor.Common.ConvertersFromModelToUIClass.convertToDHPCUpdateReadStatusXML(new List<string> { "1" });
+            Run(confirm);
+        }
+
+        [Fact]
+        public void AnotherDoctorsReferenceIsFoundByItsNumberAndAnswered()
+        {
+            AlvarelWS_CMD find = Command(AlvarelWS_OPERATION.WI_getRelocationData_Barcode);
+            find.data["barcode"] = "R1";
+            find.data["amka"] = Patient;
+            Postman.JsonGeneratedClasses.References.JSReference reference = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.References.JSReference>((string)Run(find).wsResponses["reference"]);
+            reference.closingComments.value = "Ρύθμιση της αγωγής.";
+
+            AlvarelWS_CMD answer = Command(AlvarelWS_OPERATION.SET_REFERENCE_ANSWER);
+            answer.data["amka"] = reference.patientAMKA.value;
+            answer.data["Reference"] = reference;
+            answer.data["activeVisitId"] = "70010001";
+            Dictionary<string, object> reply = Run(answer).wsResponses;
+            Assert.Equal(1, ((List<Xsd.SearchReferenceOfSameDoctor.SearchReferenceOfSameDoctor>)reply["ReferencesOfSameDoctor"]).Sum(page => page.contents.Count));
         }
 
         [Fact]

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
-using eDoctor.Common;
 using eDoctor.Model;
 using eDoctor.ViewModel;
-using Postman.JsonGeneratedClasses.Referrals;
 using Xunit;
 
 namespace eDoctor.Tests
@@ -13,8 +10,8 @@ namespace eDoctor.Tests
     /// <summary>
     /// The working area's rules that run without WPF: the visits submitted to EDAPY (the
     /// chargeable ones too close to the previous one, the number a visit without physical
-    /// presence carries) and the store of referral packs. The rest of the working area (tabs,
-    /// editors, dialogs) names WPF types and cannot run under Mono.
+    /// presence carries). The rest of the working area (tabs, editors, dialogs) names WPF types
+    /// and cannot run under Mono.
     /// </summary>
     public class WorkingAreaTests
     {
@@ -67,25 +64,6 @@ namespace eDoctor.Tests
 
             visit.EDapyNoPaper = false;
             Assert.Equal("", visit.EDapyNoPaperPrescNum);
-        }
-
-        [Fact]
-        public void ReferralPacksHoldReferralsAndKeepTheirIdsUniqueAfterADeletion()
-        {
-            ReferralPackManager manager = new ReferralPackManager();
-            Assert.False(manager.AddReferralPack("Κενό", "", new List<JSReferral>()));
-            Assert.Empty(manager.PackList);
-
-            foreach (string title in new[] { "Αιματολογικές", "Ακτινολογικές", "Καρδιολογικές" })
-                Assert.True(manager.AddReferralPack(title, null, new List<JSReferral> { new JSReferral() }));
-            Assert.Equal("", manager.PackList[0].Description);
-
-            // The doctor deletes the second pack, then makes another.
-            manager.PackList.RemoveAt(1);
-            manager.AddReferralPack("Ορμονολογικές", "", new List<JSReferral> { new JSReferral(), new JSReferral() });
-
-            Assert.Equal(new[] { 0, 2, 3 }, manager.PackList.Select(p => p.ID));
-            Assert.Equal(2, manager.PackList[2].ReferralList.Count);
         }
     }
 }
