@@ -1,4 +1,5 @@
 using eDoctor.Common;
+using eDoctor.ViewModel;
 
 namespace eDoctor
 {
@@ -7,6 +8,8 @@ namespace eDoctor
         public MedicinesStatisticsView()
         {
             InitializeComponent();
+            // The page opens on the list of all medicines, the grid that the export then writes.
+            Loaded += (sender, e) => ((MedicinesStatisticsViewModel)DataContext).AllMedicineCommand.Execute(statMedicinesGridView);
         }
     }
 }

@@ -66,6 +66,17 @@ namespace Telerik.Windows.Data
         internal abstract object GetKey(object item);
     }
 
+    /// <summary>Groups the items by the value of Member.</summary>
+    public class GroupDescriptor : GroupDescriptorBase
+    {
+        public string Member { get; set; }
+
+        internal override object GetKey(object item)
+        {
+            return DataItemCollection.ValueOf(item, Member);
+        }
+    }
+
     public interface IFilterDescriptor
     {
         /// <summary>A test of the item that <paramref name="instance"/> stands for.</summary>
@@ -169,6 +180,19 @@ namespace Telerik.Windows.Data
             var count = ExtensionMethodsType.GetMethods(BindingFlags.Public | BindingFlags.Static)
                 .First(m => m.Name == "Count" && m.IsGenericMethodDefinition && m.GetParameters().Length == 1);
             return count.MakeGenericMethod(typeof(object)).Invoke(null, new object[] { items });
+        }
+    }
+
+    /// <summary>Adds up SourceField over the items, in the type of that member.</summary>
+    public class SumFunction : AggregateFunction
+    {
+        public string SourceField { get; set; }
+
+        internal override object Calculate(IEnumerable<object> items)
+        {
+            var values = items.Select(i => DataItemCollection.ValueOf(i, SourceField)).Where(v => v != null).ToList();
+            decimal sum = values.Sum(v => Convert.ToDecimal(v));
+            return values.Count == 0 ? (object)sum : Convert.ChangeType(sum, values[0].GetType());
         }
     }
 
@@ -390,7 +414,7 @@ namespace Telerik.Windows.Data
             return result;
         }
 
-        private static object ValueOf(object item, string path)
+        internal static object ValueOf(object item, string path)
         {
             foreach (var name in path.Split('.'))
             {

@@ -189,9 +189,10 @@ namespace Telerik.Windows.Controls
         private void ShowView()
         {
             _shown.GroupDescriptions.Clear();
-            foreach (var descriptor in GroupDescriptors.OfType<ColumnGroupDescriptor>())
+            foreach (var descriptor in GroupDescriptors)
             {
-                _shown.GroupDescriptions.Add(new PropertyGroupDescription((descriptor.Column as GridViewBoundColumnBase)?.DataMemberBinding?.Path?.Path));
+                _shown.GroupDescriptions.Add(new PropertyGroupDescription(descriptor is ColumnGroupDescriptor column
+                    ? (column.Column as GridViewBoundColumnBase)?.DataMemberBinding?.Path?.Path : ((GroupDescriptor)descriptor).Member));
             }
             foreach (var column in Columns)
             {

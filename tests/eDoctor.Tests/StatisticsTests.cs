@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
 using System.Linq;
+using eDoctor.Common;
 using eDoctor.Common.Controls;
 using eDoctor.Model;
 using eDoctor.Repositories;
+using NPOI.HSSF.UserModel;
+using NPOI.SS.UserModel;
 using Xunit;
 using Stats = eDoctor.ViewModel.MedicinesStatisticsViewModel;
 
@@ -156,6 +161,39 @@ namespace eDoctor.Tests
 
             Assert.Equal(new[] { "P1", "P3" }, analytic.Select(l => l.PrescriptionNumber));
             Assert.Equal(new[] { 21M, 4.5M }, analytic.Select(l => l.RetailPrice));
+        }
+
+        [Fact]
+        public void RawMedicinesExportWritesEachLineWithItsFiguresAsNumbers()
+        {
+            Stats.PrescribedMedicinesExt depon = Line("P1", "DEPON", new DateTime(2024, 3, 5), 2, 9M, "11111111111", false);
+            depon.quantityAsInt = 3;
+            depon.ResidualQuantity = "1";
+            depon.RetailPriceFor1Quantity = 4.5M;
+            Stats.PrescribedMedicinesExt zantac = Line("P2", "ZANTAC", new DateTime(2024, 3, 20), 1, 12.25M, "22222222222", true);
+            zantac.quantityAsInt = 1;
+            zantac.ResidualQuantity = "0";
+            DateTime started = DateTime.Now.AddSeconds(-1);
+
+            // The file is written to the temporary folder and then opened, which fails here.
+            Exception opened = Record.Exception(() => new XlsRawMedicineExporter(new List<Stats.PrescribedMedicinesExt> { depon, zantac }, March1, March31, "ΜΗΝΑ ΕΚΤΕΛΕΣΗΣ").ExportData());
+            Assert.True(opened == null || opened is Win32Exception, opened?.ToString());
+
+            FileInfo file = new DirectoryInfo(Path.GetTempPath()).GetFiles("ΔΕΔΟΜΕΝΑ ΣΥΝΤΑΓΟΓΡΑΦΗΣΗΣ*.xls")
+                .Where(f => f.LastWriteTime >= started).OrderBy(f => f.LastWriteTime).Last();
+            ISheet sheet;
+            using (FileStream stream = file.OpenRead())
+                sheet = new HSSFWorkbook(stream).GetSheetAt(0);
+            file.Delete();
+
+            Assert.Equal("ΜΗΝΑ ΕΚΤΕΛΕΣΗΣ", sheet.GetRow(3).GetCell(1).StringCellValue);
+            Assert.Equal("ΣΥΝΟΛΙΚΗ ΤΙΜΗ (€)", sheet.GetRow(7).GetCell(8).StringCellValue);
+            IRow first = sheet.GetRow(8);
+            Assert.Equal(new[] { "DEPON", "ΟΧΙ" }, new[] { first.GetCell(0).StringCellValue, first.GetCell(3).StringCellValue });
+            Assert.Equal(new[] { 3, 1, 4.5, 9 }, new[] { 4, 5, 7, 8 }.Select(c => first.GetCell(c).NumericCellValue));
+            Assert.Equal(new[] { "03/2024", "P1", "11111111111" }, new[] { 12, 15, 18 }.Select(c => first.GetCell(c).StringCellValue));
+            Assert.Equal(new[] { "ZANTAC", "ΝΑΙ" }, new[] { sheet.GetRow(9).GetCell(0).StringCellValue, sheet.GetRow(9).GetCell(3).StringCellValue });
+            Assert.Equal(12.25, sheet.GetRow(9).GetCell(8).NumericCellValue);
         }
 
         [Fact]
