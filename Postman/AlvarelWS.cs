@@ -139,8 +139,10 @@ namespace Postman
 
                 case AlvarelWS_OPERATION.GET_VISIT_BY_BARCODE:
                     {
-                        JSVisit visit = JsonConvert.DeserializeObject<JSVisit>(service.GetJson("visits/" + ServiceClient.Segment(Arg(cmd, "VisitId"))));
+                        string json = service.GetJson("visits/" + ServiceClient.Segment(Arg(cmd, "VisitId")));
+                        JSVisit visit = JsonConvert.DeserializeObject<JSVisit>(json);
                         r["jsvisit"] = visit;
+                        r["jsonData_GetVisitData"] = json;
                         References(service, visit.patientAMKA.value, r);
                         break;
                     }

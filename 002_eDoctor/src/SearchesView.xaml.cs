@@ -1,8 +1,11 @@
 using eDoctor.Common;
 using eDoctor.Common.Converters;
 using eDoctor.Common.Controls;
+using eDoctor.Forms;
 using eDoctor.ViewModel;
+using Postman;
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -30,12 +33,46 @@ namespace eDoctor
                 ((SearchesViewModel)this.DataContext).ucPatientQuestionnaire = ucPatientQuestionnaire;
             }
 
+            // The documents of the tabs open in the viewer window, as the history tab opens its own
+            // when nothing listens to it.
+            ucSearchVisits.VisitPreviewRequested += (s, e) => ShowInViewer(AlvarelWS_OPERATION.GET_VISIT_BY_BARCODE, "VisitId", e.barcode);
+            ucSearchPrescriptions.PrescriptionPreviewRequested += (s, e) => ShowInViewer(AlvarelWS_OPERATION.GET_PRESCRIPTION_BY_BARCODE, "preBarcode", e.barcode);
+            ucSearchReferrals.ReferralPreviewRequested += (s, e) => ShowInViewer(AlvarelWS_OPERATION.GET_REFERRAL_BY_BARCODE, "refBarcode", e.barcode);
+
             headerControl.backToPatientSearchButton.Visibility = Visibility.Collapsed;
             headerControl.backToPatientRecordButton.Visibility = Visibility.Visible;
             headerControl.backToPatientRecordButton.AddHandler(System.Windows.Controls.Primitives.ButtonBase.ClickEvent, new RoutedEventHandler(BackToPatientRecordMouseDownHandler));
             // This binding replaces the local value set above, so the button shows only while
             // CanGoBackToPatientRecord is true.
             headerControl.backToPatientRecordButton.SetBinding(VisibilityProperty, new System.Windows.Data.Binding("CanGoBackToPatientRecord") { Converter = new BooleanToVisibilityConverter() });
+        }
+
+        /// <summary>
+        /// The document is taken into a viewer window before it is shown; a document cancelled
+        /// there is told.
+        /// </summary>
+        private void ShowInViewer(AlvarelWS_OPERATION operation, string barcodeKey, string barcode)
+        {
+            try
+            {
+                AlvarelWS_CMD cmd = new AlvarelWS_CMD();
+                cmd.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
+                cmd.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
+                cmd.wsOperation = operation;
+                cmd.data[barcodeKey] = barcode;
+                HL7ViewerWindow viewer = new HL7ViewerWindow(new Dictionary<string, object>());
+                viewer.Owner = Window.GetWindow(this);
+                cmd.data["WSCaller"] = viewer;
+                Utils.callWsForSynt_InSync(cmd);
+                viewer.ShowDialog();
+                if (viewer.VisitWasCancelled || viewer.PrescriptionWasCancelled || viewer.ReferralWasCancelled)
+                    MessageBox.Show("Το έγγραφο " + viewer.ManagedBarcode + " ακυρώθηκε.", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Information);
+            }
+            catch (Exception ex)
+            {
+                Microsoft.Practices.EnterpriseLibrary.ExceptionHandling.ExceptionPolicy.HandleException(ex, "UIPolicy");
+                MessageBox.Show("Σφάλμα κατά την προβολή.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         /// <summary>

@@ -304,6 +304,7 @@ namespace EPrescriptionService
         /// </summary>
         private XElement Search(Doctor doctor, string kind, NameValueCollection query)
         {
+            XElement categories = store.GetXml("masterdata/examination-categories");
             DateTime? from = Util.ParseDate(query["fromDate"]);
             DateTime? to = Util.ParseDate(query["toDate"]);
             string startField = kind == "prescriptions" ? "prescStartDate" : "referralStartDateTime";
@@ -318,8 +319,15 @@ namespace EPrescriptionService
                     new XElement("issueDate", Util.ParseDate(Field(d, startField)).Value.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)),
                     new XElement("patientInfo", new XElement("amka", Field(d, "patientAMKA")), new XElement("firstName", Field(d, "patientName")),
                         new XElement("lastName", Field(d, "patientSurname")), new XElement("socialInsuranceShortName", Field(d, "patientInsuranceAgencyName_History"))),
-                    new XElement("status", new XElement("status", Field(d, StatusLabelField(kind))))));
+                    new XElement("status", new XElement("status", Field(d, StatusLabelField(kind)))),
+                    kind == "referrals" ? new XElement("examinationGroup", new XElement("name", CategoryName(categories, Field(d, "categoryExamId")))) : null));
             return Page(new XElement(kind == "prescriptions" ? "SearchPrescriptions" : "SearchReferrals", new XElement("contents", items)), query);
+        }
+
+        /// <summary>The name of the examination category of a referral, from the list of categories.</summary>
+        private static string CategoryName(XElement categories, string id)
+        {
+            return categories == null ? null : categories.Descendants("item").Where(c => (string)c.Element("id") == id).Select(c => (string)c.Element("name")).FirstOrDefault();
         }
 
         private XElement CopyDoctor(string amka)

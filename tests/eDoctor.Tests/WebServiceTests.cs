@@ -143,6 +143,28 @@ namespace eDoctor.Tests
         }
 
         [Fact]
+        public void ReferralSearchNamesTheExaminationCategoryOfEachReferral()
+        {
+            SelectUnit();
+            JSReferral referral = new JSReferral
+            {
+                referralBarcode = new Postman.JsonGeneratedClasses.JSField(),
+                patientAMKA = new Postman.JsonGeneratedClasses.JSField { value = Patient },
+                categoryExamId = new Postman.JsonGeneratedClasses.JSField { value = "1" }
+            };
+            AlvarelWS_CMD save = Command(AlvarelWS_OPERATION.WI_setReferral);
+            save.data["Referral"] = referral;
+            string barcode = JsonConvert.DeserializeObject<JSReferral>((string)Run(save).wsResponses["referral"]).referralBarcode.value;
+
+            AlvarelWS_CMD search = Command(AlvarelWS_OPERATION.FETCH_REFERRALS_INFO);
+            search.data["amka"] = Patient;
+            Xsd.SearchReferrals.PageItem found = ((List<Xsd.SearchReferrals.SearchReferrals>)Run(search).wsResponses["Referrals"])
+                .SelectMany(p => p.contents).Single(i => i.barcode == barcode);
+
+            Assert.Equal("ΑΙΜΑΤΟΛΟΓΙΚΕΣ", found.examinationGroup.name);
+        }
+
+        [Fact]
         public void SearchFindsEverySavedPrescriptionOfThePatientAcrossPages()
         {
             SelectUnit();

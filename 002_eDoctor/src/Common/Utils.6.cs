@@ -93,10 +93,13 @@ namespace eDoctor.Common {
             }
 
             internal void byo() {
+                // A viewer window takes the whole reply, where the visit is jsonData_GetVisitData.
                 // Order matters: PatientRecordViewModel is tested before IWorkingArea. A caller
                 // that is both gets only VisitRetrieved and never the preview call with the
                 // references.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is PatientRecordViewModel) {
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow) {
+                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).InitializeDisplay((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses);
+                } else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is PatientRecordViewModel) {
                     ((PatientRecordViewModel)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).VisitRetrieved((JSVisit)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["jsvisit"]);
                 } else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IWorkingArea) {
                     ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).VisitRetrievedForPreview((JSVisit)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["jsvisit"], (List<SearchReferenceOfAnotherDoctor>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfAnotherDoctor"], (List<SearchReferenceOfSameDoctor>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfSameDoctor"]);
