@@ -1,11 +1,14 @@
 // Stand-in for the partner services (see Server.cs): the card-payment provider, the prevention
-// programme's server, the banners and the statistics portal.
+// programme's server, the banners, the news pages and the statistics portal.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace VendorServices
@@ -143,6 +146,40 @@ namespace VendorServices
             if (path == "news/Indexb.html" || path == "news/Indexs.html" || path == "b/index.html")
                 return Text("text/html", "<html><body><p>" + WebUtility.HtmlEncode(path) + "</p></body></html>");
             throw new ServiceException(404, "Άγνωστο banner " + path + ".");
+        }
+
+        /// <summary>
+        /// The news pages (news.htm, eprescription.htm, newversion.htm, notifications.htm) list the
+        /// items of their page in news.xml of the data folder, newest first, read at each request, so
+        /// an item added there is served at once: a title, a date ("Ημερομηνία δημοσίευσης: dd MMM
+        /// yyyy", Greek months) and a link under news/, where the item's own page shows its text.
+        /// </summary>
+        private Reply News(string path)
+        {
+            XElement news = XElement.Load(Path.Combine(dataFolder, "news.xml"));
+            XElement page = news.Elements("page").FirstOrDefault(p => (string)p.Attribute("name") == path);
+            XElement item = news.Descendants("item").FirstOrDefault(i => (string)i.Attribute("link") == path);
+            string body;
+            if (page != null)
+                body = "<div class=\"body\"><ul class=\"list\">" + string.Concat(page.Elements("item").OrderByDescending(i => (DateTime)i.Attribute("date")).Select(i => "<li><div class=\"item\">" + NewsItem(i)
+                    + "<div class=\"itemLink\">" + NewsLink(i, "Περισσότερα") + "</div></div></li>")) + "</ul></div>";
+            else if (item != null)
+                body = NewsItem(item) + "<p>" + WebUtility.HtmlEncode(item.Value) + "</p>";
+            else
+                throw new ServiceException(404, "Άγνωστη σελίδα news/" + path + ".");
+            return Text("text/html", "<html><head><meta charset=\"utf-8\"></head><body>" + body + "</body></html>");
+        }
+
+        /// <summary>An item's title, as a link to its page, and its date.</summary>
+        private static string NewsItem(XElement item)
+        {
+            return "<h3 class=\"itemTitle\">" + NewsLink(item, (string)item.Attribute("title")) + "</h3><div class=\"itemDate\">Ημερομηνία δημοσίευσης: "
+                + ((DateTime)item.Attribute("date")).ToString("dd MMM yyyy", CultureInfo.GetCultureInfo("el-GR")) + "</div>";
+        }
+
+        private static string NewsLink(XElement item, string text)
+        {
+            return "<a title=\"" + WebUtility.HtmlEncode((string)item.Attribute("title")) + "\" href=\"" + WebUtility.HtmlEncode((string)item.Attribute("link")) + "\">" + WebUtility.HtmlEncode(text) + "</a>";
         }
 
         /// <summary>

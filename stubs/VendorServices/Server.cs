@@ -1,9 +1,10 @@
 // Stand-in for the vendor and partner web services the program calls over HTTP: an HTTP server
 // (HttpListener) that answers, under one address, the receipt service (easyreceipts/), the
 // referral-pack service (easydoctordata/), the usage reports (easyUsage/), the statistics portal
-// (reports/), the banners (banners/), the card-payment provider (viva/) and the prevention
-// programme's server (prevention/). Replies are computed from what was sent and kept in memory
-// while the server runs: receipts and their series numbers, packs, reports, QR texts, orders.
+// (reports/), the banners (banners/), the news pages (news/), the card-payment provider (viva/) and
+// the prevention programme's server (prevention/). Replies are computed from what was sent and kept
+// in memory while the server runs: receipts and their series numbers, packs, reports, QR texts,
+// orders; the news items are read from the data folder.
 // Callers of the receipt and pack services are known by their token (Base64 "user:password")
 // and the hash of their user name, which must agree.
 using System;
@@ -32,11 +33,16 @@ namespace VendorServices
     public partial class Server : StandIns.StandInServer
     {
         private readonly object storeLock = new object();
+        private readonly string dataFolder;
 
-        /// <summary>Listens at the prefix (e.g. http://127.0.0.1:8732/).</summary>
-        public Server(string prefix)
+        /// <summary>
+        /// Listens at the prefix (e.g. http://127.0.0.1:8732/); the news items are in news.xml of
+        /// the data folder (by default data/ next to the program).
+        /// </summary>
+        public Server(string prefix, string dataFolder = null)
             : base(prefix)
         {
+            this.dataFolder = dataFolder ?? Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
         }
 
         private class Reply
@@ -70,6 +76,8 @@ namespace VendorServices
                         reply = Prevention(path.Substring("prevention/".Length), request.QueryString);
                     else if (path.StartsWith("banners/") || path == "banners")
                         reply = Banners(path.Length > "banners/".Length ? path.Substring("banners/".Length) : "");
+                    else if (path.StartsWith("news/"))
+                        reply = News(path.Substring("news/".Length));
                     else if (path.StartsWith("reports/"))
                         reply = Reports(path.Substring("reports/".Length), request.QueryString, body);
                     else

@@ -623,13 +623,13 @@ namespace eDoctor.ViewModel
                         {
                             // Returns from the whole handler, not just this item, so later items
                             // in the same feed are not examined on this tick once one
-                            // already-announced description is found.
-                            if (RssAnnounced.Contains(rssSiteData.description) == true)
+                            // already-announced title is found (the page gives no description).
+                            if (RssAnnounced.Contains(rssSiteData.title) == true)
                             {
                                 return; //we should not show notifications again
                             }
                             else {
-                                RssAnnounced.Add(rssSiteData.description);
+                                RssAnnounced.Add(rssSiteData.title);
                             }
 
                             Application.Current.Dispatcher.Invoke(
