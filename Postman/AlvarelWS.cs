@@ -37,7 +37,7 @@ namespace Postman
                 sessionUsername = command.ws_docUsername;
                 sessionPassword = command.ws_docPassword;
                 if (SyncOperations.Contains(command.wsOperation))
-                    return RunSync(command, progress);
+                    return Logged(RunSync(command, progress), cmd, ServiceUrlSetting);
                 Run(command, new ServiceClient(ServiceUrlSetting, ServiceClient.BasicAuthorization(command.ws_docUsername, command.ws_docPassword)), response.wsResponses);
                 response.setUserMsg("Η ενέργεια ολοκληρώθηκε επιτυχώς.");
             }
@@ -45,6 +45,21 @@ namespace Postman
             {
                 SetError(response, ex);
             }
+            return Logged(response, cmd, ServiceUrlSetting);
+        }
+
+        private static readonly object traceLock = new object();
+
+        /// <summary>
+        /// While AppConfigManager.LogCalls is on, writes the call to the program's trace (trace.log
+        /// beside it): the operation, the service's address and the reply's status or error.
+        /// </summary>
+        internal static T Logged<T>(T response, AlvarelWS_CMD_Generic cmd, string serviceUrlSetting) where T : WsResponseToUI
+        {
+            if (Utilities.AppConfigManager.LogCalls)
+                lock (traceLock)
+                    File.AppendAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "trace.log"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " [Call] " + cmd.wsOperation + " "
+                        + System.Configuration.ConfigurationManager.AppSettings[serviceUrlSetting] + " " + (response.hasError() ? "error: " + response.getUserMsg() : "OK") + Environment.NewLine);
             return response;
         }
 

@@ -49,7 +49,7 @@ namespace Postman
             {
                 AlvarelWS.SetError(response, ex);
             }
-            return response;
+            return AlvarelWS.Logged(response, cmd, ServiceUrlSetting);
         }
 
         /// <summary>

@@ -116,6 +116,30 @@ namespace eDoctor.Tests
         }
 
         [Fact]
+        public void CallLoggerWritesEachCallToTheTraceWhileOn()
+        {
+            string trace = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "trace.log");
+            Func<List<string>> calls = () => File.Exists(trace) ? File.ReadAllLines(trace).Where(l => l.Contains(" [Call] ")).ToList() : new List<string>();
+            int before = calls().Count;
+            AlvarelWS_CMD refused = Command(AlvarelWS_OPERATION.GET_LIMITS_AND_UNIT, "wrong-password");
+            refused.data["UnitId"] = "7001";
+            AppConfigManager.ToggleLog();
+            try
+            {
+                AlvarelWS.runOperation(refused);
+            }
+            finally
+            {
+                AppConfigManager.ToggleLog();
+            }
+            Assert.Contains("GET_LIMITS_AND_UNIT " + ConfigurationManager.AppSettings[AlvarelWS.ServiceUrlSetting] + " error: ", Assert.Single(calls().Skip(before)));
+
+            // Off, as the program starts: no line.
+            SelectUnit();
+            Assert.Equal(before + 1, calls().Count);
+        }
+
+        [Fact]
         public void SavedReferralIsFetchedBackForEditWithThePatientsExamLimits()
         {
             SelectUnit();
