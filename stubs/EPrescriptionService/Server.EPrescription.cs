@@ -87,6 +87,7 @@ namespace EPrescriptionService
                 return Xml(store.GetXml(path) ?? new XElement("SearchInsurancePersonExamsLimit"));
             if ((m = Route(path, "patients/([^/]+)/protocols/([^/]+)/deactivate")).Success)
             {
+                PatientProtocol(m.Groups[1].Value, m.Groups[2].Value);
                 store.Put(path.Replace("/deactivate", "/deactivated"), new XElement("Deactivated", new XElement("date", Now()), new XElement("doctor", doctor.Amka), body).ToString());
                 return Empty();
             }
@@ -107,8 +108,7 @@ namespace EPrescriptionService
                 return Empty();
             }
             if ((m = Route(path, "patients/([^/]+)/protocols/([^/]+)/steps/([^/]+)/(substances|repeat)")).Success)
-                return Xml(store.GetXml("protocols/" + m.Groups[2].Value + "/steps/" + m.Groups[3].Value + "/substances")
-                    ?? throw NotFound("Λείπουν οι παράμετροι του βήματος του θεραπευτικού πρωτοκόλλου.", m.Groups[3].Value));
+                return Xml(ProtocolStep(m.Groups[1].Value, m.Groups[2].Value, m.Groups[3].Value, m.Groups[4].Value == "repeat"));
             if ((m = Route(path, "protocols/([^/]+)/intolerances")).Success && method == "GET")
                 return Xml(Page(store.GetXml(path) ?? new XElement("SearchIntolerances", new XElement("contents")), query));
             if ((m = Route(path, "patients/([^/]+)/protocols/([^/]+)/intolerances")).Success && method == "POST")
@@ -117,7 +117,7 @@ namespace EPrescriptionService
                 return Empty();
             }
             if ((m = Route(path, "patients/([^/]+)/protocols")).Success && method == "GET")
-                return Xml(store.GetXml(path) ?? new XElement("GetUsedTreatmentProtocolsAndDiagnosisByDoctor"));
+                return Xml(PatientProtocols(m.Groups[1].Value));
             if ((m = Route(path, "patients/([^/]+)/biometrics")).Success)
                 return Xml(method == "POST" ? UpdateBiometrics(path, XElement.Parse(body)) : store.GetXml(path) ?? new XElement("GetPatientBiovalues"));
             if ((m = Route(path, "patients/([^/]+)/bind")).Success && method == "POST")
@@ -331,6 +331,47 @@ namespace EPrescriptionService
                 new XElement("firstName", (string)other.Info.Element("name").Element("firstname")),
                 new XElement("lastName", (string)other.Info.Element("name").Element("lastname")),
                 new XElement("specialty", (string)other.Info.Element("doctorSpecialty").Element("name")));
+        }
+
+        /// <summary>The patient's treatment protocols with their steps, but those deactivated.</summary>
+        private XElement PatientProtocols(string amka)
+        {
+            XElement protocols = store.GetXml("patients/" + amka + "/protocols") ?? new XElement("GetUsedTreatmentProtocolsAndDiagnosisByDoctor");
+            protocols.Elements("item").Where(p => store.Get("patients/" + amka + "/protocols/" + (string)p.Element("treatmentProtocol").Element("id") + "/deactivated") != null).Remove();
+            return protocols;
+        }
+
+        private XElement PatientProtocol(string amka, string protocolId)
+        {
+            return PatientProtocols(amka).Elements("item").FirstOrDefault(p => (string)p.Element("treatmentProtocol").Element("id") == protocolId)
+                ?? throw NotFound("Ο ασθενής δεν έχει ενεργό το θεραπευτικό πρωτόκολλο.", protocolId);
+        }
+
+        /// <summary>
+        /// The active substances of a step of the patient's protocol (the step by its own id or by
+        /// its protocol step's id), as one group named after the step. A repeat also adds the step
+        /// to the patient's active visit, one line for each substance.
+        /// </summary>
+        private XElement ProtocolStep(string amka, string protocolId, string stepId, bool repeat)
+        {
+            XElement step = PatientProtocol(amka, protocolId).Elements("steps").Elements("item")
+                .FirstOrDefault(s => (string)s.Element("id") == stepId || (string)s.Element("step").Element("id") == stepId)
+                ?? throw NotFound("Το βήμα δεν ανήκει στο θεραπευτικό πρωτόκολλο του ασθενή.", stepId);
+            List<XElement> substances = step.Elements("stepSubstances").Elements("item").ToList();
+            if (repeat)
+            {
+                JObject visit = Visits().FirstOrDefault(v => Field(v, "patientAMKA") == amka && Field(v, "visitStatusCode") == "active")
+                    ?? throw new ServiceException(409, 409, "Ο ασθενής δεν έχει ενεργή επίσκεψη.", amka);
+                string path = "visits/" + Field(visit, "visitBarcode") + "/steps";
+                XElement steps = store.GetXml(path) ?? new XElement("GetVisitStepsTreatmentProtocol");
+                int next = steps.Elements("item").Select(i => int.TryParse(((string)i.Element("visitPastId")).TrimStart('S'), out int n) ? n : 0).DefaultIfEmpty(0).Max();
+                foreach (XElement substance in substances)
+                    steps.Add(new XElement("item", new XElement("visitPastId", "S" + ++next), new XElement(step.Element("step")),
+                        new XElement("activeSubstance", substance.Element("id"), substance.Element("description")), new XElement("content", (string)substance.Element("displayContent"))));
+                store.Put(path, steps.ToString());
+            }
+            return new XElement("GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient", new XElement("message"),
+                new XElement("groups", new XElement("item", new XElement("description", (string)step.Element("step").Element("description")), new XElement("protocolGroupSubstances", substances))));
         }
 
         private Reply DeleteVisitStep(string visitId, string stepId)

@@ -256,6 +256,78 @@ namespace eDoctor.Tests
         }
 
         [Fact]
+        public void ExaminationsIndicatorsComeBackAndResultsAreStoredForThem()
+        {
+            SelectUnit();
+            JSReferral referral = new JSReferral
+            {
+                referralBarcode = new Postman.JsonGeneratedClasses.JSField(),
+                patientAMKA = new Postman.JsonGeneratedClasses.JSField { value = Patient },
+                exams = new Postman.JsonGeneratedClasses.JSList<Postman.JsonGeneratedClasses.Referrals.Value2>()
+            };
+            referral.exams.value.Add(new Postman.JsonGeneratedClasses.Referrals.Value2 { examinationId = new Postman.JsonGeneratedClasses.JSField { value = "1101" } });
+            AlvarelWS_CMD save = Command(AlvarelWS_OPERATION.WI_setReferral);
+            save.data["Referral"] = referral;
+            string barcode = JsonConvert.DeserializeObject<JSReferral>((string)Run(save).wsResponses["referral"]).referralBarcode.value;
+
+            AlvarelWS_CMD keys = Command(AlvarelWS_OPERATION.WI_getReferralResultsKeysData);
+            keys.data["refBarcode"] = barcode;
+            keys.data["examIds"] = "1101";
+            List<Xsd.SearchExamIndicatorRelations.PageItem> indicators = ((List<Xsd.SearchExamIndicatorRelations.SearchExamIndicatorRelations>)Run(keys).wsResponses["ExamIndicatorRelations"]).Single().contents;
+            Assert.Equal(new[] { "g/dL", "10^3/μL", "10^3/μL" }, indicators.Select(i => i.examIndicator.unitOfMeasure));
+            Assert.Equal(new[] { "12", "16" }, new[] { indicators[0].examIndicator.valueFrom, indicators[0].examIndicator.valueTo });
+
+            // A result for each indicator, one row each as InsertExaminationResultsWindow builds them.
+            AlvarelWS_CMD results = Command(AlvarelWS_OPERATION.WI_setReferralResultsData);
+            results.data["refBarcode"] = barcode;
+            results.data["body"] = eDoctor.Common.ConvertersFromModelToUIClass.convertExaminationResultsToXML(indicators.Select(indicator =>
+            {
+                eDoctor.Entities.ReferralExaminationResult row = new eDoctor.Entities.ReferralExaminationResult { PrescribedExaminationID = "1101" };
+                row.ExamIndicatorsList.Add(new eDoctor.Entities.ExamIndicatorResult { WSItem = indicator, WSResultItem = new Xsd.SearchExaminationResults.PageItem { valueFrom = "13.5", valueTo = "", comments = "" }, resultDate = DateTime.Now });
+                return row;
+            }).ToList());
+            List<Xsd.SearchExaminationResults.PageItem> stored = ((List<Xsd.SearchExaminationResults.SearchExaminationResults>)Run(results).wsResponses["ExaminationResults"]).Single().contents;
+            Assert.Equal(indicators.Select(i => i.id), stored.Select(r => r.examIndicatorRelationId));
+            Assert.All(stored, r => Assert.Equal(new[] { "1101", "13.5" }, new[] { r.examinationPrescribedId, r.valueFrom }));
+            Assert.Equal("400", stored[2].normalValueTo);
+        }
+
+        [Fact]
+        public void RepeatedProtocolStepIsAddedToTheActiveVisitAndADeactivatedProtocolIsNoLongerListed()
+        {
+            AlvarelWS_CMD repeat = Command(AlvarelWS_OPERATION.ENARXI_VIMATOS_ANTIMETOPISIS_ASTHENI);
+            repeat.data["trProtocolId"] = "TP1";
+            repeat.data["trProtocolStepId"] = "ST1";
+            repeat.data["amka"] = Patient;
+            Xsd.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient substances =
+                (Xsd.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient.GetGroupOfActiveSubOfTreatmentProtocolByStepOfPatient)Run(repeat).wsResponses["groupOfActiveSubstances"];
+            Assert.Equal("METFORMIN", substances.groups.Single().protocolGroupSubstances.Single().description);
+
+            AlvarelWS_CMD active = Command(AlvarelWS_OPERATION.GET_ACTIVE_VISIT);
+            active.data["UnitId"] = "7001";
+            Xsd.GetVisitStepsTreatmentProtocol.CollectionItem[] steps = ((Xsd.GetVisitStepsTreatmentProtocol.GetVisitStepsTreatmentProtocol)Run(active).wsResponses["TreatmentProtocolSteps"]).item;
+            Assert.Equal(new[] { "S1", "S2", "S3" }, steps.Select(s => s.visitPastId));
+            Assert.Equal(new[] { "ST1", "51" }, new[] { steps[2].step.id, steps[2].activeSubstance.id });
+            // Deleted again from the visit, which is left as the register holds it.
+            AlvarelWS_CMD delete = Command(AlvarelWS_OPERATION.DELETE_VISIT_STEP);
+            delete.data["visitId"] = "70010001";
+            delete.data["stepId"] = "S3";
+            Run(delete);
+
+            repeat.data["amka"] = "20129012345";
+            Assert.True(AlvarelWS.runOperation(repeat).hasError());
+
+            AlvarelWS_CMD list = Command(AlvarelWS_OPERATION.WI_getTreatmentProtocols);
+            list.data["amka"] = Patient;
+            Assert.Equal("TP1", ((Xsd.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.GetUsedTreatmentProtocolsAndDiagnosisByDoctor)Run(list).wsResponses["TreatmentProtocols"]).item.Single().treatmentProtocol.id);
+            AlvarelWS_CMD deactivate = Command(AlvarelWS_OPERATION.DEACTIVATE_TREATMENT_PROTOCOLS);
+            deactivate.data["amka"] = Patient;
+            deactivate.data["trProtocolId"] = "TP1";
+            Run(deactivate);
+            Assert.Empty(((Xsd.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.GetUsedTreatmentProtocolsAndDiagnosisByDoctor)Run(list).wsResponses["TreatmentProtocols"]).item ?? new List<Xsd.GetUsedTreatmentProtocolsAndDiagnosisByDoctor.CollectionItem>());
+        }
+
+        [Fact]
         public void InvoiceIsMarkedOrRefusedByTheInvoiceService()
         {
             WsResponseToUI_MyDATA sent = AlvarelWS_MyDATA.runOperation(Invoice("A1", 50m, 50m));
