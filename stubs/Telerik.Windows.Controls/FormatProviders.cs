@@ -1,14 +1,12 @@
 // Stand-in for Telerik UI for WPF (not served by any registry): the format providers. They are
 // plain renderers: the PDF provider writes the document's text, a line per paragraph or table row,
-// on A4 pages in the simplest valid PDF (Courier; characters outside Windows-1252 print as '?',
-// images are left out); the HTML provider reads an HTML text into paragraphs of plain text.
+// on A4 pages through iTextSharp in the DejaVu font that the program ships (images are left out);
+// the HTML provider reads an HTML text into paragraphs of plain text.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
 using System.Text.RegularExpressions;
 using Telerik.Windows.Documents.Model;
 
@@ -35,77 +33,37 @@ namespace Telerik.Windows.Documents.FormatProviders
 
 namespace Telerik.Windows.Documents.FormatProviders.Pdf
 {
+    using iTextSharp.text;
+    using iTextSharp.text.pdf;
+
     public class PdfFormatProvider
     {
         private const float FontSize = 8;
         private const float Margin = 36;
 
+        /// <summary>
+        /// Writes the document's text with iTextSharp in DejaVu Sans Mono (Assets next to the
+        /// program), embedded with Identity-H encoding so that Greek prints as it is; each section
+        /// starts a page.
+        /// </summary>
         public void Export(RadDocument document, Stream output)
         {
-            bool landscape = document.SectionDefaultPageOrientation == PageOrientation.Landscape;
-            float width = landscape ? 842 : 595, height = landscape ? 595 : 842;
-            int perLine = (int)((width - 2 * Margin) / (FontSize * 0.6f));
-            int perPage = (int)((height - 2 * Margin) / (FontSize * 1.25f));
-
-            var pages = new List<List<string>>();
+            var pageSize = document.SectionDefaultPageOrientation == PageOrientation.Landscape ? PageSize.A4.Rotate() : PageSize.A4;
+            var pdf = new iTextSharp.text.Document(pageSize, Margin, Margin, Margin, Margin);
+            var writer = PdfWriter.GetInstance(pdf, output);
+            writer.CloseStream = false;
+            var font = new iTextSharp.text.Font(BaseFont.CreateFont(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "DejaVuSansMono.ttf"), BaseFont.IDENTITY_H, BaseFont.EMBEDDED), FontSize);
+            pdf.Open();
             foreach (var section in document.Sections)
             {
-                var lines = DocumentText.Lines(section)
-                    .SelectMany(l => l.Replace("\r", "").Split('\n'))
-                    .SelectMany(l => Wrap(l, perLine)).ToList();
-                for (int i = 0; i == 0 || i < lines.Count; i += perPage)
+                pdf.NewPage();
+                foreach (var line in DocumentText.Lines(section))
                 {
-                    pages.Add(lines.Skip(i).Take(perPage).ToList());
+                    pdf.Add(new iTextSharp.text.Paragraph(FontSize * 1.25f, line.Length == 0 ? " " : line.Replace("\r", "").Replace('\t', ' '), font));
                 }
             }
-            if (pages.Count == 0)
-                pages.Add(new List<string>());
-
-            var objects = new List<string>
-            {
-                "<< /Type /Catalog /Pages 2 0 R >>",
-                "<< /Type /Pages /Kids [" + string.Join(" ", pages.Select((p, i) => (4 + 2 * i) + " 0 R")) + "] /Count " + pages.Count + " >>",
-                "<< /Type /Font /Subtype /Type1 /BaseFont /Courier /Encoding /WinAnsiEncoding >>"
-            };
-            foreach (var page in pages)
-            {
-                var content = new StringBuilder();
-                content.AppendFormat(CultureInfo.InvariantCulture, "BT /F1 {0} Tf {1} TL {2} {3} Td\n", FontSize, FontSize * 1.25f, Margin, height - Margin - FontSize);
-                foreach (var line in page)
-                {
-                    content.Append('(').Append(line.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)")).Append(") Tj T*\n");
-                }
-                content.Append("ET");
-                int number = objects.Count + 1;
-                objects.Add("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 " + width + " " + height + "] /Resources << /Font << /F1 3 0 R >> >> /Contents " + (number + 1) + " 0 R >>");
-                objects.Add("<< /Length " + content.Length + " >>\nstream\n" + content + "\nendstream");
-            }
-
-            var encoding = Encoding.GetEncoding(1252, new EncoderReplacementFallback("?"), DecoderFallback.ReplacementFallback);
-            var pdf = new MemoryStream();
-            var offsets = new List<long>();
-            Action<string> write = text => { var bytes = encoding.GetBytes(text); pdf.Write(bytes, 0, bytes.Length); };
-            write("%PDF-1.4\n");
-            for (int i = 0; i < objects.Count; i++)
-            {
-                offsets.Add(pdf.Position);
-                write((i + 1) + " 0 obj\n" + objects[i] + "\nendobj\n");
-            }
-            long xref = pdf.Position;
-            write("xref\n0 " + (objects.Count + 1) + "\n0000000000 65535 f \n" + string.Concat(offsets.Select(o => o.ToString("D10") + " 00000 n \n")));
-            write("trailer\n<< /Size " + (objects.Count + 1) + " /Root 1 0 R >>\nstartxref\n" + xref + "\n%%EOF\n");
-            pdf.WriteTo(output);
-        }
-
-        private static IEnumerable<string> Wrap(string line, int width)
-        {
-            line = line.Replace('\t', ' ');
-            if (line.Length == 0)
-                yield return line;
-            for (int i = 0; i < line.Length; i += width)
-            {
-                yield return line.Substring(i, Math.Min(width, line.Length - i));
-            }
+            writer.PageEmpty = false;
+            pdf.Close();
         }
     }
 }
