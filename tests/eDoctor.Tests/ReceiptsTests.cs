@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -17,6 +18,7 @@ using Model.MyDataApi.GeneratedClassFromXSD.InvoicesDoc;
 using Newtonsoft.Json;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
+using Postman;
 using Xunit;
 
 namespace eDoctor.Tests
@@ -45,6 +47,7 @@ namespace eDoctor.Tests
     /// Printing and export of statistics (QR texts, security text), receipts (register, myDATA
     /// invoices) and the card-payment provider through its stand-in.
     /// </summary>
+    [Collection(nameof(StandInService))]
     public class ReceiptsTests : IClassFixture<VendorServicesStandIn>
     {
         private static ReceiptData Receipt(string aa, DateTime issued, double amount, bool canceled = false)
@@ -226,6 +229,48 @@ namespace eDoctor.Tests
             Assert.Equal(40, stored.Amount);
 
             Assert.False(EasyReceiptManager.GetReceipts(out message, token, Utilities.Utils.createHash("someone-else"), out found, new DateTime(2024, 3, 1), new DateTime(2024, 3, 31)));
+        }
+
+        [Fact]
+        public void ReceiptRegisterIsBuiltFromTheReceiptPdfsThroughPdfToText()
+        {
+            // FilterTheReceipt asks the e-prescription service for the doctor's AMKA, as the signed-in doctor.
+            AlvarelWS.runOperation(new AlvarelWS_CMD { ws_docUsername = "doctor1", ws_docPassword = "doctor1-password", wsOperation = AlvarelWS_OPERATION.GET_COPY_DOCTOR_INFO });
+            string folder = Path.Combine(Path.GetTempPath(), "receipts-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(folder);
+            ReceiptUtils utils = new ReceiptUtils();
+            ReceiptData printed = Receipt("17", new DateTime(2024, 3, 5), 40);
+            printed.Signature = printed.Address = printed.Profession = "";
+
+            // Named as PrintReceipt names it and filled as fillPdfTemplateForReceipt fills it (the
+            // series in brackets, DejaVu Sans Mono); that method finds the font by a Windows path,
+            // so here Utilities' fill, with the same font, writes it.
+            Dictionary<string, string> fields = utils.CreateDictFromReceiptData(printed);
+            fields["ReceiptSeries"] = "[A]";
+            Utilities.Utils.fillPdfTemplate(fields, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "PatientReceipt_template_Single.pdf"), folder + "PatientReceipt$(17)_05032024 14_07_09.pdf");
+
+            // Each receipt PDF of the period is read as PrintMontlyReceipts reads it: ExecuteCommand's
+            // call of the tool next to the program, then ReadTxt; the register is written by month.
+            DateTime from = new DateTime(2024, 3, 1), to = new DateTime(2024, 3, 31);
+            List<ReceiptData> read = utils.GetPDFDirectories(folder, from, to).Select(name =>
+            {
+                Process tool = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "PdfToText", "pdftotext.exe"), " -enc UTF-8 -raw \"" + folder + name + "\"") { UseShellExecute = false });
+                tool.WaitForExit();
+                Assert.Equal(0, tool.ExitCode);
+                return utils.ReadTxt(folder + name.Substring(0, name.Length - 4) + ".txt");
+            }).ToList();
+            // The register is opened once written; this machine has no program to open it with.
+            Exception opened = Record.Exception(() => utils.PrintMontlyReceipts(folder, read, from, to));
+            Assert.True(opened == null || opened is Win32Exception, opened?.ToString());
+
+            HSSFWorkbook workbook;
+            using (FileStream stream = File.OpenRead(Directory.GetFiles(folder, "*.xls").Single()))
+                workbook = new HSSFWorkbook(stream);
+            Directory.Delete(folder, true);
+            IRow row = workbook.GetSheet("03-2024").GetRow(5);
+            Assert.Equal(new[] { "05/03/2024", "A", "17" }, new[] { 1, 3, 4 }.Select(c => row.GetCell(c).StringCellValue));
+            Assert.Equal(40, row.GetCell(5).NumericCellValue);
+            Assert.Equal("15057812345", row.GetCell(6).StringCellValue);
         }
 
         [Fact]

@@ -50,11 +50,18 @@ namespace eDoctor.Tests
         }
     }
 
+    /// <summary>The test classes that call the e-prescription stand-in, which they share.</summary>
+    [CollectionDefinition(nameof(StandInService))]
+    public class StandInServiceCollection : ICollectionFixture<StandInService>
+    {
+    }
+
     /// <summary>
     /// The client of the e-prescription and myDATA services (Postman), through
     /// AlvarelWS.runOperation as the program calls it, against the stand-in service.
     /// </summary>
-    public class WebServiceTests : IClassFixture<StandInService>
+    [Collection(nameof(StandInService))]
+    public class WebServiceTests
     {
         private const string Patient = "15057812345";
 
