@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -11,11 +12,15 @@ using eDoctor.Common.myDATA;
 using eDoctor.Common.XlsExporters;
 using eDoctor.Entities;
 using eDoctor.Forms;
+using eDoctor.Model;
+using eDoctor.Repositories;
 using Model.MyDataApi.GeneratedClassFromXSD.InvoicesDoc;
+using Newtonsoft.Json;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using Postman.JsonGeneratedClasses;
 using Postman.JsonGeneratedClasses.Referrals;
+using Postman;
 using Xunit;
 
 namespace eDoctor.Tests
@@ -44,6 +49,7 @@ namespace eDoctor.Tests
     /// Printing and export of statistics (QR texts, security text), receipts (register, myDATA
     /// invoices), and the receipt, usage and referral-pack services through their stand-in.
     /// </summary>
+    [Collection(nameof(StandInService))]
     public class ReceiptsTests : IClassFixture<VendorServicesStandIn>
     {
         private static ReceiptData Receipt(string aa, DateTime issued, double amount, bool canceled = false)
@@ -243,6 +249,77 @@ namespace eDoctor.Tests
             ReferralPack read = EasyDoctorDataManager.GetReferralPacks(out message, token, hashedUser).Single();
             Assert.Equal(new[] { "Αιματολογικές", "Ετήσιος έλεγχος" }, new[] { read.Title, read.Description });
             Assert.Equal("Έλεγχος", read.ReferralList.Single().referralCase.value);
+        }
+
+        [Fact]
+        public void ReceiptRegisterIsBuiltFromTheReceiptPdfsThroughPdfToText()
+        {
+            // FilterTheReceipt asks the e-prescription service for the doctor's AMKA, as the signed-in doctor.
+            AlvarelWS.runOperation(new AlvarelWS_CMD { ws_docUsername = "doctor1", ws_docPassword = "doctor1-password", wsOperation = AlvarelWS_OPERATION.GET_COPY_DOCTOR_INFO });
+            string folder = Path.Combine(Path.GetTempPath(), "receipts-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(folder);
+            ReceiptUtils utils = new ReceiptUtils();
+            ReceiptData printed = Receipt("17", new DateTime(2024, 3, 5), 40);
+            printed.Signature = printed.Address = printed.Profession = "";
+
+            // Named as PrintReceipt names it and filled as fillPdfTemplateForReceipt fills it (the
+            // series in brackets, DejaVu Sans Mono); that method finds the font by a Windows path,
+            // so here Utilities' fill, with the same font, writes it.
+            Dictionary<string, string> fields = utils.CreateDictFromReceiptData(printed);
+            fields["ReceiptSeries"] = "[A]";
+            Utilities.Utils.fillPdfTemplate(fields, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "PatientReceipt_template_Single.pdf"), folder + "PatientReceipt$(17)_05032024 14_07_09.pdf");
+
+            // Each receipt PDF of the period is read as PrintMontlyReceipts reads it: ExecuteCommand's
+            // call of the tool next to the program, then ReadTxt; the register is written by month.
+            DateTime from = new DateTime(2024, 3, 1), to = new DateTime(2024, 3, 31);
+            List<ReceiptData> read = utils.GetPDFDirectories(folder, from, to).Select(name =>
+            {
+                Process tool = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Assets", "PdfToText", "pdftotext.exe"), " -enc UTF-8 -raw \"" + folder + name + "\"") { UseShellExecute = false });
+                tool.WaitForExit();
+                Assert.Equal(0, tool.ExitCode);
+                return utils.ReadTxt(folder + name.Substring(0, name.Length - 4) + ".txt");
+            }).ToList();
+            // The register is opened once written; this machine has no program to open it with.
+            Exception opened = Record.Exception(() => utils.PrintMontlyReceipts(folder, read, from, to));
+            Assert.True(opened == null || opened is Win32Exception, opened?.ToString());
+
+            HSSFWorkbook workbook;
+            using (FileStream stream = File.OpenRead(Directory.GetFiles(folder, "*.xls").Single()))
+                workbook = new HSSFWorkbook(stream);
+            Directory.Delete(folder, true);
+            IRow row = workbook.GetSheet("03-2024").GetRow(5);
+            Assert.Equal(new[] { "05/03/2024", "A", "17" }, new[] { 1, 3, 4 }.Select(c => row.GetCell(c).StringCellValue));
+            Assert.Equal(40, row.GetCell(5).NumericCellValue);
+            Assert.Equal("15057812345", row.GetCell(6).StringCellValue);
+        }
+
+        [Fact]
+        public void ReceiptSeriesAreAskedByTheDoctorsVatNumber()
+        {
+            string token = Convert.ToBase64String(Encoding.UTF8.GetBytes("series-user:secret"));
+            string hashedUser = Utilities.Utils.createHash("series-user");
+            ReceiptData own = Receipt("4", DateTime.Today, 10), other = Receipt("9", DateTime.Today, 10);
+            other.Series = "B";
+            other.VATNumber = "987654321";
+            own.CreateUUID(hashedUser);
+            other.CreateUUID(hashedUser);
+            string message;
+            Assert.True(EasyReceiptManager.CreateReceipt(out message, token, hashedUser, new List<ReceiptData> { own, other }));
+
+            IDataContext context = InMemoryDataContext.Create();
+            context.Settings.AddObject(new Setting { Code = (long)SettingsCode.VAT_NUMBER, Value = "123456789" });
+            context.Settings.AddObject(new Setting { Code = (long)SettingsCode.MYDATA_SERIES, Value = "A" });
+            SettingsManager settings = new SettingsManager();
+            settings.Initialize(context);
+
+            // The request of GetReceiptSeries with the VAT number that ReceiptManager passes it (the
+            // method itself cannot end here: its reply handler names WPF's MessageBox).
+            EasyReceiptRequest request = new EasyReceiptRequest { accessToken = token, hashedUser = hashedUser, branchNumber = "0",
+                VATNumber = settings.getCompleteSetting(SettingsCode.EasyReceipt_RECEIPT_SERIES).Value };
+            Postman.Services.Service.PostMessage(out message, ConfigurationManager.AppSettings["EasyReceiptServiceUrl"] + "easyreceipt/ReceiptSeries", JsonConvert.SerializeObject(request), "application/json");
+            ReceiptSeries series = JsonConvert.DeserializeObject<EasyReceiptRespond>(message).Series.Single();
+            Assert.Equal("A", series.Series);
+            Assert.Equal(4, series.Number);
         }
     }
 }
