@@ -611,42 +611,6 @@ namespace eDoctor.Common
 
         }
         /// <summary>
-        /// Shows the details (the StatusCode element) of the last hospital-verification answer.
-        /// </summary>
-        public static void ShowXmlResponseFromHospitalVerification()
-        {
-            ShowXmlStatusCode(General.HospitalVerificationRequestXMLResponse);
-        }
-
-        /// <summary>
-        /// Shows the details (the StatusCode element) of the last patient-information answer.
-        /// </summary>
-        public static void ShowXmlResponseFromPatientInfo()
-        {
-            ShowXmlStatusCode(General.PatientInfoRequestXMLResponse);
-        }
-
-        /// <summary>
-        /// Shows the details (the StatusCode element) of the last ticket-verification answer,
-        /// which the service keeps with the patient-information answer.
-        /// </summary>
-        public static void ShowXmlResponseFromSynagermosInfo()
-        {
-            ShowXmlStatusCode(General.PatientInfoRequestXMLResponse);
-        }
-
-        /// <summary>
-        /// Lists each innermost element under the answer's StatusCode as "name: value" in an
-        /// InfoWindow, from which the user can copy it. Must run on the UI thread.
-        /// </summary>
-        private static void ShowXmlStatusCode(System.Xml.Linq.XDocument response)
-        {
-            System.Xml.Linq.XElement statusCode = response.Root.Element("StatusCode");
-            string text = string.Join("\n", statusCode.Descendants().Where(e => !e.HasElements).Select(e => e.Name.LocalName + ": " + e.Value));
-            new InfoWindow(text, "Προειδοποίηση").ShowDialog();
-        }
-
-        /// <summary>
         /// Runs the action synchronously on the program's UI thread, where the windows it reaches
         /// live, whichever thread the service call ran on (without an application, on the calling
         /// thread's dispatcher).

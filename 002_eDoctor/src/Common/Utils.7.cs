@@ -38,14 +38,6 @@ namespace eDoctor.Common
         }
 
         /// <summary>
-        /// Queues the action on the UI thread and returns without waiting for it.
-        /// </summary>
-        public static void runFun_WithDispatcherAsync(Action act)
-        {
-            Application.Current.Dispatcher.BeginInvoke(act);
-        }
-
-        /// <summary>
         /// The lookup of this type with exactly this title; when there is none it is added, after
         /// the others of its type, and saved at once so that its ID can be used.
         /// </summary>
