@@ -460,5 +460,33 @@ namespace eDoctor.Common
             Utilities.Utils.CallAsync((s) => { RunWS((Postman.AlvarelWS_CMD_MyDATA)s, bShowBlockUI, showMsgOnSuccess); }, wsCmd, 0, (d) => { });
         }
 
+        /// <summary>
+        /// A prescription-service command with the doctor's username and password from the
+        /// settings, answered to caller (the "WSCaller" that callWsLayer hands the reply to).
+        /// </summary>
+        public static AlvarelWS_CMD NewCommand(AlvarelWS_OPERATION operation, object caller)
+        {
+            AlvarelWS_CMD cmd = new AlvarelWS_CMD();
+            cmd.ws_docUsername = eDoctor.ViewModel.MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
+            cmd.ws_docPassword = eDoctor.ViewModel.MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
+            cmd.wsOperation = operation;
+            cmd.data["WSCaller"] = caller;
+            return cmd;
+        }
+
+        /// <summary>
+        /// A myDATA command with the user id and subscription key from the settings, answered to
+        /// caller.
+        /// </summary>
+        public static AlvarelWS_CMD_MyDATA NewMyDATACommand(AlvarelWS_OPERATION operation, object caller)
+        {
+            AlvarelWS_CMD_MyDATA cmd = new AlvarelWS_CMD_MyDATA();
+            cmd.ws_docAadeUserID = eDoctor.ViewModel.MainViewModel._settingsManager.getSetting(SETTINGS_KIND.MYDATA_AADE_USERID);
+            cmd.ws_docSubscriptionKey = eDoctor.ViewModel.MainViewModel._settingsManager.getSetting(SETTINGS_KIND.MYDATA_SUBSCRIPTION_KEY);
+            cmd.wsOperation = operation;
+            cmd.data["WSCaller"] = caller;
+            return cmd;
+        }
+
     }
 }

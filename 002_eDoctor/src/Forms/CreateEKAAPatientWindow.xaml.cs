@@ -48,19 +48,9 @@ namespace eDoctor.Forms
             InitializeComponent();
         }
 
-        private AlvarelWS_CMD NewCommand(AlvarelWS_OPERATION operation)
-        {
-            AlvarelWS_CMD cmd = new AlvarelWS_CMD();
-            cmd.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-            cmd.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-            cmd.wsOperation = operation;
-            cmd.data["WSCaller"] = this;
-            return cmd;
-        }
-
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            Utils.callWsForSynt(NewCommand(AlvarelWS_OPERATION.WI_getPatientData), null, false, true);
+            Utils.callWsForSynt(Utils.NewCommand(AlvarelWS_OPERATION.WI_getPatientData, this), null, false, true);
         }
 
         private void Save_Click(object sender, RoutedEventArgs e)
@@ -81,7 +71,7 @@ namespace eDoctor.Forms
                     euPpa = true, euSocialInsurance = txtEuSocialInsurance.Text.Trim(), euRegistryNo = txtEuRegistryNo.Text.Trim(),
                     euCardStartDate = dtEuCardStartDate.SelectedDate, euCardExpiration = dtEuCardExpiration.SelectedDate
                 };
-                AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.WI_createPatient);
+                AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_createPatient, this);
                 cmd.data["body"] = ConvertersFromModelToUIClass.convertPatientInfoToXML(PatientInfo);
                 Utils.callWsForSynt(cmd, null, false, true);
             }

@@ -43,17 +43,6 @@ namespace eDoctor.Forms
             lblTitle.Text = "Παραπεμπτικό " + jsReferral.referralBarcode.value + " - " + jsReferral.patientSurname.value + " " + jsReferral.patientName.value;
         }
 
-        private AlvarelWS_CMD NewCommand(AlvarelWS_OPERATION operation)
-        {
-            AlvarelWS_CMD cmd = new AlvarelWS_CMD();
-            cmd.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-            cmd.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-            cmd.wsOperation = operation;
-            cmd.data["refBarcode"] = _jsReferral.referralBarcode.value;
-            cmd.data["WSCaller"] = this;
-            return cmd;
-        }
-
         /// <summary>
         /// Asks for the indicators of the examinations the doctor performed, in their order, and
         /// the results already entered.
@@ -62,7 +51,8 @@ namespace eDoctor.Forms
         {
             string doctorAMKA = MainViewModel.doctorSessionInfo.doctor.amka;
             _exams = _jsReferral.exams.value.Where(exam => exam.examPerfomerDoctorAMKA.value == doctorAMKA).ToList();
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.WI_getReferralResultsKeysData);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_getReferralResultsKeysData, this);
+            cmd.data["refBarcode"] = _jsReferral.referralBarcode.value;
             cmd.data["examIds"] = string.Join(",", _exams.Select(exam => exam.examinationId.value));
             Utils.callWsForSynt(cmd);
         }
@@ -99,7 +89,8 @@ namespace eDoctor.Forms
             try
             {
                 gridResults.CommitEdit(DataGridEditingUnit.Row, true);
-                AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.WI_setReferralResultsData);
+                AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_setReferralResultsData, this);
+                cmd.data["refBarcode"] = _jsReferral.referralBarcode.value;
                 cmd.data["body"] = ConvertersFromModelToUIClass.convertExaminationResultsToXML(_rows.Select(row => row.Result).ToList());
                 Utils.callWsForSynt(cmd);
             }

@@ -21,16 +21,6 @@ namespace eDoctor.Forms
             txtPatient.Text = "ΑΜΚΑ ασθενή: " + MainViewModel.PatientAMKA;
         }
 
-        private AlvarelWS_CMD NewCommand(AlvarelWS_OPERATION operation)
-        {
-            AlvarelWS_CMD cmd = new AlvarelWS_CMD();
-            cmd.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-            cmd.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-            cmd.wsOperation = operation;
-            cmd.data["WSCaller"] = this;
-            return cmd;
-        }
-
         /// <summary>
         /// Sent on this thread: RunWS answers the window directly.
         /// </summary>
@@ -38,7 +28,7 @@ namespace eDoctor.Forms
         {
             if (string.IsNullOrEmpty(MainViewModel.PatientAMKA))
                 return;
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.WS_OPERATION_I_PRESCRIPTION_ACTIVE_USER_BIND);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WS_OPERATION_I_PRESCRIPTION_ACTIVE_USER_BIND, this);
             cmd.data["amka"] = MainViewModel.PatientAMKA;
             Utils.RunWS(cmd, true, true);
         }
@@ -52,7 +42,7 @@ namespace eDoctor.Forms
             string barcode = MoreOptionsWindowViewModel.viewModel.PrescriptionBarcode;
             if (string.IsNullOrWhiteSpace(barcode))
                 return;
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.NO_PAPER_PRESCRIPTION);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.NO_PAPER_PRESCRIPTION, this);
             cmd.data["preBarcode"] = barcode.Trim();
             Utils.callWsForSynt(cmd, null, false, true);
         }

@@ -30,7 +30,7 @@ namespace eDoctor.Forms
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            AlvarelWS_CMD_MyDATA cmd = NewCommand(AlvarelWS_OPERATION.WS_OPERATION_MYDATA_GET_INVOICES);
+            AlvarelWS_CMD_MyDATA cmd = Utils.NewMyDATACommand(AlvarelWS_OPERATION.WS_OPERATION_MYDATA_GET_INVOICES, this);
             cmd.data["mark"] = "0";
             Utils.callWsMyDATA(cmd, false, true);
         }
@@ -59,7 +59,7 @@ namespace eDoctor.Forms
             }
 
             cancelledMark = invoice.Mark;
-            AlvarelWS_CMD_MyDATA cmd = NewCommand(AlvarelWS_OPERATION.WS_OPERATION_MYDATA_INVOICE_CANCEL);
+            AlvarelWS_CMD_MyDATA cmd = Utils.NewMyDATACommand(AlvarelWS_OPERATION.WS_OPERATION_MYDATA_INVOICE_CANCEL, this);
             cmd.data["mark"] = invoice.Mark;
             Utils.callWsMyDATA(cmd, true, true);
         }
@@ -67,20 +67,6 @@ namespace eDoctor.Forms
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
             Close();
-        }
-
-        /// <summary>
-        /// A command with the myDATA user id and subscription key from the settings, answered to
-        /// this window.
-        /// </summary>
-        private AlvarelWS_CMD_MyDATA NewCommand(AlvarelWS_OPERATION operation)
-        {
-            AlvarelWS_CMD_MyDATA cmd = new AlvarelWS_CMD_MyDATA();
-            cmd.ws_docAadeUserID = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.MYDATA_AADE_USERID);
-            cmd.ws_docSubscriptionKey = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.MYDATA_SUBSCRIPTION_KEY);
-            cmd.wsOperation = operation;
-            cmd.data["WSCaller"] = this;
-            return cmd;
         }
     }
 }

@@ -33,19 +33,9 @@ namespace eDoctor.Forms
             _activeVisitId = activeVisitId;
         }
 
-        private AlvarelWS_CMD NewCommand(AlvarelWS_OPERATION operation)
-        {
-            AlvarelWS_CMD cmd = new AlvarelWS_CMD();
-            cmd.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-            cmd.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-            cmd.wsOperation = operation;
-            cmd.data["WSCaller"] = this;
-            return cmd;
-        }
-
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            Utils.callWsForSynt(NewCommand(AlvarelWS_OPERATION.WI_getRelocationData), null, false, true);
+            Utils.callWsForSynt(Utils.NewCommand(AlvarelWS_OPERATION.WI_getRelocationData, this), null, false, true);
         }
 
         public void ReferenceDoctorsDataRetrieved(List<SearchCategoriesOfReferenceDoctors> categories, List<SearchMedicalSpecialities> specialities)
@@ -63,7 +53,7 @@ namespace eDoctor.Forms
             }
             try
             {
-                AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.WI_relocate);
+                AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_relocate, this);
                 cmd.data["Reference"] = GetJSReferenceFromControls();
                 cmd.data["activeVisitId"] = _activeVisitId;
                 Utils.callWsForSynt(cmd, null, false, true);

@@ -28,22 +28,12 @@ namespace eDoctor.Common.Controls
             InitializeComponent();
         }
 
-        private AlvarelWS_CMD NewCommand(AlvarelWS_OPERATION operation)
-        {
-            AlvarelWS_CMD cmd = new AlvarelWS_CMD();
-            cmd.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-            cmd.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-            cmd.wsOperation = operation;
-            cmd.data["WSCaller"] = this;
-            return cmd;
-        }
-
         public void SearchForReferral(string barcode)
         {
             txtBarcode.Text = barcode;
             if (string.IsNullOrWhiteSpace(barcode))
                 return;
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.WI_getReferralDataInitial_Barcode);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_getReferralDataInitial_Barcode, this);
             cmd.data["refBarcode"] = barcode.Trim();
             Utils.callWsForSynt(cmd);
         }
@@ -69,7 +59,7 @@ namespace eDoctor.Common.Controls
 
         private void btnDispense_Click(object sender, RoutedEventArgs e)
         {
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.WI_completeReferral);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_completeReferral, this);
             cmd.data["refBarcode"] = _jsReferral.referralBarcode.value;
             Utils.callWsForSynt(cmd);
         }
@@ -82,7 +72,7 @@ namespace eDoctor.Common.Controls
                 MessageBox.Show("Επιλέξτε τις εξετάσεις που εκτελέστηκαν.", "Προειδοποίηση", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.WI_completeReferralPartly);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_completeReferralPartly, this);
             cmd.data["refBarcode"] = _jsReferral.referralBarcode.value;
             cmd.data["examIds"] = string.Join(",", examIds);
             Utils.callWsForSynt(cmd);

@@ -73,20 +73,10 @@ namespace eDoctor.Common.Controls
                 return;
             _amka = amka;
             _patientsConsent = warning.FullHistory;
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.WI_getHistory);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_getHistory, this);
             cmd.data["amka"] = amka;
             cmd.data["patientsConsent"] = _patientsConsent ? "true" : "false";
-            cmd.data["WSCaller"] = this;
             Utils.callWsForSynt(cmd);
-        }
-
-        private static AlvarelWS_CMD NewCommand(AlvarelWS_OPERATION operation)
-        {
-            AlvarelWS_CMD cmd = new AlvarelWS_CMD();
-            cmd.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-            cmd.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-            cmd.wsOperation = operation;
-            return cmd;
         }
 
         public void SetPatientHistoryResponses(Dictionary<string, object> wsResponses)
@@ -116,7 +106,7 @@ namespace eDoctor.Common.Controls
                 PrescriptionPreviewRequested(this, new PrescriptionEventArgs(medicine.PrescriptionNum) { IsFromHistory = true, HistoryAMKA = _amka });
                 return;
             }
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.GET_PRESCRIPTION_FROM_HISTORY);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.GET_PRESCRIPTION_FROM_HISTORY, this);
             cmd.data["preBarcode"] = medicine.PrescriptionNum;
             ShowInViewer(cmd);
         }
@@ -129,7 +119,7 @@ namespace eDoctor.Common.Controls
                 ReferralPreviewRequested(this, new ReferralEventArgs(referral.ReferralNum) { IsFromHistory = true, HistoryAMKA = _amka });
                 return;
             }
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.GET_REFERRAL_FROM_HISTORY);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.GET_REFERRAL_FROM_HISTORY, this);
             cmd.data["refBarcode"] = referral.ReferralNum;
             ShowInViewer(cmd);
         }

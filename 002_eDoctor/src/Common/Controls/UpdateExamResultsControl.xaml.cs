@@ -25,19 +25,9 @@ namespace eDoctor.Common.Controls
             dtTo.SelectedDate = DateTime.Today;
         }
 
-        private AlvarelWS_CMD NewCommand(AlvarelWS_OPERATION operation)
-        {
-            AlvarelWS_CMD cmd = new AlvarelWS_CMD();
-            cmd.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-            cmd.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-            cmd.wsOperation = operation;
-            cmd.data["WSCaller"] = this;
-            return cmd;
-        }
-
         private void btnSearch_Click(object sender, RoutedEventArgs e)
         {
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.WI_getCompletedReferrals);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_getCompletedReferrals, this);
             cmd.data["fromDate"] = (dtFrom.SelectedDate ?? DateTime.Today).ToString("yyyy-MM-dd");
             cmd.data["toDate"] = (dtTo.SelectedDate ?? DateTime.Today).ToString("yyyy-MM-dd");
             Utils.callWsForSynt(cmd);
@@ -47,7 +37,7 @@ namespace eDoctor.Common.Controls
         {
             if (txtBarcode.Text.Trim() == "")
                 return;
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.GET_REFERRAL_BY_BARCODE);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.GET_REFERRAL_BY_BARCODE, this);
             cmd.data["refBarcode"] = txtBarcode.Text.Trim();
             cmd.data["requestExamResults"] = true;
             Utils.callWsForSynt(cmd);

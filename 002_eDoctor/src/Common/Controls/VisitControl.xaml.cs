@@ -154,16 +154,6 @@ namespace eDoctor.Common.Controls
             ucPatientData.Visibility = Visibility.Visible;
         }
 
-        private AlvarelWS_CMD NewCommand(AlvarelWS_OPERATION operation)
-        {
-            AlvarelWS_CMD cmd = new AlvarelWS_CMD();
-            cmd.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-            cmd.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-            cmd.wsOperation = operation;
-            cmd.data["WSCaller"] = this;
-            return cmd;
-        }
-
         /// <summary>
         /// The doctor's prescriptions and referrals of the visit's patient, issued from the
         /// visit's start on.
@@ -173,7 +163,7 @@ namespace eDoctor.Common.Controls
             DateTime? start = Visit.visitStartDateTime == null ? null : Util.ParseHL7Date(Visit.visitStartDateTime.value);
             foreach (AlvarelWS_OPERATION operation in new[] { AlvarelWS_OPERATION.FETCH_PRESCRIPTIONS_INFO, AlvarelWS_OPERATION.FETCH_REFERRALS_INFO })
             {
-                AlvarelWS_CMD cmd = NewCommand(operation);
+                AlvarelWS_CMD cmd = Utils.NewCommand(operation, this);
                 cmd.data["amka"] = Visit.patientAMKA.value;
                 if (start.HasValue)
                     cmd.data["fromDate"] = start.Value.ToString("yyyy-MM-dd");
@@ -205,7 +195,7 @@ namespace eDoctor.Common.Controls
                 ErrorAMKAGiven();
                 return;
             }
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.WI_getPatient);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_getPatient, this);
             cmd.data["amka"] = amka;
             Utils.callWsForSynt(cmd);
         }
@@ -324,7 +314,7 @@ namespace eDoctor.Common.Controls
                 return;
             }
             _patientInfo.CurrentSocialInsurance = insurance;
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.WI_createVisit);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_createVisit, this);
             cmd.data["amka"] = _patientInfo.AMKA;
             cmd.data["insuranceId"] = insurance.ID;
             cmd.data["visitCause"] = txtVisitCause.Text;
@@ -392,7 +382,7 @@ namespace eDoctor.Common.Controls
 
         private void btnUpdateVisit_Click(object sender, RoutedEventArgs e)
         {
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.WI_updateVisit);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_updateVisit, this);
             cmd.data["VisitId"] = Visit.visitBarcode.value;
             cmd.data["visitCause"] = txtVisitCause.Text;
             cmd.data["visitComments"] = txtVisitComments.Text;
@@ -427,7 +417,7 @@ namespace eDoctor.Common.Controls
                 _automations.Clear();
                 return;
             }
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.WI_getFreeVisitsLimit);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_getFreeVisitsLimit, this);
             cmd.data["VisitId"] = visit.visitBarcode.value;
             Utils.callWsForSynt(cmd);
         }
@@ -447,7 +437,7 @@ namespace eDoctor.Common.Controls
                     _automations.Clear();
                     return;
                 }
-                AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.WI_closeVisit);
+                AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_closeVisit, this);
                 cmd.data["VisitId"] = visit.visitBarcode.value;
                 cmd.data["xreosimi"] = myVisit.VisitXreosimi ? "true" : "false";
                 _lastVisitCmd = cmd;
@@ -475,7 +465,7 @@ namespace eDoctor.Common.Controls
             ConfirmWindow confirm = new ConfirmWindow("Είστε σίγουρος-η ότι θέλετε να ακυρώσετε την επίσκεψη;", "Επιβεβαίωση", "Όχι", "Ναι");
             if (confirm.ShowDialog() != true)
                 return;
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.CANCEL_VISIT);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.CANCEL_VISIT, this);
             cmd.data["VisitId"] = visit.visitBarcode.value;
             Utils.callWsForSynt(cmd);
         }
@@ -578,7 +568,7 @@ namespace eDoctor.Common.Controls
         {
             if (txtReferenceBarcode.Text.Trim() == "" || _owner == null)
                 return;
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.WI_getRelocationData_Barcode);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_getRelocationData_Barcode, this);
             cmd.data["barcode"] = txtReferenceBarcode.Text.Trim();
             cmd.data["amka"] = Visit.patientAMKA.value;
             cmd.data["WSCaller"] = _owner;
@@ -610,7 +600,7 @@ namespace eDoctor.Common.Controls
 
         private void OpenVisit(string visitBarcode)
         {
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.WI_openVisit);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_openVisit, this);
             cmd.data["VisitId"] = visitBarcode;
             Utils.callWsForSynt(cmd);
         }
@@ -625,7 +615,7 @@ namespace eDoctor.Common.Controls
 
         private void btnPrintVisit_Click(object sender, RoutedEventArgs e)
         {
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.PRINT_PDF);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.PRINT_PDF, this);
             cmd.data["printType"] = "PrintVisit";
             cmd.data["number"] = Visit.visitBarcode.value;
             Utils.callWsForSynt(cmd);
@@ -698,7 +688,7 @@ namespace eDoctor.Common.Controls
             string barcode = RowBarcode(sender, true);
             if (new ConfirmWindow("Είστε σίγουρος-η ότι θέλετε να ακυρώσετε την συνταγή " + barcode + ";", "Επιβεβαίωση", "Όχι", "Ναι").ShowDialog() != true)
                 return;
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.CANCEL_PRESCRIPTION);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.CANCEL_PRESCRIPTION, this);
             cmd.data["PrescriptionId"] = barcode;
             Utils.callWsForSynt(cmd);
         }
@@ -708,7 +698,7 @@ namespace eDoctor.Common.Controls
             string barcode = RowBarcode(sender, false);
             if (new ConfirmWindow("Είστε σίγουρος-η ότι θέλετε να ακυρώσετε το παραπεμπτικό " + barcode + ";", "Επιβεβαίωση", "Όχι", "Ναι").ShowDialog() != true)
                 return;
-            AlvarelWS_CMD cmd = NewCommand(AlvarelWS_OPERATION.CANCEL_REFERRAL);
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.CANCEL_REFERRAL, this);
             cmd.data["ReferralId"] = barcode;
             Utils.callWsForSynt(cmd);
         }
