@@ -18,9 +18,9 @@
 //   </unity>
 //
 // A type is an alias, an assembly-qualified name, or a name found in one of the listed namespaces
-// of one of the listed assemblies. A lifetime is singleton, transient (the default), perthread,
-// perresolve, hierarchical, external, or the name of a LifetimeManager type. An empty
-// <constructor /> builds the type with its parameterless constructor instead of its longest one.
+// of one of the listed assemblies. A registration is transient unless its lifetime is singleton.
+// An empty <constructor /> builds the type with its parameterless constructor instead of its
+// longest one. Nothing else of the section is read: any other element is refused.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -42,14 +42,14 @@ namespace Unity.Configuration
             UnityConfigurationSection section = ConfigurationManager.GetSection(UnityConfigurationSection.SectionName) as UnityConfigurationSection;
             if (section == null)
                 throw new ConfigurationErrorsException("The configuration has no '" + UnityConfigurationSection.SectionName + "' section.");
-            section.Configure(container, "");
+            section.Configure(container);
             return container;
         }
     }
 
     /// <summary>
     /// The "unity" configuration section: type aliases, the namespaces and assemblies that short
-    /// type names are looked up in, and the registrations of each container.
+    /// type names are looked up in, and the registrations of the unnamed container.
     /// </summary>
     public class UnityConfigurationSection : IConfigurationSectionHandler
     {
@@ -58,11 +58,12 @@ namespace Unity.Configuration
         private readonly Dictionary<string, string> aliases = new Dictionary<string, string>();
         private readonly List<string> namespaces = new List<string>();
         private readonly List<string> assemblies = new List<string>();
-        private readonly Dictionary<string, List<Registration>> containers = new Dictionary<string, List<Registration>>();
+        private List<Registration> registrations;
 
         private class Registration
         {
-            public string Type, MapTo, Name, Lifetime;
+            public string Type, MapTo;
+            public bool Singleton;
             public bool DefaultConstructor;
         }
 
@@ -82,7 +83,8 @@ namespace Unity.Configuration
                         assemblies.Add(Required(element, "name"));
                         break;
                     case "container":
-                        containers[element.GetAttribute("name")] = element.ChildNodes.OfType<XmlElement>().Select(ReadRegistration).ToList();
+                        if (element.HasAttribute("name")) throw Unsupported(element);
+                        registrations = element.ChildNodes.OfType<XmlElement>().Select(ReadRegistration).ToList();
                         break;
                     default:
                         throw Unsupported(element);
@@ -93,18 +95,16 @@ namespace Unity.Configuration
 
         private static Registration ReadRegistration(XmlElement element)
         {
-            if (element.LocalName != "register") throw Unsupported(element);
+            if (element.LocalName != "register" || element.HasAttribute("name")) throw Unsupported(element);
             Registration registration = new Registration
             {
                 Type = Required(element, "type"),
-                MapTo = element.GetAttribute("mapTo"),
-                Name = element.GetAttribute("name"),
-                Lifetime = ""
+                MapTo = element.GetAttribute("mapTo")
             };
             foreach (XmlElement child in element.ChildNodes.OfType<XmlElement>())
             {
-                if (child.LocalName == "lifetime")
-                    registration.Lifetime = child.GetAttribute("type");
+                if (child.LocalName == "lifetime" && child.GetAttribute("type") == "singleton")
+                    registration.Singleton = true;
                 else if (child.LocalName == "constructor" && !child.ChildNodes.OfType<XmlElement>().Any())
                     registration.DefaultConstructor = true;
                 else
@@ -114,36 +114,20 @@ namespace Unity.Configuration
         }
 
         /// <summary>
-        /// Registers on the container each mapping of the named container element, with its lifetime
+        /// Registers on the container each mapping of the unnamed container element, with its lifetime
         /// and, where one is given, its constructor.
         /// </summary>
-        public void Configure(IUnityContainer container, string containerName)
+        public void Configure(IUnityContainer container)
         {
-            List<Registration> registrations;
-            if (!containers.TryGetValue(containerName ?? "", out registrations))
-                throw new ArgumentException("The unity section has no container named '" + containerName + "'.", "containerName");
+            if (registrations == null)
+                throw new ConfigurationErrorsException("The unity section has no container.");
             foreach (Registration registration in registrations)
             {
                 Type from = ResolveType(registration.Type);
                 Type to = string.IsNullOrEmpty(registration.MapTo) ? from : ResolveType(registration.MapTo);
-                string name = string.IsNullOrEmpty(registration.Name) ? null : registration.Name;
                 InjectionMember[] members = registration.DefaultConstructor ? new InjectionMember[] { new InjectionConstructor() } : new InjectionMember[0];
-                container.RegisterType(from, to, name, CreateLifetime(registration.Lifetime), members);
-            }
-        }
-
-        private ITypeLifetimeManager CreateLifetime(string lifetime)
-        {
-            switch (lifetime.ToLowerInvariant())
-            {
-                case "":
-                case "transient": return new TransientLifetimeManager();
-                case "singleton": return new ContainerControlledLifetimeManager();
-                case "perthread": return new PerThreadLifetimeManager();
-                case "perresolve": return new PerResolveLifetimeManager();
-                case "hierarchical": return new HierarchicalLifetimeManager();
-                case "external": return new ExternallyControlledLifetimeManager();
-                default: return (ITypeLifetimeManager)Activator.CreateInstance(ResolveType(lifetime));
+                ITypeLifetimeManager lifetime = registration.Singleton ? (ITypeLifetimeManager)new ContainerControlledLifetimeManager() : new TransientLifetimeManager();
+                container.RegisterType(from, to, null, lifetime, members);
             }
         }
 
@@ -158,7 +142,6 @@ namespace Unity.Configuration
                 {
                     if (type == null) type = Type.GetType(ns + "." + typeName + ", " + assembly, false);
                 }
-                if (type == null) type = Type.GetType(typeName + ", " + assembly, false);
             }
             if (type == null)
                 throw new ConfigurationErrorsException("The unity section names the type '" + typeName + "', which could not be found.");

@@ -154,7 +154,7 @@ namespace eDoctor.Tests
                     register.ParentNode.RemoveChild(register);
             }
             UnityContainer container = new UnityContainer();
-            ((UnityConfigurationSection)new UnityConfigurationSection().Create(null, null, unity)).Configure(container, "");
+            ((UnityConfigurationSection)new UnityConfigurationSection().Create(null, null, unity)).Configure(container);
             return container;
         }
 
