@@ -100,19 +100,7 @@ namespace CardDavServer
 
         private static void Send(HttpListenerContext context, int status, string body)
         {
-            try
-            {
-                byte[] bytes = Encoding.UTF8.GetBytes(body);
-                context.Response.StatusCode = status;
-                if (bytes.Length > 0)
-                    context.Response.ContentType = "application/xml; charset=utf-8";
-                context.Response.ContentLength64 = bytes.Length;
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
-            }
-            catch (HttpListenerException)
-            {
-            }
+            Answer(context, status, body.Length > 0 ? "application/xml; charset=utf-8" : null, Encoding.UTF8.GetBytes(body));
         }
     }
 }

@@ -2,7 +2,6 @@
 // the process is stopped).
 //   GoogleSignIn.exe [--url http://127.0.0.1:8737/] [--email doctor@example.org]
 using System;
-using System.Threading;
 
 namespace GoogleSignIn
 {
@@ -10,24 +9,10 @@ namespace GoogleSignIn
     {
         public static int Main(string[] args)
         {
-            string url = "http://127.0.0.1:8737/";
-            string email = "doctor@example.org";
-            for (int i = 0; i + 1 < args.Length; i += 2)
-            {
-                if (args[i] == "--url")
-                    url = args[i + 1];
-                else if (args[i] == "--email")
-                    email = args[i + 1];
-            }
+            string url = StandIns.StandInServer.Option(args, "--url", "http://127.0.0.1:8737/");
+            string email = StandIns.StandInServer.Option(args, "--email", "doctor@example.org");
             using (Server server = new Server(url, email))
-            {
-                server.Start();
-                Console.WriteLine("Google sign-in stand-in at " + url + " for " + email);
-                if (Console.IsInputRedirected)
-                    Thread.Sleep(Timeout.Infinite);
-                else
-                    Console.ReadLine();
-            }
+                server.Run("Google sign-in stand-in at " + url + " for " + email);
             return 0;
         }
     }

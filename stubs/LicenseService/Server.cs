@@ -25,12 +25,7 @@ namespace LicenseService
             {
                 using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                     reader.ReadToEnd();
-                byte[] body = Encoding.UTF8.GetBytes(new XElement("Error", new XElement("code", 403), new XElement("message", RefusalMessage)).ToString());
-                context.Response.StatusCode = 403;
-                context.Response.ContentType = "application/xml; charset=utf-8";
-                context.Response.ContentLength64 = body.Length;
-                context.Response.OutputStream.Write(body, 0, body.Length);
-                context.Response.Close();
+                Answer(context, 403, "application/xml; charset=utf-8", Encoding.UTF8.GetBytes(new XElement("Error", new XElement("code", 403), new XElement("message", RefusalMessage)).ToString()));
             }
             catch (HttpListenerException)
             {

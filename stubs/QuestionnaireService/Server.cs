@@ -219,18 +219,7 @@ namespace QuestionnaireService
 
         private static void Send(HttpListenerContext context, int status, JObject reply)
         {
-            try
-            {
-                byte[] bytes = Encoding.UTF8.GetBytes(reply.ToString(Formatting.None));
-                context.Response.StatusCode = status;
-                context.Response.ContentType = "application/json; charset=utf-8";
-                context.Response.ContentLength64 = bytes.Length;
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
-            }
-            catch (HttpListenerException)
-            {
-            }
+            Answer(context, status, "application/json; charset=utf-8", Encoding.UTF8.GetBytes(reply.ToString(Formatting.None)));
         }
     }
 }
