@@ -16,6 +16,18 @@ namespace eDoctor.Forms
     {
         public T Item { get; set; }
         public bool IsSelected { get; set; }
+
+        /// <summary>
+        /// The rows shown for the filter text: all when it is empty, else the checked ones and those
+        /// whose code starts with it or whose title holds it (accents and case aside).
+        /// </summary>
+        public static List<SelectableItem<T>> Filter(List<SelectableItem<T>> items, string text, Func<T, string> code, Func<T, string> title)
+        {
+            string filter = eDoctor.Common.Utils.getAccentInsensitive(text.Trim()).ToUpperInvariant();
+            return filter == "" ? items : items.Where(row => row.IsSelected
+                || code(row.Item).StartsWith(filter, StringComparison.OrdinalIgnoreCase)
+                || eDoctor.Common.Utils.getAccentInsensitive(title(row.Item) ?? "").ToUpperInvariant().Contains(filter)).ToList();
+        }
     }
 
     /// <summary>
@@ -44,10 +56,7 @@ namespace eDoctor.Forms
 
         private void txtFilter_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string filter = eDoctor.Common.Utils.getAccentInsensitive(txtFilter.Text.Trim()).ToUpperInvariant();
-            gridICD10s.ItemsSource = filter == "" ? _items : _items.Where(row => row.IsSelected
-                || row.Item.Code.StartsWith(filter, StringComparison.OrdinalIgnoreCase)
-                || eDoctor.Common.Utils.getAccentInsensitive(row.Item.Title ?? "").ToUpperInvariant().Contains(filter)).ToList();
+            gridICD10s.ItemsSource = SelectableItem<MDICD10>.Filter(_items, txtFilter.Text, icd10 => icd10.Code, icd10 => icd10.Title);
         }
 
         private void ButtonSave_Click(object sender, RoutedEventArgs e)

@@ -40,10 +40,7 @@ namespace eDoctor.Forms
 
         private void txtFilter_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string filter = eDoctor.Common.Utils.getAccentInsensitive(txtFilter.Text.Trim()).ToUpperInvariant();
-            gridICPC2s.ItemsSource = filter == "" ? _items : _items.Where(row => row.IsSelected
-                || row.Item.Code.StartsWith(filter, StringComparison.OrdinalIgnoreCase)
-                || eDoctor.Common.Utils.getAccentInsensitive(row.Item.Title ?? "").ToUpperInvariant().Contains(filter)).ToList();
+            gridICPC2s.ItemsSource = SelectableItem<MDICPC2>.Filter(_items, txtFilter.Text, icpc2 => icpc2.Code, icpc2 => icpc2.Title);
         }
 
         private void ButtonSave_Click(object sender, RoutedEventArgs e)
