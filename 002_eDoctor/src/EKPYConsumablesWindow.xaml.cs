@@ -83,12 +83,8 @@ namespace eDoctor
                 ErrorAMKAGiven();
                 return;
             }
-            AlvarelWS_CMD cmd = new AlvarelWS_CMD();
-            cmd.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-            cmd.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-            cmd.wsOperation = AlvarelWS_OPERATION.WS_OPERATION_DAPI_CONSUMABLES_PRESCRIBE;
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WS_OPERATION_DAPI_CONSUMABLES_PRESCRIBE, this);
             cmd.data["amka"] = txtAMKA.Text.Trim();
-            cmd.data["WSCaller"] = this;
             // RunWS shows the service's answer; the patient comes back to setPatientInfo, a
             // refused AMKA to ErrorAMKAGiven.
             Utilities.Utils.CallAsync(state => Utils.RunWS((AlvarelWS_CMD)state, true, true), cmd);

@@ -55,14 +55,10 @@ namespace eDoctor
         {
             try
             {
-                AlvarelWS_CMD cmd = new AlvarelWS_CMD();
-                cmd.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-                cmd.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-                cmd.wsOperation = operation;
-                cmd.data[barcodeKey] = barcode;
                 HL7ViewerWindow viewer = new HL7ViewerWindow(new Dictionary<string, object>());
                 viewer.Owner = Window.GetWindow(this);
-                cmd.data["WSCaller"] = viewer;
+                AlvarelWS_CMD cmd = Utils.NewCommand(operation, viewer);
+                cmd.data[barcodeKey] = barcode;
                 Utils.callWsForSynt_InSync(cmd);
                 viewer.ShowDialog();
                 if (viewer.VisitWasCancelled || viewer.PrescriptionWasCancelled || viewer.ReferralWasCancelled)
