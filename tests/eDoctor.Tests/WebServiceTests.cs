@@ -292,43 +292,6 @@ namespace eDoctor.Tests
         }
 
         [Fact]
-        public void ExaminationsIndicatorsComeBackAndResultsAreStoredForThem()
-        {
-            SelectUnit();
-            JSReferral referral = new JSReferral
-            {
-                referralBarcode = new Postman.JsonGeneratedClasses.JSField(),
-                patientAMKA = new Postman.JsonGeneratedClasses.JSField { value = Patient },
-                exams = new Postman.JsonGeneratedClasses.JSList<Postman.JsonGeneratedClasses.Referrals.Value2>()
-            };
-            referral.exams.value.Add(new Postman.JsonGeneratedClasses.Referrals.Value2 { examinationId = new Postman.JsonGeneratedClasses.JSField { value = "1101" } });
-            AlvarelWS_CMD save = Command(AlvarelWS_OPERATION.WI_setReferral);
-            save.data["Referral"] = referral;
-            string barcode = JsonConvert.DeserializeObject<JSReferral>((string)Run(save).wsResponses["referral"]).referralBarcode.value;
-
-            AlvarelWS_CMD keys = Command(AlvarelWS_OPERATION.WI_getReferralResultsKeysData);
-            keys.data["refBarcode"] = barcode;
-            keys.data["examIds"] = "1101";
-            List<Xsd.SearchExamIndicatorRelations.PageItem> indicators = ((List<Xsd.SearchExamIndicatorRelations.SearchExamIndicatorRelations>)Run(keys).wsResponses["ExamIndicatorRelations"]).Single().contents;
-            Assert.Equal(new[] { "g/dL", "10^3/μL", "10^3/μL" }, indicators.Select(i => i.examIndicator.unitOfMeasure));
-            Assert.Equal(new[] { "12", "16" }, new[] { indicators[0].examIndicator.valueFrom, indicators[0].examIndicator.valueTo });
-
-            // A result for each indicator, one row each as InsertExaminationResultsWindow builds them.
-            AlvarelWS_CMD results = Command(AlvarelWS_OPERATION.WI_setReferralResultsData);
-            results.data["refBarcode"] = barcode;
-            results.data["body"] = eDoctor.Common.ConvertersFromModelToUIClass.convertExaminationResultsToXML(indicators.Select(indicator =>
-            {
-                eDoctor.Entities.ReferralExaminationResult row = new eDoctor.Entities.ReferralExaminationResult { PrescribedExaminationID = "1101" };
-                row.ExamIndicatorsList.Add(new eDoctor.Entities.ExamIndicatorResult { WSItem = indicator, WSResultItem = new Xsd.SearchExaminationResults.PageItem { valueFrom = "13.5", valueTo = "", comments = "" }, resultDate = DateTime.Now });
-                return row;
-            }).ToList());
-            List<Xsd.SearchExaminationResults.PageItem> stored = ((List<Xsd.SearchExaminationResults.SearchExaminationResults>)Run(results).wsResponses["ExaminationResults"]).Single().contents;
-            Assert.Equal(indicators.Select(i => i.id), stored.Select(r => r.examIndicatorRelationId));
-            Assert.All(stored, r => Assert.Equal(new[] { "1101", "13.5" }, new[] { r.examinationPrescribedId, r.valueFrom }));
-            Assert.Equal("400", stored[2].normalValueTo);
-        }
-
-        [Fact]
         public void RepeatedProtocolStepIsAddedToTheActiveVisitAndADeactivatedProtocolIsNoLongerListed()
         {
             AlvarelWS_CMD repeat = Command(AlvarelWS_OPERATION.ENARXI_VIMATOS_ANTIMETOPISIS_ASTHENI);
@@ -494,7 +457,7 @@ namespace eDoctor.Tests
         }
 
         [Fact]
-        public void ExecutedReferralTakesTheResultsOfItsExamination()
+        public void ExecutedReferralTakesTheResultsOfItsExaminationsIndicators()
         {
             SelectUnit();
             JSReferral referral = new JSReferral
@@ -515,19 +478,27 @@ namespace eDoctor.Tests
             Assert.Equal("ΕΚΤΕΛΕΣΜΕΝΟ", executed.refStatusLabel.value);
             Assert.Equal("01017012345", executed.exams.value.Single().examPerfomerDoctorAMKA.value);
 
-            // One indicator's result, as the results window fills its row.
-            eDoctor.Entities.ReferralExaminationResult result = new eDoctor.Entities.ReferralExaminationResult { PrescribedExaminationID = "1101" };
-            result.ExamIndicatorsList.Add(new eDoctor.Entities.ExamIndicatorResult
-            {
-                WSItem = new Xsd.SearchExamIndicatorRelations.PageItem { id = "7", examIndicator = new Xsd.SearchExamIndicatorRelations.PageItemExamIndicator { unitOfMeasure = "g/dL", valueFrom = "12", valueTo = "16" } },
-                WSResultItem = new Xsd.SearchExaminationResults.PageItem { valueFrom = "13.5", valueTo = "", comments = "" },
-                resultDate = DateTime.Now
-            });
+            // The examination's indicators, as InsertExaminationResultsWindow asks for them.
+            AlvarelWS_CMD keys = Command(AlvarelWS_OPERATION.WI_getReferralResultsKeysData);
+            keys.data["refBarcode"] = barcode;
+            keys.data["examIds"] = "1101";
+            List<Xsd.SearchExamIndicatorRelations.PageItem> indicators = ((List<Xsd.SearchExamIndicatorRelations.SearchExamIndicatorRelations>)Run(keys).wsResponses["ExamIndicatorRelations"]).Single().contents;
+            Assert.Equal(new[] { "g/dL", "10^3/μL", "10^3/μL" }, indicators.Select(i => i.examIndicator.unitOfMeasure));
+            Assert.Equal(new[] { "12", "16" }, new[] { indicators[0].examIndicator.valueFrom, indicators[0].examIndicator.valueTo });
+
+            // A result for each indicator, one row each as InsertExaminationResultsWindow builds them.
             AlvarelWS_CMD results = Command(AlvarelWS_OPERATION.WI_setReferralResultsData);
             results.data["refBarcode"] = barcode;
-            results.data["body"] = eDoctor.Common.ConvertersFromModelToUIClass.convertExaminationResultsToXML(new List<eDoctor.Entities.ReferralExaminationResult> { result });
-            Xsd.SearchExaminationResults.PageItem stored = ((List<Xsd.SearchExaminationResults.SearchExaminationResults>)Run(results).wsResponses["ExaminationResults"]).Single().contents.Single();
-            Assert.Equal(new[] { "1101", "7", "13.5", "12" }, new[] { stored.examinationPrescribedId, stored.examIndicatorRelationId, stored.valueFrom, stored.normalValueFrom });
+            results.data["body"] = eDoctor.Common.ConvertersFromModelToUIClass.convertExaminationResultsToXML(indicators.Select(indicator =>
+            {
+                eDoctor.Entities.ReferralExaminationResult row = new eDoctor.Entities.ReferralExaminationResult { PrescribedExaminationID = "1101" };
+                row.ExamIndicatorsList.Add(new eDoctor.Entities.ExamIndicatorResult { WSItem = indicator, WSResultItem = new Xsd.SearchExaminationResults.PageItem { valueFrom = "13.5", valueTo = "", comments = "" }, resultDate = DateTime.Now });
+                return row;
+            }).ToList());
+            List<Xsd.SearchExaminationResults.PageItem> stored = ((List<Xsd.SearchExaminationResults.SearchExaminationResults>)Run(results).wsResponses["ExaminationResults"]).Single().contents;
+            Assert.Equal(indicators.Select(i => i.id), stored.Select(r => r.examIndicatorRelationId));
+            Assert.All(stored, r => Assert.Equal(new[] { "1101", "13.5" }, new[] { r.examinationPrescribedId, r.valueFrom }));
+            Assert.Equal("400", stored[2].normalValueTo);
         }
 
         [Fact]
