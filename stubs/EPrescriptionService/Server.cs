@@ -81,17 +81,7 @@ namespace EPrescriptionService
 
         private static void Send(HttpListenerContext context, int status, string contentType, byte[] body)
         {
-            try
-            {
-                context.Response.StatusCode = status;
-                context.Response.ContentType = contentType + (contentType.StartsWith("application/pdf") ? "" : "; charset=utf-8");
-                context.Response.ContentLength64 = body.Length;
-                context.Response.OutputStream.Write(body, 0, body.Length);
-                context.Response.Close();
-            }
-            catch (HttpListenerException)
-            {
-            }
+            Answer(context, status, contentType + (contentType.StartsWith("application/pdf") ? "" : "; charset=utf-8"), body);
         }
 
         private class Reply

@@ -1,8 +1,6 @@
 // Stand-in for the vendor and partner web services: runs the server until Enter is pressed (or
 // the process is stopped).
 //   VendorServices.exe [--url http://127.0.0.1:8732/] [--data <folder holding news.xml>]
-using System;
-using System.Threading;
 
 namespace VendorServices
 {
@@ -10,24 +8,9 @@ namespace VendorServices
     {
         public static int Main(string[] args)
         {
-            string url = "http://127.0.0.1:8732/";
-            string data = null;
-            for (int i = 0; i + 1 < args.Length; i += 2)
-            {
-                if (args[i] == "--url")
-                    url = args[i + 1];
-                else if (args[i] == "--data")
-                    data = args[i + 1];
-            }
-            using (Server server = new Server(url, data))
-            {
-                server.Start();
-                Console.WriteLine("vendor services stand-in at " + url);
-                if (Console.IsInputRedirected)
-                    Thread.Sleep(Timeout.Infinite);
-                else
-                    Console.ReadLine();
-            }
+            string url = StandIns.StandInServer.Option(args, "--url", "http://127.0.0.1:8732/");
+            using (Server server = new Server(url, StandIns.StandInServer.Option(args, "--data", null)))
+                server.Run("vendor services stand-in at " + url);
             return 0;
         }
     }

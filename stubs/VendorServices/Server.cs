@@ -99,18 +99,7 @@ namespace VendorServices
 
         private static void Send(HttpListenerContext context, Reply reply)
         {
-            try
-            {
-                byte[] bytes = Encoding.UTF8.GetBytes(reply.Body);
-                context.Response.StatusCode = reply.Status;
-                context.Response.ContentType = reply.ContentType + "; charset=utf-8";
-                context.Response.ContentLength64 = bytes.Length;
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
-            }
-            catch (HttpListenerException)
-            {
-            }
+            Answer(context, reply.Status, reply.ContentType + "; charset=utf-8", Encoding.UTF8.GetBytes(reply.Body));
         }
 
         private static Reply Json(JObject document)
