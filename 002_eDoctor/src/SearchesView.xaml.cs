@@ -1,11 +1,9 @@
 using eDoctor.Common;
 using eDoctor.Common.Converters;
 using eDoctor.Common.Controls;
-using eDoctor.Forms;
 using eDoctor.ViewModel;
 using Postman;
 using System;
-using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -47,28 +45,11 @@ namespace eDoctor
             headerControl.backToPatientRecordButton.SetBinding(VisibilityProperty, new System.Windows.Data.Binding("CanGoBackToPatientRecord") { Converter = new BooleanToVisibilityConverter() });
         }
 
-        /// <summary>
-        /// The document is taken into a viewer window before it is shown; a document cancelled
-        /// there is told.
-        /// </summary>
         private void ShowInViewer(AlvarelWS_OPERATION operation, string barcodeKey, string barcode)
         {
-            try
-            {
-                HL7ViewerWindow viewer = new HL7ViewerWindow(new Dictionary<string, object>());
-                viewer.Owner = Window.GetWindow(this);
-                AlvarelWS_CMD cmd = Utils.NewCommand(operation, viewer);
-                cmd.data[barcodeKey] = barcode;
-                Utils.callWsForSynt_InSync(cmd);
-                viewer.ShowDialog();
-                if (viewer.VisitWasCancelled || viewer.PrescriptionWasCancelled || viewer.ReferralWasCancelled)
-                    MessageBox.Show("Το έγγραφο " + viewer.ManagedBarcode + " ακυρώθηκε.", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Information);
-            }
-            catch (Exception ex)
-            {
-                Microsoft.Practices.EnterpriseLibrary.ExceptionHandling.ExceptionPolicy.HandleException(ex, "UIPolicy");
-                MessageBox.Show("Σφάλμα κατά την προβολή.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error);
-            }
+            AlvarelWS_CMD cmd = Utils.NewCommand(operation, null);
+            cmd.data[barcodeKey] = barcode;
+            Utils.ShowInViewer(cmd, Window.GetWindow(this));
         }
 
         /// <summary>

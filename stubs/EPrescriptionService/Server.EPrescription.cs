@@ -304,7 +304,7 @@ namespace EPrescriptionService
         /// </summary>
         private XElement Search(Doctor doctor, string kind, NameValueCollection query)
         {
-            XElement categories = store.GetXml("masterdata/examination-categories");
+            XElement categories = kind == "referrals" ? store.GetXml("masterdata/examination-categories") : null;
             DateTime? from = Util.ParseDate(query["fromDate"]);
             DateTime? to = Util.ParseDate(query["toDate"]);
             string startField = kind == "prescriptions" ? "prescStartDate" : "referralStartDateTime";

@@ -475,6 +475,29 @@ namespace eDoctor.Common
         }
 
         /// <summary>
+        /// The document that cmd asks for is taken into a viewer window, which is then shown over
+        /// owner; a document cancelled there is told.
+        /// </summary>
+        public static void ShowInViewer(AlvarelWS_CMD cmd, Window owner)
+        {
+            try
+            {
+                eDoctor.Forms.HL7ViewerWindow viewer = new eDoctor.Forms.HL7ViewerWindow(new Dictionary<string, object>());
+                viewer.Owner = owner;
+                cmd.data["WSCaller"] = viewer;
+                callWsForSynt_InSync(cmd);
+                viewer.ShowDialog();
+                if (viewer.VisitWasCancelled || viewer.PrescriptionWasCancelled || viewer.ReferralWasCancelled)
+                    MessageBox.Show("Το έγγραφο " + viewer.ManagedBarcode + " ακυρώθηκε.", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Information);
+            }
+            catch (Exception ex)
+            {
+                ExceptionPolicy.HandleException(ex, "UIPolicy");
+                MessageBox.Show("Σφάλμα κατά την προβολή.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+        }
+
+        /// <summary>
         /// A myDATA command with the user id and subscription key from the settings, answered to
         /// caller.
         /// </summary>

@@ -125,28 +125,14 @@ namespace eDoctor.Common.Controls
         }
 
         /// <summary>
-        /// The document is taken into a viewer window before it is shown; a document cancelled
-        /// there is shown cancelled in the history when it is asked for again.
+        /// The patient's document, asked for with their consent, is shown in the viewer window; a
+        /// document cancelled there is shown cancelled in the history when it is asked for again.
         /// </summary>
         private void ShowInViewer(AlvarelWS_CMD cmd)
         {
-            try
-            {
-                HL7ViewerWindow viewer = new HL7ViewerWindow(new Dictionary<string, object>());
-                viewer.Owner = Window.GetWindow(this);
-                cmd.data["amka"] = _amka;
-                cmd.data["patientsConsent"] = "true";
-                cmd.data["WSCaller"] = viewer;
-                Utils.callWsForSynt_InSync(cmd);
-                viewer.ShowDialog();
-                if (viewer.PrescriptionWasCancelled || viewer.ReferralWasCancelled)
-                    MessageBox.Show("Το έγγραφο " + viewer.ManagedBarcode + " ακυρώθηκε.", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Information);
-            }
-            catch (Exception ex)
-            {
-                ExceptionPolicy.HandleException(ex, "UIPolicy");
-                MessageBox.Show("Σφάλμα κατά την προβολή.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error);
-            }
+            cmd.data["amka"] = _amka;
+            cmd.data["patientsConsent"] = "true";
+            Utils.ShowInViewer(cmd, Window.GetWindow(this));
         }
     }
 }
