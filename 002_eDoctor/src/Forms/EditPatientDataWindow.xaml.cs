@@ -52,13 +52,9 @@ namespace eDoctor.Forms
                     euPpa = PatientInfo.euPpa, euInsurance = PatientInfo.euInsurance, euRegistryNo = txtEuRegistryNo.Text.Trim(),
                     euCardStartDate = dtEuCardStartDate.SelectedDate, euCardExpiration = dtEuCardExpiration.SelectedDate
                 };
-                AlvarelWS_CMD cmd = new AlvarelWS_CMD();
-                cmd.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-                cmd.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-                cmd.wsOperation = AlvarelWS_OPERATION.WI_updatePatient;
+                AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_updatePatient, this);
                 cmd.data["amka"] = PatientInfo.AMKA;
                 cmd.data["body"] = ConvertersFromModelToUIClass.convertPatientInfoForEditToXML(changed);
-                cmd.data["WSCaller"] = this;
                 Utils.callWsForSynt(cmd, null, false, true);
             }
             catch (Exception ex)

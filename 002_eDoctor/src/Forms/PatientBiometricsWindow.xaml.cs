@@ -49,14 +49,10 @@ namespace eDoctor.Forms
 
         private void Send(AlvarelWS_OPERATION operation, string body)
         {
-            AlvarelWS_CMD cmd = new AlvarelWS_CMD();
-            cmd.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-            cmd.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-            cmd.wsOperation = operation;
+            AlvarelWS_CMD cmd = Utils.NewCommand(operation, this);
             cmd.data["amka"] = _patientAMKA;
             if (body != null)
                 cmd.data["body"] = body;
-            cmd.data["WSCaller"] = this;
             Utils.callWsForSynt(cmd, null, false, true);
         }
 

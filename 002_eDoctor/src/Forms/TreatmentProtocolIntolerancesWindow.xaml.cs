@@ -86,14 +86,10 @@ namespace eDoctor.Forms
         {
             try
             {
-                AlvarelWS_CMD cmd = new AlvarelWS_CMD();
-                cmd.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-                cmd.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-                cmd.wsOperation = AlvarelWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_SAVE_INTOLERANCES;
+                AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_SAVE_INTOLERANCES, this);
                 cmd.data["amka"] = _patientAMKA;
                 cmd.data["trProtocolId"] = _treatmentProtocol.treatmentProtocol.id;
                 cmd.data["body"] = ConvertersFromModelToUIClass.convertTreatmentProtocolIntolerancesToXML(new Intolerances.GetTreatmentProtocolIntolerancesByPatient { item = _patientIntolerances });
-                cmd.data["WSCaller"] = this;
                 Utils.RunWS(cmd, true, false);
             }
             catch (Exception ex)

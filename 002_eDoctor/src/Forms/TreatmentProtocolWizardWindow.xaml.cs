@@ -67,12 +67,8 @@ namespace eDoctor.Forms
         {
             if (_treatmentProtocol != null)
                 return;
-            AlvarelWS_CMD cmd = new AlvarelWS_CMD();
-            cmd.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-            cmd.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-            cmd.wsOperation = AlvarelWS_OPERATION.WI_getTreatmentProtocols;
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_getTreatmentProtocols, this);
             cmd.data["amka"] = _patientAMKA;
-            cmd.data["WSCaller"] = this;
             Utils.callWsForSynt(cmd, null, false, true);
         }
 

@@ -623,7 +623,8 @@ namespace eDoctor.ViewModel
                         {
                             // Returns from the whole handler, not just this item, so later items
                             // in the same feed are not examined on this tick once one
-                            // already-announced title is found (the page gives no description).
+                            // already-announced title is found (parseHtmlAsRssFeed reads no
+                            // description).
                             if (RssAnnounced.Contains(rssSiteData.title) == true)
                             {
                                 return; //we should not show notifications again

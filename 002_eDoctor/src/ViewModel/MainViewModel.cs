@@ -1064,10 +1064,7 @@ namespace eDoctor.ViewModel
                 toDate = DateTime.Today.AddDays(-Utilities.Utils.ConvertStringToInt(_settingsManager.getSetting(SETTINGS_KIND.TO_DAYS_SYNC)));
             }
 
-            AlvarelWS_CMD wsCmd = new AlvarelWS_CMD();
-            wsCmd.ws_docUsername = _settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-            wsCmd.ws_docPassword = _settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-            wsCmd.wsOperation = operation;
+            AlvarelWS_CMD wsCmd = eDoctor.Common.Utils.NewCommand(operation, this);
             wsCmd.data["fromDate"] = fromDate.Value.ToString("yyyy-MM-dd");
             wsCmd.data["toDate"] = toDate.Value.ToString("yyyy-MM-dd");
             if (browserData != null)

@@ -118,12 +118,8 @@ namespace eDoctor.ViewModel
                     {
                         return;
                     }
-                    AlvarelWS_CMD wsCommand = new AlvarelWS_CMD();
-                    wsCommand.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-                    wsCommand.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-                    wsCommand.wsOperation = AlvarelWS_OPERATION.GET_VISIT_BY_BARCODE;
+                    AlvarelWS_CMD wsCommand = Utils.NewCommand(AlvarelWS_OPERATION.GET_VISIT_BY_BARCODE, this);
                     wsCommand.data["VisitId"] = visit.VisitNumber;
-                    wsCommand.data["WSCaller"] = this;
                     Utils.callWsForSynt(wsCommand);
                 }));
             }

@@ -316,12 +316,8 @@ namespace eDoctor.Common.Controls
                     return;
 
                 _DHPCsToAcknowledge = window.messagesToAcknowledge.ToList();
-                AlvarelWS_CMD wsCmd_ = new AlvarelWS_CMD();
-                wsCmd_.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-                wsCmd_.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-                wsCmd_.wsOperation = AlvarelWS_OPERATION.WI_confirmDHPCMessages;
+                AlvarelWS_CMD wsCmd_ = Utils.NewCommand(AlvarelWS_OPERATION.WI_confirmDHPCMessages, this);
                 wsCmd_.data["body"] = ConvertersFromModelToUIClass.convertToDHPCUpdateReadStatusXML(_DHPCsToAcknowledge.Select(m => m.MessageID.ToString()).ToList());
-                wsCmd_.data["WSCaller"] = this;
                 Utils.callWsForSynt(wsCmd_, null, false, true);
             }
             catch (Exception ex)

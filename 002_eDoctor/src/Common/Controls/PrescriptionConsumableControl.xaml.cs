@@ -367,12 +367,8 @@ namespace eDoctor.Common.Controls
             {
                 if (!CheckData())
                     return;
-                AlvarelWS_CMD wsCmd_ = new AlvarelWS_CMD();
-                wsCmd_.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-                wsCmd_.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-                wsCmd_.wsOperation = AlvarelWS_OPERATION.WI_setPrescription;
+                AlvarelWS_CMD wsCmd_ = Utils.NewCommand(AlvarelWS_OPERATION.WI_setPrescription, this);
                 wsCmd_.data["Prescription"] = GetJSPrescriptionFromControls(null, null);
-                wsCmd_.data["WSCaller"] = this;
                 _lastWsCmd = wsCmd_;
                 Utils.callWsForSynt(wsCmd_, null, false, true);
             }

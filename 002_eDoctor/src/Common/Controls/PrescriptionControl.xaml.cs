@@ -404,12 +404,8 @@ namespace eDoctor.Common.Controls
 					return;
 				}
 
-				AlvarelWS_CMD wsCmd_ = new AlvarelWS_CMD();
-				wsCmd_.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-				wsCmd_.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-				wsCmd_.wsOperation = bTemporarily ? AlvarelWS_OPERATION.WI_setPrescription_Temporarily : AlvarelWS_OPERATION.WI_setPrescription;
+				AlvarelWS_CMD wsCmd_ = Utils.NewCommand(bTemporarily ? AlvarelWS_OPERATION.WI_setPrescription_Temporarily : AlvarelWS_OPERATION.WI_setPrescription, this);
 				wsCmd_.data["Prescription"] = GetJSPrescriptionFromControls(null, null);
-				wsCmd_.data["WSCaller"] = this;
 
 				_lastWsCmd = wsCmd_;
 				SaveActiveSubstanceToICD10sRelations();

@@ -330,12 +330,8 @@ namespace eDoctor.Common.Controls
                 lblErrorMsg.Text = error;
                 if (error != "")
                     return;
-                AlvarelWS_CMD cmd = new AlvarelWS_CMD();
-                cmd.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-                cmd.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-                cmd.wsOperation = operation;
+                AlvarelWS_CMD cmd = Utils.NewCommand(operation, this);
                 cmd.data["Referral"] = GetJSReferralFromControls(_ruleOverrides, null);
-                cmd.data["WSCaller"] = this;
                 _lastWsCmd = cmd;
                 Utils.callWsForSynt(cmd);
             }
@@ -471,10 +467,7 @@ namespace eDoctor.Common.Controls
             RENVIREXManager.AMKA_FTP_AUTOMATION = jsReferral.patientAMKA.value;
             RENVIREXManager.VISITBARCODE_FTP_AUTOMATION = jsReferral.visitBarcode.value;
             RENVIREXManager.YEAR_FTP_AUTOMATION = DateTime.Now.Year.ToString();
-            AlvarelWS_CMD cmd = new AlvarelWS_CMD();
-            cmd.ws_docUsername = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.USERNAME);
-            cmd.ws_docPassword = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.PASSWORD);
-            cmd.wsOperation = AlvarelWS_OPERATION.PREP_FOR_PRINT;
+            AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.PREP_FOR_PRINT, null);
             cmd.data["printType"] = "PrintReferral";
             cmd.data["number"] = jsReferral.referralBarcode.value;
             Utils.callWsForSynt(cmd);

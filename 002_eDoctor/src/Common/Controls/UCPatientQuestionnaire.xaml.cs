@@ -115,12 +115,8 @@ namespace eDoctor.Common.Controls
                 searchedPatient = null;
                 gridQuestionnaires.ItemsSource = questionnaires ?? new List<EasyHealthQuestionaireAnswers>();
                 // The patient's details come back to setPatientInfo.
-                AlvarelWS_CMD cmd = new AlvarelWS_CMD();
-                cmd.ws_docUsername = username;
-                cmd.ws_docPassword = password;
-                cmd.wsOperation = AlvarelWS_OPERATION.WI_getPatient;
+                AlvarelWS_CMD cmd = Utils.NewCommand(AlvarelWS_OPERATION.WI_getPatient, this);
                 cmd.data["amka"] = amka;
-                cmd.data["WSCaller"] = this;
                 Utils.callWsForSynt(cmd);
                 if (questionnaires == null)
                     MessageBox.Show("Δεν βρέθηκαν ερωτηματολόγια του ασθενή.", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Information);

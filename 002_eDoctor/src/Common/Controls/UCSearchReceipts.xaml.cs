@@ -115,7 +115,7 @@ namespace eDoctor.Common.Controls
 
                 if (rbMyDATA.IsChecked == true)
                 {
-                    AlvarelWS_CMD_MyDATA cmd = MyDATACommand(AlvarelWS_OPERATION.WS_OPERATION_MYDATA_GET_INVOICES);
+                    AlvarelWS_CMD_MyDATA cmd = Utils.NewMyDATACommand(AlvarelWS_OPERATION.WS_OPERATION_MYDATA_GET_INVOICES, this);
                     cmd.data["mark"] = "0";
                     Utils.callWsMyDATA(cmd, false, true);
                     return;
@@ -168,7 +168,7 @@ namespace eDoctor.Common.Controls
                 new XmlSerializer(doc.GetType()).Serialize(w, doc);
             }
 
-            AlvarelWS_CMD_MyDATA cmd = MyDATACommand(AlvarelWS_OPERATION.WS_OPERATION_MYDATA_SEND_INVOICE_OBJ);
+            AlvarelWS_CMD_MyDATA cmd = Utils.NewMyDATACommand(AlvarelWS_OPERATION.WS_OPERATION_MYDATA_SEND_INVOICE_OBJ, this);
             cmd.data["body"] = sb.ToString();
             cmd.data["AA"] = receipt.AA;
             Utils.callWsMyDATA(cmd, false, true);
@@ -187,7 +187,7 @@ namespace eDoctor.Common.Controls
                 return;
 
             EasyReceiptManager.TempReceiptForMyData = receipt;
-            AlvarelWS_CMD_MyDATA cmd = MyDATACommand(AlvarelWS_OPERATION.WS_OPERATION_MYDATA_INVOICE_CANCEL);
+            AlvarelWS_CMD_MyDATA cmd = Utils.NewMyDATACommand(AlvarelWS_OPERATION.WS_OPERATION_MYDATA_INVOICE_CANCEL, this);
             cmd.data["mark"] = receipt.Mark;
             Utils.callWsMyDATA(cmd, true, true);
         }
@@ -232,20 +232,6 @@ namespace eDoctor.Common.Controls
                 { "EndDateMonth", query.ToDate.Value.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture) }
             };
             new ReceiptUtils().PrintMontlyReceipts(AppConfigManager.PATIENT_RECEIPTS_FOLDER, fieldValues);
-        }
-
-        /// <summary>
-        /// A myDATA command with the user id and subscription key from the settings, answered to
-        /// this tab.
-        /// </summary>
-        private AlvarelWS_CMD_MyDATA MyDATACommand(AlvarelWS_OPERATION operation)
-        {
-            AlvarelWS_CMD_MyDATA cmd = new AlvarelWS_CMD_MyDATA();
-            cmd.ws_docAadeUserID = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.MYDATA_AADE_USERID);
-            cmd.ws_docSubscriptionKey = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.MYDATA_SUBSCRIPTION_KEY);
-            cmd.wsOperation = operation;
-            cmd.data["WSCaller"] = this;
-            return cmd;
         }
 
         // The receipt service knows the doctor by "username:password" in Base64 and a hash of the
