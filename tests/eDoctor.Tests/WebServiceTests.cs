@@ -464,7 +464,8 @@ namespace eDoctor.Tests
             {
                 referralBarcode = new Postman.JsonGeneratedClasses.JSField(),
                 patientAMKA = new Postman.JsonGeneratedClasses.JSField { value = Patient },
-                exams = new Postman.JsonGeneratedClasses.JSList<ReferralExam> { value = { new ReferralExam { examinationId = new Postman.JsonGeneratedClasses.JSField { value = "1101" }, examPerfomerDoctorAMKA = new Postman.JsonGeneratedClasses.JSField { value = "" } } } }
+                exams = new Postman.JsonGeneratedClasses.JSList<ReferralExam> { value = { new ReferralExam { examinationId = new Postman.JsonGeneratedClasses.JSField { value = "1101" }, examPerfomerDoctorAMKA = new Postman.JsonGeneratedClasses.JSField { value = "" } },
+                    new ReferralExam { examinationId = new Postman.JsonGeneratedClasses.JSField { value = "1102" }, examPerfomerDoctorAMKA = new Postman.JsonGeneratedClasses.JSField { value = "" } } } }
             };
             AlvarelWS_CMD save = Command(AlvarelWS_OPERATION.WI_setReferral);
             save.data["Referral"] = referral;
@@ -476,29 +477,34 @@ namespace eDoctor.Tests
             execute.data["refBarcode"] = barcode;
             JSReferral executed = JsonConvert.DeserializeObject<JSReferral>((string)Run(execute).wsResponses["referral"]);
             Assert.Equal("ΕΚΤΕΛΕΣΜΕΝΟ", executed.refStatusLabel.value);
-            Assert.Equal("01017012345", executed.exams.value.Single().examPerfomerDoctorAMKA.value);
+            Assert.All(executed.exams.value, exam => Assert.Equal("01017012345", exam.examPerfomerDoctorAMKA.value));
 
-            // The examination's indicators, as InsertExaminationResultsWindow asks for them.
+            // The examinations' indicators, in their order, as InsertExaminationResultsWindow asks for them.
             AlvarelWS_CMD keys = Command(AlvarelWS_OPERATION.WI_getReferralResultsKeysData);
             keys.data["refBarcode"] = barcode;
-            keys.data["examIds"] = "1101";
-            List<Xsd.SearchExamIndicatorRelations.PageItem> indicators = ((List<Xsd.SearchExamIndicatorRelations.SearchExamIndicatorRelations>)Run(keys).wsResponses["ExamIndicatorRelations"]).Single().contents;
+            keys.data["examIds"] = "1101,1102";
+            List<Xsd.SearchExamIndicatorRelations.SearchExamIndicatorRelations> relations = (List<Xsd.SearchExamIndicatorRelations.SearchExamIndicatorRelations>)Run(keys).wsResponses["ExamIndicatorRelations"];
+            Assert.Equal(2, relations.Count);
+            List<Xsd.SearchExamIndicatorRelations.PageItem> indicators = relations[0].contents;
             Assert.Equal(new[] { "g/dL", "10^3/μL", "10^3/μL" }, indicators.Select(i => i.examIndicator.unitOfMeasure));
             Assert.Equal(new[] { "12", "16" }, new[] { indicators[0].examIndicator.valueFrom, indicators[0].examIndicator.valueTo });
+            Assert.Equal(new[] { "Αιμοσφαιρίνη (HGB)", "Λευκά αιμοσφαίρια (WBC)", "Αιμοπετάλια (PLT)", "Ταχύτητα καθίζησης ερυθρών (ΤΚΕ) 1ης ώρας" },
+                relations.SelectMany(r => r.contents).Select(i => i.examIndicator.description));
 
-            // A result for each indicator, one row each as InsertExaminationResultsWindow builds them.
+            // A result for each indicator of both, one row each as InsertExaminationResultsWindow builds them.
             AlvarelWS_CMD results = Command(AlvarelWS_OPERATION.WI_setReferralResultsData);
             results.data["refBarcode"] = barcode;
-            results.data["body"] = eDoctor.Common.ConvertersFromModelToUIClass.convertExaminationResultsToXML(indicators.Select(indicator =>
+            results.data["body"] = eDoctor.Common.ConvertersFromModelToUIClass.convertExaminationResultsToXML(new[] { "1101", "1102" }.SelectMany((exam, i) => relations[i].contents.Select(indicator =>
             {
-                eDoctor.Entities.ReferralExaminationResult row = new eDoctor.Entities.ReferralExaminationResult { PrescribedExaminationID = "1101" };
+                eDoctor.Entities.ReferralExaminationResult row = new eDoctor.Entities.ReferralExaminationResult { PrescribedExaminationID = exam };
                 row.ExamIndicatorsList.Add(new eDoctor.Entities.ExamIndicatorResult { WSItem = indicator, WSResultItem = new Xsd.SearchExaminationResults.PageItem { valueFrom = "13.5", valueTo = "", comments = "" }, resultDate = DateTime.Now });
                 return row;
-            }).ToList());
+            })).ToList());
             List<Xsd.SearchExaminationResults.PageItem> stored = ((List<Xsd.SearchExaminationResults.SearchExaminationResults>)Run(results).wsResponses["ExaminationResults"]).Single().contents;
-            Assert.Equal(indicators.Select(i => i.id), stored.Select(r => r.examIndicatorRelationId));
-            Assert.All(stored, r => Assert.Equal(new[] { "1101", "13.5" }, new[] { r.examinationPrescribedId, r.valueFrom }));
-            Assert.Equal("400", stored[2].normalValueTo);
+            Assert.Equal(relations.SelectMany(r => r.contents).Select(i => i.id), stored.Select(r => r.examIndicatorRelationId));
+            Assert.Equal(new[] { "1101", "1101", "1101", "1102" }, stored.Select(r => r.examinationPrescribedId));
+            Assert.All(stored, r => Assert.Equal("13.5", r.valueFrom));
+            Assert.Equal(new[] { "400", "20" }, new[] { stored[2].normalValueTo, stored[3].normalValueTo });
         }
 
         [Fact]

@@ -13,7 +13,7 @@ namespace Model.DoctorApi.GeneratedClassFromXSD.SearchExamIndicatorRelations
     }
 
     /// <summary>
-    /// One indicator of an examination, with its unit and normal range.
+    /// One indicator of an examination, with its description, unit and normal range.
     /// </summary>
     public class PageItem
     {
@@ -23,6 +23,7 @@ namespace Model.DoctorApi.GeneratedClassFromXSD.SearchExamIndicatorRelations
 
     public class PageItemExamIndicator
     {
+        public string description { get; set; }
         public string unitOfMeasure { get; set; }
         public string valueFrom { get; set; }
         public string valueTo { get; set; }
