@@ -92,7 +92,7 @@ namespace eDoctor.Common.Controls
             {
                 return _PrintPatientReceiptCommand ?? (_PrintPatientReceiptCommand = new RelayCommand(() =>
                 {
-                    ReceiptData receiptData = new ReceiptData { IssueDate = DateTime.Now };
+                    ReceiptData receiptData = new ReceiptData { IssueDate = DateTime.Now, VATNumber = MainViewModel._settingsManager.getSetting(SETTINGS_KIND.VAT_NUMBER) };
                     Patient patient = gridPatients.SelectedItem as Patient;
                     if (patient != null)
                     {
