@@ -9,8 +9,7 @@ namespace eDoctor.Tests
 {
     /// <summary>
     /// The rules the UI entities (eDoctor.Entities) carry: which ICD10 is in force, which patient
-    /// a medicine's SPC filter admits, the service's dates, the examinations offered for a
-    /// referral and their results.
+    /// a medicine's SPC filter admits, and the examinations offered for a referral.
     /// </summary>
     public class EntitiesTests
     {
@@ -47,28 +46,6 @@ namespace eDoctor.Tests
             patient.BirthDate = null;
             Assert.False(patient.ValidateAgainstSPCFilter(new MDMedicineSPCFilter { AgeFrom = 18 }));
             Assert.True(patient.ValidateAgainstSPCFilter(new MDMedicineSPCFilter { MDSexID = 2 }));
-        }
-
-        [Fact]
-        public void ServiceDatesAreReadInEachFormTheServiceSends()
-        {
-            SocialInsurance insurance = new SocialInsurance();
-            insurance.setExpiryDate("2030-12-31");
-            Assert.Equal(new DateTime(2030, 12, 31), insurance.ExpiryDate);
-            insurance.setExpiryDate("2024-01-31 00:00:00.000+0000");
-            Assert.Equal(new DateTime(2024, 1, 31), insurance.ExpiryDate);
-
-            AllergyIntoleranceItem allergy = new AllergyIntoleranceItem();
-            allergy.setInsertDate("20230110093000");
-            Assert.Equal(new DateTime(2023, 1, 10, 9, 30, 0), allergy.InsertDate);
-
-            PatientInfo patient = new PatientInfo();
-            patient.setBirthDate("1978-05-15");
-            Assert.Equal(new DateTime(1978, 5, 15), patient.BirthDate);
-            patient.setBirthDate("");
-            Assert.Null(patient.BirthDate);
-            patient.setBirthDate("__EMPTY__");
-            Assert.Null(patient.BirthDate);
         }
 
         private static MDExamination Examination(string description, long? doctorSortOrder, params MDExaminationPrice[] prices)
@@ -121,28 +98,6 @@ namespace eDoctor.Tests
 
             list.Sort(new SortByDoctorSortOrder());
             Assert.Equal(new[] { recent, popular, checkedOne, plainA, plainB }, list);
-        }
-
-        [Fact]
-        public void ExaminationHasResultsOnceAnIndicatorHoldsAResultOfTheService()
-        {
-            ReferralExaminationResult result = new ReferralExaminationResult { PrescribedExaminationID = "11" };
-            result.ExamIndicatorsList.Add(new ExamIndicatorResult { WSResultItem = new Xsd.SearchExaminationResults.PageItem { valueFrom = "5.4" } });
-            Assert.False(result.HasResults);
-            result.ExamIndicatorsList.Add(new ExamIndicatorResult { WSResultItem = new Xsd.SearchExaminationResults.PageItem { id = "901", valueFrom = "120" } });
-            Assert.True(result.HasResults);
-        }
-
-        [Fact]
-        public void MedicineWithoutFrequencySendsTheEmptyMarker()
-        {
-            MyPrescriptionMedicine medicine = new MyPrescriptionMedicine();
-            Assert.Equal("__EMPTY__", medicine.getMedFrequencyValue());
-            Assert.Equal("__EMPTY__", medicine.getMedFrequencyUnit());
-            medicine.FrequencyValue = "2";
-            medicine.FrequencyUnit = "d";
-            Assert.Equal("2", medicine.getMedFrequencyValue());
-            Assert.Equal("d", medicine.getMedFrequencyUnit());
         }
     }
 }

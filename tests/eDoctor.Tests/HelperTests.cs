@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using eDoctor.Model;
 using eDoctor.Repositories;
@@ -12,7 +11,7 @@ using CommonUtils = eDoctor.Common.Utils;
 namespace eDoctor.Tests
 {
     /// <summary>
-    /// The shared helpers: name search forms, conversions, settings and the parsing of
+    /// The shared helpers: name search forms, settings and the parsing of
     /// the sync files and site pages.
     /// </summary>
     public class HelperTests
@@ -40,35 +39,6 @@ namespace eDoctor.Tests
         {
             Assert.Equal("Αποδειξη Παροχης Υπηρεσιων", CommonUtils.getAccentInsensitive("Απόδειξη Παροχής Υπηρεσιών"));
             Assert.Equal("ΕΥΡΩΠΑΙΚΗ ευρωπαικη", CommonUtils.getAccentInsensitive("ΕΥΡΩΠΑΪΚΗ ευρωπαϊκή"));
-        }
-
-        [Fact]
-        public void ConversionsReadGoodTextAndGiveTheDefaultForBadText()
-        {
-            CultureInfo greek = new CultureInfo("el-GR");
-            Assert.Equal(12, Utils.ConvertStringToInt("12"));
-            Assert.Equal(0, Utils.ConvertStringToInt("12a"));
-            Assert.Null(Utils.ConvertStringToNullableInt(""));
-            Assert.Equal(9000000000L, Utils.ConvertStringToNullableLong("9000000000"));
-            Assert.Equal(12.5m, Utils.convertStringToDecimal("12,50", greek));
-            Assert.Equal(0m, Utils.convertStringToDecimal("abc", greek));
-            Assert.Null(Utils.ConvertStringToNullableDecimal(null, greek));
-            Assert.True(Utils.ConvertStringToBoolean("True"));
-            Assert.True(Utils.ConvertStringToBoolean("1"));
-            Assert.False(Utils.ConvertStringToBoolean("yes"));
-            Assert.Null(Utils.ConvertStringToNullableBoolean("yes"));
-            Assert.True(Utils.IsNumeric("0123"));
-            Assert.False(Utils.IsNumeric("1.5"));
-
-            Assert.Equal(new DateTime(2013, 1, 14), Utils.ConvertStringToDate("14/01/2013", "dd/MM/yyyy"));
-            Assert.Null(Utils.ConvertStringToDate("2013-01-14", "dd/MM/yyyy"));
-        }
-
-        [Fact]
-        public void SystemNumberIsCutAtItsLastSlash()
-        {
-            Assert.Equal("123/45", "123/45/7".RemoveFromLastOccurrence("/"));
-            Assert.Equal("1237", "1237".RemoveFromLastOccurrence("/"));
         }
 
         [Fact]

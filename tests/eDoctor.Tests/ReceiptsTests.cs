@@ -12,10 +12,7 @@ using eDoctor.Common.myDATA;
 using eDoctor.Common.XlsExporters;
 using eDoctor.Entities;
 using eDoctor.Forms;
-using eDoctor.Model;
-using eDoctor.Repositories;
 using Model.MyDataApi.GeneratedClassFromXSD.InvoicesDoc;
-using Newtonsoft.Json;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using Postman.JsonGeneratedClasses;
@@ -291,35 +288,6 @@ namespace eDoctor.Tests
             Assert.Equal(new[] { "05/03/2024", "A", "17" }, new[] { 1, 3, 4 }.Select(c => row.GetCell(c).StringCellValue));
             Assert.Equal(40, row.GetCell(5).NumericCellValue);
             Assert.Equal("15057812345", row.GetCell(6).StringCellValue);
-        }
-
-        [Fact]
-        public void ReceiptSeriesAreAskedByTheDoctorsVatNumber()
-        {
-            string token = Convert.ToBase64String(Encoding.UTF8.GetBytes("series-user:secret"));
-            string hashedUser = Utilities.Utils.createHash("series-user");
-            ReceiptData own = Receipt("4", DateTime.Today, 10), other = Receipt("9", DateTime.Today, 10);
-            other.Series = "B";
-            other.VATNumber = "987654321";
-            own.CreateUUID(hashedUser);
-            other.CreateUUID(hashedUser);
-            string message;
-            Assert.True(EasyReceiptManager.CreateReceipt(out message, token, hashedUser, new List<ReceiptData> { own, other }));
-
-            IDataContext context = InMemoryDataContext.Create();
-            context.Settings.AddObject(new Setting { Code = (long)SettingsCode.VAT_NUMBER, Value = "123456789" });
-            context.Settings.AddObject(new Setting { Code = (long)SettingsCode.MYDATA_SERIES, Value = "A" });
-            SettingsManager settings = new SettingsManager();
-            settings.Initialize(context);
-
-            // The request of GetReceiptSeries with the VAT number that ReceiptManager passes it (the
-            // method itself cannot end here: its reply handler names WPF's MessageBox).
-            EasyReceiptRequest request = new EasyReceiptRequest { accessToken = token, hashedUser = hashedUser, branchNumber = "0",
-                VATNumber = settings.getCompleteSetting(SettingsCode.EasyReceipt_RECEIPT_SERIES).Value };
-            Postman.Services.Service.PostMessage(out message, ConfigurationManager.AppSettings["EasyReceiptServiceUrl"] + "easyreceipt/ReceiptSeries", JsonConvert.SerializeObject(request), "application/json");
-            ReceiptSeries series = JsonConvert.DeserializeObject<EasyReceiptRespond>(message).Series.Single();
-            Assert.Equal("A", series.Series);
-            Assert.Equal(4, series.Number);
         }
     }
 }

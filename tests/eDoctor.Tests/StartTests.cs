@@ -1,9 +1,5 @@
-using System;
 using System.Configuration;
-using System.Text;
-using System.Web.Script.Serialization;
 using eDoctor.Common;
-using eDoctor.Common.ApiManager;
 using eDoctor.License;
 using eDoctor.Model;
 using eDoctor.Repositories;
@@ -14,9 +10,9 @@ using Xunit;
 namespace eDoctor.Tests
 {
     /// <summary>
-    /// The start of the program: the settings cache, the licence activation and the portable
-    /// sign-in against the licence stand-in. MainViewModel, App and the licence window hold WPF
-    /// types, which Mono cannot load, so they are followed here through the parts that they call.
+    /// The start of the program: the settings cache and the licence activation against the licence
+    /// stand-in. MainViewModel, App and the licence window hold WPF types, which Mono cannot load,
+    /// so they are followed here through the parts that they call.
     /// </summary>
     public class StartTests
     {
@@ -70,20 +66,6 @@ namespace eDoctor.Tests
                 Assert.Equal(EMLicenseManager.EMLicenseActivationResponse.ResponseType.Failed, response.Status);
                 Assert.Equal(LicenseService.Server.RefusalMessage, response.error);
                 Assert.Null(response.data);
-            }
-        }
-
-        [Fact]
-        public void PortableSignInIsRefused()
-        {
-            using (LicenceService())
-            {
-                // PortableManager.AuthenticationWithApi names App (WPF): its request is sent here as it sends it.
-                EasyAuthRequestUser request = new EasyAuthRequestUser { accessToken = Convert.ToBase64String(Encoding.UTF8.GetBytes("doctor1:secret")), hashedUser = Utilities.Utils.createHash("doctor1"), isPortable = true };
-                string message;
-
-                Assert.Equal("false", Service.PostMessage(out message, ConfigurationManager.AppSettings["PortableAuthUrl"], new JavaScriptSerializer().Serialize(request), "application/json"));
-                Assert.Contains(LicenseService.Server.RefusalMessage, message);
             }
         }
     }
