@@ -118,6 +118,20 @@ namespace eDoctor.Tests
         }
 
         [Fact]
+        public void ReferredExaminationsAreFoundByTheTitleOfTheirExamination()
+        {
+            var ctx = InMemoryDataContext.Create();
+            string[] titles = { "ΓΕΝΙΚΗ ΑΙΜΑΤΟΣ", "ΟΥΡΙΑ", "ΣΑΚΧΑΡΟ ΑΙΜΑΤΟΣ" };
+            for (int i = 0; i < titles.Length; i++)
+                ctx.ReferralExaminations.AddObject(new ReferralExamination { ID = i + 1, Examination = new LookUp { Title = titles[i] } });
+            var repository = new ReferralExaminationRepository(ctx);
+
+            // As SearchExaminationViewModel searches on each key press.
+            Assert.Equal(new long[] { 1, 3 }, repository.SearchExaminations("ΑΙΜΑΤΟΣ").Select(re => re.ID));
+            Assert.Empty(repository.SearchExaminations("ΚΡΕΑΤΙΝΙΝΗ"));
+        }
+
+        [Fact]
         public void ThePartsOfAThreeMonthPrescriptionAreFoundByDayNumberMedicinesAndPatient()
         {
             var ctx = InMemoryDataContext.Create();

@@ -122,6 +122,60 @@ namespace eDoctor.Tests
         }
 
         [Fact]
+        public void ConsumablesPrescriptionIsFetchedBackWithItsConsumables()
+        {
+            SelectUnit();
+            // Marked and filled as PrescriptionConsumableControl fills the template: each line with its kind and diagnosis.
+            JSPrescription prescription = NewPrescription(Patient);
+            prescription.preHasConsumables.value = "1";
+            Value4 line = prescription.meds.value[0];
+            line.barcodeOfMedLine.value = "2900000000011";
+            line.medQuantity.value = "3";
+            line.medConsumableTypeID.value = "1";
+            line.medConsumableDiseaseID.value = "E11";
+            AlvarelWS_CMD save = Command(AlvarelWS_OPERATION.WI_setPrescription);
+            save.data["Prescription"] = prescription;
+            AlvarelWS_CMD fetch = Command(AlvarelWS_OPERATION.GET_PRESCRIPTION_BY_BARCODE);
+            fetch.data["preBarcode"] = JsonConvert.DeserializeObject<JSPrescription>((string)Run(save).wsResponses["prescription"]).preBarcode.value;
+
+            JSPrescription fetched = JsonConvert.DeserializeObject<JSPrescription>((string)Run(fetch).wsResponses["jsonData_GetPrescriptionData"]);
+            Assert.Equal("1", fetched.preHasConsumables.value);
+            // The line as ucprescdisplay shows it: the kind by its name in the service's list.
+            Value4 consumable = fetched.meds.value.Single();
+            Assert.Equal(new[] { "2900000000011", "3", "Αναλώσιμα διαβήτη", "E11" }, new[] { consumable.barcodeOfMedLine.value, consumable.medQuantity.value,
+                HL7ValueConverters.getConsumableGroupLabel(consumable.medConsumableTypeID.value), HL7ValueConverters.getConsumableDiseaseLabel(consumable.medConsumableDiseaseID.value) });
+        }
+
+        [Fact]
+        public void SavedPrescriptionIsPrintedToAPdf()
+        {
+            SelectUnit();
+            // As UCPrescriptionHL7 prints the doctor's own prescription; the reply's file is what DisplayPdf shows.
+            AlvarelWS_CMD print = Command(AlvarelWS_OPERATION.PRINT);
+            print.data["printType"] = "PrintPrescription";
+            print.data["number"] = SavePrescription(Patient);
+            Assert.Equal(1, new iTextSharp.text.pdf.PdfReader((string)Run(print).wsResponses["filename"]).NumberOfPages);
+        }
+
+        [Fact]
+        public void DoctorsUnitsAreListedOneIsSelectedAndAnotherDoctorsUnitIsRefused()
+        {
+            // As the working area lists the units to choose from and then selects the one chosen.
+            List<eDoctor.Entities.PrescribingUnit> units = eDoctor.Common.ConvertersFromModelToUIClass.convertToDoctorsPrescribingUnits(
+                (Xsd.SearchDoctorsPrescribingUnits.SearchDoctorsPrescribingUnits)Run(Command(AlvarelWS_OPERATION.GET_ALL_DOCTOR_PRESCRIBING_UNITS)).wsResponses["DoctorsPrescribingUnits"]);
+            Assert.Equal(new[] { "ΙΔΙΩΤΙΚΟ ΙΑΤΡΕΙΟ ΑΘΗΝΑΣ - Ιατρείο", "ΚΕΝΤΡΟ ΥΓΕΙΑΣ ΠΕΙΡΑΙΑ - Κέντρο Υγείας" }, units.Select(u => u.getHtmlSiteEquivalentText()));
+
+            AlvarelWS_CMD change = Command(AlvarelWS_OPERATION.GET_LIMITS_AND_UNIT);
+            change.data["UnitId"] = units[1].id;
+            Assert.False(((Xsd.SearchUserUnitLimits.SearchUserUnitLimits)Run(change).wsResponses["Limits"]).canPrescribeWithCommercialName);
+
+            change.data["UnitId"] = "7003";
+            WsResponseToUI refused = AlvarelWS.runOperation(change);
+            Assert.Equal(404, (int)((IncorrectWSResponseErrorObj)refused.getError()).getApiErrorCode());
+            Assert.Equal("7003", refused.IdentifierForErroneousEntity);
+        }
+
+        [Fact]
         public void CallLoggerWritesEachCallToTheTraceWhileOn()
         {
             string trace = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "trace.log");
@@ -186,12 +240,14 @@ namespace eDoctor.Tests
             save.data["Referral"] = referral;
             string barcode = JsonConvert.DeserializeObject<JSReferral>((string)Run(save).wsResponses["referral"]).referralBarcode.value;
 
+            // As the visit tab lists the patient's referrals issued since the visit's start (VisitControl.LoadDocuments).
             AlvarelWS_CMD search = Command(AlvarelWS_OPERATION.FETCH_REFERRALS_INFO);
             search.data["amka"] = Patient;
-            Xsd.SearchReferrals.PageItem found = ((List<Xsd.SearchReferrals.SearchReferrals>)Run(search).wsResponses["Referrals"])
-                .SelectMany(p => p.contents).Single(i => i.barcode == barcode);
+            search.data["fromDate"] = DateTime.Today.ToString("yyyy-MM-dd");
+            eDoctor.Entities.ReferralSummary found = eDoctor.Common.ConvertersFromModelToUIClass.convertToReferralSummaries((List<Xsd.SearchReferrals.SearchReferrals>)Run(search).wsResponses["Referrals"])
+                .Single(s => s.referralNum == barcode);
 
-            Assert.Equal("ΑΙΜΑΤΟΛΟΓΙΚΕΣ", found.examinationGroup.name);
+            Assert.Equal(new[] { "ΑΙΜΑΤΟΛΟΓΙΚΕΣ", "ΣΥΝΤΑΓΟΓΡΑΦΗΜΕΝΟ", Patient }, new[] { found.examsCategory, found.Status, found.AMKA });
         }
 
         [Fact]
@@ -289,6 +345,21 @@ namespace eDoctor.Tests
             Assert.Null(JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Visits.JSVisit>((string)reply["visit"]));
             Assert.Null(reply["patient"]);
             Assert.Empty((List<Xsd.SearchReferenceOfAnotherDoctor.SearchReferenceOfAnotherDoctor>)reply["ReferencesOfAnotherDoctor"]);
+        }
+
+        [Fact]
+        public void VisitIsFetchedByItsNumberAndAnUnknownNumberIsRefused()
+        {
+            // As the patient's record asks for a visit of its list (PatientRecordViewModel.ShowVisitCommand).
+            AlvarelWS_CMD fetch = Command(AlvarelWS_OPERATION.GET_VISIT_BY_BARCODE);
+            fetch.data["VisitId"] = "70010001";
+            Postman.JsonGeneratedClasses.Visits.JSVisit visit = (Postman.JsonGeneratedClasses.Visits.JSVisit)Run(fetch).wsResponses["jsvisit"];
+            Assert.Equal(new[] { Patient, "Επανεκτίμηση", "20240610100000" }, new[] { visit.patientAMKA.value, visit.visitCause.value, visit.visitStartDateTime.value });
+
+            fetch.data["VisitId"] = "70019999";
+            WsResponseToUI refused = AlvarelWS.runOperation(fetch);
+            Assert.Equal(404, (int)((IncorrectWSResponseErrorObj)refused.getError()).getApiErrorCode());
+            Assert.Equal("70019999", refused.IdentifierForErroneousEntity);
         }
 
         [Fact]
@@ -650,6 +721,19 @@ namespace eDoctor.Tests
             WsResponseToUI refused = AlvarelWS.runOperation(Command(AlvarelWS_OPERATION.WS_OPERATION_E_PRESCRIPTION_WRONG_LOGIN, "wrong"));
             Assert.IsType<Pass_expired_ErrorObj>(refused.getError());
             Assert.False(Run(Command(AlvarelWS_OPERATION.WS_OPERATION_E_PRESCRIPTION_WRONG_LOGIN)).hasError());
+        }
+
+        [Fact]
+        public void ConsumablesOpinionTakesAnInsuredPatientAndRefusesAnUninsuredOne()
+        {
+            // As EKPYConsumablesWindow checks the AMKA: RunWS hands the patient to its setPatientInfo, a Pass_expired_ErrorObj to ErrorAMKAGiven.
+            AlvarelWS_CMD check = Command(AlvarelWS_OPERATION.WS_OPERATION_DAPI_CONSUMABLES_PRESCRIBE);
+            check.data["amka"] = Patient;
+            SearchPatientInfo patient = (SearchPatientInfo)Run(check).wsResponses["patient"];
+            Assert.Equal(new[] { "ΚΩΝΣΤΑΝΤΙΝΟΥ", "ΜΑΡΙΑ", "2101234567" }, new[] { patient.lastName, patient.firstName, patient.telephone });
+
+            check.data["amka"] = "20129012345";
+            Assert.IsType<Pass_expired_ErrorObj>(AlvarelWS.runOperation(check).getError());
         }
     }
 }
