@@ -326,17 +326,7 @@ namespace eDoctor.Common.Controls
                 if (overrides != null)
                 {
                     foreach (PrescriptionRuleOverride ruleOverride in overrides.Where(o => o.LineNumber == line.Consumable.Barcode))
-                    {
-                        Value8 exception = Value8.DeepClone<Value8>(exceptionPrototype);
-                        exception.medExceptionOverrideReasonId.value = ruleOverride.WSPresOverrideReason.id;
-                        exception.medExceptionDescription.value = ruleOverride.Exception;
-                        exception.medExceptionExceededDescription.value = ruleOverride.Description;
-                        exception.medExceptionJustification.value = ruleOverride.Reason;
-                        exception.medExceptionJustificationId.value = ruleOverride.OverrideTypeID;
-                        exception.medExceptionIsAccepted.value = ruleOverride.IsChecked ? "1" : "0";
-                        exception.medExceptionIsCanceled.value = "0";
-                        med.medsExceptionsInfo.value.Add(exception);
-                    }
+                        med.medsExceptionsInfo.value.Add(PrescriptionControl.NewMedException(exceptionPrototype, ruleOverride));
                 }
                 js.meds.value.Add(med);
             }

@@ -884,17 +884,7 @@ namespace eDoctor.Common.Controls
 					{
 						if (prescriptionRuleOverride.LineNumber == myPrescription.MDMedicine.Barcode)
 						{
-							Value8 exceptionInfoValueClone = Value8.DeepClone<Value8>(exceptionInfoValue);
-
-							exceptionInfoValueClone.medExceptionOverrideReasonId.value = prescriptionRuleOverride.WSPresOverrideReason.id;
-							exceptionInfoValueClone.medExceptionDescription.value = prescriptionRuleOverride.Exception;
-							exceptionInfoValueClone.medExceptionExceededDescription.value = prescriptionRuleOverride.Description;
-							exceptionInfoValueClone.medExceptionJustification.value = prescriptionRuleOverride.Reason;
-							exceptionInfoValueClone.medExceptionJustificationId.value = prescriptionRuleOverride.OverrideTypeID;
-							exceptionInfoValueClone.medExceptionIsAccepted.value = prescriptionRuleOverride.IsChecked ? "1" : "0";
-							exceptionInfoValueClone.medExceptionIsCanceled.value = "0";
-
-							preValueClone.medsExceptionsInfo.value.Add(exceptionInfoValueClone);
+							preValueClone.medsExceptionsInfo.value.Add(NewMedException(exceptionInfoValue, prescriptionRuleOverride));
 						}
 					}
 				}
@@ -936,6 +926,24 @@ namespace eDoctor.Common.Controls
 			JSPrescription jsPrescriptionEscaped = JSEntitiesEscaper.GetEscapedCharactersJSPrescription(jsPrescription);
 
 			return jsPrescriptionEscaped;
+		}
+
+		/// <summary>
+		/// The service's exception entry for a rule the doctor overrode on a line, cloned from the
+		/// template's entry. Cancelled is always sent as "0".
+		/// </summary>
+		internal static Value8 NewMedException(Value8 exceptionInfoValue, eDoctor.Entities.PrescriptionRuleOverride prescriptionRuleOverride)
+		{
+			Value8 exceptionInfoValueClone = Value8.DeepClone<Value8>(exceptionInfoValue);
+
+			exceptionInfoValueClone.medExceptionOverrideReasonId.value = prescriptionRuleOverride.WSPresOverrideReason.id;
+			exceptionInfoValueClone.medExceptionDescription.value = prescriptionRuleOverride.Exception;
+			exceptionInfoValueClone.medExceptionExceededDescription.value = prescriptionRuleOverride.Description;
+			exceptionInfoValueClone.medExceptionJustification.value = prescriptionRuleOverride.Reason;
+			exceptionInfoValueClone.medExceptionJustificationId.value = prescriptionRuleOverride.OverrideTypeID;
+			exceptionInfoValueClone.medExceptionIsAccepted.value = prescriptionRuleOverride.IsChecked ? "1" : "0";
+			exceptionInfoValueClone.medExceptionIsCanceled.value = "0";
+			return exceptionInfoValueClone;
 		}
 
 		/// <summary>
