@@ -91,6 +91,7 @@ namespace eDoctor.Common.ApiManager
                     {
                         System.Windows.MessageBox.Show("Η επανεκκίνηση της αρίθμησης των παραστατικών στην αρχή νέου έτους απέτυχε!", "Ενημέρωση",
                              System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                        return res;
                     }
 
                     foreach (ReceiptSeries range in res.Series)
