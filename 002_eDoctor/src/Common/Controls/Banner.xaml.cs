@@ -348,16 +348,20 @@ namespace eDoctor.Common.Controls
             if (redirectLinks == null)
                 return;
 
-            foreach(string redirect in redirectLinks)
-            {
-                if(redirect != null)
-                {
-                    BannerBrowser.Document.Click += (obj, evt) =>
-                    {
-                        System.Diagnostics.Process.Start(redirect);
-                    };
-                }
-            }
+            BannerBrowser.Document.Click -= BannerDocument_Click;
+            BannerBrowser.Document.Click += BannerDocument_Click;
+        }
+
+        private void BannerDocument_Click(object sender, HtmlElementEventArgs e)
+        {
+            string[] links = redirectLinks;
+            if (links == null)
+                return;
+
+            int side = e.ClientMousePosition.X < BannerBrowser.Width / 2 ? 0 : 1; //left, right
+            string redirect = links[side] ?? links[1 - side];
+            if (redirect != null)
+                System.Diagnostics.Process.Start(redirect);
         }
     }
 }
