@@ -54,6 +54,8 @@ namespace eDoctor.Common.Controls
         {
             get
             {
+                if (_collectionItem.limit == "")
+                    return true;
                 return Convert.ToInt32(_collectionItem.limit) < _RealActual;
             }
         }
