@@ -995,11 +995,10 @@ namespace eDoctor.Common.Controls
             {
                 try
                 {
-                    // Only strings of all digits and longer than 12 characters go to the lookup.
-                    // Exactly 12 digits passes neither branch below, so no lookup runs and no
-                    // error is shown. An empty field also counts as all digits, takes the length
+                    // Only strings of all digits and at least 12 characters go to the lookup.
+                    // An empty field also counts as all digits, takes the length
                     // branch and gets the short-code message.
-                    if (this.txtMedOpinionSearchField.Text.ToCharArray().All(char.IsDigit) && this.txtMedOpinionSearchField.Text.Length > 12)
+                    if (this.txtMedOpinionSearchField.Text.ToCharArray().All(char.IsDigit) && this.txtMedOpinionSearchField.Text.Length >= 12)
                     {
                         GetGnomateusiDoctor(txtMedOpinionSearchField.Text);
                     }
