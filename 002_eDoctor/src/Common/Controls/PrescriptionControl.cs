@@ -322,13 +322,13 @@ namespace eDoctor.Common.Controls
             // Add maximum to MaxMedOrder, add the others in ExtraMeds prescription
             List<MyPrescriptionMedicine> ExtraMeds = new List<MyPrescriptionMedicine>();
 
-            int medCounter = 0;
+            int medCounter = MyPrescription.Meds.Count(m => myPrescriptionMedicines.Any(x => x.MDMedicine.Barcode == m.MDMedicine.Barcode));
             foreach (MyPrescriptionMedicine med in myPrescriptionMedicines)
             {
                 // Medicines already present also count toward the cap. With a cap of 3, two kept
                 // medicines and three new ones leave room for only one new medicine; the other two
                 // become extras.
-                if (medCounter >= (Application.Current as App).MaxMedsPerPrescription)
+                if (!MyPrescription.Meds.Any(p => p.MDMedicine.Barcode == med.MDMedicine.Barcode) && medCounter >= (Application.Current as App).MaxMedsPerPrescription)
                 {
                     ExtraMeds.Add(med);
                     continue;
@@ -339,7 +339,6 @@ namespace eDoctor.Common.Controls
                 {
                     if (medPre.MDMedicine.Barcode == med.MDMedicine.Barcode)
                     {
-                        medCounter++;
                         existInMedsPre = true;
                         break;
                     }
