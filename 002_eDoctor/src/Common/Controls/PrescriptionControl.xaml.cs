@@ -818,10 +818,10 @@ namespace eDoctor.Common.Controls
 				preValueClone.medFrequencyUnit.value = myPrescription.getMedFrequencyUnit();
 				preValueClone.medFrequencyValue.value = myPrescription.getMedFrequencyValue();
 
-				// No generic-proposal flag is sent when prescribing by commercial name, or when
-				// the visit's insurance is not EOPYY for this patient. Otherwise it follows the
-				// med's GenSuggestion.
-				if (MyPrescription.PreWithCommercialName == true ||
+				// No generic-proposal flag is sent when prescribing by commercial name, without an
+				// active visit, or when the visit's insurance is not EOPYY for this patient.
+				// Otherwise it follows the med's GenSuggestion.
+				if (MyPrescription.PreWithCommercialName == true || ActiveVisit == null ||
 					!IsEopyyAccordingToActiveSocialInsurance(PatientInfo, ActiveVisit.patientInsuranceAgencyId_History.value))
 				{
 					preValueClone.medHasProposalGeneric.value = JSON_OBJ_SPECIAL_VALUES.SPECIAL_EMPTY.GetEnumDescription();
