@@ -408,12 +408,11 @@ namespace eDoctor.Common
                     {
                         AllergyReactionItem allergyReactionItem = new AllergyReactionItem();
                         DoctorApi.SearchAllergiesReactions.PageItem pageItem = null;
-                        // A reaction gets master-data details only when its id, description and
-                        // free text are all present. Otherwise the reaction keeps only its free
+                        // A reaction gets master-data details only when its id and description
+                        // are both present. Otherwise the reaction keeps only its free
                         // text.
                         if (patientAllergyReaction.allergyReaction.id != null
-                            && patientAllergyReaction.allergyReaction.description != null
-                            && patientAllergyReaction.freeText != null)
+                            && patientAllergyReaction.allergyReaction.description != null)
                         {
                             pageItem = new DoctorApi.SearchAllergiesReactions.PageItem();
                             pageItem.id = patientAllergyReaction.allergyReaction.id;
