@@ -646,7 +646,7 @@ namespace eDoctor.Common
 
                     // The raw formatted value, including any currency sign, goes into the security
                     // text, while the printed cell has "€" removed.
-                    securityTextCalculator.AddMoneyValueText(aggregate.FormattedValue.ToString());
+                    securityTextCalculator.AddMoneyValueText(aggregate.FormattedValue != null ? aggregate.FormattedValue.ToString() : string.Empty);
                 }
             }
             // Only leaf groups get the changes cell, so rows with subgroups have one cell less.
