@@ -91,11 +91,13 @@ namespace eDoctor.Common.CustomComponents
 
                     if (sz.Width > arrangeBounds.Width)
                     {
-                        // ++i skips past the oversized child, because it is arranged here alone on
-                        // its own row.
-                        ArrangeLine(accumulatedHeight, sz, arrangeBounds.Width, i, ++i);
+                        // The next row starts after the oversized child, because it is arranged here
+                        // alone on its own row.
+                        ArrangeLine(accumulatedHeight, sz, arrangeBounds.Width, i, i + 1);
                         accumulatedHeight += sz.Height;
                         lineSize = new Size();
+                        firstInLine = i + 1;
+                        continue;
                     }
                     firstInLine = i;
                 }
