@@ -22,8 +22,8 @@ namespace eDoctor.Common.Filters
             var utilsMethod = typeof(Utils).GetMethod("ToGreeklish", new[] { typeof(string) });
             var containsMethod = typeof(string).GetMethod("Contains", new[] { typeof(string) });
             var transformExpression = Expression.Call(utilsMethod, property);
-            // A null filter value becomes a null constant argument to Contains.
-            var containsExpression = Expression.Call(transformExpression, containsMethod, Expression.Constant(this.Value != null ? Utils.ToGreeklish(this.Value.ToString(), null) : null));
+            // A null filter value becomes an empty string argument to Contains, which matches every item.
+            var containsExpression = Expression.Call(transformExpression, containsMethod, Expression.Constant(this.Value != null ? Utils.ToGreeklish(this.Value.ToString(), null) : string.Empty));
             return containsExpression;
         }
 
