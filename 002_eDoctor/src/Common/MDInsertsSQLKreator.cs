@@ -207,11 +207,10 @@ namespace eDoctor.Common
 
             strAddSQLString += ");" + "\n";
 
-            // Six values are appended after the five named columns, so the counts in this
-            // statement do not agree.
+            // Six values are appended after the six named columns, in the same order.
             foreach (MDExamSocialInsurance MDExamSocialInsurance in MDExamination.MDExamSocialInsurances)
             {
-                strAddSQLString += "INSERT INTO \"main\".\"MDExamSocialInsurance\"(ExaminationID, SocialInsuranceID, Description, IsCompensatable, IsActive) VALUES (";
+                strAddSQLString += "INSERT INTO \"main\".\"MDExamSocialInsurance\"(ExaminationID, SocialInsuranceID, Description, IsCompensatable, IsActive, InfoMessage) VALUES (";
                 strAddSQLString += MDExamination.ID.ToString() + ", ";
                 strAddSQLString += MDExamSocialInsurance.SocialInsuranceID.ToString() + ", ";
                 strAddSQLString += getSQLStringValue(MDExamSocialInsurance.Description) + ", ";
