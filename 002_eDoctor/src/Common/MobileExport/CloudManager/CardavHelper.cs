@@ -19,6 +19,8 @@ namespace eDoctor.Common.MobileExport.CloudManager
         private static readonly string SERVER_URL1 = ConfigurationManager.AppSettings["CardDavServerUrl"];
         private const string SERVER_URL2 = "/default/";
         public String returnText = "";
+        private readonly object renderLock = new object();
+        private int renderId;
 
 
         /// <summary>
@@ -366,7 +368,12 @@ namespace eDoctor.Common.MobileExport.CloudManager
         {
             try
             {
-                returnText = "";
+                int id;
+                lock (renderLock)
+                {
+                    returnText = "";
+                    id = ++renderId;
+                }
                 Thread th = new Thread(() =>
                 {
                     WebBrowser webBrowser;
@@ -377,7 +384,15 @@ namespace eDoctor.Common.MobileExport.CloudManager
                     webBrowser.AllowNavigation = true;
                     webBrowser.Width = 1500;
                     webBrowser.Height = 2250;
-                    webBrowser.DocumentCompleted += webBrowser_DocumentCompleted;
+                    webBrowser.DocumentCompleted += (s, e) =>
+                    {
+                        lock (renderLock)
+                        {
+                            if (id == renderId)
+                                webBrowser_DocumentCompleted(s, e);
+                        }
+                        System.Windows.Forms.Application.ExitThread();
+                    };
                     webBrowser.DocumentText = source;
                     // Pumps messages so the document can load and DocumentCompleted can fire on
                     // this thread; Dispose below runs only after this loop returns.
