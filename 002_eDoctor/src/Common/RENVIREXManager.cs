@@ -379,6 +379,7 @@ namespace eDoctor.Common
                     if (!ExamssInsert(out message))
                     {
                         System.Windows.MessageBox.Show("Συνέβη κάποιο σφάλμα στην επικοινωνία με τον σέρβερ του ΕΔΟΕΑΠ \n Error:\n" + message, "Σφάλμα", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+                        return message;
                     }
                     else
                     {
