@@ -491,9 +491,9 @@ namespace eDoctor.Common
                 {
                     QrCodeMaker qrGen = new QrCodeMaker();
 
-                    // The QR code is added only when the link text itself contains "_single.pdf";
-                    // any other link is ignored here.
-                    if (qrLink.Contains("_single.pdf"))
+                    // The QR code is added only when the template path contains "_single.pdf",
+                    // compared without regard to case.
+                    if (templatePath.IndexOf("_single.pdf", StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         Image img = Utils.CreateQR(qrLink, 488, 744);
                         pdfStamper.GetOverContent(1).AddImage(img);
@@ -749,11 +749,11 @@ namespace eDoctor.Common
                                 && global::Utilities.Utils.IsDigitsOnly(subTokens[1])
                                 && global::Utilities.Utils.IsDigitsOnly(subTokens[2]))
                             {
-                                // The whole line is parsed, not the token, so a line with more
-                                // than the date throws and the date is left unset. The six-hour
+                                // The matched token is parsed, so other text on the line does
+                                // not affect the date. The six-hour
                                 // shift keeps the date from moving to the previous day when
                                 // converted to an earlier time zone.
-                                rec.IssueDate = DateTime.ParseExact(line, "d/M/yyyy", CultureInfo.InvariantCulture).AddHours(6); ;
+                                rec.IssueDate = DateTime.ParseExact(token, "d/M/yyyy", CultureInfo.InvariantCulture).AddHours(6); ;
                             }
                         }
                     }
