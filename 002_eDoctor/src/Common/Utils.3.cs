@@ -779,7 +779,7 @@ namespace eDoctor.Common
                                 if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is ISettings)
                                 {
                                     runFun_WithDispatcher(() => {
-                                        ((ISettings)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).EPrescriptionPassValidated(true);
+                                        ((ISettings)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).EPrescriptionPassValidated(false);
 
                                     });
 
