@@ -165,7 +165,7 @@ namespace eDoctor.Common
         // Sets a JavaScript action as the document's OpenAction, so a viewer that runs document
         // JavaScript starts printing as soon as the file opens.
         dict.Elements["/S"] = new PdfName("/JavaScript");
-        dict.Elements["/JS"] = new PdfName("/this.print(true);");
+        dict.Elements["/JS"] = new PdfString("this.print(true);");
         document.Internals.AddObject(dict);
         // assign as OpenActionn
         document.Internals.Catalog.Elements["/OpenAction"] =
