@@ -134,9 +134,12 @@ namespace eDoctor.Common
                 cell.SetCellValue((double)data.quantityAsInt);
 
                 cell = row.CreateCell(5);
-                // Int32.Parse throws on an empty or non-numeric residual quantity, and the whole
-                // export stops.
-                cell.SetCellValue(Int32.Parse(data.ResidualQuantity));
+                // A residual quantity that is not a plain integer is written as text as it is.
+                int residualQuantity;
+                if (Int32.TryParse(data.ResidualQuantity, out residualQuantity))
+                    cell.SetCellValue(residualQuantity);
+                else
+                    cell.SetCellValue(data.ResidualQuantity);
 
                 cell = row.CreateCell(6);
                 cell.SetCellValue(data.PrescriptionStatus);
