@@ -71,7 +71,10 @@ namespace eDoctor.Forms
         /// </summary>
         private void Button_Click_Yes(object sender, RoutedEventArgs e)
         {
-            MyVisit.VisitXreosimi = chkboxXreosimi.IsChecked ?? false;
+            if (MyVisit != null)
+            {
+                MyVisit.VisitXreosimi = chkboxXreosimi.IsChecked ?? false;
+            }
             this.DialogResult = true;
         }
         private void Button_Click_No(object sender, RoutedEventArgs e)
