@@ -44,6 +44,7 @@ namespace eDoctor.Forms
         private void TryExport()
         {
             var key = "";
+            var destinationDB = "";
 
             try
             {
@@ -61,7 +62,7 @@ namespace eDoctor.Forms
                 // "eDoctorExport5_3_2024_9_7_3.db". Two exports in the same second get the same
                 // name.
                 var destinationDBName = "eDoctorExport" + DateTime.Now.Day + "_" + DateTime.Now.Month + "_" + DateTime.Now.Year + "_" + DateTime.Now.Hour + "_" + DateTime.Now.Minute + "_" + DateTime.Now.Second + ".db";
-                var destinationDB = filepath + "\\" + destinationDBName;
+                destinationDB = filepath + "\\" + destinationDBName;
                 var destinationConnectionString = "data source="+destinationDB+";";
 
                
@@ -76,6 +77,7 @@ namespace eDoctor.Forms
                         // step) into an unencrypted file in the chosen folder. The encrypted copy
                         // is then made from that file, not from the live one.
                         sourceConnection.BackupDatabase(destinationConnection, "main", "main", -1, null, -1);
+                        File.Delete(destinationDB.Replace(destinationDBName, "encrypted.db"));
 
                         // sqlcipher_export writes every object of the attached plain copy into
                         // "encrypted.db" in the same folder, keyed with the user's password plus
@@ -83,8 +85,9 @@ namespace eDoctor.Forms
                         // password cannot end the SQL literal.
                         Common.DBInstaller.ExecuteSqltoSqlite(destinationConnection, "ATTACH DATABASE '" + destinationDB.Replace(destinationDBName, "encrypted.db").Replace("'", "''") + "' AS encrypted KEY '" + newDBPassword.Replace("'", "''") + "';SELECT sqlcipher_export('encrypted');DETACH DATABASE encrypted;");
                         // The plain copy is deleted and the encrypted file takes its name, so only
-                        // the encrypted file remains. If an "encrypted.db" already exists in that
-                        // folder, the attach opens it rather than starting a new file.
+                        // the encrypted file remains. An "encrypted.db" already in that folder is
+                        // deleted before the attach, so a new file is always started.
+                        destinationConnection.Close();
                         File.Delete(destinationDB);
                         File.Move(destinationDB.Replace(destinationDBName, "encrypted.db"), destinationDB);
                         // Callers read Filename after the dialog closes with true.
@@ -99,6 +102,10 @@ namespace eDoctor.Forms
             catch(Exception ex)
             {
                 ExceptionPolicy.HandleException(ex, "UIPolicy");
+                if (destinationDB != "")
+                {
+                    try { File.Delete(destinationDB); } catch (Exception) { }
+                }
                 System.Windows.MessageBox.Show("Η λήψη αντιγράφου ασφάλειας απέτυχε!", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
