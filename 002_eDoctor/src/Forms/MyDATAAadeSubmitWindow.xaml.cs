@@ -413,6 +413,7 @@ namespace eDoctor.Forms
             if (confirmWindow.ShowDialog() != true)
             {
                 e.Cancel = true;
+                return;
             }
 
             // Skip printing if the failure path already printed with the "error" marker.
