@@ -206,11 +206,11 @@ namespace eDoctor.Forms
                                 // An examination is listed only when one of its insurance
                                 // agreements matches the patient's current insurer ID or, when
                                 // that parent ID is not empty, the insurer's parent ID. An
-                                // examination with no agreement rows gives false here and is
-                                // skipped too. If this query throws, for example on a null current
+                                // examination with no agreement rows is listed for every
+                                // insurer. If this query throws, for example on a null current
                                 // insurance, the catch below swallows it and the examination stays
                                 // in the list.
-                                bool isVisible = mdexamination.MDExamSocialInsurances.Where(examInsurance => (examInsurance.SocialInsuranceID.ToString() == _PatientInfo.CurrentSocialInsurance.ID)
+                                bool isVisible = !mdexamination.MDExamSocialInsurances.Any() || mdexamination.MDExamSocialInsurances.Where(examInsurance => (examInsurance.SocialInsuranceID.ToString() == _PatientInfo.CurrentSocialInsurance.ID)
                                     || (_PatientInfo.CurrentSocialInsurance.ParentSocialInsuranceID != "" && _PatientInfo.CurrentSocialInsurance.ParentSocialInsuranceID == examInsurance.SocialInsuranceID.ToString())).Any();
                                                                    
         
@@ -573,7 +573,7 @@ namespace eDoctor.Forms
             if (exam.Quantity > 0)
             {
 
-                if (exam.examination.MDExamSocialInsurances != null)
+                if (exam.examination.MDExamSocialInsurances != null && _PatientInfo.CurrentSocialInsurance != null)
                 {
                     foreach (MDExamSocialInsurance examInsurance in exam.examination.MDExamSocialInsurances)
                     {
