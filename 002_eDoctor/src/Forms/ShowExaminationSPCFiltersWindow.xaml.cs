@@ -104,7 +104,7 @@ namespace eDoctor.Forms
             }
             catch (Exception)
             {
-                 
+                MessageBox.Show("Δεν ήταν δυνατή η πλήρης φόρτωση των φίλτρων ειδικοτήτων.", "Προειδοποίηση", MessageBoxButton.OK, MessageBoxImage.Warning);
             } 
         }
 
