@@ -117,6 +117,10 @@ namespace eDoctor.Forms
             catch
             {
             }
+            finally
+            {
+                ((EDoctorContext)dataContext).Connection.Close();
+            }
 
 
         }
