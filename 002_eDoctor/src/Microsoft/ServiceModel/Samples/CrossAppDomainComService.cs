@@ -46,12 +46,14 @@ namespace Microsoft.ServiceModel.Samples
         }
 
         /// <summary>
-        /// Only the visit figures are used: "ALL" writes the visit count and total into every bar,
-        /// and the prescription and referral arguments are ignored.
+        /// The visit, prescription and referral bars each get their own count and total; the
+        /// master-data bar is left as it is, since no figures for it are passed.
         /// </summary>
         public void ChangeAllProgressBar(double totalVisits, double currentVisitNum, double totalPrescriptions, double currentPrescriptionNum, double totalReferrals, double currentReferralNum)
         {
-            changeProgressBar("ALL", totalVisits, currentVisitNum); 
+            changeProgressBar("VISIT_BAR", totalVisits, currentVisitNum);
+            changeProgressBar("PRESCRIPTION_BAR", totalPrescriptions, currentPrescriptionNum);
+            changeProgressBar("REFERRAL_BAR", totalReferrals, currentReferralNum);
         }
 
         public void ChangeVisitProgressBar(double totalVisits, double currentVisitNum)
