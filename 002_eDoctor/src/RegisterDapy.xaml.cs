@@ -68,6 +68,7 @@ namespace eDoctor
             _mappings = externalSysRepos.All().Where(m => m.ExternalSystemName == "eDapi");
 
             visitRepos = new VisitRepository(_dataContext);
+            _registeredVisits.Clear();
             _registeredVisits.AddRange(visitRepos.GetRegisteredToEDapyVisits(1));
             // Cleared so every visit is tried again after the page is shown again.
             _completeVisits.Clear();
@@ -78,6 +79,7 @@ namespace eDoctor
 
         private void RegisterDapyUnloaded(object sender, RoutedEventArgs e)
         {
+            mybrowser.LoadCompleted -= browser_LoadCompleted;
             _dataContext.Dispose();
             _dataContext = null;
         }
@@ -271,9 +273,12 @@ namespace eDoctor
                     // chosen in the combo.
                     var mapping = _mappings.Where(m => m.TypeId == visit.Patient.HelathFund.TypeId && m.ObjectId == visit.Patient.HelathFund.ID)
                         .FirstOrDefault();
-                    Utils.SelectCombo(insuranceCombo, mapping.Value);
-                    if (mapping.Value == "ΙΚΑ")
-                        isIka = true;
+                    if (mapping != null)
+                    {
+                        Utils.SelectCombo(insuranceCombo, mapping.Value);
+                        if (mapping.Value == "ΙΚΑ")
+                            isIka = true;
+                    }
                 }
 
                 //insured number
@@ -343,6 +348,8 @@ namespace eDoctor
                 // then moves on to the next visit.
                 Utilities.Utils.CallAsync(s =>
                 {
+                    this.Dispatcher.Invoke(new Action(() =>
+                    {
                     mshtml.HTMLDocument resultsDoc = (mshtml.HTMLDocument)s;
                     mshtml.IHTMLElement errorDiv = resultsDoc.getElementById(_pageConfig.GetFieldHtmlId("ErrorMessage"));
                     if (!string.IsNullOrEmpty(errorDiv.innerHTML))
@@ -359,6 +366,7 @@ namespace eDoctor
                     }
 
                     resultsDoc.getElementById("j_idt75").click();
+                    }));
 
                     Thread.Sleep(1000);
                 }, doc, 3, d => {
