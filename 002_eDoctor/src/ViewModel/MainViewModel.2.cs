@@ -430,12 +430,19 @@ namespace eDoctor.ViewModel
                 {
                     if ((Application.Current as App).CallerIDExportEnabled)
                     {
-                        string syncDays = _settingsManager.getSetting(eDoctor.Common.SETTINGS_KIND.MOBILE_EXPORT_SYNC_DAYS);
+                        try
+                        {
+                            string syncDays = _settingsManager.getSetting(eDoctor.Common.SETTINGS_KIND.MOBILE_EXPORT_SYNC_DAYS);
 
-                        DataExporter exporter = DataExporter.GetInstance();
-                        // int.Parse throws on a non-numeric sync-days setting. That exception is
-                        // inside the thread and outside the try, so it is not caught here.
-                        exporter.Setup(int.Parse(syncDays), true);
+                            DataExporter exporter = DataExporter.GetInstance();
+                            // int.Parse throws on a non-numeric sync-days setting. That exception is
+                            // caught inside the thread and handed to the UI policy.
+                            exporter.Setup(int.Parse(syncDays), true);
+                        }
+                        catch (Exception ex)
+                        {
+                            ExceptionPolicy.HandleException(ex, "UIPolicy");
+                        }
                     }
                 });
 
