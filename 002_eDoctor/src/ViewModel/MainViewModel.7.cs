@@ -410,7 +410,7 @@ namespace eDoctor.ViewModel
             NEW.DefaultQuantityPrescribed = Utilities.Utils.ConvertStringToNullableLong(medItem.defaultQuantityPrescribed);
             NEW.ValUnderdoseThres = Utilities.Utils.ConvertStringToNullableDecimal(medItem.valUnderdoseThres, cc);
             NEW.ValOverdoseThres = Utilities.Utils.ConvertStringToNullableDecimal(medItem.valOverdoseThres, cc);
-            NEW.UnderdoseMessageType = medItem.overdoseMessageType;
+            NEW.UnderdoseMessageType = medItem.underdoseMessageType;
             NEW.OverdoseMessageType = medItem.overdoseMessageType;
             NEW.LimitedExecution = Utilities.Utils.ConvertStringToNullableBoolean(medItem.limitedExecution);
             NEW.LimitedExecutionUnitID = Utilities.Utils.ConvertStringToNullableLong(medItem.limitedExecutionUnitId);

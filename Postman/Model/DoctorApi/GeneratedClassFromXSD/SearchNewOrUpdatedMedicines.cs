@@ -80,6 +80,7 @@ namespace Model.DoctorApi.GeneratedClassFromXSD.SearchNewOrUpdatedMedicines
         public string retailReducedPrice { get; set; }
         public string specialAntibiotics { get; set; }
         public string typeOException { get; set; }
+        public string underdoseMessageType { get; set; }
         public string uninsuredAllowed { get; set; }
         public string updateDate { get; set; }
         public string vaccine { get; set; }
