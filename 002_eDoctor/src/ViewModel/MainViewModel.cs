@@ -880,6 +880,8 @@ namespace eDoctor.ViewModel
                                 // branch falls through to the prescription save. A new file kind
                                 // must get its own branch above the else, or it will be treated as
                                 // a prescription.
+                                try
+                                {
                                 if (fileBean.primaryFileName.Contains(AppConfigManager.dapyMultiInsertsResultsFileName))
                                 {
                                     //Dapies from syntag
@@ -927,6 +929,11 @@ namespace eDoctor.ViewModel
                                 else
                                 {
                                     savePrescriptionToDBFromSyntag(fileBean, _dataContext, _dataContext2);
+                                }
+                                }
+                                catch (Exception fileEx)
+                                {
+                                    ExceptionPolicy.HandleException(fileEx, "UIPolicy");
                                 }
                             }
                         }
