@@ -192,6 +192,10 @@ namespace eDoctor.ViewModel
 
         // Last RadGridView that was displayed
         private RadGridView currentGrid;
+
+        // Grid and view waiting for the sync check to finish before export
+        private RadGridView exportGrid;
+        private StatisticsDisplay exportStatsDisplay;
         #endregion
 
         #region -------------------- Properties --------------------------
@@ -699,6 +703,8 @@ namespace eDoctor.ViewModel
                                         // retrievePrescriptionDataNeeded, which finishes the
                                         // export.
                                         ws_cmd.data["WSCaller"] = this;
+                                        exportGrid = grdView;
+                                        exportStatsDisplay = statsDisplay;
                                         
                                             eDoctor.Common.Utils.callWsForSynt(ws_cmd, null, false, true);
                                         
@@ -1229,9 +1235,7 @@ namespace eDoctor.ViewModel
                 {
                     DataLoading = true;
                     
-                    // Keep last Search beggings
-                    FromDateSearched = fromDateTime;
-                    ToDateSearched = toDateTime;
+                    string searchedBy = null;
 
 
                     IList<PrescribedMedicinesWithPreNum> medlist = null;
@@ -1246,14 +1250,14 @@ namespace eDoctor.ViewModel
                         referlist = fetchAllPrescribedReferrals(fromDateTime, toDateTime);
                         // Exports compare against these exact strings. Only "ΜΗΝΑ ΕΚΤΕΛΕΣΗΣ"
                         // allows the medicine views to be printed.
-                        lastSearchedBy = "ΜΗΝΑ ΈΚΔΟΣΗΣ";
+                        searchedBy = "ΜΗΝΑ ΈΚΔΟΣΗΣ";
                     }
                     else if (this.IsSearchedByExecutionDate)
                     {
                         medlist = fetchPrescribedMedicinesByExecutionDate(fromDateTime, toDateTime);
                         consumableList = fetchPrescribedConsumablesByExecutionDate(fromDateTime, toDateTime);
                         referlist = fetchAllPrescribedReferrals(fromDateTime, toDateTime);
-                        lastSearchedBy = "ΜΗΝΑ ΕΚΤΕΛΕΣΗΣ";
+                        searchedBy = "ΜΗΝΑ ΕΚΤΕΛΕΣΗΣ";
                     }
                     else
                     {
@@ -1448,14 +1452,28 @@ namespace eDoctor.ViewModel
 
 
 
+                    // Keep last Search beggings
+                    FromDateSearched = fromDateTime;
+                    ToDateSearched = toDateTime;
+                    lastSearchedBy = searchedBy;
+
                     // Reset values for producer filters
                     ProducerFilterManager.ClearAllFilters();
                 }
                 finally
                 {
                     // DataLoading is cleared in finally so the busy state ends even when a fetch
-                    // throws. The exception itself is not reported from this worker.
+                    // throws. The exception is reported when the worker completes.
                     DataLoading = false;
+                }
+            };
+
+            worker.RunWorkerCompleted += (sender, args) =>
+            {
+                if (args.Error != null)
+                {
+                    ExceptionPolicy.HandleException(args.Error, "UIPolicy");
+                    MessageBox.Show("Συνέβη κάποιο σφάλμα.", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             };
 
@@ -1745,7 +1763,7 @@ namespace eDoctor.ViewModel
                         VSD.iProblematicPrescriptions = iProblematicPrescriptions;
                         VSD.bProblematicMasterData = !MDMedicinesUpToDate;
 
-                        ExportInFile(currentGrid, m_CurrentMedStatsDisplay, VSD);
+                        ExportInFile(exportGrid, exportStatsDisplay, VSD);
                     }
                     else
                     {  // call hdika to process data
@@ -1764,7 +1782,7 @@ namespace eDoctor.ViewModel
 
                     // All data matched, so the export is stamped as verified (code "C0").
                     VerifiedStatisticsData VSD = new VerifiedStatisticsData(VerifiedStatistics.CHECKED_AND_UPDATED_BY_HDIKA);
-                    ExportInFile(currentGrid, m_CurrentMedStatsDisplay, VSD);
+                    ExportInFile(exportGrid, exportStatsDisplay, VSD);
                 }
             }
             catch (Exception ex)
@@ -1775,8 +1793,7 @@ namespace eDoctor.ViewModel
         }
 
         /// <summary>
-        /// This writes the file from the grid and view stored by the last Show command, not the
-        /// grid that was originally clicked.
+        /// This writes the file from the grid and view that were passed in by the caller.
         /// </summary>
         private void ExportInFile(RadGridView gridView, StatisticsDisplay statsDisplay, VerifiedStatisticsData verifiedStatisticsData)
         {
