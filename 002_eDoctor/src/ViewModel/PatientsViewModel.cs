@@ -327,6 +327,12 @@ namespace eDoctor.ViewModel
                         Searching = false;
                     });
                 }
+                catch (Exception ex)
+                {
+                    Searching = false;
+                    MessageBox.Show("Συνέβη κάποιο λάθος ", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error);
+                    ExceptionPolicy.HandleException(ex, "UIPolicy");
+                }
                 finally
                 {
                     // Set in finally so the waiting thread is released even when the query throws.
