@@ -80,8 +80,8 @@ namespace eDoctor.ViewModel
         void LoadData()
         {
             ReferralRepository referralRepository = new ReferralRepository(_context);
-            // Appends without clearing, so every page load adds the referrals again to the
-            // existing list.
+            // Clears and refills in place, so every page load shows the referrals once.
+            Referrals.Clear();
             Referrals.AddRange(referralRepository.FetchAllRefWithExams());
         }
     }
