@@ -733,7 +733,7 @@ namespace eDoctor.ViewModel
                     RegisteredDapy = v.IsRegisteredEDAPY
                 }).ToList();
 
-                Dispatcher.CurrentDispatcher.Invoke(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
                     Visits = data.OrderBy(vExt=>vExt.V.VisitDate).ToList();
 
