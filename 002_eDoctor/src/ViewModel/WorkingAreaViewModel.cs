@@ -877,7 +877,7 @@ namespace eDoctor.ViewModel
         {
             if (eventArgs != null)
             {
-                if (eventArgs.barcode == ActiveVisit.visitBarcode.value)
+                if (ActiveVisit != null && eventArgs.barcode == ActiveVisit.visitBarcode.value)
                     GetActiveVisitData(false);
             }
         }
