@@ -96,6 +96,7 @@ namespace eDoctor
 
         private void Browser_NavigationCompleted(object sender, CoreWebView2NavigationCompletedEventArgs e)
         {
+            this.loadingUrl = false;
             Model_OnUrlChanged(webView.Source.ToString());
         }
 
@@ -296,8 +297,8 @@ namespace eDoctor
 
                 webView.CoreWebView2.Navigate(url);
 
-                // loadingUrl is set to true here and is never cleared anywhere in the class. As
-                // the code stands, the loop only ends when the awaited call throws.
+                // loadingUrl is set to true here and is cleared when a navigation completes, which
+                // ends the loop.
                 while (this.loadingUrl)
                 {
                     await Task.Delay(TimeSpan.FromSeconds(1));
@@ -1075,6 +1076,7 @@ namespace eDoctor
             }
             catch (Exception ex) {
                 Console.WriteLine(ex);
+                throw;
             }
         }
         private bool isPeriodInInsertMode(IDictionary<string, string> periodsData, DateTime currentDate)
@@ -1286,8 +1288,7 @@ namespace eDoctor
         public async void LogIn_EDAPI(string username, string password)
         {
             // The body runs at least once and is repeated while the address still contains
-            // "login". The check reads Source right after the script runs, before the submit
-            // navigation has finished, so several submits can be sent in a row.
+            // "login". Each submit waits for its navigation to complete before Source is read.
             do
             {
                 string script = "document.getElementsByName(\"j_username\")[0].value=" + JsonConvert.SerializeObject(username) + ";" +
@@ -1296,7 +1297,12 @@ namespace eDoctor
 
                 try
                 {
+                    this.loadingUrl = true;
                     await webView.CoreWebView2.ExecuteScriptAsync(script);
+                    while (this.loadingUrl)
+                    {
+                        await Task.Delay(TimeSpan.FromSeconds(1));
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -1503,12 +1509,13 @@ namespace eDoctor
             var script = sscript;
 
             var result = await webView.ExecuteScriptAsync(script);
-            // The string "true" is compared without regard to case. The early returns here only
-            // show a message; FillEKPYConsumables still goes on to page 2 afterwards.
+            // The string "true" is compared without regard to case. A missing code stops the
+            // automation; the later early return only shows a message and FillEKPYConsumables
+            // still goes on to page 2 afterwards.
             if (result.ToUpper() != "TRUE")
             {
                 MessageBox.Show(@"Ο κωδικός της Κατηγορίας Υλικού " + category + @" (" + categoryCode + ") δεν βρέθηκε στο site του ΕΚΠΥ.", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                return;
+                throw new Exception("Material category code " + categoryCode + " was not found on the page.");
             }
             script = @"$(""#prescriptionForm\\:matCategoryId_input"").find(""option[value='"" + " + ToCssStringExpression(categoryCode) + @" + ""']"")[0].innerHTML";
             var temp = await webView.ExecuteScriptAsync(script);
@@ -1527,7 +1534,7 @@ namespace eDoctor
                 MessageBox.Show("Η Κατηγορία Υλικού " + category + " (" + categoryCode + ") δεν βρέθηκε στο site του ΕΚΠΥ.", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
-            script = @"$(""#prescriptionForm\\:matCategoryId_panel ul"").find(""[data-label='"" + " + ToCssStringExpression(category) + @" + ""']"").click();";
+            script = @"$(""#prescriptionForm\\:matCategoryId_panel ul"").find(""[data-label='"" + " + ToCssStringExpression(temper.Substring(1, temper.Length - 2)) + @" + ""']"").click();";
             await webView.ExecuteScriptAsync(script);
 
             await ValidatePageAsync(@"document.readyState == 'complete' && $.active==0 && $(""#prescriptionForm\\:tabView li:contains('Αναλυτικά Στοιχεία')"").length == 1");
