@@ -11,7 +11,7 @@ namespace eDoctor.easyFileExplorer
     public struct SHFILEINFO
     {
         public IntPtr hIcon;
-        public IntPtr iIcon;
+        public int iIcon;
         public uint dwAttributes;
         /// <summary>
         /// 260 characters is MAX_PATH.
