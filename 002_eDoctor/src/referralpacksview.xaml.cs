@@ -106,7 +106,7 @@ namespace eDoctor
 
         /// <summary>
         /// Sends the whole PackList, then reloads it from the service so the view shows what was
-        /// stored. The boolean result and error_message are not checked here.
+        /// stored. A false result shows error_message instead of the success message.
         /// </summary>
         private void CreateUpdateDoctorPacks(UpdateReason reason = UpdateReason.Update)
         {
@@ -118,7 +118,11 @@ namespace eDoctor
                 Utilities.Utils.createHash(username), referralPackManager.PackList);
             // Every drop saves, so the success message is skipped for reordering to avoid a popup
             // on each drag.
-            if (reason != UpdateReason.Rearange)
+            if (!results)
+            {
+                MessageBox.Show(error_message ?? "", "Σφάλμα");
+            }
+            else if (reason != UpdateReason.Rearange)
             {
                 MessageBox.Show("Επιτυχής ενημέρωση πακέτων ", "ΕΝΗΜΕΡΩΣΗ");
             }
@@ -318,7 +322,7 @@ namespace eDoctor
         private void Item_DragOver(object sender, DragEventArgs e)
         {
             ReferralPack sourceItem = e.Data.GetData(typeof(ReferralPack)) as ReferralPack;
-            if (sender is ListBoxItem)
+            if (sender is ListBoxItem && sourceItem != null)
             {
                 ReferralPack targetItem = ((ListBoxItem)sender).DataContext as ReferralPack;
 
