@@ -52,7 +52,7 @@ namespace eDoctor.Repositories
 
             if (examination == null)
             {
-                MDExamination mdexamination = _context.MDExaminations.Where(mdexamination => mdexamination.ID == ID).FirstOrDefault();
+                MDExamination mdexamination = _context.MDExaminations.Where(md => md.ID == ID).FirstOrDefault();
                 if (mdexamination == null)
                 {
                     return false;
