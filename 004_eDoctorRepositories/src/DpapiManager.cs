@@ -54,6 +54,8 @@ namespace eDoctor.Repositories
             // ASCII suffices because both password sources are read back with ASCII in
             // getPasswordFromEncryptedFile.
             byte[] cipherText = Protect(Encoding.ASCII.GetBytes(password));
+            if (cipherText == null)
+                throw new CryptographicException("The password could not be encrypted.");
             // CreateNew also throws if the file appears between the check above and this call.
             using (FileStream encrypted = new FileStream(strFilename, FileMode.CreateNew, FileAccess.Write))
             {
