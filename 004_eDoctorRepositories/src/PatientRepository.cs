@@ -82,14 +82,18 @@ namespace eDoctor.Repositories
 
             IList<Patient> list = new List<Patient>();
             searchText = searchText.Trim();
-            // An empty or all-blank string throws here, because the first character decides the
-            // search mode.
+            // An empty or all-blank string matches nothing; otherwise the first character decides
+            // the search mode.
+            if (searchText.Length == 0)
+                return list;
             switch (searchText[0])
             {
                 case '<':
-                    // Trim strips the sign from both ends, and int.Parse allows spaces around the
-                    // number, so "< 1980" gives 1980. A non-numeric year throws a FormatException.
-                    int year = int.Parse(searchText.Trim(new char[] { '<' }));
+                    // Trim strips the sign from both ends, and int.TryParse allows spaces around the
+                    // number, so "< 1980" gives 1980. A non-numeric year matches nothing.
+                    int year;
+                    if (!int.TryParse(searchText.Trim(new char[] { '<' }), out year))
+                        break;
                     list = (from p in _context.Patients
                             join pd in _context.PersonalDetails on p.PersonalDetailsId equals pd.ID
                             where pd.DateOfBirth.Year < year
@@ -98,7 +102,8 @@ namespace eDoctor.Repositories
                     break;
 
                 case '>':
-                    year = int.Parse(searchText.Trim(new char[] { '>' }));
+                    if (!int.TryParse(searchText.Trim(new char[] { '>' }), out year))
+                        break;
                     list = (from p in _context.Patients
                             join pd in _context.PersonalDetails on p.PersonalDetailsId equals pd.ID
                             where pd.DateOfBirth.Year > year
@@ -107,7 +112,8 @@ namespace eDoctor.Repositories
                     break;
 
                 case '=':
-                    year = int.Parse(searchText.Trim(new char[] { '=' }));
+                    if (!int.TryParse(searchText.Trim(new char[] { '=' }), out year))
+                        break;
                     list = (from p in _context.Patients
                             join pd in _context.PersonalDetails on p.PersonalDetailsId equals pd.ID
                             where pd.DateOfBirth.Year == year
