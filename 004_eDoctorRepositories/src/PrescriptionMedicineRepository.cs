@@ -104,13 +104,13 @@ namespace eDoctor.Repositories
         { 
             var q = _context.PrescriptionMedicines.Where(prem
                 => idsArray.Contains(prem.ID));
-            q.Include("Frequency");
-            q.Include("Participation");
-            q.Include("Quantity");
-            q.Include("Days");
-            q.Include("Dose");
-            q.Include("DoseQuantity");
-            q.Include("Medicine");
+            q = q.Include("Frequency");
+            q = q.Include("Participation");
+            q = q.Include("Quantity");
+            q = q.Include("Days");
+            q = q.Include("Dose");
+            q = q.Include("DoseQuantity");
+            q = q.Include("Medicine");
 
             return q.ToList<PrescriptionMedicine>();
         }
