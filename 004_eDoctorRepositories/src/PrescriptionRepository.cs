@@ -66,23 +66,23 @@ namespace eDoctor.Repositories
         {
             var retList = new List<Prescription>();
 
-            // The join yields one row per medicine, so a prescription with several protocol
-            // medicines appears once for each.
+            // The join yields one row per medicine, so Distinct keeps a prescription with several
+            // protocol medicines only once.
             var q = _context.Prescriptions
                 .Join(_context.PrescriptionMedicines, pre => pre.ID, prm => prm.PrescriptionId, (pre, prm) => new { pre, prm })
                     .Where(h => h.pre.PublicationDate >= fromDate && h.pre.PublicationDate <= toDate && statusArray.Contains(h.pre.Status.Title) && h.prm.TreatmentProtocol != null)
-                        .Select(h => h.pre);
+                        .Select(h => h.pre).Distinct();
 
             retList.AddRange(q.ToList());
             
             // The consumable check runs in memory after ToList, so it can use
-            // HasConsumableTreatmentProtocol. Distinct removes repeats from this part only, so a
-            // prescription matched here and above is listed twice.
+            // HasConsumableTreatmentProtocol. Distinct removes repeats from this part, and a
+            // prescription already matched above is not added again.
             var result1 = _context.Prescriptions.Join(_context.PrescriptionConsumables, pre => pre.ID, prcons => prcons.PrescriptionId, (pre, prcons) => new { pre, prcons }).
                 Where(pre => pre.pre.PublicationDate >= fromDate && pre.pre.PublicationDate <= toDate && statusArray.Contains(pre.pre.Status.Title)).
                 Select(h => h.pre).Distinct().ToList().Where(pre => pre.HasConsumableTreatmentProtocol()).ToList();
 
-            retList.AddRange(result1);
+            retList.AddRange(result1.Where(p => !retList.Any(r => r.ID == p.ID)).ToList());
 
             return retList;
         }
@@ -114,11 +114,11 @@ namespace eDoctor.Repositories
         {
             var retList = new List<Prescription>();
 
-            // One row per prescribed medicine, so a prescription repeats once for each of its
-            // medicines.
+            // One row per prescribed medicine, so Distinct keeps each prescription only once
+            // whatever the number of its medicines.
             var resultq = _context.Prescriptions.Join(_context.PrescriptionMedicines, pre => pre.ID, prm => prm.PrescriptionId, (pre, prm) => new { pre, prm }).
                 Where(h => h.pre.PublicationDate >= dtFrom && h.pre.PublicationDate <= dtTo).
-                Select(h => h.pre).ToList();
+                Select(h => h.pre).Distinct().ToList();
 
             foreach (Prescription pre in resultq)
             {
