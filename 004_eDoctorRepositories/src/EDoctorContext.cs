@@ -481,7 +481,7 @@ namespace eDoctor.Repositories
         }
         public void RefreshWrapper(RefreshMode refreshMode, Object obj)
         {
-            Refresh(RefreshMode.StoreWins, obj);
+            Refresh(refreshMode, obj);
         }
 
         /// <summary>
