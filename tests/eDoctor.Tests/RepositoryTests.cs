@@ -44,7 +44,9 @@ namespace eDoctor.Tests
             Assert.Equal(3, repository.SearchPatientsByDateOfBirth("> 1980").Single().ID);
             Assert.Equal(2, repository.SearchPatientsByDateOfBirth("=1980").Single().ID);
             Assert.Equal(new long[] { 1, 2 }, repository.SearchPatientsByDateOfBirth("1970-1980").Select(p => p.ID).OrderBy(i => i));
-            Assert.Throws<FormatException>(() => repository.SearchPatientsByDateOfBirth("<abc"));
+            // A blank search or a sign without a year matches nothing.
+            Assert.Empty(repository.SearchPatientsByDateOfBirth(" "));
+            Assert.Empty(repository.SearchPatientsByDateOfBirth("<abc"));
         }
 
         [Fact]
@@ -153,6 +155,29 @@ namespace eDoctor.Tests
             var parts = new PrescriptionRepository(ctx).FetchAllPartsOfa3Month(day, "2406031234562", 2, "01017012345");
             Assert.Equal(new[] { first, second }, parts);
             Assert.Empty(new PrescriptionRepository(ctx).FetchAllPartsOfa3Month(day, "2406031234562", 2, "02028054321"));
+        }
+
+        [Fact]
+        public void APrescriptionIsListedOnceWhateverTheNumberOfItsMedicines()
+        {
+            var ctx = InMemoryDataContext.Create();
+            var day = new DateTime(2024, 6, 3);
+            var prescription = new Prescription { ID = 1, PublicationDate = day, IsForConsumables = true, Status = new LookUp { Title = "ΕΚΤΕΛΕΣΜΕΝΗ" } };
+            ctx.Prescriptions.AddObject(prescription);
+            for (int i = 1; i <= 2; i++)
+            {
+                var medicine = new PrescriptionMedicine { ID = i, TreatmentProtocol = "P" };
+                prescription.PrescriptionMedicines.Add(medicine);
+                ctx.PrescriptionMedicines.AddObject(medicine);
+            }
+            var consumable = new PrescriptionConsumable { ID = 1 };
+            prescription.PrescriptionConsumables.Add(consumable);
+            ctx.PrescriptionConsumables.AddObject(consumable);
+            var repository = new PrescriptionRepository(ctx);
+
+            // Two protocol medicines and a consumable protocol, yet one prescription.
+            Assert.Equal(new[] { prescription }, repository.FetchPrescribed_WithTrtmntProtInfo(day, day, new[] { "ΕΚΤΕΛΕΣΜΕΝΗ" }));
+            Assert.Equal(new[] { prescription }, repository.FetchPrescriptionsForMobileExport(day, day));
         }
 
         [Fact]
