@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using eDoctor.Common;
+using eDoctor.Model;
 using eDoctor.Repositories;
 using Xunit;
 
@@ -99,6 +100,21 @@ namespace eDoctor.Tests
             Assert.Equal(57L, Query("SELECT COUNT(*) FROM VersionInfo").Single()[0]);
             Assert.Equal("kept", Query("SELECT Value FROM Setting WHERE Code = 1").Single()[0]);
             Assert.Equal(61L, Query("SELECT COUNT(*) FROM Setting").Single()[0]);
+        }
+
+        [Fact]
+        public void TheMasterDataScriptOfAnExaminationRunsOnTheDatabase()
+        {
+            DBInstaller.CreateOrUpgradeDatabase(folder);
+            var examination = new MDExamination { ID = 7, Description = "ΟΥΡΙΑ" };
+            examination.MDExamSocialInsurances.Add(new MDExamSocialInsurance { SocialInsuranceID = 1, InfoMessage = "info" });
+            var kreator = new MDInsertsSQLKreator();
+            kreator.addMDExaminationInsertSQLString(examination);
+            kreator.CreateSQLScript(folder + "script.sql");
+
+            Query(File.ReadAllText(folder + "script.sql"));
+
+            Assert.Equal("info", Query("SELECT InfoMessage FROM MDExamSocialInsurance WHERE ExaminationID = 7").Single()[0]);
         }
 
         [Fact]
