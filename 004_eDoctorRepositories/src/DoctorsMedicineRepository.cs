@@ -48,7 +48,7 @@ namespace eDoctor.Repositories
 
             if (medicine == null)
             {
-                MDMedicine mdmedicine = _context.MDMedicines.Where(mdmedicine => mdmedicine.ID == MDMedicineID).FirstOrDefault();
+                MDMedicine mdmedicine = _context.MDMedicines.Where(md => md.ID == MDMedicineID).FirstOrDefault();
                 if (mdmedicine == null)
                 {
                     return false;
