@@ -50,7 +50,7 @@ namespace eDoctor.Repositories
 
             if (icd10 == null)
             {
-                MDICD10 mdicd10 = _context.MDICD10s.Where(mdicd10 => mdicd10.ID == ID).FirstOrDefault();
+                MDICD10 mdicd10 = _context.MDICD10s.Where(md => md.ID == ID).FirstOrDefault();
                 if (mdicd10 == null)
                 {
                     return false;
