@@ -52,7 +52,7 @@ namespace eDoctor.Repositories
 
             if (examCategory == null)
             {
-                MDExamCategory mdexamcategory = _context.MDExamCategories.Where(mdexamcategory => mdexamcategory.ID == ID).FirstOrDefault();
+                MDExamCategory mdexamcategory = _context.MDExamCategories.Where(md => md.ID == ID).FirstOrDefault();
                 if (mdexamcategory == null)
                 {
                     return false;
