@@ -324,7 +324,7 @@ namespace eDoctor.Common
 							// gets the raw FormattedValue, symbol included.
 							var strFormattedValue = aggr.FormattedValue != null ? aggr.FormattedValue.ToString().Replace("€", "") : string.Empty;
 							currRow.printableCells.Add(new PrintableGridCellItem(strFormattedValue, 5) { bContainsNumeric = true }); 
-                            m_securityTextCalculator.AddMoneyValueText(aggr.FormattedValue.ToString());
+                            m_securityTextCalculator.AddMoneyValueText(aggr.FormattedValue != null ? aggr.FormattedValue.ToString() : string.Empty);
                         }
 
 						var strChanges = getChangesInsideGroup(item);
@@ -517,7 +517,7 @@ namespace eDoctor.Common
 					{
 						var strFormattedValue = aggr.FormattedValue != null ? aggr.FormattedValue.ToString().Replace("€", "") : string.Empty;
 						currRow.printableCells.Add(new PrintableGridCellItem(strFormattedValue, 5) { bContainsNumeric = true });
-						m_securityTextCalculator.AddMoneyValueText(aggr.FormattedValue.ToString());
+						m_securityTextCalculator.AddMoneyValueText(aggr.FormattedValue != null ? aggr.FormattedValue.ToString() : string.Empty);
 					}
 
 					var strChanges = getChangesInsideGroup(item);
