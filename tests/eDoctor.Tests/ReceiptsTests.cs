@@ -288,6 +288,9 @@ namespace eDoctor.Tests
             Assert.Equal(new[] { "05/03/2024", "A", "17" }, new[] { 1, 3, 4 }.Select(c => row.GetCell(c).StringCellValue));
             Assert.Equal(40, row.GetCell(5).NumericCellValue);
             Assert.Equal("15057812345", row.GetCell(6).StringCellValue);
+
+            // A date that shares its line with other text is read from its own token.
+            Assert.Equal(new DateTime(2024, 3, 5, 6, 0, 0), utils.FilterTheReceipt(new List<string> { "Ημερομηνία: 5/3/2024" }, "PatientReceipt$(17)_05032024 14_07_09.pdf").IssueDate);
         }
     }
 }

@@ -172,7 +172,7 @@ namespace eDoctor.Tests
             depon.RetailPriceFor1Quantity = 4.5M;
             Stats.PrescribedMedicinesExt zantac = Line("P2", "ZANTAC", new DateTime(2024, 3, 20), 1, 12.25M, "22222222222", true);
             zantac.quantityAsInt = 1;
-            zantac.ResidualQuantity = "0";
+            zantac.ResidualQuantity = "";
             DateTime started = DateTime.Now.AddSeconds(-1);
 
             // The file is written to the temporary folder and then opened, which fails here.
@@ -194,6 +194,8 @@ namespace eDoctor.Tests
             Assert.Equal(new[] { "03/2024", "P1", "11111111111" }, new[] { 12, 15, 18 }.Select(c => first.GetCell(c).StringCellValue));
             Assert.Equal(new[] { "ZANTAC", "ΝΑΙ" }, new[] { sheet.GetRow(9).GetCell(0).StringCellValue, sheet.GetRow(9).GetCell(3).StringCellValue });
             Assert.Equal(12.25, sheet.GetRow(9).GetCell(8).NumericCellValue);
+            // An empty residual quantity is written as it is and does not stop the export.
+            Assert.Equal("", sheet.GetRow(9).GetCell(5).StringCellValue);
         }
 
         [Fact]
