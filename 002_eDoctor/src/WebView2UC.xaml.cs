@@ -1367,7 +1367,12 @@ namespace eDoctor
                     if (!webView.Source.AbsolutePath.Contains("secureUser/prescription.xhtml"))
                     {
                         var script = @"document.getElementById(""j_username"").value=" + JsonConvert.SerializeObject(browserEvent.dapiConsumablesCmd.username) + @";document.getElementById(""j_password"").value=" + JsonConvert.SerializeObject(browserEvent.dapiConsumablesCmd.password) + @";document.querySelector(""input[type=submit]"").click()";
+                        this.loadingUrl = true;
                         await webView.ExecuteScriptAsync(script);
+                        while (this.loadingUrl)
+                        {
+                            await Task.Delay(TimeSpan.FromSeconds(1));
+                        }
                     }
                 } while (webView.Source.AbsolutePath.Contains("login"));
 
