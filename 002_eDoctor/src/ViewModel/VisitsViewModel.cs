@@ -22,9 +22,9 @@ namespace eDoctor.ViewModel
     /// <summary>
     /// A count of the visits of one submission period (month, MM/yyyy).
     /// </summary>
-    public class ap<K, V>
+    public class VisitMonthCount<K, V>
     {
-        public ap(K visitMonthDate, V grpNum)
+        public VisitMonthCount(K visitMonthDate, V grpNum)
         {
             VisitMonthDate = visitMonthDate;
             this.grpNum = grpNum;
@@ -296,10 +296,10 @@ namespace eDoctor.ViewModel
                             // Counts the selected visits per submission month, formatted MM/yyyy.
                             // Any month with more than 20 visits gets an extra line in the
                             // warning. The user can still continue past the prompt.
-                            List<ap<string,int>> listGroupsOfVisits = gv.SelectedItems.OfType<VisitExt>().GroupBy(vExt => vExt.VisitMonthDate).
-                                Select(grp => new ap<string,int>(grp.Key, grp.Count())).ToList();
+                            List<VisitMonthCount<string,int>> listGroupsOfVisits = gv.SelectedItems.OfType<VisitExt>().GroupBy(vExt => vExt.VisitMonthDate).
+                                Select(grp => new VisitMonthCount<string,int>(grp.Key, grp.Count())).ToList();
                             string warningGrpStr = "";
-                            foreach(ap<string,int> pairVisitGrp in listGroupsOfVisits)
+                            foreach(VisitMonthCount<string,int> pairVisitGrp in listGroupsOfVisits)
                             {
                                 warningGrpStr += "Για την περίοδο υποβολής [" + pairVisitGrp.VisitMonthDate +"] έχετε επιλέξει " + pairVisitGrp.grpNum.ToString() + " επισκέψεις.\n";
                                 if (pairVisitGrp.grpNum > 20)
