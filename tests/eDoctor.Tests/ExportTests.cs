@@ -16,7 +16,6 @@ using eDoctor.Model;
 using Google.Apis.Auth.OAuth2.Responses;
 using Google.Apis.Util.Store;
 using Ionic.Zip;
-using M_icrosoft.ServiceModel.Samples;
 using Microsoft.ServiceModel.Samples;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,5 +1,4 @@
 using System.ServiceModel;
-using M_icrosoft.ServiceModel.Samples;
 
 namespace Microsoft.ServiceModel.Samples
 {

@@ -1,6 +1,6 @@
 using Utilities.Common.Beans;
 
-namespace M_icrosoft.ServiceModel.Samples
+namespace Microsoft.ServiceModel.Samples
 {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "3.0.0.0")]
     [System.ServiceModel.ServiceContractAttribute(Namespace = "http://Microsoft.ServiceModel.Samples", ConfigurationName = "Microsoft.ServiceModel.Samples.ICrossAppDomainComService")]

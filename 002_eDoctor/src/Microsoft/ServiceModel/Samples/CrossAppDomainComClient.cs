@@ -1,4 +1,4 @@
-namespace M_icrosoft.ServiceModel.Samples
+namespace Microsoft.ServiceModel.Samples
 {
     using System.Diagnostics;
     using System.ServiceModel;
