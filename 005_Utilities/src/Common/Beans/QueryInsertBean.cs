@@ -312,9 +312,7 @@ namespace Utilities.Common.Beans
                         virtualFile.fName = fName;
                         if (typeof(TClass) == typeof(string))
                         {
-                            // This cast holds only if createListFromFileRows returns a list typed
-                            // as List<object>.
-                            virtualFile.fData = (List<object>)(object)Utils.createListFromFileRows(fPathName);
+                            virtualFile.fData = Utils.createListFromFileRows(fPathName);
                         }
                         else
                         {
@@ -331,7 +329,7 @@ namespace Utilities.Common.Beans
                         virtualFile.fHeaderName = fHeaderName;
                         if (typeof(TClass) == typeof(string))
                         {
-                            virtualFile.fHeaderData = (List<object>)(object)Utils.createListFromFileRows(fHeaderPathName);
+                            virtualFile.fHeaderData = Utils.createListFromFileRows(fHeaderPathName);
                         }
                         else
                         {
