@@ -39,7 +39,7 @@ namespace eDoctor.Common
                 // The handlers of Utils.4, 5 and 6 read the command and its reply from these.
                 WsCommandCallbacks commandCallbacks = new WsCommandCallbacks { ws_Cmd = ws_Cmd };
                 WsResponseCallbacks responseCallbacks = new WsResponseCallbacks { commandCallbacks = commandCallbacks, syncMsg = (WsResponseToUI)syncMsg };
-                iv replyHandlers = new iv { bwl = commandCallbacks, syncMsg = syncMsg };
+                WsReplyHandlers replyHandlers = new WsReplyHandlers { commandCallbacks = commandCallbacks, syncMsg = syncMsg };
 
                 if (syncMsg.hasError())
                 {
@@ -177,17 +177,17 @@ namespace eDoctor.Common
                                 break;
                             }
                         case AlvarelWS_OPERATION.GET_LIMITS_AND_UNIT:
-                            runFun_WithDispatcher(replyHandlers.bxr);
+                            runFun_WithDispatcher(replyHandlers.NotifyPrescribingUnitAndLimits);
                             break;
                         case AlvarelWS_OPERATION.GET_TREATMENT_PROTOCOLS_AND_LIMITS_AND_UNIT:
-                            runFun_WithDispatcher(replyHandlers.bxr);
+                            runFun_WithDispatcher(replyHandlers.NotifyPrescribingUnitAndLimits);
                             runFun_WithDispatcher(responseCallbacks.NotifyTreatmentProtocolsOfSpecialty);
                             break;
                         case AlvarelWS_OPERATION.GET_ACTIVE_VISIT:
-                            runFun_WithDispatcher(replyHandlers.bxq);
+                            runFun_WithDispatcher(replyHandlers.NotifyActiveVisitWithStepsRetrieved);
                             break;
                         case AlvarelWS_OPERATION.GET_VISIT_BY_BARCODE:
-                            runFun_WithDispatcher(replyHandlers.byo);
+                            runFun_WithDispatcher(replyHandlers.NotifyVisitRetrieved);
                             break;
                         case AlvarelWS_OPERATION.CANCEL_VISIT:
                             runFun_WithDispatcher(responseCallbacks.NotifyVisitCancelled);
@@ -197,15 +197,15 @@ namespace eDoctor.Common
                             break;
                         case AlvarelWS_OPERATION.GET_PRESCRIPTION_BY_BARCODE:
                         case AlvarelWS_OPERATION.GET_PRESCRIPTION_FROM_HISTORY:
-                            runFun_WithDispatcher(replyHandlers.bxx);
+                            runFun_WithDispatcher(replyHandlers.NotifyPrescriptionFetched);
                             break;
                         case AlvarelWS_OPERATION.WI_setPrescription:
                         case AlvarelWS_OPERATION.WI_setPrescription_Temporarily:
-                            runFun_WithDispatcher(replyHandlers.bxu);
+                            runFun_WithDispatcher(replyHandlers.NotifyPrescriptionSaved);
                             break;
                         case AlvarelWS_OPERATION.CANCEL_PRESCRIPTION:
                         case AlvarelWS_OPERATION.CANCEL_PRESCRIPTION_HL7:
-                            runFun_WithDispatcher(replyHandlers.bxt);
+                            runFun_WithDispatcher(replyHandlers.NotifyPrescriptionCancelled);
                             break;
                         case AlvarelWS_OPERATION.NO_PAPER_PRESCRIPTION:
                             runFun_WithDispatcher((Action)delegate
@@ -214,21 +214,21 @@ namespace eDoctor.Common
                             });
                             break;
                         case AlvarelWS_OPERATION.FETCH_PRESCRIPTIONS_INFO:
-                            runFun_WithDispatcher(replyHandlers.bza);
+                            runFun_WithDispatcher(replyHandlers.NotifyPrescriptionSearchResults);
                             break;
                         case AlvarelWS_OPERATION.GET_REFERRAL_BY_BARCODE:
                         case AlvarelWS_OPERATION.GET_REFERRAL_FROM_HISTORY:
-                            runFun_WithDispatcher(replyHandlers.bxz);
+                            runFun_WithDispatcher(replyHandlers.NotifyReferralFetched);
                             break;
                         case AlvarelWS_OPERATION.GET_REFERRAL_BY_BARCODE_FOR_EDIT:
-                            runFun_WithDispatcher(replyHandlers.bya);
+                            runFun_WithDispatcher(replyHandlers.NotifyReferralRetrievedForEdit);
                             break;
                         case AlvarelWS_OPERATION.WI_setReferral:
                         case AlvarelWS_OPERATION.WI_setReferral_Temporarily:
-                            runFun_WithDispatcher(replyHandlers.bxw);
+                            runFun_WithDispatcher(replyHandlers.NotifyReferralSaved);
                             break;
                         case AlvarelWS_OPERATION.CANCEL_REFERRAL:
-                            runFun_WithDispatcher(replyHandlers.bxv);
+                            runFun_WithDispatcher(replyHandlers.NotifyReferralCancelled);
                             break;
                         case AlvarelWS_OPERATION.NO_PAPER_EXPRES:
                             runFun_WithDispatcher((Action)delegate
@@ -237,7 +237,7 @@ namespace eDoctor.Common
                             });
                             break;
                         case AlvarelWS_OPERATION.FETCH_REFERRALS_INFO:
-                            runFun_WithDispatcher(replyHandlers.bzb);
+                            runFun_WithDispatcher(replyHandlers.NotifyReferralSearchResults);
                             break;
                         case AlvarelWS_OPERATION.PRINT:
                         case AlvarelWS_OPERATION.PREP_FOR_PRINT:
@@ -245,18 +245,18 @@ namespace eDoctor.Common
                             runFun_WithDispatcher(responseCallbacks.DisplayPdf);
                             break;
                         case AlvarelWS_OPERATION.GET_COPY_DOCTOR_INFO:
-                            runFun_WithDispatcher(replyHandlers.bzf);
+                            runFun_WithDispatcher(replyHandlers.NotifyCopyDoctorRetrieved);
                             break;
                         case AlvarelWS_OPERATION._GetDoctorOpinion:
                             runFun_WithDispatcher(responseCallbacks.NotifyDoctorOpinionRetrieved);
                             break;
                         case AlvarelWS_OPERATION.GET_PATIENT_ALLERGIES:
                         case AlvarelWS_OPERATION.PATIENT_ALLERGIES_GET:
-                            runFun_WithDispatcher(replyHandlers.byv);
+                            runFun_WithDispatcher(replyHandlers.NotifyPatientAllergiesRetrieved);
                             break;
                         case AlvarelWS_OPERATION.PATIENT_ALLERGIES_UPD:
                         case AlvarelWS_OPERATION.ALVAREL_PATIENT_ALLERGIES_UPDATE:
-                            runFun_WithDispatcher(replyHandlers.byw);
+                            runFun_WithDispatcher(replyHandlers.NotifyPatientAllergiesUpdated);
                             break;
                         case AlvarelWS_OPERATION.YPOSTIRIKTIKA_ASTHENI_SINTAGOLOGISIS_OU_DRWNTOS:
                             runFun_WithDispatcher(responseCallbacks.NotifyStepActiveSubstancesRetrieved);
@@ -271,16 +271,16 @@ namespace eDoctor.Common
                             runFun_WithDispatcher(commandCallbacks.NotifyDHPCsUpdate);
                             break;
                         case AlvarelWS_OPERATION.SET_REFERENCE_ANSWER:
-                            runFun_WithDispatcher(replyHandlers.byi);
+                            runFun_WithDispatcher(replyHandlers.NotifyReferencesUpdated);
                             break;
                         case AlvarelWS_OPERATION.GetSocInsur:
-                            runFun_WithDispatcher(replyHandlers.byy);
+                            runFun_WithDispatcher(replyHandlers.NotifySocialInsurancesRetrieved);
                             break;
                         case AlvarelWS_OPERATION.FETCH_MD_SPEC_DATA:
                             runFun_WithDispatcher(responseCallbacks.NotifyPrescriptionDataNeeded);
                             break;
                         case AlvarelWS_OPERATION.WI_getPatient:
-                            runFun_WithDispatcher(replyHandlers.byq);
+                            runFun_WithDispatcher(replyHandlers.NotifyPatientRetrieved);
                             break;
                         case AlvarelWS_OPERATION.WI_createVisit:
                             runFun_WithDispatcher(responseCallbacks.NotifyVisitSubmitted);
@@ -295,7 +295,7 @@ namespace eDoctor.Common
                             runFun_WithDispatcher(responseCallbacks.NotifyVisitOpened);
                             break;
                         case AlvarelWS_OPERATION.WI_getFreeVisitsLimit:
-                            runFun_WithDispatcher(replyHandlers.byp);
+                            runFun_WithDispatcher(replyHandlers.NotifyVisitQuotaRetrieved);
                             break;
                         case AlvarelWS_OPERATION.WI_getRelocationData_Barcode:
                             runFun_WithDispatcher((Action)delegate
@@ -322,10 +322,10 @@ namespace eDoctor.Common
                             });
                             break;
                         case AlvarelWS_OPERATION.WI_completeReferralPartly:
-                            runFun_WithDispatcher(replyHandlers.byn);
+                            runFun_WithDispatcher(replyHandlers.NotifyReferralDispensedPartially);
                             break;
                         case AlvarelWS_OPERATION.WI_getCompletedReferrals:
-                            runFun_WithDispatcher(replyHandlers.bym);
+                            runFun_WithDispatcher(replyHandlers.NotifyReferralsRetrieved);
                             break;
                         case AlvarelWS_OPERATION.WI_getReferralResultsKeysData:
                             runFun_WithDispatcher((Action)delegate
@@ -337,26 +337,26 @@ namespace eDoctor.Common
                             });
                             break;
                         case AlvarelWS_OPERATION.WI_setReferralResultsData:
-                            runFun_WithDispatcher(replyHandlers.byl);
+                            runFun_WithDispatcher(replyHandlers.NotifyExaminationResultsUpdated);
                             break;
                         case AlvarelWS_OPERATION.WI_getHistory:
-                            runFun_WithDispatcher(replyHandlers.bzc);
+                            runFun_WithDispatcher(replyHandlers.NotifyPatientHistoryRetrieved);
                             break;
                         case AlvarelWS_OPERATION.WI_getTreatmentProtocols:
-                            runFun_WithDispatcher(replyHandlers.bzg);
+                            runFun_WithDispatcher(replyHandlers.NotifyTreatmentProtocolsRetrieved);
                             break;
                         case AlvarelWS_OPERATION.WI_getBiometrics:
-                            runFun_WithDispatcher(replyHandlers.byx);
-                            runFun_WithDispatcher(replyHandlers.byt);
+                            runFun_WithDispatcher(replyHandlers.NotifyBiometricDataRetrieved);
+                            runFun_WithDispatcher(replyHandlers.NotifyBiometricsRetrieved);
                             break;
                         case AlvarelWS_OPERATION.WI_setBiometrics:
-                            runFun_WithDispatcher(replyHandlers.byu);
+                            runFun_WithDispatcher(replyHandlers.NotifyBiometricsSaved);
                             break;
                         case AlvarelWS_OPERATION.WI_getPatientData:
-                            runFun_WithDispatcher(replyHandlers.bys);
+                            runFun_WithDispatcher(replyHandlers.NotifyPatientDataRetrieved);
                             break;
                         case AlvarelWS_OPERATION.WI_updatePatient:
-                            runFun_WithDispatcher(replyHandlers.byr);
+                            runFun_WithDispatcher(replyHandlers.NotifyPatientUpdated);
                             break;
                         case AlvarelWS_OPERATION.WI_createPatient:
                             runFun_WithDispatcher((Action)delegate
@@ -366,7 +366,7 @@ namespace eDoctor.Common
                             });
                             break;
                         case AlvarelWS_OPERATION.WI_getRelocationData:
-                            runFun_WithDispatcher(replyHandlers.byj);
+                            runFun_WithDispatcher(replyHandlers.NotifyReferenceDoctorsDataRetrieved);
                             break;
                         case AlvarelWS_OPERATION.WI_relocate:
                             runFun_WithDispatcher((Action)delegate

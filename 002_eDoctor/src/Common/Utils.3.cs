@@ -881,7 +881,7 @@ namespace eDoctor.Common
                     // The patient found for a consumables opinion goes to the window through the
                     // WI_getPatient handler (EKPYConsumablesWindow.setPatientInfo).
                     case AlvarelWS_OPERATION.WS_OPERATION_DAPI_CONSUMABLES_PRESCRIBE:
-                        runFun_WithDispatcher(new iv { bwl = new WsCommandCallbacks { ws_Cmd = ws_Cmd }, syncMsg = syncMsg }.byq);
+                        runFun_WithDispatcher(new WsReplyHandlers { commandCallbacks = new WsCommandCallbacks { ws_Cmd = ws_Cmd }, syncMsg = syncMsg }.NotifyPatientRetrieved);
                         break;
 
                     case AlvarelWS_OPERATION.WS_OPERATION_ADD_MESSAGE_FROM_APP:

@@ -8,12 +8,12 @@ namespace eDoctor.Common
 {
     static partial class Utils
     {
-        private sealed partial class iv
+        private sealed partial class WsReplyHandlers
         {
             /// <summary>
             /// The command that made the request (ws_Cmd) and its reply.
             /// </summary>
-            public WsCommandCallbacks bwl;
+            public WsCommandCallbacks commandCallbacks;
             public Postman.Services.WsResponseToUI_Abstract syncMsg;
 
             /// <summary>
@@ -22,12 +22,12 @@ namespace eDoctor.Common
             /// read with the indexer, so a reply missing any of them throws KeyNotFoundException
             /// before the screen is told anything.
             /// </summary>
-            internal void bxq()
+            internal void NotifyActiveVisitWithStepsRetrieved()
             {
                 // "WSCaller" is read with the indexer, so a command whose data lacks that key
                 // throws here instead of being skipped. A caller that is not an IGetActiveVisit
                 // gets nothing.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IGetActiveVisit)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IGetActiveVisit)
                 {
                     // The visit arrives as a JSON string and is parsed here, while the other
                     // entries are already typed objects and are only cast. A null string makes
@@ -44,22 +44,22 @@ namespace eDoctor.Common
                         doctorConsentInfo = (global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperPrescription.GetPatientConsentForNoPaperPrescription)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["patientConsentForNoPaperPre"];
                     }
                     // The referral consent uses the key "patientConsentForNoPaperRef" here, while
-                    // bxz reads its referral consent from "patientConsentForNoPaper".
+                    // NotifyReferralFetched reads its referral consent from "patientConsentForNoPaper".
                     global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperExpres.GetPatientConsentForNoPaperExpres doctorConsentRef = null;
                     if (((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses).ContainsKey("patientConsentForNoPaperRef"))
                     {
                         doctorConsentRef = (global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperExpres.GetPatientConsentForNoPaperExpres)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["patientConsentForNoPaperRef"];
                     }
-                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ActiveVisitWithStepsRetrieved(jSVisit, steps, patient, doctorConsentInfo, doctorConsentRef);
-                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).DoctorLimitsRetrieved((global::Model.DoctorApi.GeneratedClassFromXSD.SearchUserUnitLimits.SearchUserUnitLimits)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["Limits"]);
+                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ActiveVisitWithStepsRetrieved(jSVisit, steps, patient, doctorConsentInfo, doctorConsentRef);
+                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).DoctorLimitsRetrieved((global::Model.DoctorApi.GeneratedClassFromXSD.SearchUserUnitLimits.SearchUserUnitLimits)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["Limits"]);
                     //setReferences
-                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).setReferences((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchReferenceOfAnotherDoctor.SearchReferenceOfAnotherDoctor>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfAnotherDoctor"], (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchReferenceOfSameDoctor.SearchReferenceOfSameDoctor>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfSameDoctor"]);
+                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).setReferences((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchReferenceOfAnotherDoctor.SearchReferenceOfAnotherDoctor>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfAnotherDoctor"], (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchReferenceOfSameDoctor.SearchReferenceOfSameDoctor>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfSameDoctor"]);
                     // Specialty protocols are passed on only for the
                     // SearchTreatmentProtocolsByDoctor operation. For any other operation
                     // "TreatmentProtocolsByDoctor" is never read, so its absence does no harm.
-                    if (((AlvarelWS_CMD_Generic)bwl.ws_Cmd).wsOperation == AlvarelWS_OPERATION.SearchTreatmentProtocolsByDoctor)
+                    if (((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).wsOperation == AlvarelWS_OPERATION.SearchTreatmentProtocolsByDoctor)
                     {
-                        ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).SetTreatmentProtocolsOfSpecialty((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolsByDoctor.PageItem>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["TreatmentProtocolsByDoctor"]);
+                        ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).SetTreatmentProtocolsOfSpecialty((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolsByDoctor.PageItem>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["TreatmentProtocolsByDoctor"]);
                     }
                 }
             }
@@ -69,17 +69,17 @@ namespace eDoctor.Common
             /// ifs, not else-ifs, so a caller implementing both ILogin and IGetActiveVisit gets
             /// both calls, login first.
             /// </summary>
-            internal void bxr()
+            internal void NotifyPrescribingUnitAndLimits()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is ILogin)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is ILogin)
                 {
-                    ((ILogin)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).UpdatePrescribingUnitInfo();
+                    ((ILogin)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).UpdatePrescribingUnitInfo();
                 }
                 // Only this branch reads "Limits", so a pure ILogin caller does not need that key
                 // in the reply.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IGetActiveVisit)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IGetActiveVisit)
                 {
-                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).DoctorLimitsRetrieved((global::Model.DoctorApi.GeneratedClassFromXSD.SearchUserUnitLimits.SearchUserUnitLimits)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["Limits"]);
+                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).DoctorLimitsRetrieved((global::Model.DoctorApi.GeneratedClassFromXSD.SearchUserUnitLimits.SearchUserUnitLimits)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["Limits"]);
                 }
             }
 
@@ -88,14 +88,14 @@ namespace eDoctor.Common
             /// VisitUpdated sees the refreshed patient. When the reply has no "jsvisit", only the
             /// patient refresh happens.
             /// </summary>
-            internal void bxs()
+            internal void NotifyPatientAndVisitUpdated()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewVisit iViewVisit)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IViewVisit iViewVisit)
                 {
                     iViewVisit.UpdateDBPatient();
                     if (((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses).ContainsKey("jsvisit"))
                     {
-                        // Unlike the visit in bxq, "jsvisit" is cast directly, so the reply must
+                        // Unlike the visit in NotifyActiveVisitWithStepsRetrieved, "jsvisit" is cast directly, so the reply must
                         // hold a deserialized JSVisit object here, not a JSON string.
                         iViewVisit.VisitUpdated((Postman.JsonGeneratedClasses.Visits.JSVisit)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsvisit"]);
                     }
@@ -107,25 +107,25 @@ namespace eDoctor.Common
             /// checked, so a missing or malformed "prescription" entry throws even when no screen
             /// would receive it.
             /// </summary>
-            internal void bxt()
+            internal void NotifyPrescriptionCancelled()
             {
                 Postman.JsonGeneratedClasses.Prescriptions.JSPrescription jSPrescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["prescription"]);
                 // Order matters: a caller implementing IViewVisit as well as IViewPrescription is
                 // notified only as a visit view. The same holds for an HL7ViewerWindow that also
                 // implements IViewPrescription.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewVisit)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IViewVisit)
                 {
-                    ((IViewVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionCancelled(jSPrescription);
+                    ((IViewVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionCancelled(jSPrescription);
                     return;
                 }
-                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
+                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
                 {
-                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionCancelled(jSPrescription);
+                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionCancelled(jSPrescription);
                     return;
                 }
-                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewPrescription)
+                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IViewPrescription)
                 {
-                    ((IViewPrescription)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionCancelled(jSPrescription);
+                    ((IViewPrescription)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionCancelled(jSPrescription);
                 }
             }
 
@@ -134,40 +134,40 @@ namespace eDoctor.Common
             /// saved prescription reaches an editor. A caller implementing both interfaces gets the
             /// message box first.
             /// </summary>
-            internal void bxu()
+            internal void NotifyPrescriptionSaved()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IManageConsumables && ((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses).ContainsKey("warnings"))
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IManageConsumables && ((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses).ContainsKey("warnings"))
                 {
                     // ShowMessageBoxFromThread is used because this runs on the reply path, not
                     // necessarily on the WPF UI thread. The title reads "Warning".
                     ShowMessageBoxFromThread((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["warnings"], "Προειδοποίηση", MessageBoxButton.OK, MessageBoxImage.Exclamation, null);
                 }
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IEditPrescription)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IEditPrescription)
                 {
                     Postman.JsonGeneratedClasses.Prescriptions.JSPrescription prescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["prescription"]);
-                    ((IEditPrescription)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionSaved(prescription);
+                    ((IEditPrescription)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionSaved(prescription);
                 }
             }
             /// <summary>
-            /// Same routing as bxt but for referrals. The referral is parsed before any caller
+            /// Same routing as NotifyPrescriptionCancelled but for referrals. The referral is parsed before any caller
             /// check, so a missing "referral" key throws even when no screen matches.
             /// </summary>
-            internal void bxv()
+            internal void NotifyReferralCancelled()
             {
                 Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["referral"]);
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewVisit)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IViewVisit)
                 {
-                    ((IViewVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralCancelled(referral);
+                    ((IViewVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralCancelled(referral);
                     return;
                 }
-                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
+                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
                 {
-                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralCancelled(referral);
+                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralCancelled(referral);
                     return;
                 }
-                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewReferral)
+                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IViewReferral)
                 {
-                    ((IViewReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralCancelled(referral);
+                    ((IViewReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralCancelled(referral);
                 }
             }
 
@@ -175,12 +175,12 @@ namespace eDoctor.Common
             /// Only an IEditReferral caller causes the "referral" entry to be parsed. For other
             /// callers the reply is ignored, and a missing key does no harm.
             /// </summary>
-            internal void bxw()
+            internal void NotifyReferralSaved()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IEditReferral)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IEditReferral)
                 {
                     Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["referral"]);
-                    ((IEditReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralSaved(referral);
+                    ((IEditReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralSaved(referral);
                 }
             }
 
@@ -189,27 +189,27 @@ namespace eDoctor.Common
             /// unparsed, so it must find its own keys. Other callers get the parsed
             /// "jsonData_GetPrescriptionData".
             /// </summary>
-            internal void bxx()
+            internal void NotifyPrescriptionFetched()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
                 {
-                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).InitializeDisplay((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses);
+                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).InitializeDisplay((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses);
                     return;
                 }
-                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IWorkingArea)
+                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IWorkingArea)
                 {
                     Postman.JsonGeneratedClasses.Prescriptions.JSPrescription prescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetPrescriptionData"]);
                     // The mode is chosen by key presence in the request data, not by the key's
                     // value. An "IsForEdit" entry set to false still means edit, and it beats
                     // "IsForCopy" when both are present.
-                    if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data).ContainsKey("IsForEdit"))
+                    if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data).ContainsKey("IsForEdit"))
                     {
-                        ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionRetrievedForEdit(prescription);
+                        ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionRetrievedForEdit(prescription);
                         return;
                     }
-                    else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data).ContainsKey("IsForCopy"))
+                    else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data).ContainsKey("IsForCopy"))
                     {
-                        ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionRetrievedForCopy(prescription);
+                        ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionRetrievedForCopy(prescription);
                         return;
                     }
                     else
@@ -221,14 +221,14 @@ namespace eDoctor.Common
                         {
                             doctorConsentInfo = (global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperPrescription.GetPatientConsentForNoPaperPrescription)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["patientConsentForNoPaper"];
                         }
-                        ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionRetrieved(prescription, doctorConsentInfo);
+                        ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionRetrieved(prescription, doctorConsentInfo);
                         return;
                     }
                 }
-                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewPrescription)
+                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IViewPrescription)
                 {
                     Postman.JsonGeneratedClasses.Prescriptions.JSPrescription prescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetPrescriptionData"]);
-                    ((IViewPrescription)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionUpdated(prescription);
+                    ((IViewPrescription)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionUpdated(prescription);
                     return;
                 }
             }
@@ -236,31 +236,31 @@ namespace eDoctor.Common
             /// Copy from the patient card. This always uses the copy callback, whatever flags the
             /// request carried.
             /// </summary>
-            internal void bxy()
+            internal void NotifyPrescriptionRetrievedForCopy()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IPatientCard)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IPatientCard)
                 {
                     Postman.JsonGeneratedClasses.Prescriptions.JSPrescription prescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetPrescriptionData"]);
-                    ((IPatientCard)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionRetrievedForCopy(prescription);
+                    ((IPatientCard)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionRetrievedForCopy(prescription);
                 }
             }
 
             /// <summary>
             /// Routes a referral fetch. An IPatientCard caller that is not an HL7ViewerWindow is
-            /// skipped on purpose, and byb handles copying from the card.
+            /// skipped on purpose, and NotifyReferralRetrievedForCopy handles copying from the card.
             /// </summary>
-            internal void bxz()
+            internal void NotifyReferralFetched()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
                 {
-                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).InitializeDisplay((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses);
+                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).InitializeDisplay((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses);
                     return;
                 }
-                else if (!(((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IPatientCard))
+                else if (!(((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IPatientCard))
                 {
                     // IWorkingArea is tested before IUpdateExamResults and IViewReferral, so a
                     // screen implementing several of them gets only the working-area callback.
-                    if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IWorkingArea)
+                    if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IWorkingArea)
                     {
                         Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
                         // Exam results are optional and passed on as null when absent, in both the
@@ -272,17 +272,17 @@ namespace eDoctor.Common
                         }
                         global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperExpres.GetPatientConsentForNoPaperExpres doctorConsentRef = null;
                         // The referral consent shares the key "patientConsentForNoPaper" with the
-                        // prescription consent in bxx, but it is cast to the Expres type. The
+                        // prescription consent in NotifyPrescriptionFetched, but it is cast to the Expres type. The
                         // reply for this operation must therefore carry the referral kind under
                         // that key, or the cast throws InvalidCastException.
                         if (((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses).ContainsKey("patientConsentForNoPaper"))
                         {
                             doctorConsentRef = (global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperExpres.GetPatientConsentForNoPaperExpres)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["patientConsentForNoPaper"];
                         }
-                        ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralRetrieved(referral, doctorConsentRef, examResults);
+                        ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralRetrieved(referral, doctorConsentRef, examResults);
                         return;
                     }
-                    else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IUpdateExamResults)
+                    else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IUpdateExamResults)
                     {
                         Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
                         List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults> examResults = null;
@@ -290,12 +290,12 @@ namespace eDoctor.Common
                         {
                             examResults = (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["examResults"];
                         }
-                        ((IUpdateExamResults)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralRetrieved(referral, examResults);
+                        ((IUpdateExamResults)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralRetrieved(referral, examResults);
                     }
-                    else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewReferral)
+                    else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IViewReferral)
                     {
                         Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
-                        ((IViewReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralUpdated(referral);
+                        ((IViewReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralUpdated(referral);
                     }
                     return;
                 }
@@ -304,86 +304,86 @@ namespace eDoctor.Common
             /// Edit mode also requires "examLimits" in the reply. It is read with the indexer, so a
             /// reply without it throws after the referral has been parsed.
             /// </summary>
-            internal void bya()
+            internal void NotifyReferralRetrievedForEdit()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IWorkingArea)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IWorkingArea)
                 {
                     Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
-                    ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForEdit(referral, (global::Model.DoctorApi.GeneratedClassFromXSD.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["examLimits"]);
+                    ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForEdit(referral, (global::Model.DoctorApi.GeneratedClassFromXSD.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["examLimits"]);
                 }
             }
             /// <summary>
             /// Copying never uses limits from the reply. Each target gets a freshly constructed,
             /// empty SearchInsurancePersonExamsLimit, so nothing is read from "examLimits".
             /// </summary>
-            internal void byb()
+            internal void NotifyReferralRetrievedForCopy()
             {
                 // An IPatientCard caller wins over IViewReferral when a screen implements both.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IPatientCard)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IPatientCard)
                 {
                     Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
-                    ((IPatientCard)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForCopy(referral, new global::Model.DoctorApi.GeneratedClassFromXSD.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit());
+                    ((IPatientCard)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForCopy(referral, new global::Model.DoctorApi.GeneratedClassFromXSD.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit());
                     return;
                 }
-                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewReferral)
+                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IViewReferral)
                 {
                     Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
-                    ((IViewReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForCopy(referral, new global::Model.DoctorApi.GeneratedClassFromXSD.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit());
+                    ((IViewReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForCopy(referral, new global::Model.DoctorApi.GeneratedClassFromXSD.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit());
                 }
             }
 
             /// <summary>
-            /// Loads a referral for dispensing from "jsonData_GetReferralData". byd, by contrast,
+            /// Loads a referral for dispensing from "jsonData_GetReferralData". NotifyReferralDispensed, by contrast,
             /// reads the dispensed result from "referral", so the two replies use different keys.
             /// </summary>
-            internal void byc()
+            internal void NotifyReferralRetrievedForDispense()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IDispenseReferral)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IDispenseReferral)
                 {
                     Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
-                    ((IDispenseReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForDispense(referral);
+                    ((IDispenseReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForDispense(referral);
                 }
             }
-            internal void byd()
+            internal void NotifyReferralDispensed()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IDispenseReferral)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IDispenseReferral)
                 {
                     Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["referral"]);
-                    ((IDispenseReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralDispensed(referral);
+                    ((IDispenseReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralDispensed(referral);
                 }
             }
             /// <summary>
             /// The results list is passed on exactly as cast from "ExaminationResults", and it may
             /// be null if the reply stored null.
             /// </summary>
-            internal void bye()
+            internal void NotifyExaminationResultsRetrieved()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IDispenseReferral)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IDispenseReferral)
                 {
-                    ((IDispenseReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ExaminationResultsRetrieved((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ExaminationResults"]);
+                    ((IDispenseReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ExaminationResultsRetrieved((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ExaminationResults"]);
                 }
             }
             /// <summary>
             /// Both "ExaminationIndicators" and "ExaminationResults" must be present. Either one
             /// missing throws before the screen is called.
             /// </summary>
-            internal void byf()
+            internal void NotifyExamIndicatorRelationsRetrieved()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IUpdateExaminationResults)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IUpdateExaminationResults)
                 {
-                    ((IUpdateExaminationResults)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ExamIndicatorRelationsRetrieved((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExamIndicatorRelations.SearchExamIndicatorRelations>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ExaminationIndicators"], (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ExaminationResults"]);
+                    ((IUpdateExaminationResults)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ExamIndicatorRelationsRetrieved((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExamIndicatorRelations.SearchExamIndicatorRelations>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ExaminationIndicators"], (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ExaminationResults"]);
                 }
             }
             /// <summary>
             /// The reference of another doctor arrives as a JSON string under
             /// "jsonData_GetReferenceData" and is parsed only for an IGetActiveVisit caller.
             /// </summary>
-            internal void byg()
+            internal void NotifyReferralOfAnotherDoctorRetrieved()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IGetActiveVisit)
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IGetActiveVisit)
                 {
                     Postman.JsonGeneratedClasses.References.JSReference reference = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.References.JSReference>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferenceData"]);
-                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralOfAnotherDoctorRetrieved(reference);
+                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralOfAnotherDoctorRetrieved(reference);
                 }
             }
         }

@@ -31,135 +31,135 @@ using System.Collections.Generic;
 
 namespace eDoctor.Common {
     internal static partial class Utils {
-        private sealed partial class iv {
-            internal void byh() {
+        private sealed partial class WsReplyHandlers {
+            internal void NotifyReferencesRetrieved() {
                 // Every handler in this class follows the same rule. The caller stored under
                 // "WSCaller" in the command data decides the target, and a caller of any other
                 // type makes the call a no-op. The casts to the command and response types, and
                 // the key lookups, throw if the shapes differ. Both reference lists must be
                 // present in the response.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IGetActiveVisit) {
-                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).setReferences((List<SearchReferenceOfAnotherDoctor>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfAnotherDoctor"], (List<SearchReferenceOfSameDoctor>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfSameDoctor"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IGetActiveVisit) {
+                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).setReferences((List<SearchReferenceOfAnotherDoctor>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfAnotherDoctor"], (List<SearchReferenceOfSameDoctor>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfSameDoctor"]);
                 }
             }
 
-            internal void byi() {
+            internal void NotifyReferencesUpdated() {
                 // Same two reference lists as above, delivered through ReferencesUpdated instead
                 // of setReferences.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IUpdateReferences) {
-                    ((IUpdateReferences)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferencesUpdated((List<SearchReferenceOfAnotherDoctor>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfAnotherDoctor"], (List<SearchReferenceOfSameDoctor>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfSameDoctor"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IUpdateReferences) {
+                    ((IUpdateReferences)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferencesUpdated((List<SearchReferenceOfAnotherDoctor>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfAnotherDoctor"], (List<SearchReferenceOfSameDoctor>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfSameDoctor"]);
                 }
             }
 
-            internal void byj() {
+            internal void NotifyReferenceDoctorsDataRetrieved() {
                 // The response must carry both "CategoriesOfReferenceDoctors" and
                 // "MedicalSpecialities". They are passed together in one call.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is NewReferenceWindow) {
-                    ((NewReferenceWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferenceDoctorsDataRetrieved((List<SearchCategoriesOfReferenceDoctors>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["CategoriesOfReferenceDoctors"], (List<SearchMedicalSpecialities>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["MedicalSpecialities"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is NewReferenceWindow) {
+                    ((NewReferenceWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferenceDoctorsDataRetrieved((List<SearchCategoriesOfReferenceDoctors>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["CategoriesOfReferenceDoctors"], (List<SearchMedicalSpecialities>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["MedicalSpecialities"]);
                 }
             }
 
-            internal void byk() {
+            internal void NotifyPrescriptionMedsHistoryRetrieved() {
                 // The "PrescHistory" entry is a single GetPrescHistoryForPatient object, not a
                 // list.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IEditPrescriptionMedicine) {
-                    ((IEditPrescriptionMedicine)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PrescriptionMedsHistoryForPatientRetrieved((GetPrescHistoryForPatient)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["PrescHistory"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IEditPrescriptionMedicine) {
+                    ((IEditPrescriptionMedicine)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionMedsHistoryForPatientRetrieved((GetPrescHistoryForPatient)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["PrescHistory"]);
                 }
             }
 
-            internal void byl() {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IUpdateExaminationResults) {
-                    ((IUpdateExaminationResults)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ExaminationResultsUpdated((List<SearchExaminationResults>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["ExaminationResults"]);
+            internal void NotifyExaminationResultsUpdated() {
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IUpdateExaminationResults) {
+                    ((IUpdateExaminationResults)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ExaminationResultsUpdated((List<SearchExaminationResults>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["ExaminationResults"]);
                 }
             }
 
-            internal void bym() {
+            internal void NotifyReferralsRetrieved() {
                 // "jsreferrals" must already be a List<JSReferral>. No deserialization happens
                 // here, unlike the single referral handled below.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is ISearchReferralsForUpdateResults) {
-                    ((ISearchReferralsForUpdateResults)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralsRetrieved((List<JSReferral>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["jsreferrals"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is ISearchReferralsForUpdateResults) {
+                    ((ISearchReferralsForUpdateResults)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralsRetrieved((List<JSReferral>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["jsreferrals"]);
                 }
             }
 
-            internal void byn() {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IDispenseReferral) {
+            internal void NotifyReferralDispensedPartially() {
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IDispenseReferral) {
                     // Unlike the other handlers, the referral arrives as a JSON string and is
                     // deserialized here. The cast to string throws if the entry holds any other
                     // type. A JSON literal "null" yields a null referral, which is passed on
                     // unchecked.
                     JSReferral referral = JsonConvert.DeserializeObject<JSReferral>((string)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["referral"]);
-                    ((IDispenseReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).ReferralDispensedPartially(referral);
+                    ((IDispenseReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralDispensedPartially(referral);
                 }
             }
 
-            internal void byo() {
+            internal void NotifyVisitRetrieved() {
                 // A viewer window takes the whole reply, where the visit is jsonData_GetVisitData.
                 // Order matters: PatientRecordViewModel is tested before IWorkingArea. A caller
                 // that is both gets only VisitRetrieved and never the preview call with the
                 // references.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow) {
-                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).InitializeDisplay((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses);
-                } else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is PatientRecordViewModel) {
-                    ((PatientRecordViewModel)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).VisitRetrieved((JSVisit)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["jsvisit"]);
-                } else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IWorkingArea) {
-                    ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).VisitRetrievedForPreview((JSVisit)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["jsvisit"], (List<SearchReferenceOfAnotherDoctor>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfAnotherDoctor"], (List<SearchReferenceOfSameDoctor>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfSameDoctor"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow) {
+                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).InitializeDisplay((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses);
+                } else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is PatientRecordViewModel) {
+                    ((PatientRecordViewModel)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).VisitRetrieved((JSVisit)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["jsvisit"]);
+                } else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IWorkingArea) {
+                    ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).VisitRetrievedForPreview((JSVisit)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["jsvisit"], (List<SearchReferenceOfAnotherDoctor>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfAnotherDoctor"], (List<SearchReferenceOfSameDoctor>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfSameDoctor"]);
                 }
             }
 
-            internal void byp() {
+            internal void NotifyVisitQuotaRetrieved() {
                 // The quota object under "visitQuota" is passed through unchanged.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewVisit) {
-                    ((IViewVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).setVisitQuota((GetVisitLimitWithoutCharge)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["visitQuota"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IViewVisit) {
+                    ((IViewVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).setVisitQuota((GetVisitLimitWithoutCharge)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["visitQuota"]);
                 }
             }
 
-            internal void byq() {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IViewVisit) {
+            internal void NotifyPatientRetrieved() {
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IViewVisit) {
                     // A missing "lastPrescriptionDt" entry becomes an empty string rather than a
                     // KeyNotFoundException, so setPatientInfo always gets a non-null date string.
                     // Every other response key in this class is read with the indexer and throws
                     // if absent.
                     string lastPrescriptionDt = (((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses).ContainsKey("lastPrescriptionDt") ? ((string)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["lastPrescriptionDt"]) : "");
-                    ((IViewVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).setPatientInfo((SearchPatientInfo)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patient"], lastPrescriptionDt);
+                    ((IViewVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).setPatientInfo((SearchPatientInfo)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patient"], lastPrescriptionDt);
                 } else {
                     // Only reached when the caller is not an IViewVisit. Such callers get the
                     // patient without a last prescription date.
-                    if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is EKPYConsumablesWindow) {
-                        ((EKPYConsumablesWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).setPatientInfo((SearchPatientInfo)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patient"]);
+                    if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is EKPYConsumablesWindow) {
+                        ((EKPYConsumablesWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).setPatientInfo((SearchPatientInfo)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patient"]);
                         // Returning here skips the PromptForPatientReceipt and
                         // UCPatientQuestionnaire checks below. A consumables window therefore only
                         // ever receives setPatientInfo.
                         return;
                     }
 
-                    if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is PromptForPatientReceipt) {
-                        ((PromptForPatientReceipt)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).SetPatientEmail((SearchPatientInfo)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patient"]);
-                    } else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is UCPatientQuestionnaire) {
-                        ((UCPatientQuestionnaire)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).setPatientInfo((SearchPatientInfo)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patient"]);
+                    if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is PromptForPatientReceipt) {
+                        ((PromptForPatientReceipt)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).SetPatientEmail((SearchPatientInfo)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patient"]);
+                    } else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is UCPatientQuestionnaire) {
+                        ((UCPatientQuestionnaire)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).setPatientInfo((SearchPatientInfo)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patient"]);
                     }
                 }
             }
 
-            internal void byr() {
+            internal void NotifyPatientUpdated() {
                 // The "patient" entry holds the patient as returned after the update.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is EditPatientDataWindow) {
-                    ((EditPatientDataWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PatientUpdated((SearchPatientInfo)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patient"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is EditPatientDataWindow) {
+                    ((EditPatientDataWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PatientUpdated((SearchPatientInfo)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patient"]);
                 }
             }
 
-            internal void bys() {
+            internal void NotifyPatientDataRetrieved() {
                 // Genders are assigned before countries. Both keys must be present or the first
                 // assignment happens and the second throws.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is CreateEKAAPatientWindow) {
-                    ((CreateEKAAPatientWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).SearchGenders = (SearchGenders)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["genders"];
-                    ((CreateEKAAPatientWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).SearchCountries = (SearchCountries)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["countries"];
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is CreateEKAAPatientWindow) {
+                    ((CreateEKAAPatientWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).SearchGenders = (SearchGenders)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["genders"];
+                    ((CreateEKAAPatientWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).SearchCountries = (SearchCountries)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["countries"];
                 }
             }
 
-            internal void byt() {
+            internal void NotifyBiometricsRetrieved() {
                 // Only a PatientBiometricsWindow accepts the "patientBiometrics" entry.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is PatientBiometricsWindow) {
-                    ((PatientBiometricsWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PatientBiometricsRetrieved((GetPatientBiovalues)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patientBiometrics"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is PatientBiometricsWindow) {
+                    ((PatientBiometricsWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PatientBiometricsRetrieved((GetPatientBiovalues)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patientBiometrics"]);
                 }
             }
 
@@ -167,141 +167,141 @@ namespace eDoctor.Common {
             /// This body is the same as the one above: both hand "patientBiometrics" to a
             /// PatientBiometricsWindow.
             /// </summary>
-            internal void byu() {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is PatientBiometricsWindow) {
-                    ((PatientBiometricsWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PatientBiometricsRetrieved((GetPatientBiovalues)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patientBiometrics"]);
+            internal void NotifyBiometricsSaved() {
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is PatientBiometricsWindow) {
+                    ((PatientBiometricsWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PatientBiometricsRetrieved((GetPatientBiovalues)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patientBiometrics"]);
                 }
             }
 
-            internal void byv() {
+            internal void NotifyPatientAllergiesRetrieved() {
                 // The type is written with global:: because GetPatientAllergies is both the last
                 // namespace segment and the class name. Without it, the name would resolve to the
                 // namespace.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IGetPatientAllergies) {
-                    ((IGetPatientAllergies)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PatientAllergiesRetrieved((global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientAllergies.GetPatientAllergies)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patientAllergies"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IGetPatientAllergies) {
+                    ((IGetPatientAllergies)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PatientAllergiesRetrieved((global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientAllergies.GetPatientAllergies)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patientAllergies"]);
                 }
             }
 
-            internal void byw() {
+            internal void NotifyPatientAllergiesUpdated() {
                 // EditPatientIntolerancesReactions is tested first. AddPatientIntoleranceWindow
                 // only receives the update when the caller is not the former.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is EditPatientIntolerancesReactions) {
-                    ((EditPatientIntolerancesReactions)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PatientAllergiesUpdated((global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientAllergies.GetPatientAllergies)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patientAllergies"]);
-                } else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is AddPatientIntoleranceWindow) {
-                    ((AddPatientIntoleranceWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PatientAllergiesUpdated((global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientAllergies.GetPatientAllergies)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patientAllergies"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is EditPatientIntolerancesReactions) {
+                    ((EditPatientIntolerancesReactions)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PatientAllergiesUpdated((global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientAllergies.GetPatientAllergies)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patientAllergies"]);
+                } else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is AddPatientIntoleranceWindow) {
+                    ((AddPatientIntoleranceWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PatientAllergiesUpdated((global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientAllergies.GetPatientAllergies)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["patientAllergies"]);
                 }
             }
 
-            internal void byx() {
+            internal void NotifyBiometricDataRetrieved() {
                 // The biometric catalogue is assigned to a property rather than passed to a
                 // method.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is PatientBiometricsWindow) {
-                    ((PatientBiometricsWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).SearchBiometricData = (SearchBiometricData)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["BiometricData"];
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is PatientBiometricsWindow) {
+                    ((PatientBiometricsWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).SearchBiometricData = (SearchBiometricData)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["BiometricData"];
                 }
             }
 
-            internal void byy() {
+            internal void NotifySocialInsurancesRetrieved() {
                 // PageItem is fully qualified because the name on its own does not say which
                 // generated schema it comes from. The list must hold that exact element type or
                 // the cast throws.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IGetSocialInsurances) {
-                    ((IGetSocialInsurances)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).PushMDSocialInsurances((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchSocialInsurances.PageItem>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["SocialInsurances"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IGetSocialInsurances) {
+                    ((IGetSocialInsurances)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PushMDSocialInsurances((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchSocialInsurances.PageItem>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["SocialInsurances"]);
                 }
             }
 
-            internal void byz() {
+            internal void NotifyVisitSearchResults() {
                 // "Visits" must be a List<SearchVisits>.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is ISearchVisits) {
-                    ((ISearchVisits)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).setResultsVisits((List<SearchVisits>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["Visits"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is ISearchVisits) {
+                    ((ISearchVisits)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).setResultsVisits((List<SearchVisits>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["Visits"]);
                 }
             }
 
-            internal void bza() {
+            internal void NotifyPrescriptionSearchResults() {
                 // "Prescriptions" must be a List<SearchPrescriptions>.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is ISearchPrescriptions) {
-                    ((ISearchPrescriptions)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).setResultsPrescriptions((List<SearchPrescriptions>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["Prescriptions"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is ISearchPrescriptions) {
+                    ((ISearchPrescriptions)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).setResultsPrescriptions((List<SearchPrescriptions>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["Prescriptions"]);
                 }
             }
 
-            internal void bzb() {
+            internal void NotifyReferralSearchResults() {
                 // "Referrals" must be a List<SearchReferrals>. This differs from the
                 // List<JSReferral> used under "jsreferrals".
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is ISearchReferrals) {
-                    ((ISearchReferrals)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).setResultsReferrals((List<SearchReferrals>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["Referrals"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is ISearchReferrals) {
+                    ((ISearchReferrals)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).setResultsReferrals((List<SearchReferrals>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["Referrals"]);
                 }
             }
 
-            internal void bzc() {
+            internal void NotifyPatientHistoryRetrieved() {
                 // The whole response dictionary is handed over instead of one entry. The caller
                 // picks out whatever keys it needs, so no key is required here.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is ISearchHistory) {
-                    ((ISearchHistory)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).SetPatientHistoryResponses((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is ISearchHistory) {
+                    ((ISearchHistory)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).SetPatientHistoryResponses((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses);
                 }
             }
 
-            internal void bzd() {
+            internal void NotifyPrescriptionsHistoryPage() {
                 // One page of prescription history, held under "jsprescriptions", is pushed to an
                 // ISearchHistory caller.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is ISearchHistory) {
-                    ((ISearchHistory)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).SetPrescriptionsHistoryPage((List<JSPrescription>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["jsprescriptions"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is ISearchHistory) {
+                    ((ISearchHistory)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).SetPrescriptionsHistoryPage((List<JSPrescription>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["jsprescriptions"]);
                 }
             }
 
-            internal void bze() {
+            internal void NotifyReferralsHistoryPage() {
                 // One page of referral history under "jsreferrals". The key is the same one the
                 // referral search handler reads.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is ISearchHistory) {
-                    ((ISearchHistory)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).SetReferralsHistoryPage((List<JSReferral>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["jsreferrals"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is ISearchHistory) {
+                    ((ISearchHistory)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).SetReferralsHistoryPage((List<JSReferral>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["jsreferrals"]);
                 }
             }
 
-            internal void bzf() {
+            internal void NotifyCopyDoctorRetrieved() {
                 // The response holds a single GetCopyDoctor under "CopyDoctor".
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IGetCopyDoctor) {
-                    ((IGetCopyDoctor)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).SetCopyDoctor((GetCopyDoctor)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["CopyDoctor"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IGetCopyDoctor) {
+                    ((IGetCopyDoctor)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).SetCopyDoctor((GetCopyDoctor)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["CopyDoctor"]);
                 }
             }
 
-            internal void bzg() {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IManageTreatmentProtocol) {
-                    ((IManageTreatmentProtocol)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).setPatientTreatmentProtocols((GetUsedTreatmentProtocolsAndDiagnosisByDoctor)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["TreatmentProtocols"]);
+            internal void NotifyTreatmentProtocolsRetrieved() {
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IManageTreatmentProtocol) {
+                    ((IManageTreatmentProtocol)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).setPatientTreatmentProtocols((GetUsedTreatmentProtocolsAndDiagnosisByDoctor)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["TreatmentProtocols"]);
                     // Only the presence of "RetrieveProtocolsBySpecialty" in the command data is
                     // tested, not its value. When present, the response must also hold
                     // "TreatmentProtocolsByDoctor", and that list is pushed after the patient's
                     // protocols have been set.
-                    if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data).ContainsKey("RetrieveProtocolsBySpecialty")) {
-                        ((IManageTreatmentProtocol)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).setTreatmentProtocolsByDoctor((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolsByDoctor.PageItem>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["TreatmentProtocolsByDoctor"]);
+                    if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data).ContainsKey("RetrieveProtocolsBySpecialty")) {
+                        ((IManageTreatmentProtocol)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).setTreatmentProtocolsByDoctor((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolsByDoctor.PageItem>)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["TreatmentProtocolsByDoctor"]);
                     }
                 }
             }
 
-            internal void bzh() {
+            internal void NotifyProtocolStepsRetrieved() {
                 // Protocol steps go to an IGetActiveVisit caller, the same interface that receives
                 // references from the first handler.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IGetActiveVisit) {
-                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).setProtocolSteps((GetVisitStepsTreatmentProtocol)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["TreatmentProtocolSteps"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IGetActiveVisit) {
+                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).setProtocolSteps((GetVisitStepsTreatmentProtocol)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["TreatmentProtocolSteps"]);
                 }
             }
 
-            internal void bzi() {
+            internal void NotifyVisitReadyForPreCopy() {
                 // The "Prescription" entry must already be a JSPrescription object, not a JSON
                 // string.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IEditPrescription) {
-                    ((IEditPrescription)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).VisitReadyForPreCopy((JSPrescription)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["Prescription"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IEditPrescription) {
+                    ((IEditPrescription)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).VisitReadyForPreCopy((JSPrescription)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["Prescription"]);
                 }
             }
 
-            internal void bzj() {
+            internal void NotifyICD10FromVisitTreatmentProtocols() {
                 // "icd10s" holds a single SearchICD10InVisitTreatmentProtocols object.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IGetICD10sFromVisitTreatmentProtocols) {
-                    ((IGetICD10sFromVisitTreatmentProtocols)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).SetICD10FromVisitTreatmentProtocols((global::Model.DoctorApi.GeneratedClassFromXSD.SearchICD10InVisitTreatmentProtocols.SearchICD10InVisitTreatmentProtocols)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["icd10s"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IGetICD10sFromVisitTreatmentProtocols) {
+                    ((IGetICD10sFromVisitTreatmentProtocols)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).SetICD10FromVisitTreatmentProtocols((global::Model.DoctorApi.GeneratedClassFromXSD.SearchICD10InVisitTreatmentProtocols.SearchICD10InVisitTreatmentProtocols)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["icd10s"]);
                 }
             }
 
-            internal void bzk() {
+            internal void NotifyMedicinesByTreatmentProtocol() {
                 // "medicines" holds a single SearchMedicinesInTreatmentProtocol result.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"] is IGetMedicinesByTreatmentProtocol) {
-                    ((IGetMedicinesByTreatmentProtocol)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)bwl.ws_Cmd).data)["WSCaller"]).SetMedicinesByTreatmentProtocol((SearchMedicinesInTreatmentProtocol)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["medicines"]);
+                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IGetMedicinesByTreatmentProtocol) {
+                    ((IGetMedicinesByTreatmentProtocol)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).SetMedicinesByTreatmentProtocol((SearchMedicinesInTreatmentProtocol)((Dictionary<string, object>)((WsResponseToUI_Abstract)syncMsg).wsResponses)["medicines"]);
                 }
             }
         }
