@@ -162,14 +162,14 @@ namespace eDoctor.Common
                                 if (doctorPrescribingUnits != null && doctorPrescribingUnits.Count < 1)
                                 {
                                     ShowMessageBoxFromThread("Δεν βρέθηκε ενεργή μονάδα συνταγογράφησης!", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Exclamation, null);
-                                    runFun_WithDispatcher((Action)delegate
+                                    runFun_WithDispatcher(delegate
                                     {
                                         ((System.Windows.Controls.Page)System.Windows.Application.Current.MainWindow.Content).NavigationService.Navigate(new Uri("MainWindow.xaml", UriKind.Relative));
                                     });
                                 }
                                 else if (ws_Cmd.data.ContainsKey("ChangeUnitRequest") || MainViewModel.doctorSessionInfo.doctor == null || MainViewModel.doctorSessionInfo.doctor.currentPrescribingUnit == null || MainViewModel.doctorSessionInfo.doctor.currentPrescribingUnit.getHtmlSiteEquivalentText() == "")
                                 {
-                                    runFun_WithDispatcher((Action)delegate
+                                    runFun_WithDispatcher(delegate
                                     {
                                         responseCallbacks.NotifyDoctorPrescribingUnitsRetrieved(doctorPrescribingUnits);
                                     });
@@ -208,7 +208,7 @@ namespace eDoctor.Common
                             runFun_WithDispatcher(replyHandlers.NotifyPrescriptionCancelled);
                             break;
                         case AlvarelWS_OPERATION.NO_PAPER_PRESCRIPTION:
-                            runFun_WithDispatcher((Action)delegate
+                            runFun_WithDispatcher(delegate
                             {
                                 ShowMessageBoxFromThread("Η ηλεκτρονική αποστολή της συνταγής ήταν επιτυχής!", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Asterisk, null);
                             });
@@ -231,7 +231,7 @@ namespace eDoctor.Common
                             runFun_WithDispatcher(replyHandlers.NotifyReferralCancelled);
                             break;
                         case AlvarelWS_OPERATION.NO_PAPER_EXPRES:
-                            runFun_WithDispatcher((Action)delegate
+                            runFun_WithDispatcher(delegate
                             {
                                 ShowMessageBoxFromThread("Η ηλεκτρονική αποστολή του παραπεμπτικού ήταν επιτυχής!", "Ενημέρωση", MessageBoxButton.OK, MessageBoxImage.Asterisk, null);
                             });
@@ -298,7 +298,7 @@ namespace eDoctor.Common
                             runFun_WithDispatcher(replyHandlers.NotifyVisitQuotaRetrieved);
                             break;
                         case AlvarelWS_OPERATION.WI_getRelocationData_Barcode:
-                            runFun_WithDispatcher((Action)delegate
+                            runFun_WithDispatcher(delegate
                             {
                                 if (ws_Cmd.data["WSCaller"] is IGetActiveVisit)
                                     ((IGetActiveVisit)ws_Cmd.data["WSCaller"]).ReferralOfAnotherDoctorRetrieved(Newtonsoft.Json.JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.References.JSReference>((string)responseCallbacks.syncMsg.wsResponses["reference"]));
@@ -306,7 +306,7 @@ namespace eDoctor.Common
                             break;
                         case AlvarelWS_OPERATION.WI_getReferralDataInitial_Barcode:
                         case AlvarelWS_OPERATION.WI_completeReferral:
-                            runFun_WithDispatcher((Action)delegate
+                            runFun_WithDispatcher(delegate
                             {
                                 if (!(ws_Cmd.data["WSCaller"] is IDispenseReferral))
                                     return;
@@ -328,7 +328,7 @@ namespace eDoctor.Common
                             runFun_WithDispatcher(replyHandlers.NotifyReferralsRetrieved);
                             break;
                         case AlvarelWS_OPERATION.WI_getReferralResultsKeysData:
-                            runFun_WithDispatcher((Action)delegate
+                            runFun_WithDispatcher(delegate
                             {
                                 if (ws_Cmd.data["WSCaller"] is IUpdateExaminationResults)
                                     ((IUpdateExaminationResults)ws_Cmd.data["WSCaller"]).ExamIndicatorRelationsRetrieved(
@@ -359,7 +359,7 @@ namespace eDoctor.Common
                             runFun_WithDispatcher(replyHandlers.NotifyPatientUpdated);
                             break;
                         case AlvarelWS_OPERATION.WI_createPatient:
-                            runFun_WithDispatcher((Action)delegate
+                            runFun_WithDispatcher(delegate
                             {
                                 if (ws_Cmd.data["WSCaller"] is eDoctor.Forms.CreateEKAAPatientWindow)
                                     ((eDoctor.Forms.CreateEKAAPatientWindow)ws_Cmd.data["WSCaller"]).EKAAPatientCreated();
@@ -369,7 +369,7 @@ namespace eDoctor.Common
                             runFun_WithDispatcher(replyHandlers.NotifyReferenceDoctorsDataRetrieved);
                             break;
                         case AlvarelWS_OPERATION.WI_relocate:
-                            runFun_WithDispatcher((Action)delegate
+                            runFun_WithDispatcher(delegate
                             {
                                 if (ws_Cmd.data["WSCaller"] is eDoctor.Forms.NewReferenceWindow)
                                     ((eDoctor.Forms.NewReferenceWindow)ws_Cmd.data["WSCaller"]).ReferenceSaved((string)responseCallbacks.syncMsg.wsResponses["reference"]);

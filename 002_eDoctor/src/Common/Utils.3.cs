@@ -414,38 +414,38 @@ namespace eDoctor.Common
 
                             // This indexes "WSCaller" directly, so a dictionary without that key
                             // throws KeyNotFoundException and ends in the catch below.
-                            if (((Dictionary<string, object>)wsCmd.data)["WSCaller"] is ISettings)
+                            if (wsCmd.data["WSCaller"] is ISettings)
                             {
                                 runFun_WithDispatcher(() => {
-                                    ((ISettings)((Dictionary<string, object>)wsCmd.data)["WSCaller"]).myDATAPassValidated(false);
+                                    ((ISettings)wsCmd.data["WSCaller"]).myDATAPassValidated(false);
                                 });
                             }
                             break;
                         case AlvarelWS_OPERATION.WS_OPERATION_MYDATA_SEND_INVOICE_OBJ:
                             // The submit window is told about the failure before the message box
                             // is shown with that window as its owner.
-                            if (((Dictionary<string, object>)wsCmd.data)["WSCaller"] is MyDATAAadeSubmitWindow)
+                            if (wsCmd.data["WSCaller"] is MyDATAAadeSubmitWindow)
                             {
-                                ((MyDATAAadeSubmitWindow)((Dictionary<string, object>)wsCmd.data)["WSCaller"]).MyDataInvoiceSentError();
+                                ((MyDATAAadeSubmitWindow)wsCmd.data["WSCaller"]).MyDataInvoiceSentError();
 
                                 ShowMessageBoxFromThread(
                                     syncMsg.getUserMsg(),
                                     "Ενημέρωση",
                                     MessageBoxButton.OK, 
                                     MessageBoxImage.Asterisk, 
-                                    ((MyDATAAadeSubmitWindow)((Dictionary<string, object>)wsCmd.data)["WSCaller"])
+                                    ((MyDATAAadeSubmitWindow)wsCmd.data["WSCaller"])
                                 );
 
                             }
-                            else if (((Dictionary<string, object>)wsCmd.data).ContainsKey("WSCaller")
-                                && ((Dictionary<string, object>)wsCmd.data)["WSCaller"] is Window)
+                            else if (wsCmd.data.ContainsKey("WSCaller")
+                                && wsCmd.data["WSCaller"] is Window)
                             {
                                 ShowMessageBoxFromThread(
                                     syncMsg.getUserMsg(),
                                     "Ενημέρωση",
                                     MessageBoxButton.OK, 
                                     MessageBoxImage.Asterisk, 
-                                    (Window)((Dictionary<string, object>)wsCmd.data)["WSCaller"]
+                                    (Window)wsCmd.data["WSCaller"]
                                 );
                             }
                             else
@@ -462,15 +462,15 @@ namespace eDoctor.Common
                             break;
 
                         default:
-                            if (((Dictionary<string, object>)wsCmd.data).ContainsKey("WSCaller")
-                                && ((Dictionary<string, object>)wsCmd.data)["WSCaller"] is Window)
+                            if (wsCmd.data.ContainsKey("WSCaller")
+                                && wsCmd.data["WSCaller"] is Window)
                             {
                                 ShowMessageBoxFromThread(
                                     syncMsg.getUserMsg(),
                                     "Ενημέρωση",
                                     MessageBoxButton.OK, 
                                     MessageBoxImage.Asterisk, 
-                                    (Window)((Dictionary<string, object>)wsCmd.data)["WSCaller"]
+                                    (Window)wsCmd.data["WSCaller"]
                                 );
                             }
                             else
@@ -507,10 +507,10 @@ namespace eDoctor.Common
                     // error path above reports false.
                     case AlvarelWS_OPERATION.WS_OPERATION_MYDATA_WRONG_LOGIN:
 
-                        if (((Dictionary<string, object>)wsCmd.data)["WSCaller"] is ISettings)
+                        if (wsCmd.data["WSCaller"] is ISettings)
                         {
                             runFun_WithDispatcher(() => {
-                                ((ISettings)((Dictionary<string, object>)wsCmd.data)["WSCaller"]).myDATAPassValidated(true);
+                                ((ISettings)wsCmd.data["WSCaller"]).myDATAPassValidated(true);
                             });
                         }
                         break;
@@ -521,7 +521,7 @@ namespace eDoctor.Common
                             // running on that dispatcher, the nested action runs at once, in
                             // order.
                             runFun_WithDispatcher(() => {
-                                if (((Dictionary<string, object>)wsCmd.data)["WSCaller"] is MyDATAAadeTransmittedWindow)
+                                if (wsCmd.data["WSCaller"] is MyDATAAadeTransmittedWindow)
                                 {
                                     runFun_WithDispatcher(() => {
                                         // Both the retrieve and the submit responses are read from
@@ -531,15 +531,15 @@ namespace eDoctor.Common
                                         // into the catch below.
                                         RequestedDoc myDataMsg = (RequestedDoc)syncMsg.wsResponses["requestedDoc"];
 
-                                        ((MyDATAAadeTransmittedWindow)((Dictionary<string, object>)wsCmd.data)["WSCaller"]).MyDATAInvoicesRetrieved(myDataMsg);
+                                        ((MyDATAAadeTransmittedWindow)wsCmd.data["WSCaller"]).MyDATAInvoicesRetrieved(myDataMsg);
                                     });
                                 }
-                                else if (((Dictionary<string, object>)wsCmd.data)["WSCaller"] is ISearchReceipts)
+                                else if (wsCmd.data["WSCaller"] is ISearchReceipts)
                                 {
                                     runFun_WithDispatcher(() => {
                                         RequestedDoc myDataMsg = (RequestedDoc)syncMsg.wsResponses["requestedDoc"];
 
-                                        ((ISearchReceipts)((Dictionary<string, object>)wsCmd.data)["WSCaller"]).MyDATAInvoicesRetrieved(myDataMsg);
+                                        ((ISearchReceipts)wsCmd.data["WSCaller"]).MyDATAInvoicesRetrieved(myDataMsg);
                                     });
                                 }
                             });
@@ -548,20 +548,20 @@ namespace eDoctor.Common
                     case AlvarelWS_OPERATION.WS_OPERATION_MYDATA_SEND_INVOICE_OBJ:
                         {
                             runFun_WithDispatcher(() => {
-                                if (((Dictionary<string, object>)wsCmd.data)["WSCaller"] is MyDATAAadeSubmitWindow)
+                                if (wsCmd.data["WSCaller"] is MyDATAAadeSubmitWindow)
                                 {
                                     runFun_WithDispatcher(() => {
                                         ResponseDoc myDataMsg = (ResponseDoc)syncMsg.wsResponses["requestedDoc"];
 
-                                        ((MyDATAAadeSubmitWindow)((Dictionary<string, object>)wsCmd.data)["WSCaller"]).MyDATAInvoiceSent(myDataMsg);
+                                        ((MyDATAAadeSubmitWindow)wsCmd.data["WSCaller"]).MyDATAInvoiceSent(myDataMsg);
                                     });
                                 }
-                                else if (((Dictionary<string, object>)wsCmd.data)["WSCaller"] is ISearchReceipts)
+                                else if (wsCmd.data["WSCaller"] is ISearchReceipts)
                                 {
                                     runFun_WithDispatcher(() => {
                                         ResponseDoc myDataMsg = (ResponseDoc)syncMsg.wsResponses["requestedDoc"];
 
-                                        ((ISearchReceipts)((Dictionary<string, object>)wsCmd.data)["WSCaller"]).setMyDATASubmitResult(myDataMsg);
+                                        ((ISearchReceipts)wsCmd.data["WSCaller"]).setMyDATASubmitResult(myDataMsg);
                                     });
                                 }
                             });
@@ -573,18 +573,18 @@ namespace eDoctor.Common
                     case AlvarelWS_OPERATION.WS_OPERATION_MYDATA_INVOICE_CANCEL:
                         {
                             runFun_WithDispatcher(() => {
-                                if (((Dictionary<string, object>)wsCmd.data)["WSCaller"] is MyDATAAadeTransmittedWindow)
+                                if (wsCmd.data["WSCaller"] is MyDATAAadeTransmittedWindow)
                                 {
                                     runFun_WithDispatcher(() => {
-                                        ((MyDATAAadeTransmittedWindow)((Dictionary<string, object>)wsCmd.data)["WSCaller"]).MyDATAInvoiceCancelSuccess(null);
+                                        ((MyDATAAadeTransmittedWindow)wsCmd.data["WSCaller"]).MyDATAInvoiceCancelSuccess(null);
                                     });
                                 }
-                                else if (((Dictionary<string, object>)wsCmd.data)["WSCaller"] is ISearchReceipts)
+                                else if (wsCmd.data["WSCaller"] is ISearchReceipts)
                                 {
                                     runFun_WithDispatcher(() => {
                                         ResponseDoc myDataMsg = (ResponseDoc)syncMsg.wsResponses["requestedDoc"];
 
-                                        ((ISearchReceipts)((Dictionary<string, object>)wsCmd.data)["WSCaller"]).MyDATAInvoiceCancelSuccess(myDataMsg);
+                                        ((ISearchReceipts)wsCmd.data["WSCaller"]).MyDATAInvoiceCancelSuccess(myDataMsg);
                                     });
                                 }
                             });
@@ -649,11 +649,11 @@ namespace eDoctor.Common
                             //User Settings in-valid credentials
                             case AlvarelWS_OPERATION.WS_OPERATION_E_PRESCRIPTION_WRONG_LOGIN:
 
-                                if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is ISettings)
+                                if (ws_Cmd.data["WSCaller"] is ISettings)
                                 {
 
                                     runFun_WithDispatcher(() => {
-                                        ((ISettings)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).EPrescriptionPassValidated(false);
+                                        ((ISettings)ws_Cmd.data["WSCaller"]).EPrescriptionPassValidated(false);
                                     });
 
                                 }
@@ -663,10 +663,10 @@ namespace eDoctor.Common
                             case AlvarelWS_OPERATION.WS_OPERATION_DAPI_CONSUMABLES_PRESCRIBE:
 
 
-                                if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is EKPYConsumablesWindow)
+                                if (ws_Cmd.data["WSCaller"] is EKPYConsumablesWindow)
                                 {
                                     runFun_WithDispatcher(() => {
-                                        ((EKPYConsumablesWindow)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).ErrorAMKAGiven();
+                                        ((EKPYConsumablesWindow)ws_Cmd.data["WSCaller"]).ErrorAMKAGiven();
 
                                     });
 
@@ -676,11 +676,11 @@ namespace eDoctor.Common
 
                             case AlvarelWS_OPERATION.WS_OPERATION_SEND_PATIENT_QUESTIONNAIRE:
 
-                                if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is UCPatientQuestionnaire)
+                                if (ws_Cmd.data["WSCaller"] is UCPatientQuestionnaire)
                                 {
                                     runFun_WithDispatcher(() => {
 
-                                        ((UCPatientQuestionnaire)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).ErrorAMKAGiven();
+                                        ((UCPatientQuestionnaire)ws_Cmd.data["WSCaller"]).ErrorAMKAGiven();
 
                                     });
 
@@ -696,9 +696,9 @@ namespace eDoctor.Common
 
                                 runFun_WithDispatcher(() => {
 
-                                    if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is IGetActiveVisit)
+                                    if (ws_Cmd.data["WSCaller"] is IGetActiveVisit)
                                     {
-                                        ((IGetActiveVisit)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).ActiveVisitRetrieved(null);
+                                        ((IGetActiveVisit)ws_Cmd.data["WSCaller"]).ActiveVisitRetrieved(null);
                                     }
                                 });
 
@@ -716,9 +716,9 @@ namespace eDoctor.Common
 
                                 runFun_WithDispatcher(() => {
 
-                                    if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is IEditPrescription)
+                                    if (ws_Cmd.data["WSCaller"] is IEditPrescription)
                                     {
-                                        ((IEditPrescription)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).AskMobileForValidation();
+                                        ((IEditPrescription)ws_Cmd.data["WSCaller"]).AskMobileForValidation();
                                     }
 
                                 });
@@ -730,9 +730,9 @@ namespace eDoctor.Common
 
                                 runFun_WithDispatcher(() => {
 
-                                    if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is IEditPrescription)
+                                    if (ws_Cmd.data["WSCaller"] is IEditPrescription)
                                     {
-                                        ((IEditPrescription)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).InvalidTwoMonthPrescription();
+                                        ((IEditPrescription)ws_Cmd.data["WSCaller"]).InvalidTwoMonthPrescription();
                                     }
 
                                 });
@@ -742,9 +742,9 @@ namespace eDoctor.Common
 
                                 runFun_WithDispatcher(() => {
 
-                                    if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is IEditPrescription)
+                                    if (ws_Cmd.data["WSCaller"] is IEditPrescription)
                                     {
-                                        ((IEditPrescription)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).UnsupportedRepeatTypePrescription();
+                                        ((IEditPrescription)ws_Cmd.data["WSCaller"]).UnsupportedRepeatTypePrescription();
                                     }
 
                                 });
@@ -757,9 +757,9 @@ namespace eDoctor.Common
                                 
                                 runFun_WithDispatcher(() => {
 
-                                    if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is IEditReferral)
+                                    if (ws_Cmd.data["WSCaller"] is IEditReferral)
                                     {
-                                        ((IEditReferral)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).AskMobileForValidation();
+                                        ((IEditReferral)ws_Cmd.data["WSCaller"]).AskMobileForValidation();
                                     }
 
                                 });
@@ -776,10 +776,10 @@ namespace eDoctor.Common
                             //User Settings in-valid credentials
                             case AlvarelWS_OPERATION.WS_OPERATION_E_PRESCRIPTION_WRONG_LOGIN:
 
-                                if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is ISettings)
+                                if (ws_Cmd.data["WSCaller"] is ISettings)
                                 {
                                     runFun_WithDispatcher(() => {
-                                        ((ISettings)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).EPrescriptionPassValidated(false);
+                                        ((ISettings)ws_Cmd.data["WSCaller"]).EPrescriptionPassValidated(false);
 
                                     });
 
@@ -792,9 +792,9 @@ namespace eDoctor.Common
                             case AlvarelWS_OPERATION.WS_OPERATION_SET_AMKA_DRUG:
                                 runFun_WithDispatcher(() => {
 
-                                    if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is CreateEKAAPatientWindow)
+                                    if (ws_Cmd.data["WSCaller"] is CreateEKAAPatientWindow)
                                     {
-                                        ((CreateEKAAPatientWindow)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).EKAAPatientCreated();
+                                        ((CreateEKAAPatientWindow)ws_Cmd.data["WSCaller"]).EKAAPatientCreated();
                                     }
 
                                 });
@@ -804,9 +804,9 @@ namespace eDoctor.Common
 
                             case AlvarelWS_OPERATION.WS_OPERATION_UPDATE_VISIT_IN_QUOTA:
                                 runFun_WithDispatcher(() => {
-                                    if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is IEditVisitInQuota)
+                                    if (ws_Cmd.data["WSCaller"] is IEditVisitInQuota)
                                     {
-                                        ((VisitSummary)((Dictionary<string, object>)ws_Cmd.data)["visit"]).inQuota = !((VisitSummary)((Dictionary<string, object>)ws_Cmd.data)["visit"]).inQuota;
+                                        ((VisitSummary)ws_Cmd.data["visit"]).inQuota = !((VisitSummary)ws_Cmd.data["visit"]).inQuota;
                                     }
                                 });
 
@@ -814,36 +814,36 @@ namespace eDoctor.Common
 
                             case AlvarelWS_OPERATION.WS_OPERATION_DELETE_TREATMENT_PROTOCOL_STEP:
                                 runFun_WithDispatcher(() => {
-                                    if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is IDeleteTreatmentProtocolStep)
+                                    if (ws_Cmd.data["WSCaller"] is IDeleteTreatmentProtocolStep)
                                     {
-                                        ((IDeleteTreatmentProtocolStep)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).ProtocolStepDeleted();
+                                        ((IDeleteTreatmentProtocolStep)ws_Cmd.data["WSCaller"]).ProtocolStepDeleted();
                                     }
                                 });
                                 break;
 
                             case AlvarelWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_STEP_SUBMIT:
                                 runFun_WithDispatcher(() => {
-                                    if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is ISetTreatmentProtocolWizardData)
+                                    if (ws_Cmd.data["WSCaller"] is ISetTreatmentProtocolWizardData)
                                     {
-                                        ((ISetTreatmentProtocolWizardData)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).treatmentProtocolStepSubmitted(true);
+                                        ((ISetTreatmentProtocolWizardData)ws_Cmd.data["WSCaller"]).treatmentProtocolStepSubmitted(true);
                                     }
                                 });
                                 break;
 
                             case AlvarelWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_STEP_JUST_SAVED:
                                 runFun_WithDispatcher(() => {
-                                    if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is ISetTreatmentProtocolWizardData)
+                                    if (ws_Cmd.data["WSCaller"] is ISetTreatmentProtocolWizardData)
                                     {
-                                        ((ISetTreatmentProtocolWizardData)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).treatmentProtocolStepSubmitted(false);
+                                        ((ISetTreatmentProtocolWizardData)ws_Cmd.data["WSCaller"]).treatmentProtocolStepSubmitted(false);
                                     }
                                 });
                                 break;
 
                             case AlvarelWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_SAVE_INTOLERANCES:
                                 runFun_WithDispatcher(() => {
-                                    if(((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is TreatmentProtocolIntolerancesWindow)
+                                    if(ws_Cmd.data["WSCaller"] is TreatmentProtocolIntolerancesWindow)
                                     {
-                                        ((TreatmentProtocolIntolerancesWindow)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).IntolerancesSaved();
+                                        ((TreatmentProtocolIntolerancesWindow)ws_Cmd.data["WSCaller"]).IntolerancesSaved();
                                     }
                                 });
 
@@ -866,11 +866,11 @@ namespace eDoctor.Common
                     //User Settings in-valid credentials
                     case AlvarelWS_OPERATION.WS_OPERATION_E_PRESCRIPTION_WRONG_LOGIN:
 
-                        if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is ISettings)
+                        if (ws_Cmd.data["WSCaller"] is ISettings)
                         {
 
                             runFun_WithDispatcher(() => {
-                                ((ISettings)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).EPrescriptionPassValidated(true);
+                                ((ISettings)ws_Cmd.data["WSCaller"]).EPrescriptionPassValidated(true);
 
                             });
 
@@ -888,9 +888,9 @@ namespace eDoctor.Common
 
                         runFun_WithDispatcher(() => {
 
-                            if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is eDoctor.Forms.MyDATAAadeTransmittedWindow)
+                            if (ws_Cmd.data["WSCaller"] is eDoctor.Forms.MyDATAAadeTransmittedWindow)
                             {
-                                ((eDoctor.Forms.MyDATAAadeTransmittedWindow)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).MyDATAInvoiceCancelSuccess(null);
+                                ((eDoctor.Forms.MyDATAAadeTransmittedWindow)ws_Cmd.data["WSCaller"]).MyDATAInvoiceCancelSuccess(null);
 
                             }
 
@@ -906,12 +906,12 @@ namespace eDoctor.Common
                             // indexer itself still throws if the "SynthDataLight" key is missing.
                             SynthDataLight syntDataLight = syncMsg.wsResponses["SynthDataLight"] as SynthDataLight;
 
-                            if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is IGetActiveVisit)
+                            if (ws_Cmd.data["WSCaller"] is IGetActiveVisit)
                             {
 
                                 /* Or {SynthDataLight} can be null, or empty, if an active view is not found. */
 
-                                ((IGetActiveVisit)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).ActiveVisitRetrieved(syntDataLight);
+                                ((IGetActiveVisit)ws_Cmd.data["WSCaller"]).ActiveVisitRetrieved(syntDataLight);
 
                             }
 
@@ -930,11 +930,11 @@ namespace eDoctor.Common
                     case AlvarelWS_OPERATION.WS_OPERATION_EKAA_VALIDATE_INSURRED:
 
 
-                        if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is IEditPrescription)
+                        if (ws_Cmd.data["WSCaller"] is IEditPrescription)
                         {
                             runFun_WithDispatcher(() => {
 
-                                ((IEditPrescription)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).EPrescriptionOperationHandler(syncMsg);
+                                ((IEditPrescription)ws_Cmd.data["WSCaller"]).EPrescriptionOperationHandler(syncMsg);
 
                             });
 
@@ -945,11 +945,11 @@ namespace eDoctor.Common
 
                     case AlvarelWS_OPERATION.WS_OPERATION_SEND_REFERRAL_TO_PATIENT:
                     case AlvarelWS_OPERATION.WS_OPERATION_UPDATE_REFERRAL:
-                        if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is IEditReferral)
+                        if (ws_Cmd.data["WSCaller"] is IEditReferral)
                         {
                             runFun_WithDispatcher(() => {
 
-                                ((IEditReferral)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).EReferralOperationHandler(syncMsg);
+                                ((IEditReferral)ws_Cmd.data["WSCaller"]).EReferralOperationHandler(syncMsg);
 
                             });
 
@@ -961,7 +961,7 @@ namespace eDoctor.Common
 
                     //--------------->save_amka_drug part
                     case AlvarelWS_OPERATION.WS_OPERATION_SET_AMKA_DRUG:
-                        if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is CreateEKAAPatientWindow)
+                        if (ws_Cmd.data["WSCaller"] is CreateEKAAPatientWindow)
                         {
                             runFun_WithDispatcher(() => {
 
@@ -975,52 +975,52 @@ namespace eDoctor.Common
                     // one more Convert_Click handler to the shared view model's PropertyChanged
                     // event.
                     case AlvarelWS_OPERATION.WS_OPERATION_I_PRESCRIPTION_ACTIVE_USER_BIND:
-                        if (eDoctor.ViewModel.MainViewModel.PatientAMKA != null && ((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is eDoctor.Forms.MoreOptionsWindow)
+                        if (eDoctor.ViewModel.MainViewModel.PatientAMKA != null && ws_Cmd.data["WSCaller"] is eDoctor.Forms.MoreOptionsWindow)
                         {
-                            eDoctor.ViewModel.MoreOptionsWindowViewModel.viewModel.PropertyChanged += ((eDoctor.Forms.MoreOptionsWindow)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).Convert_Click;
+                            eDoctor.ViewModel.MoreOptionsWindowViewModel.viewModel.PropertyChanged += ((eDoctor.Forms.MoreOptionsWindow)ws_Cmd.data["WSCaller"]).Convert_Click;
                         }
                         break;
 
                     // This is the success-path toggle of inQuota, with the same flip rule as the
                     // error-path branch.
                     case AlvarelWS_OPERATION.WS_OPERATION_UPDATE_VISIT_IN_QUOTA:
-                        if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is IEditVisitInQuota)
+                        if (ws_Cmd.data["WSCaller"] is IEditVisitInQuota)
                         {
-                            ((VisitSummary)((Dictionary<string, object>)ws_Cmd.data)["visit"]).inQuota = !((VisitSummary)((Dictionary<string, object>)ws_Cmd.data)["visit"]).inQuota;
+                            ((VisitSummary)ws_Cmd.data["visit"]).inQuota = !((VisitSummary)ws_Cmd.data["visit"]).inQuota;
                         }
 
                         break;
 
                     case AlvarelWS_OPERATION.WS_OPERATION_DELETE_TREATMENT_PROTOCOL_STEP:
-                        if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is IDeleteTreatmentProtocolStep)
+                        if (ws_Cmd.data["WSCaller"] is IDeleteTreatmentProtocolStep)
                         {
                             runFun_WithDispatcher(() => {
-                                ((IDeleteTreatmentProtocolStep)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).ProtocolStepDeleted();
+                                ((IDeleteTreatmentProtocolStep)ws_Cmd.data["WSCaller"]).ProtocolStepDeleted();
                             });
                         }
                         break;
 
                     case AlvarelWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_STEP_SUBMIT:
-                        if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is ISetTreatmentProtocolWizardData)
+                        if (ws_Cmd.data["WSCaller"] is ISetTreatmentProtocolWizardData)
                         {
-                            ((ISetTreatmentProtocolWizardData)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).treatmentProtocolStepSubmitted(true);
+                            ((ISetTreatmentProtocolWizardData)ws_Cmd.data["WSCaller"]).treatmentProtocolStepSubmitted(true);
                         }
                         break;
 
                     case AlvarelWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_STEP_JUST_SAVED:
-                        if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is ISetTreatmentProtocolWizardData)
+                        if (ws_Cmd.data["WSCaller"] is ISetTreatmentProtocolWizardData)
                         {
-                            ((ISetTreatmentProtocolWizardData)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).treatmentProtocolStepSubmitted(false);
+                            ((ISetTreatmentProtocolWizardData)ws_Cmd.data["WSCaller"]).treatmentProtocolStepSubmitted(false);
                         }
                         break;
 
                     case AlvarelWS_OPERATION.WS_OPERATION_SEND_PATIENT_QUESTIONNAIRE:
-                        if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is UCPatientQuestionnaire)
+                        if (ws_Cmd.data["WSCaller"] is UCPatientQuestionnaire)
                         {
 
                             runFun_WithDispatcher(() => {
 
-                                ((UCPatientQuestionnaire)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).ErrorAMKAGiven();
+                                ((UCPatientQuestionnaire)ws_Cmd.data["WSCaller"]).ErrorAMKAGiven();
 
                             });
 
@@ -1029,9 +1029,9 @@ namespace eDoctor.Common
                         break;
 
                     case AlvarelWS_OPERATION.WS_OPERATION_TREATMENT_PROTOCOL_SAVE_INTOLERANCES:
-                        if (((Dictionary<string, object>)ws_Cmd.data)["WSCaller"] is TreatmentProtocolIntolerancesWindow)
+                        if (ws_Cmd.data["WSCaller"] is TreatmentProtocolIntolerancesWindow)
                         {
-                            ((TreatmentProtocolIntolerancesWindow)((Dictionary<string, object>)ws_Cmd.data)["WSCaller"]).IntolerancesSaved();
+                            ((TreatmentProtocolIntolerancesWindow)ws_Cmd.data["WSCaller"]).IntolerancesSaved();
                         }
 
                         break;

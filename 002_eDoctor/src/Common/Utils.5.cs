@@ -27,39 +27,39 @@ namespace eDoctor.Common
                 // "WSCaller" is read with the indexer, so a command whose data lacks that key
                 // throws here instead of being skipped. A caller that is not an IGetActiveVisit
                 // gets nothing.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IGetActiveVisit)
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is IGetActiveVisit)
                 {
                     // The visit arrives as a JSON string and is parsed here, while the other
                     // entries are already typed objects and are only cast. A null string makes
                     // JsonConvert throw ArgumentNullException.
-                    Postman.JsonGeneratedClasses.Visits.JSVisit jSVisit = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Visits.JSVisit>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["visit"]);
-                    global::Model.DoctorApi.GeneratedClassFromXSD.SearchPatientInfo.SearchPatientInfo patient = (global::Model.DoctorApi.GeneratedClassFromXSD.SearchPatientInfo.SearchPatientInfo)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["patient"];
-                    global::Model.DoctorApi.GeneratedClassFromXSD.GetVisitStepsTreatmentProtocol.GetVisitStepsTreatmentProtocol steps = (global::Model.DoctorApi.GeneratedClassFromXSD.GetVisitStepsTreatmentProtocol.GetVisitStepsTreatmentProtocol)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["TreatmentProtocolSteps"];
+                    Postman.JsonGeneratedClasses.Visits.JSVisit jSVisit = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Visits.JSVisit>((string)((Dictionary<string, object>)syncMsg.wsResponses)["visit"]);
+                    global::Model.DoctorApi.GeneratedClassFromXSD.SearchPatientInfo.SearchPatientInfo patient = (global::Model.DoctorApi.GeneratedClassFromXSD.SearchPatientInfo.SearchPatientInfo)((Dictionary<string, object>)syncMsg.wsResponses)["patient"];
+                    global::Model.DoctorApi.GeneratedClassFromXSD.GetVisitStepsTreatmentProtocol.GetVisitStepsTreatmentProtocol steps = (global::Model.DoctorApi.GeneratedClassFromXSD.GetVisitStepsTreatmentProtocol.GetVisitStepsTreatmentProtocol)((Dictionary<string, object>)syncMsg.wsResponses)["TreatmentProtocolSteps"];
                     global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperPrescription.GetPatientConsentForNoPaperPrescription doctorConsentInfo = null;
                     // The two consent entries are optional. When the key is absent, the screen
                     // receives null, so ActiveVisitWithStepsRetrieved must accept null for both
                     // consent arguments.
-                    if (((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses).ContainsKey("patientConsentForNoPaperPre"))
+                    if (((Dictionary<string, object>)syncMsg.wsResponses).ContainsKey("patientConsentForNoPaperPre"))
                     {
-                        doctorConsentInfo = (global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperPrescription.GetPatientConsentForNoPaperPrescription)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["patientConsentForNoPaperPre"];
+                        doctorConsentInfo = (global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperPrescription.GetPatientConsentForNoPaperPrescription)((Dictionary<string, object>)syncMsg.wsResponses)["patientConsentForNoPaperPre"];
                     }
                     // The referral consent uses the key "patientConsentForNoPaperRef" here, while
                     // NotifyReferralFetched reads its referral consent from "patientConsentForNoPaper".
                     global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperExpres.GetPatientConsentForNoPaperExpres doctorConsentRef = null;
-                    if (((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses).ContainsKey("patientConsentForNoPaperRef"))
+                    if (((Dictionary<string, object>)syncMsg.wsResponses).ContainsKey("patientConsentForNoPaperRef"))
                     {
-                        doctorConsentRef = (global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperExpres.GetPatientConsentForNoPaperExpres)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["patientConsentForNoPaperRef"];
+                        doctorConsentRef = (global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperExpres.GetPatientConsentForNoPaperExpres)((Dictionary<string, object>)syncMsg.wsResponses)["patientConsentForNoPaperRef"];
                     }
-                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ActiveVisitWithStepsRetrieved(jSVisit, steps, patient, doctorConsentInfo, doctorConsentRef);
-                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).DoctorLimitsRetrieved((global::Model.DoctorApi.GeneratedClassFromXSD.SearchUserUnitLimits.SearchUserUnitLimits)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["Limits"]);
+                    ((IGetActiveVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).ActiveVisitWithStepsRetrieved(jSVisit, steps, patient, doctorConsentInfo, doctorConsentRef);
+                    ((IGetActiveVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).DoctorLimitsRetrieved((global::Model.DoctorApi.GeneratedClassFromXSD.SearchUserUnitLimits.SearchUserUnitLimits)((Dictionary<string, object>)syncMsg.wsResponses)["Limits"]);
                     //setReferences
-                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).setReferences((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchReferenceOfAnotherDoctor.SearchReferenceOfAnotherDoctor>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfAnotherDoctor"], (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchReferenceOfSameDoctor.SearchReferenceOfSameDoctor>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ReferencesOfSameDoctor"]);
+                    ((IGetActiveVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).setReferences((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchReferenceOfAnotherDoctor.SearchReferenceOfAnotherDoctor>)((Dictionary<string, object>)syncMsg.wsResponses)["ReferencesOfAnotherDoctor"], (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchReferenceOfSameDoctor.SearchReferenceOfSameDoctor>)((Dictionary<string, object>)syncMsg.wsResponses)["ReferencesOfSameDoctor"]);
                     // Specialty protocols are passed on only for the
                     // SearchTreatmentProtocolsByDoctor operation. For any other operation
                     // "TreatmentProtocolsByDoctor" is never read, so its absence does no harm.
-                    if (((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).wsOperation == AlvarelWS_OPERATION.SearchTreatmentProtocolsByDoctor)
+                    if (commandCallbacks.ws_Cmd.wsOperation == AlvarelWS_OPERATION.SearchTreatmentProtocolsByDoctor)
                     {
-                        ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).SetTreatmentProtocolsOfSpecialty((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolsByDoctor.PageItem>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["TreatmentProtocolsByDoctor"]);
+                        ((IGetActiveVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).SetTreatmentProtocolsOfSpecialty((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchTreatmentProtocolsByDoctor.PageItem>)((Dictionary<string, object>)syncMsg.wsResponses)["TreatmentProtocolsByDoctor"]);
                     }
                 }
             }
@@ -71,15 +71,15 @@ namespace eDoctor.Common
             /// </summary>
             internal void NotifyPrescribingUnitAndLimits()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is ILogin)
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is ILogin)
                 {
-                    ((ILogin)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).UpdatePrescribingUnitInfo();
+                    ((ILogin)commandCallbacks.ws_Cmd.data["WSCaller"]).UpdatePrescribingUnitInfo();
                 }
                 // Only this branch reads "Limits", so a pure ILogin caller does not need that key
                 // in the reply.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IGetActiveVisit)
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is IGetActiveVisit)
                 {
-                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).DoctorLimitsRetrieved((global::Model.DoctorApi.GeneratedClassFromXSD.SearchUserUnitLimits.SearchUserUnitLimits)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["Limits"]);
+                    ((IGetActiveVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).DoctorLimitsRetrieved((global::Model.DoctorApi.GeneratedClassFromXSD.SearchUserUnitLimits.SearchUserUnitLimits)((Dictionary<string, object>)syncMsg.wsResponses)["Limits"]);
                 }
             }
 
@@ -90,14 +90,14 @@ namespace eDoctor.Common
             /// </summary>
             internal void NotifyPatientAndVisitUpdated()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IViewVisit iViewVisit)
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is IViewVisit iViewVisit)
                 {
                     iViewVisit.UpdateDBPatient();
-                    if (((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses).ContainsKey("jsvisit"))
+                    if (((Dictionary<string, object>)syncMsg.wsResponses).ContainsKey("jsvisit"))
                     {
                         // Unlike the visit in NotifyActiveVisitWithStepsRetrieved, "jsvisit" is cast directly, so the reply must
                         // hold a deserialized JSVisit object here, not a JSON string.
-                        iViewVisit.VisitUpdated((Postman.JsonGeneratedClasses.Visits.JSVisit)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsvisit"]);
+                        iViewVisit.VisitUpdated((Postman.JsonGeneratedClasses.Visits.JSVisit)((Dictionary<string, object>)syncMsg.wsResponses)["jsvisit"]);
                     }
                 }
             }
@@ -109,23 +109,23 @@ namespace eDoctor.Common
             /// </summary>
             internal void NotifyPrescriptionCancelled()
             {
-                Postman.JsonGeneratedClasses.Prescriptions.JSPrescription jSPrescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["prescription"]);
+                Postman.JsonGeneratedClasses.Prescriptions.JSPrescription jSPrescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)syncMsg.wsResponses)["prescription"]);
                 // Order matters: a caller implementing IViewVisit as well as IViewPrescription is
                 // notified only as a visit view. The same holds for an HL7ViewerWindow that also
                 // implements IViewPrescription.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IViewVisit)
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is IViewVisit)
                 {
-                    ((IViewVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionCancelled(jSPrescription);
+                    ((IViewVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).PrescriptionCancelled(jSPrescription);
                     return;
                 }
-                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
+                else if (commandCallbacks.ws_Cmd.data["WSCaller"] is HL7ViewerWindow)
                 {
-                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionCancelled(jSPrescription);
+                    ((HL7ViewerWindow)commandCallbacks.ws_Cmd.data["WSCaller"]).PrescriptionCancelled(jSPrescription);
                     return;
                 }
-                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IViewPrescription)
+                else if (commandCallbacks.ws_Cmd.data["WSCaller"] is IViewPrescription)
                 {
-                    ((IViewPrescription)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionCancelled(jSPrescription);
+                    ((IViewPrescription)commandCallbacks.ws_Cmd.data["WSCaller"]).PrescriptionCancelled(jSPrescription);
                 }
             }
 
@@ -136,16 +136,16 @@ namespace eDoctor.Common
             /// </summary>
             internal void NotifyPrescriptionSaved()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IManageConsumables && ((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses).ContainsKey("warnings"))
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is IManageConsumables && ((Dictionary<string, object>)syncMsg.wsResponses).ContainsKey("warnings"))
                 {
                     // ShowMessageBoxFromThread is used because this runs on the reply path, not
                     // necessarily on the WPF UI thread. The title reads "Warning".
-                    ShowMessageBoxFromThread((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["warnings"], "Προειδοποίηση", MessageBoxButton.OK, MessageBoxImage.Exclamation, null);
+                    ShowMessageBoxFromThread((string)((Dictionary<string, object>)syncMsg.wsResponses)["warnings"], "Προειδοποίηση", MessageBoxButton.OK, MessageBoxImage.Exclamation, null);
                 }
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IEditPrescription)
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is IEditPrescription)
                 {
-                    Postman.JsonGeneratedClasses.Prescriptions.JSPrescription prescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["prescription"]);
-                    ((IEditPrescription)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionSaved(prescription);
+                    Postman.JsonGeneratedClasses.Prescriptions.JSPrescription prescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)syncMsg.wsResponses)["prescription"]);
+                    ((IEditPrescription)commandCallbacks.ws_Cmd.data["WSCaller"]).PrescriptionSaved(prescription);
                 }
             }
             /// <summary>
@@ -154,20 +154,20 @@ namespace eDoctor.Common
             /// </summary>
             internal void NotifyReferralCancelled()
             {
-                Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["referral"]);
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IViewVisit)
+                Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)syncMsg.wsResponses)["referral"]);
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is IViewVisit)
                 {
-                    ((IViewVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralCancelled(referral);
+                    ((IViewVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).ReferralCancelled(referral);
                     return;
                 }
-                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
+                else if (commandCallbacks.ws_Cmd.data["WSCaller"] is HL7ViewerWindow)
                 {
-                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralCancelled(referral);
+                    ((HL7ViewerWindow)commandCallbacks.ws_Cmd.data["WSCaller"]).ReferralCancelled(referral);
                     return;
                 }
-                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IViewReferral)
+                else if (commandCallbacks.ws_Cmd.data["WSCaller"] is IViewReferral)
                 {
-                    ((IViewReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralCancelled(referral);
+                    ((IViewReferral)commandCallbacks.ws_Cmd.data["WSCaller"]).ReferralCancelled(referral);
                 }
             }
 
@@ -177,10 +177,10 @@ namespace eDoctor.Common
             /// </summary>
             internal void NotifyReferralSaved()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IEditReferral)
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is IEditReferral)
                 {
-                    Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["referral"]);
-                    ((IEditReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralSaved(referral);
+                    Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)syncMsg.wsResponses)["referral"]);
+                    ((IEditReferral)commandCallbacks.ws_Cmd.data["WSCaller"]).ReferralSaved(referral);
                 }
             }
 
@@ -191,25 +191,25 @@ namespace eDoctor.Common
             /// </summary>
             internal void NotifyPrescriptionFetched()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is HL7ViewerWindow)
                 {
-                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).InitializeDisplay((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses);
+                    ((HL7ViewerWindow)commandCallbacks.ws_Cmd.data["WSCaller"]).InitializeDisplay((Dictionary<string, object>)syncMsg.wsResponses);
                     return;
                 }
-                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IWorkingArea)
+                else if (commandCallbacks.ws_Cmd.data["WSCaller"] is IWorkingArea)
                 {
-                    Postman.JsonGeneratedClasses.Prescriptions.JSPrescription prescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetPrescriptionData"]);
+                    Postman.JsonGeneratedClasses.Prescriptions.JSPrescription prescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)syncMsg.wsResponses)["jsonData_GetPrescriptionData"]);
                     // The mode is chosen by key presence in the request data, not by the key's
                     // value. An "IsForEdit" entry set to false still means edit, and it beats
                     // "IsForCopy" when both are present.
-                    if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data).ContainsKey("IsForEdit"))
+                    if (commandCallbacks.ws_Cmd.data.ContainsKey("IsForEdit"))
                     {
-                        ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionRetrievedForEdit(prescription);
+                        ((IWorkingArea)commandCallbacks.ws_Cmd.data["WSCaller"]).PrescriptionRetrievedForEdit(prescription);
                         return;
                     }
-                    else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data).ContainsKey("IsForCopy"))
+                    else if (commandCallbacks.ws_Cmd.data.ContainsKey("IsForCopy"))
                     {
-                        ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionRetrievedForCopy(prescription);
+                        ((IWorkingArea)commandCallbacks.ws_Cmd.data["WSCaller"]).PrescriptionRetrievedForCopy(prescription);
                         return;
                     }
                     else
@@ -217,18 +217,18 @@ namespace eDoctor.Common
                         // Only a plain retrieve passes the prescription consent on, and it is null
                         // when "patientConsentForNoPaper" is absent.
                         global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperPrescription.GetPatientConsentForNoPaperPrescription doctorConsentInfo = null;
-                        if (((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses).ContainsKey("patientConsentForNoPaper"))
+                        if (((Dictionary<string, object>)syncMsg.wsResponses).ContainsKey("patientConsentForNoPaper"))
                         {
-                            doctorConsentInfo = (global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperPrescription.GetPatientConsentForNoPaperPrescription)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["patientConsentForNoPaper"];
+                            doctorConsentInfo = (global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperPrescription.GetPatientConsentForNoPaperPrescription)((Dictionary<string, object>)syncMsg.wsResponses)["patientConsentForNoPaper"];
                         }
-                        ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionRetrieved(prescription, doctorConsentInfo);
+                        ((IWorkingArea)commandCallbacks.ws_Cmd.data["WSCaller"]).PrescriptionRetrieved(prescription, doctorConsentInfo);
                         return;
                     }
                 }
-                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IViewPrescription)
+                else if (commandCallbacks.ws_Cmd.data["WSCaller"] is IViewPrescription)
                 {
-                    Postman.JsonGeneratedClasses.Prescriptions.JSPrescription prescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetPrescriptionData"]);
-                    ((IViewPrescription)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionUpdated(prescription);
+                    Postman.JsonGeneratedClasses.Prescriptions.JSPrescription prescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)syncMsg.wsResponses)["jsonData_GetPrescriptionData"]);
+                    ((IViewPrescription)commandCallbacks.ws_Cmd.data["WSCaller"]).PrescriptionUpdated(prescription);
                     return;
                 }
             }
@@ -238,10 +238,10 @@ namespace eDoctor.Common
             /// </summary>
             internal void NotifyPrescriptionRetrievedForCopy()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IPatientCard)
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is IPatientCard)
                 {
-                    Postman.JsonGeneratedClasses.Prescriptions.JSPrescription prescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetPrescriptionData"]);
-                    ((IPatientCard)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).PrescriptionRetrievedForCopy(prescription);
+                    Postman.JsonGeneratedClasses.Prescriptions.JSPrescription prescription = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Prescriptions.JSPrescription>((string)((Dictionary<string, object>)syncMsg.wsResponses)["jsonData_GetPrescriptionData"]);
+                    ((IPatientCard)commandCallbacks.ws_Cmd.data["WSCaller"]).PrescriptionRetrievedForCopy(prescription);
                 }
             }
 
@@ -251,51 +251,51 @@ namespace eDoctor.Common
             /// </summary>
             internal void NotifyReferralFetched()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is HL7ViewerWindow)
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is HL7ViewerWindow)
                 {
-                    ((HL7ViewerWindow)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).InitializeDisplay((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses);
+                    ((HL7ViewerWindow)commandCallbacks.ws_Cmd.data["WSCaller"]).InitializeDisplay((Dictionary<string, object>)syncMsg.wsResponses);
                     return;
                 }
-                else if (!(((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IPatientCard))
+                else if (!(commandCallbacks.ws_Cmd.data["WSCaller"] is IPatientCard))
                 {
                     // IWorkingArea is tested before IUpdateExamResults and IViewReferral, so a
                     // screen implementing several of them gets only the working-area callback.
-                    if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IWorkingArea)
+                    if (commandCallbacks.ws_Cmd.data["WSCaller"] is IWorkingArea)
                     {
-                        Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
+                        Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)syncMsg.wsResponses)["jsonData_GetReferralData"]);
                         // Exam results are optional and passed on as null when absent, in both the
                         // working-area and exam-update branches.
                         List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults> examResults = null;
-                        if (((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses).ContainsKey("examResults"))
+                        if (((Dictionary<string, object>)syncMsg.wsResponses).ContainsKey("examResults"))
                         {
-                            examResults = (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["examResults"];
+                            examResults = (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)((Dictionary<string, object>)syncMsg.wsResponses)["examResults"];
                         }
                         global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperExpres.GetPatientConsentForNoPaperExpres doctorConsentRef = null;
                         // The referral consent shares the key "patientConsentForNoPaper" with the
                         // prescription consent in NotifyPrescriptionFetched, but it is cast to the Expres type. The
                         // reply for this operation must therefore carry the referral kind under
                         // that key, or the cast throws InvalidCastException.
-                        if (((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses).ContainsKey("patientConsentForNoPaper"))
+                        if (((Dictionary<string, object>)syncMsg.wsResponses).ContainsKey("patientConsentForNoPaper"))
                         {
-                            doctorConsentRef = (global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperExpres.GetPatientConsentForNoPaperExpres)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["patientConsentForNoPaper"];
+                            doctorConsentRef = (global::Model.DoctorApi.GeneratedClassFromXSD.GetPatientConsentForNoPaperExpres.GetPatientConsentForNoPaperExpres)((Dictionary<string, object>)syncMsg.wsResponses)["patientConsentForNoPaper"];
                         }
-                        ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralRetrieved(referral, doctorConsentRef, examResults);
+                        ((IWorkingArea)commandCallbacks.ws_Cmd.data["WSCaller"]).ReferralRetrieved(referral, doctorConsentRef, examResults);
                         return;
                     }
-                    else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IUpdateExamResults)
+                    else if (commandCallbacks.ws_Cmd.data["WSCaller"] is IUpdateExamResults)
                     {
-                        Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
+                        Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)syncMsg.wsResponses)["jsonData_GetReferralData"]);
                         List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults> examResults = null;
-                        if (((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses).ContainsKey("examResults"))
+                        if (((Dictionary<string, object>)syncMsg.wsResponses).ContainsKey("examResults"))
                         {
-                            examResults = (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["examResults"];
+                            examResults = (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)((Dictionary<string, object>)syncMsg.wsResponses)["examResults"];
                         }
-                        ((IUpdateExamResults)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralRetrieved(referral, examResults);
+                        ((IUpdateExamResults)commandCallbacks.ws_Cmd.data["WSCaller"]).ReferralRetrieved(referral, examResults);
                     }
-                    else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IViewReferral)
+                    else if (commandCallbacks.ws_Cmd.data["WSCaller"] is IViewReferral)
                     {
-                        Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
-                        ((IViewReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralUpdated(referral);
+                        Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)syncMsg.wsResponses)["jsonData_GetReferralData"]);
+                        ((IViewReferral)commandCallbacks.ws_Cmd.data["WSCaller"]).ReferralUpdated(referral);
                     }
                     return;
                 }
@@ -306,10 +306,10 @@ namespace eDoctor.Common
             /// </summary>
             internal void NotifyReferralRetrievedForEdit()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IWorkingArea)
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is IWorkingArea)
                 {
-                    Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
-                    ((IWorkingArea)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForEdit(referral, (global::Model.DoctorApi.GeneratedClassFromXSD.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["examLimits"]);
+                    Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)syncMsg.wsResponses)["jsonData_GetReferralData"]);
+                    ((IWorkingArea)commandCallbacks.ws_Cmd.data["WSCaller"]).ReferralRetrievedForEdit(referral, (global::Model.DoctorApi.GeneratedClassFromXSD.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit)((Dictionary<string, object>)syncMsg.wsResponses)["examLimits"]);
                 }
             }
             /// <summary>
@@ -319,16 +319,16 @@ namespace eDoctor.Common
             internal void NotifyReferralRetrievedForCopy()
             {
                 // An IPatientCard caller wins over IViewReferral when a screen implements both.
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IPatientCard)
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is IPatientCard)
                 {
-                    Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
-                    ((IPatientCard)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForCopy(referral, new global::Model.DoctorApi.GeneratedClassFromXSD.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit());
+                    Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)syncMsg.wsResponses)["jsonData_GetReferralData"]);
+                    ((IPatientCard)commandCallbacks.ws_Cmd.data["WSCaller"]).ReferralRetrievedForCopy(referral, new global::Model.DoctorApi.GeneratedClassFromXSD.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit());
                     return;
                 }
-                else if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IViewReferral)
+                else if (commandCallbacks.ws_Cmd.data["WSCaller"] is IViewReferral)
                 {
-                    Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
-                    ((IViewReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForCopy(referral, new global::Model.DoctorApi.GeneratedClassFromXSD.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit());
+                    Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)syncMsg.wsResponses)["jsonData_GetReferralData"]);
+                    ((IViewReferral)commandCallbacks.ws_Cmd.data["WSCaller"]).ReferralRetrievedForCopy(referral, new global::Model.DoctorApi.GeneratedClassFromXSD.SearchInsurancePersonExamsLimit.SearchInsurancePersonExamsLimit());
                 }
             }
 
@@ -338,18 +338,18 @@ namespace eDoctor.Common
             /// </summary>
             internal void NotifyReferralRetrievedForDispense()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IDispenseReferral)
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is IDispenseReferral)
                 {
-                    Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferralData"]);
-                    ((IDispenseReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralRetrievedForDispense(referral);
+                    Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)syncMsg.wsResponses)["jsonData_GetReferralData"]);
+                    ((IDispenseReferral)commandCallbacks.ws_Cmd.data["WSCaller"]).ReferralRetrievedForDispense(referral);
                 }
             }
             internal void NotifyReferralDispensed()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IDispenseReferral)
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is IDispenseReferral)
                 {
-                    Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["referral"]);
-                    ((IDispenseReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralDispensed(referral);
+                    Postman.JsonGeneratedClasses.Referrals.JSReferral referral = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.Referrals.JSReferral>((string)((Dictionary<string, object>)syncMsg.wsResponses)["referral"]);
+                    ((IDispenseReferral)commandCallbacks.ws_Cmd.data["WSCaller"]).ReferralDispensed(referral);
                 }
             }
             /// <summary>
@@ -358,9 +358,9 @@ namespace eDoctor.Common
             /// </summary>
             internal void NotifyExaminationResultsRetrieved()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IDispenseReferral)
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is IDispenseReferral)
                 {
-                    ((IDispenseReferral)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ExaminationResultsRetrieved((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ExaminationResults"]);
+                    ((IDispenseReferral)commandCallbacks.ws_Cmd.data["WSCaller"]).ExaminationResultsRetrieved((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)((Dictionary<string, object>)syncMsg.wsResponses)["ExaminationResults"]);
                 }
             }
             /// <summary>
@@ -369,9 +369,9 @@ namespace eDoctor.Common
             /// </summary>
             internal void NotifyExamIndicatorRelationsRetrieved()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IUpdateExaminationResults)
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is IUpdateExaminationResults)
                 {
-                    ((IUpdateExaminationResults)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ExamIndicatorRelationsRetrieved((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExamIndicatorRelations.SearchExamIndicatorRelations>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ExaminationIndicators"], (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["ExaminationResults"]);
+                    ((IUpdateExaminationResults)commandCallbacks.ws_Cmd.data["WSCaller"]).ExamIndicatorRelationsRetrieved((List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExamIndicatorRelations.SearchExamIndicatorRelations>)((Dictionary<string, object>)syncMsg.wsResponses)["ExaminationIndicators"], (List<global::Model.DoctorApi.GeneratedClassFromXSD.SearchExaminationResults.SearchExaminationResults>)((Dictionary<string, object>)syncMsg.wsResponses)["ExaminationResults"]);
                 }
             }
             /// <summary>
@@ -380,10 +380,10 @@ namespace eDoctor.Common
             /// </summary>
             internal void NotifyReferralOfAnotherDoctorRetrieved()
             {
-                if (((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"] is IGetActiveVisit)
+                if (commandCallbacks.ws_Cmd.data["WSCaller"] is IGetActiveVisit)
                 {
-                    Postman.JsonGeneratedClasses.References.JSReference reference = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.References.JSReference>((string)((Dictionary<string, object>)((Postman.Services.WsResponseToUI_Abstract)syncMsg).wsResponses)["jsonData_GetReferenceData"]);
-                    ((IGetActiveVisit)((Dictionary<string, object>)((AlvarelWS_CMD_Generic)commandCallbacks.ws_Cmd).data)["WSCaller"]).ReferralOfAnotherDoctorRetrieved(reference);
+                    Postman.JsonGeneratedClasses.References.JSReference reference = JsonConvert.DeserializeObject<Postman.JsonGeneratedClasses.References.JSReference>((string)((Dictionary<string, object>)syncMsg.wsResponses)["jsonData_GetReferenceData"]);
+                    ((IGetActiveVisit)commandCallbacks.ws_Cmd.data["WSCaller"]).ReferralOfAnotherDoctorRetrieved(reference);
                 }
             }
         }
