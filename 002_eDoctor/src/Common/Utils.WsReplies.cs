@@ -36,7 +36,7 @@ namespace eDoctor.Common
                 // directly.
                 WsResponseToUI_Abstract syncMsg = AlvarelWS.runOperation(ws_Cmd, null);
 
-                // The handlers of Utils.4, 5 and 6 read the command and its reply from these.
+                // WsCommandCallbacks, WsResponseCallbacks and WsReplyHandlers read the command and its reply from these.
                 WsCommandCallbacks commandCallbacks = new WsCommandCallbacks { ws_Cmd = ws_Cmd };
                 WsResponseCallbacks responseCallbacks = new WsResponseCallbacks { commandCallbacks = commandCallbacks, syncMsg = (WsResponseToUI)syncMsg };
                 WsReplyHandlers replyHandlers = new WsReplyHandlers { commandCallbacks = commandCallbacks, syncMsg = syncMsg };
