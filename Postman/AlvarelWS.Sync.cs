@@ -21,7 +21,7 @@ namespace Postman
     /// <summary>
     /// The sync operations: the doctor's data of the service (master data, visits, prescriptions,
     /// referrals, the doctor's record and budget, the generic-target indices) becomes sync files
-    /// (FilesEquivalentBean, under the names and in the row layouts of 001's ParsingConfig.xml)
+    /// (FilesEquivalentBean, under the names and in the row layouts of Obvatia.Parsing's ParsingConfig.xml)
     /// that are added to AppConfigManager.virtualFilesBlockCol, where the main window's consumer
     /// stores them. The progress goes to the caller's SyncProgress. Also here, the two checks
     /// whose refusal the screens take as a Pass_expired_ErrorObj: the credentials
