@@ -287,6 +287,16 @@ namespace eDoctor
             }
         }
 
+        // Waits until loadingUrl is cleared, which Browser_NavigationCompleted does when a
+        // navigation completes.
+        private async Task WaitForNavigationAsync()
+        {
+            while (this.loadingUrl)
+            {
+                await Task.Delay(TimeSpan.FromSeconds(1));
+            }
+        }
+
         public async Task<string> LoadUrlAsync(string url)
         {
             string localTitle = "";
@@ -297,12 +307,8 @@ namespace eDoctor
 
                 webView.CoreWebView2.Navigate(url);
 
-                // loadingUrl is set to true here and is cleared when a navigation completes, which
-                // ends the loop.
-                while (this.loadingUrl)
-                {
-                    await Task.Delay(TimeSpan.FromSeconds(1));
-                }
+                // loadingUrl was set to true above; the wait ends when the navigation completes.
+                await WaitForNavigationAsync();
 
                 localTitle = "-" + webView.CoreWebView2.DocumentTitle;
             }
@@ -1299,10 +1305,7 @@ namespace eDoctor
                 {
                     this.loadingUrl = true;
                     await webView.CoreWebView2.ExecuteScriptAsync(script);
-                    while (this.loadingUrl)
-                    {
-                        await Task.Delay(TimeSpan.FromSeconds(1));
-                    }
+                    await WaitForNavigationAsync();
                 }
                 catch (Exception ex)
                 {
@@ -1369,10 +1372,7 @@ namespace eDoctor
                         var script = @"document.getElementById(""j_username"").value=" + JsonConvert.SerializeObject(browserEvent.dapiConsumablesCmd.username) + @";document.getElementById(""j_password"").value=" + JsonConvert.SerializeObject(browserEvent.dapiConsumablesCmd.password) + @";document.querySelector(""input[type=submit]"").click()";
                         this.loadingUrl = true;
                         await webView.ExecuteScriptAsync(script);
-                        while (this.loadingUrl)
-                        {
-                            await Task.Delay(TimeSpan.FromSeconds(1));
-                        }
+                        await WaitForNavigationAsync();
                     }
                 } while (webView.Source.AbsolutePath.Contains("login"));
 
