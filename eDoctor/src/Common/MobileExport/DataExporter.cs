@@ -435,6 +435,10 @@ namespace eDoctor.Common.MobileExport
                         // The one status argument carries the status of whichever of the two was saved.
                         SetPatientData(patient, visit, visitStatus, referral, icd10Text, referralCategory, prescription, prescription != null ? prescriptionStatus : referralStatus, prescriptionRepeat, executedMedBarcodes);
                     }
+                    catch (Exception exc)
+                    {
+                        ExceptionPolicy.HandleException(exc, "UIPolicy");
+                    }
                     finally
                     {
                         try
@@ -728,7 +732,9 @@ namespace eDoctor.Common.MobileExport
         /// </summary>
         private void LoadVisitFromDB(Visit visit)
         {
-            SetPatientData(visit.Patient, visit, visit.Status.Title);
+            // Under thisLock, as the background updates change the same list and counter.
+            lock (thisLock)
+                SetPatientData(visit.Patient, visit, visit.Status.Title);
         }
 
         private void LoadPrescriptionFromDB(Prescription prescription)
@@ -756,7 +762,8 @@ namespace eDoctor.Common.MobileExport
             if (icd10Text.EndsWith("||") == true)
                 icd10Text = icd10Text.Remove(icd10Text.Length - 2);
 
-            SetPatientData(prescription.Visit.Patient, prescription.Visit, prescription.Visit.Status.Title, null, icd10Text, "", prescription, prescription.Status.Title, prescription.Repetition.Title, executedMedBarcodes);
+            lock (thisLock)
+                SetPatientData(prescription.Visit.Patient, prescription.Visit, prescription.Visit.Status.Title, null, icd10Text, "", prescription, prescription.Status.Title, prescription.Repetition.Title, executedMedBarcodes);
         }
 
         /// <summary>
@@ -772,7 +779,8 @@ namespace eDoctor.Common.MobileExport
             if (icd10Text.EndsWith("||") == true)
                 icd10Text = icd10Text.Remove(icd10Text.Length - 2);
 
-            SetPatientData(referral.Visit.Patient, referral.Visit, referral.Visit.Status.Title, referral, icd10Text, referral.ExaminationsCategory.Title, null, referral.Status.Title);
+            lock (thisLock)
+                SetPatientData(referral.Visit.Patient, referral.Visit, referral.Visit.Status.Title, referral, icd10Text, referral.ExaminationsCategory.Title, null, referral.Status.Title);
         }
 
         public void ExportPatients(DateTime dtFrom, DateTime dtTo, bool exportVisits, bool exportPrescriptions, bool exportReferrals, IProgress<ProgressExport> progress)
@@ -839,7 +847,8 @@ namespace eDoctor.Common.MobileExport
 
                 }//foreach(Visit mVisit in visits
                 // The file is written once after the whole batch, whatever the update counter is.
-                ExportInFile();
+                lock (thisLock)
+                    ExportInFile();
             }
             catch (ThreadAbortException exc)
             {
@@ -912,7 +921,8 @@ namespace eDoctor.Common.MobileExport
                     }));
 
                 }//foreach(Prescription mPrescription in prescriptions
-                ExportInFile();
+                lock (thisLock)
+                    ExportInFile();
             }
             catch (ThreadAbortException exc)
             {
@@ -984,7 +994,8 @@ namespace eDoctor.Common.MobileExport
                     }));
 
                 }//foreach(Referral mReferral in referrals
-                ExportInFile();
+                lock (thisLock)
+                    ExportInFile();
             }
             catch (ThreadAbortException exc)
             {
