@@ -37,14 +37,14 @@ namespace eDoctor.Forms
         {
             InitializeComponent();
 
+            // Kept by reference and read on every filter pass; later changes show only after the
+            // view refreshes. Stored first, as setting the protocol below refreshes the view.
+            AlreadySelectedICD10s = alreadySelectedICD10s;
+
             // The XAML bindings, including the filtered source and the selected item, resolve
             // against this window's own properties.
             this.DataContext = this;
             this.DiagnosisOfTreatmentProtocol = DiagnosisOfTreatmentProtocol;
-
-            // Kept by reference and read on every filter pass; later changes show only after the
-            // view refreshes.
-            AlreadySelectedICD10s = alreadySelectedICD10s;
         }
 
         private void OK_Click(object sender, RoutedEventArgs e)
