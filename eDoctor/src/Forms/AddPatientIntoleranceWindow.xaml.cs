@@ -95,11 +95,6 @@ namespace eDoctor.Forms
         {
             this.InitializeComponent();
 
-            // The window is its own DataContext, so the XAML bindings (types, medicine
-            // descriptions, substances, free text, CanChangeAllergyType) resolve against the
-            // properties of this class.
-            this.DataContext = this;
-
             PatientAMKA = strPatientAMKA;
 
             this.MDAllergyTypes = MDAllergyTypes;
@@ -118,6 +113,10 @@ namespace eDoctor.Forms
             this.MDMedicines = MDMedicines;
             this.MDActiveSubstances = MDActiveSubstances;
 
+            // The window is its own DataContext, so the XAML bindings (types, medicine
+            // descriptions, substances, free text, CanChangeAllergyType) resolve against the
+            // properties of this class. It is set last, as the lists raise no change notice.
+            this.DataContext = this;
         }
 
         #region [ INotifyPropertyChanged Members ]
