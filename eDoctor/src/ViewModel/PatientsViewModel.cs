@@ -45,7 +45,7 @@ namespace eDoctor.ViewModel
                     s =>
                     {
                         // The lock is static, so searches from every instance of this view model
-                        // run one at a time. Search itself blocks until its worker finishes.
+                        // run one at a time; Search's worker takes it for the query.
                         lock (lockSearch)
                         {
                             Search(s);
@@ -274,8 +274,12 @@ namespace eDoctor.ViewModel
 
         public override void OnPageUnLoaded(object sender, RoutedEventArgs e)
         {
-            _context.Dispose();
-            _context = null;
+            // Not while a search is using the context.
+            lock (lockSearch)
+            {
+                _context.Dispose();
+                _context = null;
+            }
         }
 
         void LoadData()
@@ -298,16 +302,17 @@ namespace eDoctor.ViewModel
 
         
         /// <summary>
-        /// Runs the query on a BackgroundWorker, but the calling thread waits on doneEvent until
-        /// the work finishes. Searching is therefore set to false inside the worker.
+        /// Runs the query on a BackgroundWorker and returns at once, so the window stays live and
+        /// shows Searching; the worker sets it to false when the query is done.
         /// </summary>
         private void Search(string filterTerm)
         {
             Searching = true;
-            AutoResetEvent doneEvent = new AutoResetEvent(false);//sets to false
             BackgroundWorker bc = new BackgroundWorker();
             bc.DoWork += (object sender, DoWorkEventArgs args) => {
 
+                // One query at a time on the page's context.
+                lock (lockSearch)
                 try
                 {
                     PatientRepository patientRepository = new PatientRepository(_context);
@@ -333,16 +338,9 @@ namespace eDoctor.ViewModel
                     MessageBox.Show("Συνέβη κάποιο λάθος ", "Σφάλμα", MessageBoxButton.OK, MessageBoxImage.Error);
                     ExceptionPolicy.HandleException(ex, "UIPolicy");
                 }
-                finally
-                {
-                    // Set in finally so the waiting thread is released even when the query throws.
-                    doneEvent.Set(); //set to true
-                }
 
             };
             bc.RunWorkerAsync();
-            doneEvent.WaitOne();    // take a plunge, wait for the autoresetevent to turn true (doneevent.set) 
-            //                 main thread     has to wait until bw thread finishes!
         }
     }
 }
