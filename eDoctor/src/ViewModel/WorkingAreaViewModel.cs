@@ -1408,17 +1408,19 @@ namespace eDoctor.ViewModel
             {
                 BackgroundWorker worker = new BackgroundWorker();
                 // This runs on a background thread and assigns the lists directly. Readers must go
-                // through bInitialDataLoaded before they trust the lists.
+                // through bInitialDataLoaded before they trust the lists. It reads through a
+                // context of its own, as the commands use _context on the UI thread meanwhile.
                 worker.DoWork += (sender, e) =>
                 {
                     try
                     {
-                        MDICD10Repository mdICD10Repository = new MDICD10Repository(_context);
+                        IDataContext masterDataContext = ServiceLocator.Current.GetInstance<IDataContext>();
+                        MDICD10Repository mdICD10Repository = new MDICD10Repository(masterDataContext);
                         this.MDICD10s = mdICD10Repository.All();
-                        MDExaminationRepository mdExaminationRepository = new MDExaminationRepository(_context);
+                        MDExaminationRepository mdExaminationRepository = new MDExaminationRepository(masterDataContext);
                         this.MDExaminations = mdExaminationRepository.GetAllWithPrices();
 
-                        MDMedicineRepository mdMedicineRepository = new MDMedicineRepository(_context);
+                        MDMedicineRepository mdMedicineRepository = new MDMedicineRepository(masterDataContext);
                        this.MDMedicines = mdMedicineRepository.GetAllWithActiveSubstancesAndDiseases();
 
                         // The flag is set last and only when all three lists have loaded. If any
