@@ -70,9 +70,11 @@ namespace eDoctor.Forms
                         string[] Str_ICD10_MDICD10 = Regex.Split(spc.MDICD10IDstr, ",");
                         foreach (string icd in Str_ICD10_MDICD10)
                         {
-                            // Each part must parse as an integer; an exception ends all filling at
-                            // the catch below, with rows so far kept.
-                            MDICD10 icd10 = MDICD10Repository.GetByICD10Id(int.Parse(icd));
+                            // A part that is not an integer (an empty one between two commas,
+                            // say) names no code and is skipped; a failing lookup ends all
+                            // filling at the catch below, with rows so far kept.
+                            int icd10Id;
+                            MDICD10 icd10 = int.TryParse(icd, out icd10Id) ? MDICD10Repository.GetByICD10Id(icd10Id) : null;
                             if (icd10 != null && isActiveICD10(icd10))
                             {
                                 // A new filter per code leaves spc unchanged; every copy carries
@@ -114,8 +116,9 @@ namespace eDoctor.Forms
 
                 }
             }
-            catch
+            catch (Exception)
             {
+                MessageBox.Show("Δεν ήταν δυνατή η πλήρης φόρτωση των φίλτρων.", "Προειδοποίηση", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             finally
             {
