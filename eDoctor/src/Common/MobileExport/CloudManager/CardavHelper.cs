@@ -127,8 +127,8 @@ namespace eDoctor.Common.MobileExport.CloudManager
 
 
         /// <summary>
-        /// Builds a vCard 3-style text with lines ending in \n. PHOTO holds the base64 JPEG
-        /// produced by rendering the HTML summary, and NOTE holds the matching text.
+        /// Builds a vCard 3.0 text with lines ending in CRLF, as the format requires. PHOTO holds
+        /// the base64 JPEG produced by rendering the HTML summary, and NOTE holds the matching text.
         /// </summary>
         public string ConstructVCard(PatientDataExport patient)
         {
@@ -136,31 +136,32 @@ namespace eDoctor.Common.MobileExport.CloudManager
             string Note = "";
             string RequestBody = "";
 
-            RequestBody += "BEGIN:VCARD\n";
-            RequestBody += ( "FN:" + patient.Surname + " " + patient.Name +"\n");
+            RequestBody += "BEGIN:VCARD\r\n";
+            RequestBody += "VERSION:3.0\r\n";
+            RequestBody += ( "FN:" + patient.Surname + " " + patient.Name +"\r\n");
             // Telephone must not be null. A number whose first digit is 2 is filed as HOME and any
             // other as CELL.
             if (patient.Telephone.Length > 0)
             {
                 if (patient.Telephone.Substring(0, 1)=="2")
                 {
-                    RequestBody += ("TEL;TYPE=HOME,VOICE:" + patient.Telephone + "\n");
+                    RequestBody += ("TEL;TYPE=HOME,VOICE:" + patient.Telephone + "\r\n");
                 }
                 else
                 {
-                    RequestBody += ("TEL;TYPE=CELL,VOICE:" + patient.Telephone + "\n");
+                    RequestBody += ("TEL;TYPE=CELL,VOICE:" + patient.Telephone + "\r\n");
                 }
             }
 
             // Date in yyyyMMdd form, for example 19800307.
-            RequestBody += ("BDAY;VALUE=DATE:" + (patient.dtBirthDate).ToString("yyyy") + (patient.dtBirthDate).ToString("MM") + (patient.dtBirthDate).ToString("dd") + "\n");
+            RequestBody += ("BDAY;VALUE=DATE:" + (patient.dtBirthDate).ToString("yyyy") + (patient.dtBirthDate).ToString("MM") + (patient.dtBirthDate).ToString("dd") + "\r\n");
             // A new GUID on every call, so each export produces a card with a new UID.
-            RequestBody += ("UID:" + Guid.NewGuid().ToString() +"\n");
+            RequestBody += ("UID:" + Guid.NewGuid().ToString() +"\r\n");
             // The image is rendered before NOTE is appended, because CreateContactImageAndNote
             // fills Note through its out parameter.
-            RequestBody += ("PHOTO;ENCODING=b;TYPE=JPEG:" + CreateContactImageAndNote(patient, out Note) + "\n");
-            RequestBody += ("NOTE:" + Note + "\n");
-            RequestBody += "END:VCARD";
+            RequestBody += ("PHOTO;ENCODING=b;TYPE=JPEG:" + CreateContactImageAndNote(patient, out Note) + "\r\n");
+            RequestBody += ("NOTE:" + Note + "\r\n");
+            RequestBody += "END:VCARD\r\n";
 
             return RequestBody;
         }
