@@ -879,16 +879,6 @@ namespace eDoctor.Common
                                 break;
                                 
 
-                            case AlvarelWS_OPERATION.WS_OPERATION_UPDATE_VISIT_IN_QUOTA:
-                                runFun_WithDispatcher(() => {
-                                    if (ws_Cmd.data["WSCaller"] is IEditVisitInQuota)
-                                    {
-                                        ((VisitSummary)ws_Cmd.data["visit"]).inQuota = !((VisitSummary)ws_Cmd.data["visit"]).inQuota;
-                                    }
-                                });
-
-                                break;
-
                             case AlvarelWS_OPERATION.WS_OPERATION_DELETE_TREATMENT_PROTOCOL_STEP:
                                 runFun_WithDispatcher(() => {
                                     if (ws_Cmd.data["WSCaller"] is IDeleteTreatmentProtocolStep)
@@ -1058,8 +1048,8 @@ namespace eDoctor.Common
                         }
                         break;
 
-                    // This is the success-path toggle of inQuota, with the same flip rule as the
-                    // error-path branch.
+                    // inQuota is toggled only here, once the service has taken the change; a failed
+                    // update leaves it as it was.
                     case AlvarelWS_OPERATION.WS_OPERATION_UPDATE_VISIT_IN_QUOTA:
                         if (ws_Cmd.data["WSCaller"] is IEditVisitInQuota)
                         {
