@@ -469,6 +469,9 @@ namespace eDoctor.Common.MobileExport
             , Referral referral = null, string icd10Text = "", string refCategory = "", Prescription prescription = null, string status = "", string prescRepeat = ""
             , List<string> executedMedBarcodes = null)
         {
+            // Under thisLock, whoever calls: the background updates and the manual export change
+            // the same list and counter.
+            lock (thisLock)
             try
             {
                 // TimeSpan.Days counts whole days only. With MaxDaysBack = 1, a visit 1 day and 23
@@ -648,23 +651,27 @@ namespace eDoctor.Common.MobileExport
 
         private static void ExportInFile()
         {
-            //gets the updated files that have updated date
-            PatientsExport p2 = patientsFile;
-            p2.dtLastUpdated = DateTime.Now;
-            // p2 is the same object as patientsFile, so this filter also replaces the in-memory
-            // list. Patients dropped here are gone until they are added again.
-            p2.patients = patientsFile.GetPatientsThatHaveUpdateDate();
-            string contents = JsonConvert.SerializeObject(p2);
-            string filename = AppConfigManager.TEMP_MOBILEXPORT_FILE;
-            string passsWord = (Application.Current as App).CallerIDExportPassword;
-            if (string.IsNullOrEmpty(filename))
-                return;
+            // Under thisLock, as it replaces the list and resets the counter.
+            lock (thisLock)
+            {
+                //gets the updated files that have updated date
+                PatientsExport p2 = patientsFile;
+                p2.dtLastUpdated = DateTime.Now;
+                // p2 is the same object as patientsFile, so this filter also replaces the in-memory
+                // list. Patients dropped here are gone until they are added again.
+                p2.patients = patientsFile.GetPatientsThatHaveUpdateDate();
+                string contents = JsonConvert.SerializeObject(p2);
+                string filename = AppConfigManager.TEMP_MOBILEXPORT_FILE;
+                string passsWord = (Application.Current as App).CallerIDExportPassword;
+                if (string.IsNullOrEmpty(filename))
+                    return;
 
-            CreateProtectedZippedFile(filename, passsWord, contents);
-            // The counter is reset only after the archive has been saved. If saving throws, the
-            // next update tries to write again.
-            iPatientDataUpdated = 0;
-            deleteRubbishFilesByFilename(filename);
+                CreateProtectedZippedFile(filename, passsWord, contents);
+                // The counter is reset only after the archive has been saved. If saving throws, the
+                // next update tries to write again.
+                iPatientDataUpdated = 0;
+                deleteRubbishFilesByFilename(filename);
+            }
         }
 
         private static void CreateProtectedZippedFile(string filename, string password, string content)
@@ -732,9 +739,7 @@ namespace eDoctor.Common.MobileExport
         /// </summary>
         private void LoadVisitFromDB(Visit visit)
         {
-            // Under thisLock, as the background updates change the same list and counter.
-            lock (thisLock)
-                SetPatientData(visit.Patient, visit, visit.Status.Title);
+            SetPatientData(visit.Patient, visit, visit.Status.Title);
         }
 
         private void LoadPrescriptionFromDB(Prescription prescription)
@@ -762,8 +767,7 @@ namespace eDoctor.Common.MobileExport
             if (icd10Text.EndsWith("||") == true)
                 icd10Text = icd10Text.Remove(icd10Text.Length - 2);
 
-            lock (thisLock)
-                SetPatientData(prescription.Visit.Patient, prescription.Visit, prescription.Visit.Status.Title, null, icd10Text, "", prescription, prescription.Status.Title, prescription.Repetition.Title, executedMedBarcodes);
+            SetPatientData(prescription.Visit.Patient, prescription.Visit, prescription.Visit.Status.Title, null, icd10Text, "", prescription, prescription.Status.Title, prescription.Repetition.Title, executedMedBarcodes);
         }
 
         /// <summary>
@@ -779,8 +783,7 @@ namespace eDoctor.Common.MobileExport
             if (icd10Text.EndsWith("||") == true)
                 icd10Text = icd10Text.Remove(icd10Text.Length - 2);
 
-            lock (thisLock)
-                SetPatientData(referral.Visit.Patient, referral.Visit, referral.Visit.Status.Title, referral, icd10Text, referral.ExaminationsCategory.Title, null, referral.Status.Title);
+            SetPatientData(referral.Visit.Patient, referral.Visit, referral.Visit.Status.Title, referral, icd10Text, referral.ExaminationsCategory.Title, null, referral.Status.Title);
         }
 
         public void ExportPatients(DateTime dtFrom, DateTime dtTo, bool exportVisits, bool exportPrescriptions, bool exportReferrals, IProgress<ProgressExport> progress)
@@ -847,8 +850,7 @@ namespace eDoctor.Common.MobileExport
 
                 }//foreach(Visit mVisit in visits
                 // The file is written once after the whole batch, whatever the update counter is.
-                lock (thisLock)
-                    ExportInFile();
+                ExportInFile();
             }
             catch (ThreadAbortException exc)
             {
@@ -921,8 +923,7 @@ namespace eDoctor.Common.MobileExport
                     }));
 
                 }//foreach(Prescription mPrescription in prescriptions
-                lock (thisLock)
-                    ExportInFile();
+                ExportInFile();
             }
             catch (ThreadAbortException exc)
             {
@@ -994,8 +995,7 @@ namespace eDoctor.Common.MobileExport
                     }));
 
                 }//foreach(Referral mReferral in referrals
-                lock (thisLock)
-                    ExportInFile();
+                ExportInFile();
             }
             catch (ThreadAbortException exc)
             {
