@@ -44,12 +44,9 @@ namespace eDoctor.ViewModel
                 _KeyDownCommand = _KeyDownCommand ?? new RelayCommand<string>(
                     s =>
                     {
-                        // The lock is static, so searches from every instance of this view model
-                        // run one at a time; Search's worker takes it for the query.
-                        lock (lockSearch)
-                        {
-                            Search(s);
-                        }
+                        // Search returns at once; its worker takes the static lockSearch, so
+                        // searches from every instance of this view model run one at a time.
+                        Search(s);
                     }
                 );
                 return _KeyDownCommand;
